@@ -1,0 +1,117 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using JetBrains.ActionManagement;
+using JetBrains.Application.Components;
+using JetBrains.Application.DataContext;
+using JetBrains.Application.Settings;
+using JetBrains.dotTrace.TreeModelApi;
+using JetBrains.UI;
+using JetBrains.UI.Application;
+using JetBrains.UI.RichText;
+using JetBrains.dotTrace.SnapShotApi.Nodes;
+using JetBrains.dotTrace.SnapShotViews.Model;
+using JetBrains.dotTrace.SnapShotViews.Performance;
+using DataConstants = JetBrains.dotTrace.SnapShotViews.Model.DataConstants;
+
+namespace JetBrains.dotTrace.Actions.ClipboardActions
+{
+  [ActionHandler]
+  public class CopySubtreeToClipboardActionHandler : IActionHandler
+  {
+    private const string cMessage = "Failed to copy subtree to the clipboard";
+
+    public bool Update(
+      IDataContext context,
+      ActionPresentation presentation,
+      DelegateUpdate nextUpdate)
+    {
+      return context.GetData<ITreeTraversalProvider>(DataConstants.TreeTraversalProvider) != null && context.GetData<IRichTextNodePresenter<ICallTreeNode<IMeasureNode>>>(PerformanceDataConstants.RichTextPresenter) != null;
+    }
+
+    public void Execute(IDataContext context, DelegateExecute nextExecute)
+    {
+      ITreeTraversalProvider data = context.GetData<ITreeTraversalProvider>(DataConstants.TreeTraversalProvider);
+      IRichTextNodePresenter<ICallTreeNode<IMeasureNode>> data1 = context.GetData<IRichTextNodePresenter<ICallTreeNode<IMeasureNode>>>(PerformanceDataConstants.RichTextPresenter);
+      CopySubtreeToClipboardActionHandler.RichTextPresenterActivator richTextPresenterActivator = new CopySubtreeToClipboardActionHandler.RichTextPresenterActivator(data1, data);
+      try
+      {
+        data.TraverseTree(new AbstractTreeNodeAction(richTextPresenterActivator.ConstructRichTextLine));
+        DataObject data2 = new DataObject();
+        string str = richTextPresenterActivator.Text.Replace("\n", "\r\n");
+        data2.SetData(DataFormats.Text, str);
+        data2.SetData(DataFormats.Rtf, richTextPresenterActivator.RichText);
+        Clipboard.SetDataObject(data2);
+      }
+      catch
+      {
+        IMainWindow component = context.GetData<ComponentContainerForFactoring>(JetBrains.Application.DataContext.DataConstants.ComponentContainerForFactoring).Container.GetComponent<IMainWindow>();
+        MessageBox.Show((IWin32Window) component, "Failed to copy subtree to the clipboard", "Copy Failure", MessageBoxButtons.OK);
+      }
+    }
+
+    private class RichTextPresenterActivator
+    {
+      private const string cPresentationFontFamily = "Courier New";
+      private const float cPresentationFontSize = 10f;
+      private RichText result;
+      private RichTextBox myBoxConvertor;
+      private readonly AbstractTreeNode myTreeRoot;
+      private readonly IRichTextNodePresenter<ICallTreeNode<IMeasureNode>> p;
+
+      public RichTextPresenterActivator(
+        IRichTextNodePresenter<ICallTreeNode<IMeasureNode>> presenter,
+        ITreeTraversalProvider traverser)
+      {
+        this.p = presenter;
+        this.myTreeRoot = (AbstractTreeNode) traverser.Root;
+      }
+
+      public void ConstructRichTextLine(IAbstractTreeNode treeNode)
+      {
+        AbstractTreeNode abstractTreeNode = (AbstractTreeNode) treeNode;
+        if (abstractTreeNode == null)
+          return;
+        RichText rt = this.p.RepresentNode(treeNode);
+        RichText right = new RichText(new string(' ', (abstractTreeNode.Level - this.myTreeRoot.Level) * 2));
+        RichText richText = right + rt;
+        this.result += richText;
+      }
+
+      public RichText RichText
+      {
+        get
+        {
+          this.myBoxConvertor = new RichTextBox()
+          {
+            Font = new Font("Courier New", 10f)
+          };
+          Dictionary<FontStyle, Font> dictionary = new Dictionary<FontStyle, Font>()
+          {
+            {
+              FontStyle.Regular,
+              this.myBoxConvertor.Font
+            }
+          };
+          this.myBoxConvertor.Text = (string) this.result;
+          Font font;
+          foreach (RichString formattedPart in this.result.GetFormattedParts())
+          {
+            this.myBoxConvertor.Select(formattedPart.Offset, formattedPart.Length);
+            this.myBoxConvertor.SelectionColor = formattedPart.Style.ForegroundColor;
+            dictionary.TryGetValue(formattedPart.Style.FontStyle, out font);
+            if (font == null)
+            {
+              font = new Font(this.myBoxConvertor.Font, formattedPart.Style.FontStyle);
+              dictionary.Add(formattedPart.Style.FontStyle, font);
+            }
+            this.myBoxConvertor.SelectionFont = font;
+          }
+          return (RichText) this.myBoxConvertor.Rtf;
+        }
+      }
+
+      public string Text => this.result.Text;
+    }
+  }
+}

@@ -1,0 +1,58 @@
+using JetBrains.ActionManagement;
+using JetBrains.Application.DataContext;
+using JetBrains.dotTrace.Actions.OpenActions;
+using JetBrains.dotTrace.SnapShotApi.Nodes;
+using JetBrains.dotTrace.SnapShotViews.Model;
+using JetBrains.dotTrace.SnapShotViews.Performance;
+using JetBrains.dotTrace.SnapShotViews.Performance.PlainView;
+using JetBrains.dotTrace.SnapShotViews.Performance.PlainView.DiffView;
+using JetBrains.dotTrace.TreeModelApi;
+
+#nullable enable
+
+namespace JetBrains.dotTrace.Actions.Folding
+{
+  [ActionHandler]
+  public class FoldCalleesInPlainViewActionHandler : ViewSensitiveActionBase
+  {
+    public override bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
+    {
+      var node = context.GetData(UIModelDataConstants.FocusedNodeProvider);
+
+      presentation.Visible =
+        (!IsCurrentViewDiffersFrom(context, typeof(PlainView)) ||
+         !IsCurrentViewDiffersFrom(context, typeof(DiffPlainView))) &&
+        node != null && node.Data != null;
+      var grandParent = presentation.Visible && node.Parent?.Parent != null ? node.Parent.Parent : null;
+      var is2LevelUnder = grandParent != null &&
+                          (grandParent.Parent == null && !(node.Parent.Data is GroupNode) ||
+                           grandParent.Data is GroupNode);
+      var is2LevelOver = presentation.Visible && node.Data is GroupNode;
+      var isGoodLevel = !is2LevelUnder && !is2LevelOver;
+
+      if (presentation.Visible && isGoodLevel)
+      {
+        var view = CurrentView<PlainView>(context);
+        var isCollapsed = view.IsCollapsedNode((ICallTreeNode<IMeasureNode>) node.Data);
+
+        presentation.Text = isCollapsed ? "Uncollapse Callees" : "Collapse Callees";
+      }
+
+      return presentation.Visible && isGoodLevel;
+    }
+
+    public override void Execute(IDataContext context, DelegateExecute nextExecute)
+    {
+      var viewData = context.GetData(PerformanceDataConstants.SnapshotView);
+      var view = (PlainView) viewData;
+      var node = context.GetData(UIModelDataConstants.FocusedNodeProvider);
+      if (node != null && view != null)
+      {
+        if (!view.IsCollapsedNode((ICallTreeNode<IMeasureNode>) node.Data))
+          view.CollapseNodeData((ICallTreeNode<IMeasureNode>) node.Data);
+        else
+          view.UnCollapseNodeData((ICallTreeNode<IMeasureNode>) node.Data);
+      }
+    }
+  }
+}

@@ -1,0 +1,25 @@
+using System.Windows.Forms;
+using JetBrains.ActionManagement;
+using JetBrains.Application.DataContext;
+using JetBrains.Application.Components;
+using JetBrains.UI.Application;
+
+namespace JetBrains.dotTrace.Actions.OpenActions
+{
+  [ActionHandler]
+  public class CloseProfilerActionHandler : IActionHandler
+  {
+    public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
+    {
+      return true;
+    }
+
+    public void Execute(IDataContext context, DelegateExecute nextExecute)
+    {
+      ComponentContainerForFactoring component = context.GetData<ComponentContainerForFactoring>(DataConstants.ComponentContainerForFactoring);
+      if (component == null)
+        return;
+      ((Form) component.Container.GetComponent<IMainWindow>()).Close();
+    }
+  }
+}

@@ -1,0 +1,125 @@
+using System;
+using System.Runtime.InteropServices;
+using JetBrains.ActionManagement;
+using JetBrains.Annotations;
+using JetBrains.Application;
+using JetBrains.Application.DataContext;
+using JetBrains.DataFlow;
+using JetBrains.dotTrace.Actions;
+using JetBrains.dotTrace.ShellBase;
+using JetBrains.dotTrace.SnapShotApi.Providers;
+using JetBrains.dotTrace.SnapShotViews.Model;
+using JetBrains.dotTrace.SummaryView;
+using JetBrains.UI.ActionManagement;
+using JetBrains.UI.Explorer.Common.DataContext;
+using JetBrains.Util;
+using JetBrains.Util.Logging;
+using JetBrains.Threading;
+using System.Linq;
+
+namespace JetBrains.dotTrace.Actions
+{
+  [ActionHandler]
+  public class OpenFileInVisualStudioActionHandler : IActionHandler
+  {
+    private FileSystemPath mySourceFile = null;
+    private volatile bool myCachedIsAvailable = false;
+    private volatile bool myIsUpdating = false;
+
+    public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
+    {
+      if (context == null)
+        throw new ArgumentNullException("context");
+
+      IDevenvGateway vsGateway = context.TryGetComponent<IDevenvGateway>();
+      if (vsGateway == null)
+        return false;
+
+      IFunctionFilenameProvider filenameProvider = context.GetData(DataConstants.FunctionFilenameProvider);
+      FileSystemPath fileName = filenameProvider != null ? filenameProvider.Filename : null;
+
+      if (fileName.IsNullOrEmpty())
+        return false;
+
+      if (fileName != mySourceFile)
+      {
+        // Drop cached old state
+        myCachedIsAvailable = false;
+      }
+
+      if (myIsUpdating)
+      {
+        return myCachedIsAvailable;
+      }
+
+      if (fileName == mySourceFile && (DateTime.Now - myLastUpdated).TotalSeconds < 1)
+      {
+        return myCachedIsAvailable;
+      }
+
+      myIsUpdating = true;
+      mySourceFile = fileName;
+      ThreadManager.Instance.StaExecutor.BeginInvoke("OpenInVisualStudioUpdate", delegate
+                                                                                   {
+                                                                                     Lifetimes.Using(lifetime =>
+                                                                                                     myCachedIsAvailable = TryFindAliveDevenvWithFile(lifetime, vsGateway, mySourceFile) != null);
+                                                                                     myLastUpdated = DateTime.Now;
+                                                                                     myIsUpdating = false;
+                                                                                   });
+
+      return myCachedIsAvailable;
+    }
+
+    private DateTime myLastUpdated = DateTime.MinValue;
+
+    public void Execute(IDataContext context, DelegateExecute nextExecute)
+    {
+      if (context == null)
+        throw new ArgumentNullException("context");
+
+      IDevenvGateway vsGateway = context.TryGetComponent<IDevenvGateway>();
+      if (vsGateway == null)
+        return;
+
+      IFunctionFilenameProvider filenameProvider = context.GetData(DataConstants.FunctionFilenameProvider);
+      FileSystemPath filename = filenameProvider != null ? filenameProvider.Filename : null;
+
+      if (filename.IsNullOrEmpty())
+        return;
+
+      ThreadManager.Instance.StaExecutor.Invoke("OpenInVisualStudioExecute", delegate
+                                                                             {
+                                                                               Lifetimes.Using(lifetime =>
+                                                                                               {
+                                                                                                 IDevenvGatewayInstance devenvGateway = TryFindAliveDevenvWithFile(lifetime, vsGateway, filename);
+                                                                                                 if (devenvGateway != null)
+                                                                                                 {
+                                                                                                   devenvGateway.OpenInEditor(filename.FullPath, 0, 0);
+                                                                                                 }
+                                                                                               });
+                                                                             });
+    }
+
+    private static IDevenvGatewayInstance TryFindAliveDevenvWithFile([NotNull] Lifetime lifetime, [NotNull] IDevenvGateway devenvGateway, [NotNull] FileSystemPath filename)
+    {
+      if (devenvGateway == null)
+        throw new ArgumentNullException("devenvGateway");
+
+      try
+      {
+        IDevenvGatewayInstance devenv = devenvGateway.GetIdeInstances(lifetime).FirstOrDefault(x => x.HasProjectItem(filename.FullPath));
+        if (devenv == null)
+          return null;
+
+        if (!devenv.IsAlive)
+          return null;
+        
+        return devenv;
+      }
+      catch (COMException) //in case no devenv available 
+      {
+        return null;
+      }
+    }
+  }
+}

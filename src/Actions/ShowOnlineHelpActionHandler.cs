@@ -1,0 +1,25 @@
+using JetBrains.ActionManagement;
+using JetBrains.UI.Application;
+
+namespace JetBrains.dotTrace.Actions
+{
+  [ActionHandler]
+  public class ShowOnlineHelpActionHandler : IActionHandler
+  {
+    //---------- IActionHandler implementation ------------------------------------------------
+
+    #region Implementation of IActionHandler
+
+    public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
+    {
+      return true;
+    }
+
+    public void Execute(IDataContext context, DelegateExecute nextExecute)
+    {
+      UIApplicationShell.OpenUri("http://www.profiler-vendor.example/profiler/webhelp");
+    }
+
+    #endregion
+  }
+}

@@ -1,0 +1,34 @@
+using JetBrains.ActionManagement;
+using JetBrains.Annotations;
+using JetBrains.Application.Components;
+using JetBrains.Application.DataContext;
+using JetBrains.Application.Progress;
+using JetBrains.dotTrace.SnapShotApi;
+using JetBrains.dotTrace.SnapShotViews.Model.IUiManager;
+using JetBrains.dotTrace.SnapShotViews.Performance;
+using JetBrains.dotTrace.SnapShotViews.Performance.Views;
+using JetBrains.dotTrace.ViewingServices.MultiView;
+
+namespace JetBrains.dotTrace.Actions
+{
+  [ActionHandler]
+  public class Switch2OverviewActionHandler : IActionHandler
+  {
+    public bool Update([NotNull] IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
+    {
+      var tabManager = context.GetComponent<ITabManager>();
+      return tabManager.Tabs.Count > 1;
+    }
+
+    public void Execute([NotNull] IDataContext context, DelegateExecute nextExecute)
+    {
+      ISnapshot snapshot = context.GetData(SnapShotApi.Performance.DataConstants.Snapshot);
+      if (snapshot != null)
+      {
+        PerformanceTabManager tabManager = snapshot.ComponentContainer.GetComponent<PerformanceTabManager>();
+        MultiViewTab overviewTab = tabManager.ActivateTab(0);
+        overviewTab.OpenView(ViewsFactoryBase.Overview, NullProgressIndicator.Instance, false);
+      }
+    }
+  }
+}

@@ -1,0 +1,28 @@
+using JetBrains.Application;
+using JetBrains.ComponentModel;
+using JetBrains.Profiler.ExternalLauncher;
+using JetBrains.DataFlow;
+using JetBrains.Threading;
+
+namespace JetBrains.dotTrace.Impl
+{
+  [ShellComponentInterface, ShellComponentImplementation]
+  public class SnapshotDoneTracker : IShellComponent
+  {
+    private readonly Disposables myDisposables = new Disposables("SnapShotDoneTracker");
+
+    public void Dispose()
+    {
+      myDisposables.Dispose();
+    }
+
+    public void Init()
+    {
+      myDisposables.Add(Shell.Instance.GetComponent<IExternalLauncher>().SnapShotDone.Advise(obj =>
+        Shell.Instance.PrimaryDispatcher.BeginInvoke("Snapshot opening", delegate
+            {
+                ReentrancyGuard.Current.ExecuteOrQueue("OpenSnapshot", () => SnapShotUtil.Open(obj.IndexFile, true));
+            })));
+    }
+  }
+}

@@ -1,0 +1,57 @@
+using System;
+using JetBrains.Annotations;
+using JetBrains.Application;
+using JetBrains.DataFlow;
+using JetBrains.dotTrace.UI;
+using JetBrains.Threading;
+using JetBrains.Util;
+
+namespace JetBrains.dotTrace.Starter
+{
+    [ShellComponent]
+    public class RunApplication
+    {
+        public RunApplication([NotNull] Lifetime lifetime,
+                              [NotNull] IThreading threading,
+                              [NotNull] ICommandLine commandLine,
+                              [NotNull] IWinFormsMainWindow mainWindow,
+                              [NotNull] ISplashController splashController,
+                              [NotNull] Impl.SnapshotOpener opener)
+        {
+            if (lifetime == null)
+                throw new ArgumentNullException("lifetime");
+            if (threading == null)
+                throw new ArgumentNullException("threading");
+            if (commandLine == null)
+                throw new ArgumentNullException("commandLine");
+            if (mainWindow == null)
+                throw new ArgumentNullException("mainWindow");
+            if (splashController == null)
+                throw new ArgumentNullException("splashController");
+            if (opener == null)
+                throw new ArgumentNullException("opener");
+
+
+            threading.Queue(lifetime, "Run Application", () =>
+                                                             {
+                                                                 splashController.Dispose();
+
+                                                                 mainWindow.ShowAndActivate();
+
+                                                                 if (commandLine.NonKeyedParameters.Count > 0)
+                                                                 {
+                                                                     FileSystemPath snapshotName = FileSystemPath.
+                                                                         TryParse(commandLine.NonKeyedParameters[0]);
+                                                                     bool isTemporary =
+                                                                         commandLine.IsKeyDefined(
+                                                                             "temporary", false);
+                                                                     if (!snapshotName.IsNullOrEmpty())
+                                                                     {
+                                                                         threading.Queue("Open", () => opener.Open(snapshotName, isTemporary));
+                                                                     }
+                                                                 }
+                                                             });
+        }
+
+    }
+}
