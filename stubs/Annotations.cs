@@ -1,0 +1,1 @@
+namespace JetBrains.Annotations { public sealed class NotNullAttribute : System.Attribute { } }
