@@ -10,30 +10,43 @@ namespace JetBrains.dotTrace.Impl
 {
   internal sealed class MainForm : Form, IWinFormsMainWindow
   {
-    private readonly IProperty<StatusBar> myStatusbarProperty = new Property<StatusBar>("StatusBar");
     private readonly Panel myMainPanelArea;
-    private readonly ElementHost myStatusbarArea;
-    private readonly StatusBar myStatusbar;
-    private readonly StatusBarItem myStatusBarItem;
+    private readonly WpfStatusBar myWpf; // null where WPF does not load (under Mono): the form opens without its status bar
 
     public MainForm()
     {
       Name = "DotTraceMainWnd";
       BackColor = DotTraceColorTable.GeneralBackgroundTabsColor;
-      var backBrush = new System.Windows.Media.SolidColorBrush(DotTraceColorTable.GeneralBackgroundTabsColor.ToAvalonColor());
-
-      myStatusBarItem = new StatusBarItem();
-      myStatusbar = new StatusBar {Background = backBrush, Items = {myStatusBarItem}};
       myMainPanelArea = new Panel {Dock = DockStyle.Fill};
-      myStatusbarArea = new ElementHost {Dock = DockStyle.Bottom, AutoSize = true, Height = 24, Child = myStatusbar};
 
 
       this.SuspendLayout();
 
       Controls.Add(myMainPanelArea);
-      Controls.Add(myStatusbarArea);
+      try { myWpf = CreateStatusBar(); } catch (System.TypeLoadException) { }
 
       ResumeLayout(true);
+    }
+
+    private WpfStatusBar CreateStatusBar()
+    {
+      return new WpfStatusBar(this);
+    }
+
+    private sealed class WpfStatusBar
+    {
+      internal readonly IProperty<StatusBar> myStatusbarProperty = new Property<StatusBar>("StatusBar");
+      internal readonly StatusBar myStatusbar;
+      internal readonly StatusBarItem myStatusBarItem;
+
+      internal WpfStatusBar(MainForm form)
+      {
+        var backBrush = new System.Windows.Media.SolidColorBrush(DotTraceColorTable.GeneralBackgroundTabsColor.ToAvalonColor());
+
+        myStatusBarItem = new StatusBarItem();
+        myStatusbar = new StatusBar {Background = backBrush, Items = {myStatusBarItem}};
+        form.Controls.Add(new ElementHost {Dock = DockStyle.Bottom, AutoSize = true, Height = 24, Child = myStatusbar});
+      }
     }
 
     public void SetContent(Control control)
@@ -49,12 +62,12 @@ namespace JetBrains.dotTrace.Impl
 
     public IProperty<StatusBar> StatusBar
     {
-      get { return myStatusbarProperty; }
+      get { return myWpf.myStatusbarProperty; }
     }
 
     public StatusBarItem StatusBarTextItem
     {
-      get {return myStatusBarItem; }
+      get {return myWpf.myStatusBarItem; }
     }
 
     public void ShowAndActivate()
@@ -62,7 +75,7 @@ namespace JetBrains.dotTrace.Impl
       Show();
       Activate();
 
-      myStatusbarProperty.SetValue(myStatusbar);
+      if (myWpf != null) myWpf.myStatusbarProperty.SetValue(myWpf.myStatusbar);
     }
 
     void IWinFormsMainWindow.SuspendLayout()

@@ -1,4 +1,4 @@
-namespace JetBrains.dotTrace.src.Viewer.Images
+namespace JetBrains.dotTrace.resources.images
 {
   /// <summary>
   ///   A strongly-typed resource class, for looking up localized strings, etc.

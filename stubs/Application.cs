@@ -1,0 +1,166 @@
+// Stand-in for the application platform's core (JetBrains.Application, .Env, .Environment, .CommandLine):
+// component attributes, the application descriptor contract, the host command line and the environment.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Reflection;
+using JetBrains.Application.Components;
+using JetBrains.DataFlow;
+using JetBrains.Util;
+
+namespace JetBrains.Application
+{
+  public enum Sharing { PRODUCT, GLOBAL }
+
+  /// <summary>A class the component container builds in the shell.</summary>
+  [AttributeUsage(AttributeTargets.Class)]
+  public class ShellComponentAttribute : Attribute { }
+
+  /// <summary>A class the component container builds in the environment.</summary>
+  [AttributeUsage(AttributeTargets.Class)]
+  public class EnvironmentComponentAttribute : Attribute
+  {
+    public EnvironmentComponentAttribute(Sharing sharing = Sharing.PRODUCT) { Sharing = sharing; }
+    public Sharing Sharing { get; private set; }
+  }
+
+  public interface IApplicationDescriptor
+  {
+    string ProductName { get; }
+    Icon ProductIcon { get; }
+    object IssueTracker { get; }
+    Assembly AllAssembliesResourceAssembly { get; }
+    string AllAssembliesResourceName { get; }
+    string SampleErrorReport { get; }
+    Uri UpdatesFilterUri { get; }
+  }
+
+  public static class Defines
+  {
+    public static bool IsModeReportExceptions { get; set; }
+  }
+
+  public interface ICommandLine
+  {
+    IList<string> NonKeyedParameters { get; }
+    bool IsKeyDefined(string key, bool caseSensitive);
+    bool TryGetKeyValue(string key, out string value);
+  }
+
+  /// <summary>The process command line: <c>/key</c>, <c>-key</c>, <c>/key:value</c> or <c>/key=value</c>, the rest positional.</summary>
+  public class HostCommandLine : ICommandLine
+  {
+    private readonly Dictionary<string, string> myKeys = new Dictionary<string, string>();
+
+    public HostCommandLine(FileSystemPath currentDirectory, string[] args)
+    {
+      CurrentDirectory = currentDirectory;
+      NonKeyedParameters = new List<string>();
+      foreach (var arg in args)
+      {
+        var key = CommandLine.CommandLineKeys.TryParseKey(arg);
+        if (key == null)
+        {
+          NonKeyedParameters.Add(arg);
+          continue;
+        }
+        int separator = key.IndexOfAny(new[] {':', '='});
+        myKeys[separator < 0 ? key : key.Substring(0, separator)] = separator < 0 ? null : key.Substring(separator + 1);
+      }
+    }
+
+    public FileSystemPath CurrentDirectory { get; private set; }
+    public IList<string> NonKeyedParameters { get; private set; }
+
+    public bool IsKeyDefined(string key, bool caseSensitive)
+    {
+      foreach (var defined in myKeys.Keys)
+        if (string.Equals(defined, key, caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase))
+          return true;
+      return false;
+    }
+
+    public bool TryGetKeyValue(string key, out string value)
+    {
+      return myKeys.TryGetValue(key, out value) && value != null;
+    }
+  }
+}
+
+namespace JetBrains.Application.CommandLine
+{
+  public static class CommandLineKeys
+  {
+    /// <summary>The key of a <c>/key</c> or <c>-key</c> argument; null for a positional one (a rooted path stays positional).</summary>
+    public static string TryParseKey(string arg)
+    {
+      if (arg.StartsWith("-")) return arg.TrimStart('-');
+      // "/key" as on Windows; on Unix a rooted path starts with '/' too, and holds another '/' or exists.
+      if (arg.StartsWith("/") && arg.IndexOf('/', 1) < 0 && !System.IO.File.Exists(arg)) return arg.Substring(1);
+      return null;
+    }
+  }
+}
+
+namespace JetBrains.Application.Env
+{
+  public interface IJetHost
+  {
+    JetEnvironment Environment { get; }
+  }
+
+  public class JetEnvironmentConfiguration
+  {
+    private JetEnvironmentConfiguration(string name) { Name = name; }
+    public string Name { get; private set; }
+    public static JetEnvironmentConfiguration CreateWithStandardConfigs(string name) { return new JetEnvironmentConfiguration(name); }
+  }
+
+  /// <summary>The running environment: its configuration, its composed components and the products it hosts.</summary>
+  public class JetEnvironment
+  {
+    public JetEnvironment(Lifetime lifetime, JetEnvironmentConfiguration configuration, ComponentContainer container)
+    {
+      Configuration = configuration;
+      Container = container;
+      Products = new ProductCollection(container);
+      Current = this;
+      lifetime.AddAction(() => { if (Current == this) Current = null; });
+    }
+
+    public static JetEnvironment Current { get; private set; }
+    public JetEnvironmentConfiguration Configuration { get; private set; }
+    public ComponentContainer Container { get; private set; }
+    public bool HasDefaultProduct { get; set; }
+    public ProductCollection Products { get; private set; }
+
+    /// <summary>The products hosted; adding one makes its descriptor a component and builds the environment components.</summary>
+    public class ProductCollection : List<IApplicationDescriptor>
+    {
+      private readonly ComponentContainer myContainer;
+
+      internal ProductCollection(ComponentContainer container) { myContainer = container; }
+
+      public void Add(Lifetime lifetime, IApplicationDescriptor descriptor)
+      {
+        Add(descriptor);
+        lifetime.AddAction(() => Remove(descriptor));
+        myContainer.Register(descriptor);
+        myContainer.ComposeEnvironment();
+      }
+    }
+  }
+}
+
+namespace JetBrains.Application.Environment
+{
+  public enum SingleInstanceStandaloneProductBehaviorFlags { DefaultDoNothing }
+
+  public interface IStandaloneApplicationTrait
+  {
+    JetBrains.UI.RichText.RichText CommandLineHelpText { get; }
+    SingleInstanceStandaloneProductBehaviorFlags SingleInstanceBehavior { get; }
+    string MainMenuActionID { get; }
+    string MainToolbarActionID { get; }
+  }
+}

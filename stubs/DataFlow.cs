@@ -1,0 +1,111 @@
+// Stand-in for JetBrains.DataFlow: lifetimes (nested scopes that run their end actions on termination)
+// and observable properties.
+using System;
+using System.Collections.Generic;
+
+namespace JetBrains.DataFlow
+{
+  public class Lifetime
+  {
+    private readonly List<Action> myEndActions = new List<Action>();
+    private readonly string myName;
+
+    internal Lifetime(string name) { myName = name; }
+
+    public bool IsTerminated { get; private set; }
+
+    public void AddAction(Action action)
+    {
+      if (IsTerminated) action();
+      else myEndActions.Add(action);
+    }
+
+    public void AddDispose(IDisposable disposable)
+    {
+      if (disposable != null) AddAction(disposable.Dispose);
+    }
+
+    public void AddBracket(Action opening, Action closing)
+    {
+      opening();
+      AddAction(closing);
+    }
+
+    internal void Terminate()
+    {
+      if (IsTerminated) return;
+      IsTerminated = true;
+      for (int i = myEndActions.Count - 1; i >= 0; i--) myEndActions[i]();
+      myEndActions.Clear();
+    }
+
+    public override string ToString() { return myName; }
+  }
+
+  public sealed class EternalLifetime
+  {
+    public static readonly Lifetime Instance = new Lifetime("Eternal");
+  }
+
+  public sealed class LifetimeDefinition
+  {
+    internal LifetimeDefinition(Lifetime lifetime) { Lifetime = lifetime; }
+    public Lifetime Lifetime { get; private set; }
+    public void Terminate() { Lifetime.Terminate(); }
+  }
+
+  public static class Lifetimes
+  {
+    public static LifetimeDefinition Define(Lifetime parent, string name = null)
+    {
+      var definition = new LifetimeDefinition(new Lifetime(name));
+      parent.AddAction(definition.Terminate);
+      return definition;
+    }
+
+    public static void Using(Action<Lifetime> action)
+    {
+      var definition = Define(EternalLifetime.Instance, "Using");
+      try { action(definition.Lifetime); }
+      finally { definition.Terminate(); }
+    }
+
+    public static T Using<T>(Func<Lifetime, T> func)
+    {
+      var definition = Define(EternalLifetime.Instance, "Using");
+      try { return func(definition.Lifetime); }
+      finally { definition.Terminate(); }
+    }
+  }
+
+  public interface IProperty<T>
+  {
+    T Value { get; set; }
+    void SetValue(T value);
+    event EventHandler Change;
+  }
+
+  public class Property<T> : IProperty<T>
+  {
+    private T myValue;
+
+    public Property(string name, T value = default(T)) { Name = name; myValue = value; }
+
+    public string Name { get; private set; }
+
+    public T Value
+    {
+      get { return myValue; }
+      set { SetValue(value); }
+    }
+
+    public void SetValue(T value)
+    {
+      if (EqualityComparer<T>.Default.Equals(myValue, value)) return;
+      myValue = value;
+      if (Change != null) Change(this, EventArgs.Empty);
+    }
+
+    public event EventHandler Change;
+  }
+}

@@ -1,0 +1,37 @@
+// Stand-in for the Win32 interop library (JetBrains.Interop.WinApi): the window messages the program sends,
+// delivered to the Windows Forms window that owns the handle.
+using System;
+using System.Windows.Forms;
+
+namespace JetBrains.Interop.WinApi
+{
+  public enum WindowsMessages : uint
+  {
+    WM_CLOSE = 0x0010,
+    WM_KEYDOWN = 0x0100, WM_KEYUP = 0x0101, WM_CHAR = 0x0102,
+    WM_SYSKEYDOWN = 0x0104, WM_SYSKEYUP = 0x0105, WM_SYSCHAR = 0x0106, WM_SYSDEADCHAR = 0x0107,
+    WM_LBUTTONDOWN = 0x0201, WM_RBUTTONDOWN = 0x0204, WM_MBUTTONDOWN = 0x0207, WM_XBUTTONDOWN = 0x020B,
+  }
+}
+
+namespace JetBrains.Interop.WinApi.User32Dll
+{
+  public static class User32Dll
+  {
+    public static class Helpers
+    {
+      /// <summary>Queues the message to the window's control; WM_CLOSE closes a form.</summary>
+      public static bool PostMessage(IntPtr hwnd, WindowsMessages message, IntPtr wParam, IntPtr lParam)
+      {
+        var control = Control.FromHandle(hwnd);
+        if (control == null) return false;
+        control.BeginInvoke((MethodInvoker) (() =>
+        {
+          var form = control as Form;
+          if (message == WindowsMessages.WM_CLOSE && form != null) form.Close();
+        }));
+        return true;
+      }
+    }
+  }
+}

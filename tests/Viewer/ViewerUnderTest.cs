@@ -1,0 +1,74 @@
+using System;
+using System.Windows.Forms;
+using JetBrains.Application;
+using JetBrains.Application.Components;
+using JetBrains.Application.Env;
+using JetBrains.DataFlow;
+using JetBrains.dotTrace.Components;
+using JetBrains.dotTrace.Descriptors;
+using JetBrains.dotTrace.Impl;
+using JetBrains.dotTrace.Starter;
+using JetBrains.UI.Application;
+
+namespace Tests.Viewer
+{
+  /// <summary>Starts the viewer as ProgramHelper does, with the container composed without the licence checker,
+  /// runs a test once the main window shows, then closes the window.</summary>
+  internal sealed class ViewerUnderTest : IStandaloneApplicationBuilder
+  {
+    private readonly DotTraceApplicationBuilder myBuilder = new DotTraceApplicationBuilder();
+
+    public ComponentContainer Container { get; private set; }
+    public MainForm MainWindow { get; private set; }
+
+    public static void Run(Action<ViewerUnderTest> test, params string[] args)
+    {
+      var viewer = new ViewerUnderTest();
+      Exception failure = null;
+      EventHandler onIdle = null;
+      onIdle = (sender, e) =>
+      {
+        if (viewer.MainWindow == null || !viewer.MainWindow.Visible) return;
+        Application.Idle -= onIdle;
+        try { test(viewer); }
+        catch (Exception exception) { failure = exception; }
+        viewer.MainWindow.Close();
+      };
+      Application.Idle += onIdle;
+      ProgramHelper.RunStandaloneApplication(args, viewer);
+      Application.Idle -= onIdle;
+      if (failure != null) throw new AggregateException(failure);
+    }
+
+    public T Get<T>() where T : class { return Container.GetComponent<T>(); }
+
+    /// <summary>Runs the message loop until the condition holds.</summary>
+    public static void PumpUntil(Func<bool> condition, int milliseconds = 10000)
+    {
+      var end = DateTime.Now.AddMilliseconds(milliseconds);
+      while (!condition() && DateTime.Now < end) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
+    }
+
+    public IApplicationDescriptor BuildApplicationDescriptor() { return myBuilder.BuildApplicationDescriptor(); }
+
+    public IJetHost BuildApplicationHost(Lifetime lifetime, IApplicationDescriptor descriptor, HostCommandLine commandLine,
+                                         IMainWindow mainWindow, ISplashController splashController)
+    {
+      MainWindow = (MainForm) mainWindow;
+      Container = new ComponentContainer(lifetime, "DotTraceApplication");
+      Container.Register(mainWindow);
+      Container.Register(commandLine);
+      Container.Register(splashController);
+      Container.Compose(type => type != typeof(MyLicenseCheckerComponent));
+      var environment = new JetEnvironment(lifetime, JetEnvironmentConfiguration.CreateWithStandardConfigs("DotTraceApplication"), Container);
+      environment.Products.Add(lifetime, descriptor);
+      return new Host(environment);
+    }
+
+    private sealed class Host : IJetHost
+    {
+      public Host(JetEnvironment environment) { Environment = environment; }
+      public JetEnvironment Environment { get; private set; }
+    }
+  }
+}
