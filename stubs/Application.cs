@@ -14,7 +14,10 @@ namespace JetBrains.Application
 
   /// <summary>A class the component container builds in the shell.</summary>
   [AttributeUsage(AttributeTargets.Class)]
-  public class ShellComponentAttribute : Attribute { }
+  public class ShellComponentAttribute : Attribute
+  {
+    public ShellComponentAttribute(object configurations = null) { }
+  }
 
   /// <summary>A class the component container builds in the environment.</summary>
   [AttributeUsage(AttributeTargets.Class)]

@@ -12,18 +12,27 @@ namespace JetBrains.Application.Components
 {
   public enum ComponentContainerState { CREATED, COMPOSING, READY, TERMINATED }
 
-  public class ComponentContainer
+  public interface IComponentContainer
+  {
+    T GetComponent<T>() where T : class;
+    T TryGetComponent<T>() where T : class;
+  }
+
+  public class ComponentContainer : IComponentContainer
   {
     private readonly Lifetime myLifetime;
+    private readonly ComponentContainer myParent;
     private readonly List<object> myRegistered = new List<object>();
     private readonly Dictionary<Type, object> myBuilt = new Dictionary<Type, object>();
     private readonly HashSet<Type> myBuilding = new HashSet<Type>();
     private readonly HashSet<Type> myFailed = new HashSet<Type>();
     private List<Type> myComponentTypes = new List<Type>();
 
-    public ComponentContainer(Lifetime lifetime, string id)
+    /// <summary>A container whose parameters not served here are served by <paramref name="parent"/>.</summary>
+    public ComponentContainer(Lifetime lifetime, string id, ComponentContainer parent = null)
     {
       myLifetime = lifetime;
+      myParent = parent;
       Id = id;
       State = ComponentContainerState.CREATED;
       lifetime.AddAction(() => State = ComponentContainerState.TERMINATED);
@@ -58,6 +67,15 @@ namespace JetBrains.Application.Components
         TryBuild(type);
     }
 
+    /// <summary>Builds every class of the loaded program assemblies that carries the attribute (for a child container).</summary>
+    public void ComposeComponents(Type attribute)
+    {
+      myComponentTypes = FindComponentTypes(attribute).ToList();
+      foreach (var type in myComponentTypes)
+        TryBuild(type);
+      State = ComponentContainerState.READY;
+    }
+
     public T GetComponent<T>() where T : class
     {
       return (T) Resolve(typeof(T), false);
@@ -73,7 +91,7 @@ namespace JetBrains.Application.Components
       return myRegistered.OfType<T>().Concat(myComponentTypes.Where(typeof(T).IsAssignableFrom).Select(TryBuild).OfType<T>()).Distinct();
     }
 
-    private static IEnumerable<Type> FindComponentTypes()
+    private static IEnumerable<Type> FindComponentTypes(Type attribute = null)
     {
       var platform = typeof(ComponentContainer).Assembly;
       foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
@@ -83,16 +101,16 @@ namespace JetBrains.Application.Components
         try { types = assembly.GetTypes(); }
         catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
         foreach (var type in types)
-          if (!type.IsAbstract && !type.IsGenericTypeDefinition && IsComponent(type))
+          if (!type.IsAbstract && !type.IsGenericTypeDefinition && IsComponent(type, attribute))
             yield return type;
       }
     }
 
-    private static bool IsComponent(Type type)
+    private static bool IsComponent(Type type, Type attribute)
     {
       try
       {
-        return type.GetCustomAttributes(false).Any(a => a is ShellComponentAttribute || a is EnvironmentComponentAttribute);
+        return type.GetCustomAttributes(false).Any(a => attribute == null ? a is ShellComponentAttribute || a is EnvironmentComponentAttribute : attribute.IsInstanceOfType(a));
       }
       catch (Exception) { return false; } // an attribute from an assembly that does not load here
     }
@@ -137,7 +155,7 @@ namespace JetBrains.Application.Components
     private object Resolve(Type type, bool optional)
     {
       if (type == typeof(Lifetime)) return myLifetime;
-      if (type == typeof(ComponentContainer)) return this;
+      if (type == typeof(ComponentContainer) || type == typeof(IComponentContainer)) return this;
       if (type.IsGenericType)
       {
         var definition = type.GetGenericTypeDefinition();
@@ -162,6 +180,7 @@ namespace JetBrains.Application.Components
         var instance = TryBuild(candidate);
         if (instance != null) return instance;
       }
+      if (myParent != null) return myParent.Resolve(type, optional);
       if (optional) return null;
       throw new InvalidOperationException("No component of type " + type.FullName);
     }

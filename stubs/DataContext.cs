@@ -29,9 +29,9 @@ namespace JetBrains.Application.DataContext
     private readonly List<KeyValuePair<object, Func<IDataContext, object>>> myRules = new List<KeyValuePair<object, Func<IDataContext, object>>>();
 
     /// <summary>Answers <paramref name="constant"/> with <paramref name="rule"/> while the lifetime lasts; a later rule is asked first.</summary>
-    public void RegisterDataRule<T>(Lifetime lifetime, string name, DataConstant<T> constant, Func<IDataContext, T> rule)
+    public void RegisterDataRule<T>(Lifetime lifetime, string name, DataConstant<T> constant, Func<IDataContext, object> rule)
     {
-      var entry = new KeyValuePair<object, Func<IDataContext, object>>(constant, dc => rule(dc));
+      var entry = new KeyValuePair<object, Func<IDataContext, object>>(constant, rule);
       myRules.Add(entry);
       lifetime.AddAction(() => myRules.Remove(entry));
     }

@@ -85,7 +85,7 @@ namespace JetBrains.DataFlow
     event EventHandler Change;
   }
 
-  public class Property<T> : IProperty<T>
+  public class Property<T> : IProperty<T>, IDisposable
   {
     private T myValue;
 
@@ -107,5 +107,7 @@ namespace JetBrains.DataFlow
     }
 
     public event EventHandler Change;
+
+    public void Dispose() { Change = null; }
   }
 }

@@ -2,10 +2,10 @@
 // of the thread that composed the program, and a guard that runs or queues work outside re-entrancy.
 using System;
 using System.Windows.Forms;
-using JetBrains.Application;
 using JetBrains.DataFlow;
+using JetBrains.Util.Logging;
 
-namespace JetBrains.Threading
+namespace JetBrains.Application
 {
   public interface IThreading
   {
@@ -13,6 +13,8 @@ namespace JetBrains.Threading
     void Queue(string name, Action action);
     void ExecuteOrQueue(string name, Action action);
     void ExecuteOrQueue(Lifetime lifetime, string name, Action action);
+    JetBrains.Threading.ReentrancyGuard ReentrancyGuard { get; }
+    JetBrains.Threading.JetDispatcher Dispatcher { get; }
   }
 
   [ShellComponent]
@@ -25,14 +27,24 @@ namespace JetBrains.Threading
       myMarshaller.CreateControl();
     }
 
+    public JetBrains.Threading.ReentrancyGuard ReentrancyGuard { get { return JetBrains.Threading.ReentrancyGuard.Current; } }
+    public JetBrains.Threading.JetDispatcher Dispatcher { get { return new JetBrains.Threading.JetDispatcher(myMarshaller); } }
+
+    /// <summary>Runs the action later on the message loop, under the re-entrancy guard.</summary>
     public void Queue(Lifetime lifetime, string name, Action action)
     {
-      myMarshaller.BeginInvoke((MethodInvoker) (() => { if (!lifetime.IsTerminated) action(); }));
+      myMarshaller.BeginInvoke((MethodInvoker) (() => { if (!lifetime.IsTerminated) Run(name, action); }));
     }
 
     public void Queue(string name, Action action)
     {
-      myMarshaller.BeginInvoke((MethodInvoker) (() => action()));
+      myMarshaller.BeginInvoke((MethodInvoker) (() => Run(name, action)));
+    }
+
+    private void Run(string name, Action action)
+    {
+      try { ReentrancyGuard.Execute(name, action); }
+      catch (Exception e) { Logger.LogException("Queued action " + name, e); }
     }
 
     public void ExecuteOrQueue(string name, Action action)
@@ -47,22 +59,42 @@ namespace JetBrains.Threading
       else if (!lifetime.IsTerminated) action();
     }
   }
+}
 
+namespace JetBrains.Threading
+{
   public class ReentrancyGuard
   {
     [ThreadStatic] private static ReentrancyGuard ourCurrent;
+    private int myDepth;
 
     public static ReentrancyGuard Current { get { return ourCurrent ?? (ourCurrent = new ReentrancyGuard()); } }
 
     public void Execute(string name, Action action)
     {
-      action();
+      myDepth++;
+      try { action(); }
+      finally { myDepth--; }
+    }
+
+    public void AssertGuarded()
+    {
+      if (myDepth == 0) throw new InvalidOperationException("Must run under the re-entrancy guard");
     }
   }
 
-  public static class JetDispatcher
+  public class JetDispatcher
   {
+    private readonly Control myControl;
+
+    public JetDispatcher(Control control) { myControl = control; }
+
     public static void PumpMessagesOnce() { System.Windows.Forms.Application.DoEvents(); }
+
+    public void AssertAccess()
+    {
+      if (myControl.InvokeRequired) throw new InvalidOperationException("Must run on the UI thread");
+    }
   }
 }
 
@@ -77,5 +109,22 @@ namespace JetBrains.Application.Progress
   {
     public static readonly SimpleTaskExecutor Instance = new SimpleTaskExecutor();
     public void ExecuteTask(Action action) { action(); }
+  }
+}
+
+namespace JetBrains.Application.Progress
+{
+  public enum TaskCancelable { Yes, No }
+
+  public interface IProgressIndicator
+  {
+    string TaskName { get; set; }
+  }
+
+  public sealed class NullProgressIndicator : IProgressIndicator
+  {
+    public static readonly NullProgressIndicator Instance = new NullProgressIndicator();
+    public static NullProgressIndicator Create() { return new NullProgressIndicator(); }
+    public string TaskName { get; set; }
   }
 }

@@ -32,6 +32,15 @@ namespace JetBrains.Util
       catch (NotSupportedException) { return Empty; }
     }
 
+    public enum Existence { Missing, File, Directory }
+
+    public Existence Exists
+    {
+      get { return ExistsFile ? Existence.File : ExistsDirectory ? Existence.Directory : Existence.Missing; }
+    }
+
+    public FileSystemPath ChangeExtension(string extension) { return Parse(Path.ChangeExtension(FullPath, extension)); }
+
     public FileSystemPath Combine(string relative) { return Parse(Path.Combine(FullPath, relative)); }
 
     public override string ToString() { return FullPath; }

@@ -11,7 +11,6 @@ using JetBrains.dotTrace.SnapShotViews.Model.IUiManager;
 using JetBrains.DataFlow;
 using JetBrains.Profiler.Host;
 using JetBrains.UI.Application;
-using JetBrains.UI.Application.Progress;
 using JetBrains.Util;
 using JetBrains.Application.Parts;
 

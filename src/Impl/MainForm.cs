@@ -28,6 +28,11 @@ namespace JetBrains.dotTrace.Impl
       ResumeLayout(true);
     }
 
+    private void PublishStatusBar()
+    {
+      myWpf.myStatusbarProperty.SetValue(myWpf.myStatusbar);
+    }
+
     private WpfStatusBar CreateStatusBar()
     {
       return new WpfStatusBar(this);
@@ -75,7 +80,7 @@ namespace JetBrains.dotTrace.Impl
       Show();
       Activate();
 
-      if (myWpf != null) myWpf.myStatusbarProperty.SetValue(myWpf.myStatusbar);
+      if (myWpf != null) PublishStatusBar();
     }
 
     void IWinFormsMainWindow.SuspendLayout()

@@ -16,7 +16,7 @@ namespace JetBrains.dotTrace.Starter
                               [NotNull] ICommandLine commandLine,
                               [NotNull] IWinFormsMainWindow mainWindow,
                               [NotNull] ISplashController splashController,
-                              [NotNull] Impl.SnapshotOpener opener)
+                              [NotNull] Viewer.Impl.SnapshotOpener opener)
         {
             if (lifetime == null)
                 throw new ArgumentNullException("lifetime");
@@ -47,7 +47,7 @@ namespace JetBrains.dotTrace.Starter
                                                                              "temporary", false);
                                                                      if (!snapshotName.IsNullOrEmpty())
                                                                      {
-                                                                         threading.Queue("Open", () => opener.Open(snapshotName, isTemporary));
+                                                                         threading.Queue("Open", () => opener.Open(snapshotName, isTemporary: isTemporary));
                                                                      }
                                                                  }
                                                              });

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using JetBrains.Application;
 using JetBrains.Application.Components;
@@ -35,7 +37,7 @@ namespace Tests.Viewer
         viewer.MainWindow.Close();
       };
       Application.Idle += onIdle;
-      ProgramHelper.RunStandaloneApplication(args, viewer);
+      CloseMessageBoxWhile(() => ProgramHelper.RunStandaloneApplication(args, viewer));
       Application.Idle -= onIdle;
       if (failure != null) throw new AggregateException(failure);
     }
@@ -47,6 +49,27 @@ namespace Tests.Viewer
     {
       var end = DateTime.Now.AddMilliseconds(milliseconds);
       while (!condition() && DateTime.Now < end) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
+    }
+
+    private static string ourLastMessage;
+
+    /// <summary>Runs the action, closing each message box it shows; the text of the last one.</summary>
+    public static string CloseMessageBoxWhile(Action action)
+    {
+      ourLastMessage = null;
+      var timer = new Timer {Interval = 50};
+      timer.Tick += (sender, e) =>
+      {
+        foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+        {
+          ourLastMessage = (string) box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+          box.Close();
+        }
+      };
+      timer.Start();
+      try { action(); }
+      finally { timer.Dispose(); }
+      return ourLastMessage;
     }
 
     public IApplicationDescriptor BuildApplicationDescriptor() { return myBuilder.BuildApplicationDescriptor(); }

@@ -14,6 +14,7 @@ using JetBrains.Common.Util;
 using JetBrains.DataFlow;
 using JetBrains.dotTrace.SnapShotApi;
 using JetBrains.dotTrace.SnapshotsManagement;
+using JetBrains.UI.Application;
 using JetBrains.UI.StdApplicationUI;
 using JetBrains.Util;
 using JetBrains.Util.Logging;
@@ -120,7 +121,7 @@ namespace JetBrains.dotTrace.Viewer.Components
     }
 
     protected override UiTaskResult<T> RunTask<T>(
-      Lifetime lifetime, UiTaskDelegate<T> uiTask, string taskName, Progress.TaskCancelable taskType)
+      Lifetime lifetime, UiTaskDelegate<T> uiTask, string taskName, Application.Progress.TaskCancelable taskType)
     {
       // result is assigned inside the callback; if uiTask throws, the exception is logged and
       // swallowed, and result is returned as it stands, null if it was never assigned.

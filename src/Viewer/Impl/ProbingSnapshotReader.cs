@@ -5,7 +5,6 @@
  * AuxMessage for error dialogs.
  */
 using JetBrains.Application.Progress;
-using JetBrains.Common.Util.Snapshot;
 using JetBrains.dotTrace.Snapshot.Performance.Section;
 using JetBrains.Profiler.Snapshot.Interface;
 using JetBrains.Profiler.Snapshot.Legacy;

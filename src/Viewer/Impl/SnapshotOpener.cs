@@ -13,26 +13,16 @@ using JetBrains.Application.Progress;
 using JetBrains.Application.Threading;
 using JetBrains.Application.UI.Components;
 using JetBrains.Application.UI.Progress;
-using JetBrains.Application.UI.Tooltips;
 using JetBrains.Common.Util.Shell.Viewers.InstanceManager;
 using JetBrains.dotTrace.SnapshotConvertorLib;
 using JetBrains.dotTrace.SnapshotsManagement;
 using System.Windows.Forms;
-using JetBrains.Common.Util.Shell;
 using JetBrains.Profiler.Snapshot.Storage;
-using JetBrains.UI.Interop;
-using JetBrains.UI.SrcView.Progress;
 using JetBrains.UI.StdApplicationUI;
-using JetBrains.UI.Tooltips;
 using JetBrains.Util;
-using JetBrains.Common.Util.Utils;
-using JetBrains.Common.Util.Snapshot;
-using JetBrains.Common.Util.Shell.Viewers;
 using JetBrains.Profiler.Snapshot.Legacy;
 using JetBrains.Profiler.Snapshot.Interface;
 using JetBrains.Common.Util.Shell.ViewerHelpers;
-using JetBrains.Application.UI.Actions.ActionManager;
-using JetBrains.dotTrace.Viewer.Actions.OpenActions;
 
 namespace JetBrains.dotTrace.Viewer.Impl
 {
@@ -79,7 +69,7 @@ namespace JetBrains.dotTrace.Viewer.Impl
     /// Returns false when the snapshot is already current here or is passed to OpenSnapshotUtil,
     /// and true when it was opened here or an error was shown, including any caught exception.
     /// </summary>
-    public bool Open([NotNull] FileSystemPath indexFile, string presentableSnapshotName = null, string reason = "int")
+    public bool Open([NotNull] FileSystemPath indexFile, string presentableSnapshotName = null, string reason = "int", bool isTemporary = false)
     {
       if (indexFile.IsNullOrEmpty()) throw new ArgumentNullException("indexFile");
       // Must run on the dispatcher inside a reentrancy guard, since it shows dialogs and runs a
@@ -148,7 +138,7 @@ namespace JetBrains.dotTrace.Viewer.Impl
               return true;
           }
 
-          SnapshotMgr.Open(indexFile, presentableSnapshotName, reason);
+          SnapshotMgr.Open(indexFile, presentableSnapshotName, reason, isTemporary);
           return true;
         }
         myOpenSnapshotUtil.Open(indexFile);

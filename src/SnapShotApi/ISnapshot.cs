@@ -1,0 +1,23 @@
+using System;
+using JetBrains.DataFlow;
+using JetBrains.Util;
+
+namespace JetBrains.dotTrace.SnapShotApi
+{
+  /// <summary>An open snapshot: the file it was read from, where it was last saved, and its names.</summary>
+  public interface ISnapshot
+  {
+    FileSystemPath IndexFile { get; }
+    IProperty<FileSystemPath> LastSavedLocation { get; }
+    /// <summary>Whether the snapshot lives only in temporary storage and is not saved yet.</summary>
+    bool IsNotSaved { get; }
+    string PresentableName { get; }
+    string PresentableShortNameWithoutDate { get; }
+  }
+
+  /// <summary>A class the snapshot's own component container builds, with the snapshot and its lifetime.</summary>
+  [AttributeUsage(AttributeTargets.Class)]
+  public class SnapshotComponentAttribute : Attribute
+  {
+  }
+}

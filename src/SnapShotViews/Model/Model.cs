@@ -1,0 +1,69 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using JetBrains.Application.DataContext;
+using JetBrains.dotTrace.SnapShotApi.Nodes;
+
+namespace JetBrains.dotTrace.SnapShotViews.Model
+{
+  /// <summary>A node of a tree view: the snapshot node it shows, and its parent and children in the view.</summary>
+  public class AbstractTreeNode
+  {
+    private List<AbstractTreeNode> myChildren;
+
+    public AbstractTreeNode(AbstractTreeNode parent, ICallTreeNode<IMeasureNode> data)
+    {
+      Parent = parent;
+      Data = data;
+    }
+
+    public AbstractTreeNode Parent { get; private set; }
+    public ICallTreeNode<IMeasureNode> Data { get; private set; }
+
+    public IList<AbstractTreeNode> Children
+    {
+      get { return myChildren ?? (myChildren = Data.Children.Select(child => new AbstractTreeNode(this, child)).ToList()); }
+    }
+
+    public bool IsLeaf { get { return !Data.Children.Any(); } }
+  }
+
+  public interface IRootNodeProvider
+  {
+    ICallTreeNode<IMeasureNode> Root { get; }
+  }
+
+  public static class DataConstants
+  {
+    public static readonly DataConstant<IRootNodeProvider> RootNodeProvider = new DataConstant<IRootNodeProvider>("RootNodeProvider");
+  }
+
+  public static class UIModelDataConstants
+  {
+    public static readonly DataConstant<AbstractTreeNode> FocusedNodeProvider = new DataConstant<AbstractTreeNode>("FocusedNodeProvider");
+  }
+}
+
+namespace JetBrains.dotTrace.SnapShotViews.Model.IUiManager
+{
+  /// <summary>A tab of the main window.</summary>
+  public interface ITab
+  {
+    string Text { get; }
+    Control ContainerControl { get; }
+    bool CanBeClosed { get; }
+  }
+
+  public interface ITabManager
+  {
+    IList<ITab> Tabs { get; }
+    ITab ActiveTab { get; }
+    void ActivateTab(ITab tab);
+  }
+
+  public interface IUIManager
+  {
+    /// <summary>Shows the snapshot's name in the main window's title.</summary>
+    void UpdateTitle(string snapshotName);
+  }
+}
