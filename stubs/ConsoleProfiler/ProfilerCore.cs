@@ -356,20 +356,33 @@ namespace JetBrains.ProfilingInstance
         myInstance.OnCoreEnded(this);
       }) {IsBackground = true, Name = "Core " + myProcess.Id}.Start();
 
-      /// <summary>Reads the threads' processor times, counted from the start of collecting.</summary>
+      /// <summary>Reads the threads' processor times (/proc on Linux), counted from the start of collecting.</summary>
       private void Sample()
       {
-        try
+        foreach (var (id, time) in ThreadTimes())
+          myThreadTimes[id] = time - (myThreadBase.TryGetValue(id, out var start) ? start : TimeSpan.Zero);
+      }
+
+      private IEnumerable<(int, TimeSpan)> ThreadTimes()
+      {
+        try { return ReadThreadTimes(); }
+        catch (Exception) { return new (int, TimeSpan)[0]; }
+      }
+
+      private IEnumerable<(int, TimeSpan)> ReadThreadTimes()
+      {
+        var tasks = "/proc/" + myProcess.Id + "/task";
+        if (!Directory.Exists(tasks))
         {
           myProcess.Refresh();
-          foreach (ProcessThread thread in myProcess.Threads)
-          {
-            var time = thread.TotalProcessorTime;
-            if (!myThreadBase.ContainsKey(thread.Id)) myThreadBase[thread.Id] = myThreadTimes.Count == 0 && myCollecting.ElapsedMilliseconds < 100 ? TimeSpan.Zero : time;
-            myThreadTimes[thread.Id] = time - myThreadBase[thread.Id];
-          }
+          return myProcess.Threads.Cast<ProcessThread>().Select(t => (t.Id, t.TotalProcessorTime)).ToList();
         }
-        catch (Exception) { }
+        return Directory.GetDirectories(tasks).Select(d =>
+        {
+          var stat = File.ReadAllText(d + "/stat");
+          var fields = stat.Substring(stat.LastIndexOf(')') + 2).Split(' ');
+          return (int.Parse(Path.GetFileName(d)), TimeSpan.FromMilliseconds((long.Parse(fields[11]) + long.Parse(fields[12])) * 10));
+        }).ToList();
       }
 
       public bool ExecuteCommand(MeasureCoreCommand command)
@@ -383,7 +396,7 @@ namespace JetBrains.ProfilingInstance
               if (IsCollecting) return false;
               myCollecting.Start();
               MeasureState.Value = MeasureCoreHostProfileStates.Collected;
-              Sample();
+              foreach (var (id, time) in ThreadTimes()) myThreadBase[id] = time;
               return true;
             case MeasureCoreCommand.Stop:
               if (!IsCollecting && myThreadTimes.Count == 0) return false;

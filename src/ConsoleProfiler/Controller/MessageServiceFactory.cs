@@ -83,6 +83,16 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Controller
     public void BeforeProfilingStarted(Lifetime profilerLifetime, IHostProfileSubscription subscription)
     {
       if (myInput == ServiceInput.Null) return;
+      // Commands are read once a process is connected, so that they have a process to act on.
+      var reading = 0;
+      subscription.Connections.ForEachItemFreeThreaded(profilerLifetime, (lt, core) =>
+      {
+        if (Interlocked.Exchange(ref reading, 1) == 0) Read(profilerLifetime, subscription);
+      });
+    }
+
+    private void Read(Lifetime profilerLifetime, IHostProfileSubscription subscription)
+    {
       new Thread(() =>
       {
         using (var reader = myInput == ServiceInput.Stdin ? Console.In : new StreamReader(new FileStream(myInput.File.FullPath, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
