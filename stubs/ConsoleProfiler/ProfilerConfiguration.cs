@@ -60,7 +60,7 @@ namespace JetBrains.Profiler.Windows.Options
   [Flags]
   public enum CoreLogMask { None = 0, Errors = 1, Info = 2, Debug = 4, All = Errors | Info | Debug }
 
-  public sealed class CoreOptions : IProfilerCoreOptions
+  public class CoreOptions : IProfilerCoreOptions
   {
     public CoreLogMask? CoreLogMask { get; set; }
     public string CoreTempPath { get; set; }
@@ -71,8 +71,8 @@ namespace JetBrains.CommandLine.Interop.Profiler
 {
   public interface IProfilerCoreOptions { }
 
-  /// <summary>The core's command-line options; this core has none of its own.</summary>
-  public sealed class ProfilerCoreOptions : IProfilerCoreOptions { }
+  /// <summary>The core options as the command line gives them; this core takes none from it.</summary>
+  public sealed class ProfilerCoreOptions : JetBrains.Profiler.Windows.Options.CoreOptions { }
 }
 
 namespace JetBrains.Profiler.Options.ProcessFilter

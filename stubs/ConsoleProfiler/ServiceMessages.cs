@@ -93,7 +93,7 @@ namespace JetBrains.CommandLine.Interop.ServiceMessages
         if (member.Item1 == null) throw new FormatException("Unknown parameter of " + m.Groups[1].Value + ": " + pair.Groups[1].Value);
         var raw = pair.Groups[2].Value;
         var propertyType = Nullable.GetUnderlyingType(member.Item1.PropertyType) ?? member.Item1.PropertyType;
-        member.Item1.SetValue(command, raw.StartsWith("\"") ? Regex.Unescape(raw.Substring(1, raw.Length - 2)) : Convert.ChangeType(raw, propertyType, CultureInfo.InvariantCulture));
+        member.Item1.DeclaringType.GetProperty(member.Item1.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(command, raw.StartsWith("\"") ? Regex.Unescape(raw.Substring(1, raw.Length - 2)) : Convert.ChangeType(raw, propertyType, CultureInfo.InvariantCulture));
       }
       return command;
     }

@@ -109,7 +109,7 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Controller
             {
               if (myMessaging.Parse(line) is ServiceCommand command) Execute(command, subscription);
             }
-            catch (FormatException e)
+            catch (Exception e) when (e is FormatException || e is InvalidCastException)
             {
               myOutput.WriteCustomMessage(e.Message);
             }

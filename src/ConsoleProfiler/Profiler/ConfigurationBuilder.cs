@@ -1,6 +1,7 @@
 using System;
 using System.Xml.Linq;
 using JetBrains.Annotations;
+using JetBrains.CommandLine.Interop.ServiceMessages;
 using JetBrains.dotTrace.ConsoleProfiler.ProfileOptions.Interafaces;
 using JetBrains.Profiler.Configuration;
 using JetBrains.Profiler.Options.ProcessFilter;
@@ -24,7 +25,8 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Profiler
         ProfilingType = (ProfilingType) Enum.Parse(typeof(ProfilingType), (command.ProfileTypeOption?.Type ?? ProfileType.Sampling).ToString()),
         TimeMeasurement = (command.ProfileTypeOption as ProfileOptions.PerformanceProfileTypeOptions)?.TimeMeasurement.ToString(),
         ControlledByApi = command.UseApi,
-        CollectDataFromStart = command.StartImmediately,
+        // As the option's help says, --collect-data-from-start is ignored where no service input could start collecting.
+        CollectDataFromStart = command.StartImmediately || (command.MessagingOptions?.ServiceInput ?? ServiceInput.Null) == ServiceInput.Null,
         CoreOptions = command.CoreOptions
       };
       if (command is IStandaloneCommand start)
