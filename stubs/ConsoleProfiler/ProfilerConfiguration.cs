@@ -52,6 +52,7 @@ namespace JetBrains.Profiler.Windows.Argument
   {
     public AttachArgument(IProcessSpec process) { Process = process; }
     public IProcessSpec Process { get; }
+    public override string ToString() => Process.ToString();
   }
 }
 

@@ -234,7 +234,7 @@ namespace JetBrains.ProfilingInstance
         viewer.BeforeProfilingStarted(myLifetime.Lifetime, mySubscription);
 
       var process = isAttach ? FindProcess((AttachArgument) configuration.Argument) : StartProcess((StandaloneArgument) configuration.Argument);
-      var core = new MeasureCore(this, process, !isAttach);
+      var core = new MeasureCore(this, process, !isAttach, isAttach ? configuration.Argument.ToString() : ((StandaloneArgument) configuration.Argument).Executable.FullPath);
       mySubscription.Connections.Add(core);
       myResults.OnCoreConnected(new CoreIdentity(process.Id), core.ProfileeProcessInfo);
       if (coreOptions?.CoreLogMask is CoreLogMask mask && mask != CoreLogMask.None)
@@ -326,14 +326,14 @@ namespace JetBrains.ProfilingInstance
       private readonly Stopwatch myCollecting = new Stopwatch();
       private bool myEnded;
 
-      public MeasureCore(MeasureProfilingInstance instance, Process process, bool started)
+      public MeasureCore(MeasureProfilingInstance instance, Process process, bool started, string fallbackExecutable)
       {
         myInstance = instance;
         myProcess = process;
         myStarted = started;
         string executable;
         try { executable = process.MainModule?.FileName ?? process.ProcessName; }
-        catch (Exception) { executable = process.ProcessName; }
+        catch (Exception) { executable = fallbackExecutable; }
         ProfileeProcessInfo = new ProfileeProcessInfo(process.Id, executable);
       }
 
