@@ -344,7 +344,7 @@ namespace JetBrains.ProfilingInstance
 
       public void Watch() => new Thread(() =>
       {
-        while (!myProcess.WaitForExit(50))
+        while (!myProcess.WaitForExit(20))
           lock (myLock)
             if (IsCollecting) Sample();
         lock (myLock)
