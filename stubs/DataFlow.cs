@@ -1,5 +1,5 @@
-// Stand-in for JetBrains.DataFlow: lifetimes (nested scopes that run their end actions on termination)
-// and observable properties.
+// Stand-in for JetBrains.DataFlow: lifetimes (nested scopes that run their end actions on termination),
+// signals and observable properties.
 using System;
 using System.Collections.Generic;
 
@@ -78,20 +78,53 @@ namespace JetBrains.DataFlow
     }
   }
 
+  /// <summary>Handlers called on each value fired, while their lifetime lasts.</summary>
+  public sealed class Signal<T>
+  {
+    private readonly List<Action<T>> myHandlers = new List<Action<T>>();
+
+    public void Advise(Lifetime lifetime, Action<T> handler)
+    {
+      lock (myHandlers) myHandlers.Add(handler);
+      lifetime.AddAction(() => { lock (myHandlers) myHandlers.Remove(handler); });
+    }
+
+    public void Fire(T value)
+    {
+      Action<T>[] handlers;
+      lock (myHandlers) handlers = myHandlers.ToArray();
+      foreach (var handler in handlers) handler(value);
+    }
+  }
+
+  public sealed class PropertyChangedEventArgs<T>
+  {
+    public PropertyChangedEventArgs(bool hasOld, T old, T @new) { HasOld = hasOld; Old = old; New = @new; }
+    public bool HasOld { get; private set; }
+    public T Old { get; private set; }
+    public T New { get; private set; }
+  }
+
   public interface IProperty<T>
   {
     T Value { get; set; }
     void SetValue(T value);
-    event EventHandler Change;
+    Signal<PropertyChangedEventArgs<T>> Change { get; }
   }
 
   public class Property<T> : IProperty<T>, IDisposable
   {
     private T myValue;
 
-    public Property(string name, T value = default(T)) { Name = name; myValue = value; }
+    public Property(string name, T value = default(T))
+    {
+      Name = name;
+      myValue = value;
+      Change = new Signal<PropertyChangedEventArgs<T>>();
+    }
 
     public string Name { get; private set; }
+    public Signal<PropertyChangedEventArgs<T>> Change { get; private set; }
 
     public T Value
     {
@@ -101,13 +134,21 @@ namespace JetBrains.DataFlow
 
     public void SetValue(T value)
     {
-      if (EqualityComparer<T>.Default.Equals(myValue, value)) return;
+      var old = myValue;
+      if (EqualityComparer<T>.Default.Equals(old, value)) return;
       myValue = value;
-      if (Change != null) Change(this, EventArgs.Empty);
+      Change.Fire(new PropertyChangedEventArgs<T>(true, old, value));
     }
 
-    public event EventHandler Change;
+    public void Dispose() { Change = new Signal<PropertyChangedEventArgs<T>>(); }
+  }
 
-    public void Dispose() { Change = null; }
+  public static class SignalEx
+  {
+    /// <summary>Calls the handler on each change that sets a new value.</summary>
+    public static void Advise_HasNew<T>(this Signal<PropertyChangedEventArgs<T>> change, Lifetime lifetime, Action<PropertyChangedEventArgs<T>> handler)
+    {
+      change.Advise(lifetime, handler);
+    }
   }
 }

@@ -1,16 +1,9 @@
-// Stand-ins for outside platform pieces the console profiler calls: JetBrains.Annotations (UsedImplicitly,
-// CanBeNull), JetBrains.Application.Threading (IThreading, ShellLocks), JetBrains.Application.Progress,
+// Stand-ins for outside platform pieces the console profiler calls: JetBrains.Application.Threading (IThreading, ShellLocks), JetBrains.Application.Progress,
 // JetBrains.Application.Updates (finds no update), JetBrains.Interop.WinApi (message box hooks, HRESULTs; no dialog
 // is ever shown here), JetBrains.Collections.Viewable and the properties of JetBrains.DataFlow.
 using System;
 using System.Collections.Generic;
 using JetBrains.Lifetimes;
-
-namespace JetBrains.Annotations
-{
-  [AttributeUsage(AttributeTargets.All)] public sealed class UsedImplicitlyAttribute : Attribute { }
-  [AttributeUsage(AttributeTargets.All)] public sealed class CanBeNullAttribute : Attribute { }
-}
 
 namespace JetBrains.Application.Threading
 {

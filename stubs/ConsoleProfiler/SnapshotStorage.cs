@@ -1,9 +1,6 @@
 // Stand-in for the outside snapshot storage JetBrains.Profiler.Snapshot.Storage, the part the console profiler
-// calls: writing a snapshot file and moving it with its companion files. The file is plain text (see README):
-//   1179669572 <version>
-//   [environment]   key=value lines
-//   [functions]     <index> <name> lines
-//   [calltree]      <function> <parent function or -> <time in ms> lines, parents first
+// calls: writing a snapshot file and moving it with its companion files. The file is the viewer's snapshot file
+// (README.md, "Snapshot files"; read by stubs/SnapshotStorage.cs).
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -32,23 +29,16 @@ namespace JetBrains.Profiler.Snapshot.Storage
 
   public static class SnapshotWriter
   {
-    public const uint Magic = 1179669572u;
-    public const int Version = 2;
-
-    /// <summary>The process is the root of the call tree, its threads its children, each with its processor time.</summary>
+    /// <summary>One function, the process's executable; each thread a call tree in which it ran that much processor time.</summary>
     public static void Write(FileSystemPath file, SnapshotData data)
     {
-      var text = new StringBuilder();
-      text.Append(Magic).Append(' ').Append(Version).Append('\n');
+      var text = new StringBuilder("DTPF 2\n");
       text.Append("[environment]\n").Append("pid=").Append(data.ProcessId).Append('\n').Append("executable=").Append(data.Executable).Append('\n')
-        .Append("profiling-type=").Append(data.ProfilingType).Append('\n').Append("collected-ms=").Append(data.CollectedMilliseconds).Append('\n');
+        .Append("ProfilingType=").Append(data.ProfilingType).Append('\n').Append("collected-ms=").Append(data.CollectedMilliseconds).Append('\n');
       if (data.ExitCode != null) text.Append("exit-code=").Append(data.ExitCode).Append('\n');
-      text.Append("[functions]\n").Append("0 Process ").Append(data.ProcessId).Append(' ').Append(Path.GetFileName(data.Executable)).Append('\n');
-      for (var i = 0; i < data.Threads.Count; i++) text.Append(i + 1).Append(" Thread ").Append(data.Threads[i].Id).Append('\n');
-      long total = 0;
-      foreach (var t in data.Threads) total += t.Milliseconds;
-      text.Append("[calltree]\n").Append("0 - ").Append(total).Append('\n');
-      for (var i = 0; i < data.Threads.Count; i++) text.Append(i + 1).Append(" 0 ").Append(data.Threads[i].Milliseconds).Append('\n');
+      text.Append("[functions]\n1 ").Append(Path.GetFileName(data.Executable)).Append(" Process ").Append(data.ProcessId).Append(' ').Append(data.Executable).Append('\n');
+      foreach (var thread in data.Threads)
+        text.Append("[calltree Thread ").Append(thread.Id).Append("]\n1 ").Append(thread.Milliseconds).Append(" 1\n");
       File.WriteAllText(file.FullPath, text.ToString());
     }
   }

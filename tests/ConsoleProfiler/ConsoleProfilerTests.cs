@@ -125,7 +125,7 @@ namespace Tests.ConsoleProfiler
       Assert.Equal(3, code);
       Assert.Contains("##dotTrace[\"snapshot-saved\"", output);
       Assert.Contains("Collected snapshot: " + snapshot, output);
-      Assert.StartsWith("1179669572", File.ReadAllText(snapshot));
+      Assert.StartsWith("DTPF 2\n", File.ReadAllText(snapshot));
 
       (code, output) = Run("start", "--framework=NetCore", "--save-to=" + snapshot, "--overwrite", Script("exit 3"));
       Assert.True(code == ExitCode.Success, output);
