@@ -12,9 +12,16 @@ namespace JetBrains.Application
 {
   public enum Sharing { PRODUCT, GLOBAL }
 
+  [Flags]
+  public enum ProgramConfigurations { STANDALONE = 1, DOTTRACE = 2, ULTIMATE = 4, ALL = STANDALONE | DOTTRACE | ULTIMATE }
+
   /// <summary>A class the component container builds in the shell.</summary>
   [AttributeUsage(AttributeTargets.Class)]
-  public class ShellComponentAttribute : Attribute { }
+  public class ShellComponentAttribute : Attribute
+  {
+    public ShellComponentAttribute(ProgramConfigurations configurations = ProgramConfigurations.ALL) { Configurations = configurations; }
+    public ProgramConfigurations Configurations { get; private set; }
+  }
 
   /// <summary>A class the component container builds in the environment.</summary>
   [AttributeUsage(AttributeTargets.Class)]
@@ -149,6 +156,15 @@ namespace JetBrains.Application.Env
         myContainer.ComposeEnvironment();
       }
     }
+  }
+}
+
+namespace JetBrains.Application.Env.RunsProducts
+{
+  /// <summary>The program configurations the running product belongs to.</summary>
+  [ShellComponent]
+  public class ProductConfigurations
+  {
   }
 }
 

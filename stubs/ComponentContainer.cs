@@ -75,6 +75,12 @@ namespace JetBrains.Application.Components
 
     private static IEnumerable<Type> FindComponentTypes()
     {
+      return ProgramTypes().Where(type => !type.IsAbstract && !type.IsGenericTypeDefinition && IsComponent(type));
+    }
+
+    /// <summary>The types of the loaded assemblies that use the platform, and the platform's own.</summary>
+    internal static IEnumerable<Type> ProgramTypes()
+    {
       var platform = typeof(ComponentContainer).Assembly;
       foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
       {
@@ -83,8 +89,7 @@ namespace JetBrains.Application.Components
         try { types = assembly.GetTypes(); }
         catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
         foreach (var type in types)
-          if (!type.IsAbstract && !type.IsGenericTypeDefinition && IsComponent(type))
-            yield return type;
+          yield return type;
       }
     }
 

@@ -48,14 +48,20 @@ namespace JetBrains.Application.DataContext
 
     public IDataContext CreateAtScreenPoint(Lifetime lifetime, System.Windows.Point point)
     {
-      var form = Form.ActiveForm;
+      var form = ActiveForm();
       var control = form == null ? null : form.GetChildAtPoint(form.PointToClient(new System.Drawing.Point((int) point.X, (int) point.Y)));
       return new Context(this, control ?? form);
     }
 
+    /// <summary>Without a window manager (under Xvfb) no form is reported active: the form holding the focus stands for it.</summary>
+    private static Form ActiveForm()
+    {
+      return Form.ActiveForm ?? System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.ContainsFocus);
+    }
+
     private static Control FocusedControl()
     {
-      Control control = Form.ActiveForm;
+      Control control = ActiveForm();
       var container = control as ContainerControl;
       while (container != null && container.ActiveControl != null)
       {

@@ -26,6 +26,8 @@ namespace JetBrains.Util.Logging
 
     public static void LogMessage(string message) { LogMessage(LoggingLevel.INFO, message); }
 
+    public static void LogError(string format, params object[] args) { LogMessage(LoggingLevel.ERROR, string.Format(format, args)); }
+
     public static void LogException(Exception exception) { LogException(null, exception); }
 
     public static void LogException(string message, Exception exception)

@@ -13,10 +13,11 @@ namespace JetBrains.Threading
     void Queue(string name, Action action);
     void ExecuteOrQueue(string name, Action action);
     void ExecuteOrQueue(Lifetime lifetime, string name, Action action);
+    ReentrancyGuard ReentrancyGuard { get; }
   }
 
   [ShellComponent]
-  public class WinFormsThreading : IThreading
+  public class WinFormsThreading : IThreading, IShellLocks
   {
     private readonly Control myMarshaller = new Control();
 
@@ -41,6 +42,8 @@ namespace JetBrains.Threading
       else action();
     }
 
+    public ReentrancyGuard ReentrancyGuard { get { return ReentrancyGuard.Current; } }
+
     public void ExecuteOrQueue(Lifetime lifetime, string name, Action action)
     {
       if (myMarshaller.InvokeRequired) Queue(lifetime, name, action);
@@ -54,9 +57,21 @@ namespace JetBrains.Threading
 
     public static ReentrancyGuard Current { get { return ourCurrent ?? (ourCurrent = new ReentrancyGuard()); } }
 
+    private bool myExecuting;
+
     public void Execute(string name, Action action)
     {
       action();
+    }
+
+    /// <summary>Runs the action unless the guard is already running one (a message pumped from inside it); says whether it ran.</summary>
+    public bool TryExecute(string name, Action action)
+    {
+      if (myExecuting) return false;
+      myExecuting = true;
+      try { action(); }
+      finally { myExecuting = false; }
+      return true;
     }
   }
 
@@ -64,6 +79,12 @@ namespace JetBrains.Threading
   {
     public static void PumpMessagesOnce() { System.Windows.Forms.Application.DoEvents(); }
   }
+}
+
+namespace JetBrains.Application
+{
+  /// <summary>The shell's locks; all the program's work runs on the message loop's thread.</summary>
+  public interface IShellLocks { }
 }
 
 namespace JetBrains.Application.Progress

@@ -1,6 +1,8 @@
-// Stand-in for JetBrains.Util: file-system paths, empty arrays and lazy values.
+// Stand-in for JetBrains.Util: file-system paths, empty arrays, lazy values, one-to-list maps and collection helpers.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace JetBrains.Util
 {
@@ -54,6 +56,40 @@ namespace JetBrains.Util
   public static class EmptyArray<T>
   {
     public static readonly T[] Instance = new T[0];
+  }
+
+  /// <summary>Keys each with a list of values; a key without values reads as an empty list.</summary>
+  public class OneToListMap<TKey, TValue>
+  {
+    private readonly Dictionary<TKey, List<TValue>> myMap = new Dictionary<TKey, List<TValue>>();
+
+    public IList<TValue> this[TKey key]
+    {
+      get { List<TValue> values; return myMap.TryGetValue(key, out values) ? values.ToList() : new List<TValue>(); }
+    }
+
+    public void AddValue(TKey key, TValue value)
+    {
+      List<TValue> values;
+      if (!myMap.TryGetValue(key, out values)) myMap[key] = values = new List<TValue>();
+      values.Add(value);
+    }
+
+    public void RemoveValue(TKey key, TValue value)
+    {
+      List<TValue> values;
+      if (myMap.TryGetValue(key, out values) && values.Remove(value) && values.Count == 0) myMap.Remove(key);
+    }
+  }
+
+  public static class CollectionUtil
+  {
+    public static bool IsEmpty<T>(ICollection<T> collection) { return collection == null || collection.Count == 0; }
+
+    public static IEnumerable<TResult> SelectNotNull<T, TResult>(this IEnumerable<T> items, Func<T, TResult> selector) where TResult : class
+    {
+      return items.Select(selector).Where(r => r != null);
+    }
   }
 }
 

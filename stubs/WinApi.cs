@@ -32,6 +32,16 @@ namespace JetBrains.Interop.WinApi.User32Dll
         }));
         return true;
       }
+
+      /// <summary>Delivers the message to the window procedure of the control that owns the handle, at once.</summary>
+      public static IntPtr SendMessageW(IntPtr hwnd, WindowsMessages message, IntPtr wParam, IntPtr lParam)
+      {
+        var control = Control.FromHandle(hwnd);
+        if (control == null) return IntPtr.Zero;
+        var args = new object[] {Message.Create(hwnd, (int) message, wParam, lParam)};
+        typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(control, args);
+        return ((Message) args[0]).Result;
+      }
     }
   }
 }

@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Tests.Viewer
+{
+  /// <summary>Keys and clicks pressed on the display reach the main window's message filter, the shortcut manager.</summary>
+  public class ShortcutTests
+  {
+    private static List<Keys> KeysReaching(Control control)
+    {
+      var keys = new List<Keys>();
+      control.KeyDown += (sender, e) => keys.Add(e.KeyCode);
+      return keys;
+    }
+
+    [Fact]
+    public void AShortcutPressedInTheMainWindowRunsItsActionOnTheFocusedControlsData()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        var keys = KeysReaching(Probe.Focus(viewer, "tree"));
+        XInput.Press(viewer.MainWindow, "Control_L", "Shift_L", "F9");
+        Assert.Equal(new[] {"probe tree"}, Probe.Log);
+        Assert.DoesNotContain(Keys.F9, keys);
+      });
+    }
+
+    [Fact]
+    public void TheShortcutOfADisabledActionGoesOnToTheFocusedControl()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        var keys = KeysReaching(Probe.Focus(viewer, ""));
+        XInput.Press(viewer.MainWindow, "Control_R", "Shift_L", "F9");
+        Assert.Empty(Probe.Log);
+        Assert.Contains(Keys.F9, keys);
+      });
+    }
+
+    [Fact]
+    public void ADoubleShortcutRunsOnItsSecondKeysAndAnotherSecondKeyReplaysTheFirst()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        var box = Probe.Focus(viewer, "tree");
+        var keys = KeysReaching(box);
+        XInput.Press(viewer.MainWindow, "Control_L", "k");
+        Assert.Empty(Probe.Log);
+        Assert.DoesNotContain(Keys.K, keys);
+        XInput.Press(viewer.MainWindow, "Control_L", "j");
+        Assert.Equal(new[] {"handled", "double tree"}, Probe.Log);
+        Assert.DoesNotContain(Keys.J, keys);
+
+        Probe.Log.Clear();
+        XInput.Press(viewer.MainWindow, "Control_L", "k");
+        XInput.Press(viewer.MainWindow, "x");
+        Assert.Empty(Probe.Log);
+        Assert.Contains(Keys.K, keys);
+        Assert.EndsWith("x", box.Text);
+      });
+    }
+
+    [Fact]
+    public void EscapeRunsTheEscapeActionWhereItsUpdateEnablesItElseReachesTheControl()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        var keys = KeysReaching(Probe.Focus(viewer, "escape"));
+        XInput.Press(viewer.MainWindow, "Escape");
+        Assert.Equal(new[] {"escape"}, Probe.Log);
+        Assert.DoesNotContain(Keys.Escape, keys);
+
+        keys = KeysReaching(Probe.Focus(viewer, "tree"));
+        XInput.Press(viewer.MainWindow, "Escape");
+        Assert.Empty(Probe.Log);
+        Assert.Contains(Keys.Escape, keys);
+      });
+    }
+
+    [Fact]
+    public void AMouseClickShortcutRunsItsActionOnItsButtonOnly()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        Probe.Focus(viewer, "tree");
+        XInput.Click(viewer.MainWindow, 1);
+        Assert.Empty(Probe.Log);
+        XInput.Click(viewer.MainWindow, 2);
+        Assert.Equal(new[] {"click"}, Probe.Log);
+      });
+    }
+  }
+}
+
