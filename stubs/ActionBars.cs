@@ -29,8 +29,11 @@ namespace JetBrains.Application.UI.ActionSystem.ActionBar
       form.Controls.Add(toolbar);
       form.Controls.Add(menu);
       form.MainMenuStrip = menu;
-      EventHandler onIdle = (sender, e) => { UpdateItems(toolbar.Items); UpdateItems(menu.Items); };
-      lifetime.AddBracket(() => System.Windows.Forms.Application.Idle += onIdle, () => System.Windows.Forms.Application.Idle -= onIdle);
+      // The bars' own items follow the focused control a few times a second; submenus update as they open.
+      var timer = new Timer {Interval = 250};
+      timer.Tick += (sender, e) => { UpdateItems(toolbar.Items); UpdateItems(menu.Items); };
+      timer.Start();
+      lifetime.AddDispose(timer);
     }
 
     private void Fill(ToolStripItemCollection items, string groupId, bool toolbar)

@@ -1,0 +1,93 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using JetBrains.ActionManagement;
+using Xunit;
+
+namespace Tests.Viewer
+{
+  /// <summary>The main menu and toolbar the action system builds into the main window, and the action manager's calls.</summary>
+  public class MenuTests
+  {
+    private static ToolStripItem Item(ToolStripItemCollection items, string name)
+    {
+      return items.Cast<ToolStripItem>().Single(i => i.Text == name);
+    }
+
+    private static ToolStripMenuItem OpenProbeMenu(ViewerUnderTest viewer)
+    {
+      var menu = (ToolStripMenuItem) Item(viewer.MainWindow.MainMenuStrip.Items, "&Probe");
+      menu.HideDropDown();
+      menu.ShowDropDown();
+      return menu;
+    }
+
+    [Fact]
+    public void TheMainMenuShowsTheInsertedGroupsItemsInOrderAsTheirUpdateSaysAndRunsThemOnClick()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        Probe.Focus(viewer, "checked");
+        var items = OpenProbeMenu(viewer).DropDownItems;
+        Assert.Equal(new[] {"Run &Probe", "", "", "Checked probe", "Double probe", "", "Probe checked", "Esacape"},
+                     items.Cast<ToolStripItem>().Select(i => i is ToolStripSeparator ? "" : i.Text));
+        Assert.True(Item(items, "Run &Probe").Enabled);
+        Assert.Equal("Control+Shift+F9", ((ToolStripMenuItem) Item(items, "Run &Probe")).ShortcutKeyDisplayString);
+        Assert.True(((ToolStripMenuItem) Item(items, "Checked probe")).Checked);
+
+        Probe.Focus(viewer, "");
+        items = OpenProbeMenu(viewer).DropDownItems;
+        Assert.False(Item(items, "Run &Probe").Enabled);
+        Assert.False(((ToolStripMenuItem) Item(items, "Checked probe")).Checked);
+        Assert.True(Item(items, "Probe ").Available);
+
+        Probe.Focus(viewer, "hide");
+        items = OpenProbeMenu(viewer).DropDownItems;
+        Assert.False(Item(items, "Probe hide").Available);
+        Item(items, "Run &Probe").PerformClick();
+        Assert.Equal(new[] {"probe hide"}, Probe.Log);
+      });
+    }
+
+    [Fact]
+    public void TheToolbarShowsTheGroupsInsertedFirstAndFollowsTheFocusedControl()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        var toolbar = viewer.MainWindow.Controls.OfType<ToolStrip>().Single(t => !(t is MenuStrip));
+        Assert.Equal(new[] {"Run &Probe", "Checked probe"}, toolbar.Items.Cast<ToolStripItem>().Take(2).Select(i => i.Text));
+        var probe = toolbar.Items[0];
+        var check = (ToolStripButton) toolbar.Items[1];
+        Probe.Focus(viewer, "");
+        ViewerUnderTest.PumpUntil(() => !probe.Enabled, 2000);
+        Assert.False(probe.Enabled);
+        Probe.Focus(viewer, "checked");
+        ViewerUnderTest.PumpUntil(() => probe.Enabled && check.Checked, 2000);
+        Assert.True(probe.Enabled && check.Checked);
+      });
+    }
+
+    [Fact]
+    public void ExecuteActionRunsAnEnabledActionByIdOrTypeThroughItsHandlers()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        var manager = viewer.Get<ActionManager>();
+        Probe.Focus(viewer, "tree");
+        Assert.True(manager.ExecuteAction<DoubleProbeAction>());
+        Assert.True(manager.ExecuteAction("Probe"));
+        Assert.Equal(new[] {"handled", "double tree", "probe tree"}, Probe.Log);
+        Assert.Same(manager.GetExecutableAction("Probe"), manager.GetUpdatableAction("Probe"));
+
+        Probe.Focus(viewer, "veto");
+        Assert.False(manager.ExecuteAction("DoubleProbe"));
+        Probe.Focus(viewer, "");
+        Assert.False(manager.ExecuteAction("Probe"));
+        Assert.Empty(Probe.Log);
+
+        Assert.Null(manager.GetExecutableAction("NoSuchAction"));
+        Assert.Throws<ArgumentException>(() => manager.ExecuteAction("NoSuchAction"));
+      });
+    }
+  }
+}
