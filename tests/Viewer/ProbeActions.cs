@@ -95,6 +95,13 @@ namespace Tests.Viewer
     public void Execute(IDataContext context, DelegateExecute nextExecute) { Probe.Log.Add("escape"); }
   }
 
+  [Action("Bound escape probe", Id = 90007, IdeaShortcuts = new[] {"Escape"})]
+  public class BoundEscapeProbeAction : IExecutableAction
+  {
+    public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate) { return Probe.Of(context) == "bound"; }
+    public void Execute(IDataContext context, DelegateExecute nextExecute) { Probe.Log.Add("bound"); }
+  }
+
   [ActionGroup(ActionGroupInsertStyles.Submenu, Text = "&Probe")]
   public class ProbeMenuGroup : IAction, IInsertLast<DotTraceMainMenuGroup>
   {

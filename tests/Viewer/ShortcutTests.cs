@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -62,7 +63,7 @@ namespace Tests.Viewer
     }
 
     [Fact]
-    public void EscapeRunsTheEscapeActionWhereItsUpdateEnablesItElseReachesTheControl()
+    public void EscapeRunsTheEscapeActionWhereNoBoundActionIsEnabledElseReachesTheControl()
     {
       ViewerUnderTest.Run(viewer =>
       {
@@ -75,6 +76,12 @@ namespace Tests.Viewer
         XInput.Press(viewer.MainWindow, "Escape");
         Assert.Empty(Probe.Log);
         Assert.Contains(Keys.Escape, keys);
+
+        // The viewer's Escape command runs what the Escape key is bound to.
+        Probe.Focus(viewer, "bound");
+        var menu = (ToolStripMenuItem) viewer.MainWindow.MainMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "&Probe");
+        menu.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "Esacape").PerformClick();
+        Assert.Equal(new[] {"bound"}, Probe.Log);
       });
     }
 
