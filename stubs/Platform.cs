@@ -90,14 +90,6 @@ namespace JetBrains.Application.Parts
   public class PartsCatalogueSet : IPartsCatalogueSet { }
 }
 
-namespace JetBrains.Application.Env.RunsProducts
-{
-  public enum ProgramConfigurations { ALL }
-
-  [ShellComponent]
-  public class ProductConfigurations { }
-}
-
 namespace JetBrains.Profiler.Host
 {
   public interface IHostManager { }

@@ -18,7 +18,7 @@ namespace JetBrains.Application
   }
 
   [ShellComponent]
-  public class WinFormsThreading : IThreading
+  public class WinFormsThreading : IThreading, IShellLocks
   {
     private readonly Control myMarshaller = new Control();
 
@@ -81,6 +81,14 @@ namespace JetBrains.Threading
     {
       if (myDepth == 0) throw new InvalidOperationException("Must run under the re-entrancy guard");
     }
+
+    /// <summary>Runs the action unless the guard is already running one (a message pumped from inside it); says whether it ran.</summary>
+    public bool TryExecute(string name, Action action)
+    {
+      if (myDepth > 0) return false;
+      Execute(name, action);
+      return true;
+    }
   }
 
   public class JetDispatcher
@@ -96,6 +104,12 @@ namespace JetBrains.Threading
       if (myControl.InvokeRequired) throw new InvalidOperationException("Must run on the UI thread");
     }
   }
+}
+
+namespace JetBrains.Application
+{
+  /// <summary>The shell's locks; all the program's work runs on the message loop's thread.</summary>
+  public interface IShellLocks { }
 }
 
 namespace JetBrains.Application.Progress
