@@ -67,6 +67,20 @@ namespace Tests.Viewer
     }
 
     [Fact]
+    public void ASnapshotTheConsoleProfilerSavedOpensWithItsThreads()
+    {
+      var path = Path.Combine(Path.GetDirectoryName(Data("sample.dtp")), "profiled.dtp");
+      var profiler = Path.Combine(Path.GetDirectoryName(typeof(OpenSnapshotTests).Assembly.Location), "../../../src/ConsoleProfiler/bin/Release/ConsoleProfiler.exe");
+      System.Diagnostics.Process.Start("mono", "\"" + profiler + "\" start --framework=NetCore --save-to=" + path + " -- /bin/sh -c \"sleep 0.2\"").WaitForExit();
+      ViewerUnderTest.Run(viewer =>
+      {
+        ViewerUnderTest.PumpUntil(() => Current(viewer) != null);
+        Assert.StartsWith("Thread ", Current(viewer).Root.Children.Single().Name);
+        Assert.Equal("dash", Current(viewer).GetFunction(Current(viewer).Root.Children[0].Children[0].FunctionId).Module);
+      }, path);
+    }
+
+    [Fact]
     public void ATemporarySnapshotIsNotSaved()
     {
       ViewerUnderTest.Run(viewer =>
