@@ -42,6 +42,10 @@ namespace JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu
 
   /// <summary>A group's constructor parameter of this type draws a divider at its place.</summary>
   public sealed class Separator { }
+
+  /// <summary>Marks an action meant for the product's own developers.</summary>
+  [AttributeUsage(AttributeTargets.Class)]
+  public sealed class InternalActionAttribute : Attribute { }
 }
 
 namespace JetBrains.Application.UI.Actions

@@ -1,20 +1,25 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using JetBrains.Application.DataContext;
 using JetBrains.dotTrace.SnapShotApi.Nodes;
+using JetBrains.dotTrace.TreeModelApi;
 
 namespace JetBrains.dotTrace.SnapShotViews.Model
 {
-  /// <summary>A node of a tree view: the snapshot node it shows, and its parent and children in the view.</summary>
+  /// <summary>A node of a tree view: the snapshot node it shows, and its parent and children in the view (those of the
+  /// snapshot node's children that the view shows).</summary>
   public class AbstractTreeNode
   {
+    private readonly Func<ICallTreeNode<IMeasureNode>, bool> myShown;
     private List<AbstractTreeNode> myChildren;
 
-    public AbstractTreeNode(AbstractTreeNode parent, ICallTreeNode<IMeasureNode> data)
+    public AbstractTreeNode(AbstractTreeNode parent, ICallTreeNode<IMeasureNode> data, Func<ICallTreeNode<IMeasureNode>, bool> shown = null)
     {
       Parent = parent;
       Data = data;
+      myShown = shown ?? (node => true);
     }
 
     public AbstractTreeNode Parent { get; private set; }
@@ -22,10 +27,10 @@ namespace JetBrains.dotTrace.SnapShotViews.Model
 
     public IList<AbstractTreeNode> Children
     {
-      get { return myChildren ?? (myChildren = Data.Children.Select(child => new AbstractTreeNode(this, child)).ToList()); }
+      get { return myChildren ?? (myChildren = Data.Children.Where(myShown).Select(child => new AbstractTreeNode(this, child, myShown)).ToList()); }
     }
 
-    public bool IsLeaf { get { return !Data.Children.Any(); } }
+    public bool IsLeaf { get { return !Data.Children.Any(myShown); } }
   }
 
   public interface IRootNodeProvider
@@ -36,6 +41,10 @@ namespace JetBrains.dotTrace.SnapShotViews.Model
   public static class DataConstants
   {
     public static readonly DataConstant<IRootNodeProvider> RootNodeProvider = new DataConstant<IRootNodeProvider>("RootNodeProvider");
+    public static readonly DataConstant<ITreeNodeWalker> UnfilteredNodeWalker = new DataConstant<ITreeNodeWalker>("UnfilteredNodeWalker");
+    public static readonly DataConstant<ITreeNodeWalker> InterestedNodeWalker = new DataConstant<ITreeNodeWalker>("InterestedNodeWalker");
+    public static readonly DataConstant<ITreeNodeWalker> SiblingWalker = new DataConstant<ITreeNodeWalker>("SiblingWalker");
+    public static readonly DataConstant<ITreeNodeWalker> SubtreeRootWalker = new DataConstant<ITreeNodeWalker>("SubtreeRootWalker");
   }
 
   public static class UIModelDataConstants

@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Windows.Forms;
 using JetBrains.Application.DataContext;
+using JetBrains.DataFlow;
 using JetBrains.dotTrace.SnapShotApi.Nodes;
 using JetBrains.dotTrace.SnapShotViews.Model;
 
@@ -18,20 +21,19 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance
     public static readonly DataConstant<ISnapshotView> SnapshotView = new DataConstant<ISnapshotView>("SnapshotView");
   }
 
-  /// <summary>The call tree under a root: each node shows its share of the root's time, its function, its time and its calls.</summary>
-  public class CallTreeView : ISnapshotView
+  /// <summary>The call tree under a root: each node shows its share of the root's time, its function, its time and its calls.
+  /// While the 0% filter is on, the calls that took no time are left out.</summary>
+  public class CallTreeView : TreeViews.CallTreeViewBase, ISnapshotView
   {
     private readonly TreeView myTree = new TreeView {Dock = DockStyle.Fill, HideSelection = false, Name = "CallTree"};
-    private readonly AbstractTreeNode myRoot;
+    private AbstractTreeNode myRoot;
 
-    public CallTreeView(ICallTreeNode<IMeasureNode> root)
+    public CallTreeView(Lifetime lifetime, ICallTreeNode<IMeasureNode> root, IProperty<bool> filterZeroPercent)
     {
       Root = root;
-      myRoot = new AbstractTreeNode(null, root);
       myTree.BeforeExpand += (sender, args) => Fill(args.Node);
-      myTree.Nodes.Add(CreateItem(myRoot));
-      myTree.Nodes[0].Expand();
-      myTree.SelectedNode = myTree.Nodes[0];
+      Show(filterZeroPercent.Value);
+      filterZeroPercent.Change.Advise(lifetime, args => Show(args.New));
     }
 
     public ICallTreeNode<IMeasureNode> Root { get; private set; }
@@ -46,6 +48,31 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance
         myTree.SelectedNode = item;
         item.EnsureVisible();
       }
+    }
+
+    /// <summary>Builds the tree anew, the focus kept on the node it was on, or on its nearest shown caller.</summary>
+    private void Show(bool filterZeroPercent)
+    {
+      var focused = FocusedNode;
+      myRoot = new AbstractTreeNode(null, Root, filterZeroPercent ? node => node.Data.TotalTime > 0 : (System.Func<ICallTreeNode<IMeasureNode>, bool>) null);
+      myTree.Nodes.Clear();
+      myTree.Nodes.Add(CreateItem(myRoot));
+      myTree.Nodes[0].Expand();
+      FocusedNode = focused == null ? myRoot : Find(focused.Data);
+    }
+
+    private AbstractTreeNode Find(ICallTreeNode<IMeasureNode> data)
+    {
+      var path = new List<ICallTreeNode<IMeasureNode>>();
+      for (; data != null && data != Root; data = data.Parent) path.Insert(0, data);
+      var node = myRoot;
+      foreach (var step in path)
+      {
+        var child = node.Children.FirstOrDefault(c => c.Data == step);
+        if (child == null) break;
+        node = child;
+      }
+      return node;
     }
 
     private TreeNode FindItem(AbstractTreeNode node)
@@ -79,5 +106,13 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance
       var percent = total > 0 ? measure.TotalTime * 100 / total : 0;
       return string.Format(CultureInfo.InvariantCulture, "{0:0.00}% {1} - {2:0.###} ms - {3} call{4}", percent, measure.Name, measure.TotalTime, measure.Calls, measure.Calls == 1 ? "" : "s");
     }
+  }
+}
+
+namespace JetBrains.dotTrace.SnapShotViews.Performance.TreeViews
+{
+  /// <summary>A view that shows calls as a tree, which the 0% filter applies to.</summary>
+  public abstract class CallTreeViewBase
+  {
   }
 }
