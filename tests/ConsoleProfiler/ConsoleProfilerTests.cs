@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using JetBrains.dotTrace.ConsoleProfiler;
 using JetBrains.dotTrace.ConsoleProfiler.Profiler;
 using JetBrains.dotTrace.ConsoleProfiler.ProfileOptions;
@@ -144,6 +146,72 @@ namespace Tests.ConsoleProfiler
       Assert.Contains("##dotTrace[\"started\"", output);
       Assert.Contains("Taking a snapshot on timeout...", output);
       Assert.True(File.Exists(Path.Combine(myDir, "s.dtp")));
+    }
+
+    [Fact]
+    public void AttachSnapshotsOnTimeoutAndDetaches()
+    {
+      using (var target = Process.Start("sleep", "30"))
+        try
+        {
+          var snapshot = Path.Combine(myDir, "attach.dtp");
+          var (code, output) = Run("attach", target.Id.ToString(), "--save-to=" + snapshot, "--timeout=1s");
+          Assert.True(code == ExitCode.Success, output);
+          Assert.Contains("Taking a snapshot on timeout...", output);
+          Assert.Contains("pid=" + target.Id + "\n", File.ReadAllText(snapshot));
+          Assert.False(target.HasExited);
+        }
+        finally { target.Kill(); }
+    }
+
+    [Fact]
+    public void CtrlCTakesASnapshotAndStopsTheTarget()
+    {
+      // Under Mono, Ctrl+C reaches the program only from a terminal: run it under script's pseudo-terminal.
+      var snapshot = Path.Combine(myDir, "c.dtp");
+      var command = "exec mono " + typeof(ProfilerProgram).Assembly.Location + " start --framework=NetCore --service-output=on --save-to=" + snapshot + " /bin/sleep 30";
+      var info = new ProcessStartInfo("script", "-qfc \"" + command + "\" /dev/null") {UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true};
+      using (var script = Process.Start(info))
+      {
+        var profiler = "";
+        try
+        {
+          var ready = Task.Run(() => { while (!script.StandardOutput.ReadLine().Contains("##dotTrace[\"ready\"]")) { } });
+          Assert.True(ready.Wait(20000), "not ready");
+          profiler = File.ReadAllText("/proc/" + script.Id + "/task/" + script.Id + "/children").Trim();
+          Process.Start("kill", "-INT " + profiler).WaitForExit();
+          var rest = script.StandardOutput.ReadToEndAsync();
+          Assert.True(script.WaitForExit(20000), "still running");
+          Assert.Contains("Taking a snapshot... To quit without taking the snapshot, press Ctrl+C", rest.Result);
+          Assert.Contains("Collected snapshot: " + snapshot, rest.Result);
+          var pid = File.ReadAllText(snapshot).Split('\n')[2];
+          Assert.StartsWith("pid=", pid);
+          Assert.False(Directory.Exists("/proc/" + pid.Substring(4)), "target still running");
+        }
+        finally
+        {
+          if (!script.HasExited) { Process.Start("kill", "-KILL " + profiler).WaitForExit(); script.Kill(); }
+        }
+      }
+    }
+
+    [Fact]
+    public void LogFileCoreLogsAndTempDirectory()
+    {
+      var log = Path.Combine(myDir, "run.log");
+      var logs = Directory.CreateDirectory(Path.Combine(myDir, "logs")).FullName;
+      var temp = Directory.CreateDirectory(Path.Combine(myDir, "temp")).FullName;
+      var snapshot = "--save-to=" + Path.Combine(myDir, "l.dtp");
+      var (code, output) = Run("start", "--framework=NetCore", snapshot, "--debug-logging", "--log-file=" + log, "--core-logs-directory=" + logs, "--temp-directory=" + temp, "/bin/true");
+      Assert.True(code == ExitCode.Success, output);
+      var coreLog = Assert.Single(Directory.GetFiles(temp));
+      Assert.Contains(">LOG_DONE>core>" + coreLog + ">", output);
+      Assert.Equal(File.ReadAllText(coreLog), File.ReadAllText(Path.Combine(logs, Path.GetFileName(coreLog))));
+      Assert.Contains("| ConsoleProfilerRunner | Preparing to profile...", File.ReadAllText(log));
+      Assert.DoesNotContain("[VERBOSE]", output); // debug lines go to the log file only
+
+      (code, output) = Run("start", "--framework=NetCore", snapshot, "--overwrite", "--debug-logging", "--temp-directory=" + temp, "/bin/true");
+      Assert.Contains("[VERBOSE] : [CustomAction] OnSnapshotDone", output);
     }
   }
 }
