@@ -16,6 +16,7 @@ namespace JetBrains.Util
     public string Name { get { return Path.GetFileName(FullPath); } }
     public string NameWithoutExtension { get { return Path.GetFileNameWithoutExtension(FullPath); } }
     public string ExtensionWithDot { get { return Path.GetExtension(FullPath); } }
+    public string ExtensionNoDot { get { return ExtensionWithDot.TrimStart('.'); } }
     public bool IsEmpty { get { return FullPath.Length == 0; } }
     public FileSystemPath Directory { get { return Parse(Path.GetDirectoryName(FullPath) ?? ""); } }
     public bool ExistsFile { get { return !IsEmpty && File.Exists(FullPath); } }

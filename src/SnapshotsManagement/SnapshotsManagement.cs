@@ -18,6 +18,9 @@ namespace JetBrains.dotTrace.SnapshotsManagement
     IProperty<ISnapshot> CurrentSnapshot { get; }
     void Open(FileSystemPath indexFile, string presentableName = null, string reason = null, bool isTemporary = false);
     void Close();
+    /// <summary>Asks whether to save the unsaved snapshot before closing it; false when the user cancels.</summary>
+    bool CanClose();
+    void SaveSnapshotAs(ISnapshot snapshot);
   }
 
   /// <summary>What the snapshot manager asks of the user.</summary>
@@ -77,6 +80,19 @@ namespace JetBrains.dotTrace.SnapshotsManagement
       if (myCurrentSnapshot.Value == null) return;
       myCurrentSnapshot.Value = null;
       mySnapshotLifetime.Terminate();
+    }
+
+    public bool CanClose()
+    {
+      var snapshot = myCurrentSnapshot.Value;
+      if (snapshot == null || !snapshot.IsNotSaved) return true;
+      var save = Ui.CanCloseSnapshotRequest();
+      return save != null && (!save.Value || SaveSnapshotImpl(snapshot));
+    }
+
+    public void SaveSnapshotAs(ISnapshot snapshot)
+    {
+      SaveSnapshotImpl(snapshot);
     }
 
     /// <summary>Asks where to save the snapshot and writes it there; false when the user cancels.</summary>

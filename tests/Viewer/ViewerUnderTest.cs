@@ -34,7 +34,7 @@ namespace Tests.Viewer
         Application.Idle -= onIdle;
         try { test(viewer); }
         catch (Exception exception) { failure = exception; }
-        viewer.MainWindow.Close();
+        if (!viewer.MainWindow.IsDisposed) viewer.MainWindow.Close();
       };
       Application.Idle += onIdle;
       CloseMessageBoxWhile(() => ProgramHelper.RunStandaloneApplication(args, viewer));

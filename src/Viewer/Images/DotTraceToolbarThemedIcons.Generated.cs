@@ -9,7 +9,6 @@
  */
 using JetBrains.Application.Icons.CompiledIconsCs;
 using JetBrains.Application.UI.Icons.Images;
-using JetBrains.Util.DataStructures;
 using JetBrains.UI.Icons;
 
 namespace JetBrains.dotTrace.Src.Viewer.Images

@@ -64,7 +64,8 @@ namespace JetBrains.dotTrace.Viewer.Actions.OpenActions
     public void Execute(IDataContext context, DelegateExecute nextExecute)
     {
       ISnapshotManager snapshotManager = context.GetComponent<ISnapshotManager>();
-      snapshotManager.Close();
+      if (snapshotManager.CanClose())
+        snapshotManager.Close();
     }
   }
 }
