@@ -25,7 +25,7 @@ namespace Tests.Viewer
       return copy;
     }
 
-    private static PerformanceSnapshot Current(ViewerUnderTest viewer)
+    internal static PerformanceSnapshot Current(ViewerUnderTest viewer)
     {
       return (PerformanceSnapshot) viewer.Get<ISnapshotManager>().CurrentSnapshot.Value;
     }

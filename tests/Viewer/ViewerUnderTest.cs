@@ -34,7 +34,7 @@ namespace Tests.Viewer
         Application.Idle -= onIdle;
         try { test(viewer); }
         catch (Exception exception) { failure = exception; }
-        if (!viewer.MainWindow.IsDisposed) viewer.MainWindow.Close();
+        viewer.MainWindow.Close();
       };
       Application.Idle += onIdle;
       CloseMessageBoxWhile(() => ProgramHelper.RunStandaloneApplication(args, viewer));
@@ -53,6 +53,9 @@ namespace Tests.Viewer
 
     private static string ourLastMessage;
 
+    /// <summary>While set, message boxes are left to the test that answers them.</summary>
+    public static bool Answering;
+
     /// <summary>Runs the action, closing each message box it shows; the text of the last one.</summary>
     public static string CloseMessageBoxWhile(Action action)
     {
@@ -60,6 +63,7 @@ namespace Tests.Viewer
       var timer = new Timer {Interval = 50};
       timer.Tick += (sender, e) =>
       {
+        if (Answering) return;
         foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
         {
           ourLastMessage = (string) box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);

@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using JetBrains.Application.Components;
+using JetBrains.dotTrace.SnapShotApi;
+using JetBrains.dotTrace.SnapShotApi.Performance;
+using JetBrains.dotTrace.SnapshotsManagement;
+using JetBrains.dotTrace.Viewer.Impl;
+using JetBrains.ActionManagement;
+using Xunit;
+
+namespace Tests.Viewer
+{
+  /// <summary>The File commands: Open (Control+O), Export (Control+S), and Close Snapshot.</summary>
+  public class FileCommandTests
+  {
+    private static PerformanceSnapshot Current(ViewerUnderTest viewer) { return OpenSnapshotTests.Current(viewer); }
+
+    /// <summary>Runs the action, answering each dialog it shows: an open or save dialog with the next path (null cancels
+    /// it), any other form by the button of the next text; the titles and messages shown, in order.</summary>
+    private static List<string> AnswerWhile(Action action, params string[] answers)
+    {
+      var shown = new List<string>();
+      var next = new Queue<string>(answers);
+      var timer = new Timer {Interval = 100};
+      timer.Tick += (sender, e) =>
+      {
+        foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+        {
+          var answer = next.Count > 0 ? next.Dequeue() : null;
+          var buttons = form.Controls.OfType<Button>().ToList();
+          if (form.GetType().Name == "MessageBoxForm")
+            shown.Add((string) form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form));
+          else shown.Add(form.Text);
+          if (form.GetType().Name == "DialogForm")
+          {
+            if (answer != null) form.Controls.OfType<ComboBox>().Where(c => c.GetType() == typeof(ComboBox)).ElementAt(1).Text = answer;
+            buttons.First(b => b.Text == (answer == null ? "Cancel" : form.Text == "Open" ? "Open" : "Save")).PerformClick();
+          }
+          else buttons.First(b => b.Text == answer).PerformClick();
+        }
+      };
+      timer.Start();
+      ViewerUnderTest.Answering = true;
+      try { action(); }
+      finally { timer.Dispose(); ViewerUnderTest.Answering = false; }
+      return shown;
+    }
+
+    private static void Press(ViewerUnderTest viewer, params string[] keys)
+    {
+      XInput.Press(viewer.MainWindow, keys);
+      ViewerUnderTest.PumpUntil(() => false, 300);
+    }
+
+    private static bool TreeShown(ViewerUnderTest viewer)
+    {
+      return viewer.MainWindow.Controls.Find("CallTree", true).Any();
+    }
+
+    [Fact]
+    public void ControlOOpensTheChosenSnapshotAndACancelledDialogOpensNothing()
+    {
+      var path = OpenSnapshotTests.Data("sample.dtp");
+      ViewerUnderTest.Run(viewer =>
+      {
+        Assert.Equal(new[] {"Open"}, AnswerWhile(() => Press(viewer, "Control_L", "o"), new string[] {null}));
+        Assert.Null(Current(viewer));
+        Assert.Equal(new[] {"Open"}, AnswerWhile(() => Press(viewer, "Control_L", "o"), path));
+        Assert.Equal(path, Current(viewer).IndexFile.FullPath);
+        Assert.True(TreeShown(viewer));
+      });
+    }
+
+    [Fact]
+    public void ControlSExportsTheSnapshotToANewFileThatOpensAgain()
+    {
+      var path = OpenSnapshotTests.Data("sample.dtp");
+      var export = Path.Combine(Path.GetDirectoryName(path), "export.dtp");
+      ViewerUnderTest.Run(viewer =>
+      {
+        ViewerUnderTest.PumpUntil(() => Current(viewer) != null);
+        Assert.Equal(new[] {"Save snapshot"}, AnswerWhile(() => Press(viewer, "Control_L", "s"), export));
+        Assert.True(File.Exists(export));
+        Assert.Equal(export, Current(viewer).LastSavedLocation.Value.FullPath);
+        viewer.Get<ISnapshotManager>().Close();
+        AnswerWhile(() => Press(viewer, "Control_L", "o"), export);
+        Assert.Equal(export, Current(viewer).IndexFile.FullPath);
+        Assert.Equal(new[] {"Main thread", "Worker"}, Current(viewer).Root.Children.Select(t => t.Name));
+      }, path);
+    }
+
+    [Fact]
+    public void AnInvalidSnapshotCannotBeExported()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        ViewerUnderTest.PumpUntil(() => Current(viewer) != null);
+        Assert.False(Current(viewer).ComponentContainer.GetComponent<ISnapshotStructureValidator>().IsSnapshotValid);
+        Assert.Empty(AnswerWhile(() => Press(viewer, "Control_L", "s")));
+      }, OpenSnapshotTests.Data("invalid.dtp"));
+    }
+
+    [Fact]
+    public void CloseSnapshotEmptiesTheWindow()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        ViewerUnderTest.PumpUntil(() => Current(viewer) != null);
+        Assert.Empty(AnswerWhile(() => viewer.Get<ActionManager>().ExecuteAction("CloseSnapshot")));
+        Assert.Null(Current(viewer));
+        Assert.False(TreeShown(viewer));
+      }, OpenSnapshotTests.Data("sample.dtp"));
+    }
+
+    [Fact]
+    public void CloseSnapshotAsksToSaveAnUnsavedSnapshotAndACancelKeepsIt()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        ViewerUnderTest.PumpUntil(() => Current(viewer) != null);
+        var manager = viewer.Get<ActionManager>();
+        Assert.Equal(new[] {"Save current snapshot?"}, AnswerWhile(() => manager.ExecuteAction("CloseSnapshot"), "Cancel"));
+        Assert.True(TreeShown(viewer));
+        Assert.Equal(new[] {"Save current snapshot?"}, AnswerWhile(() => manager.ExecuteAction("CloseSnapshot"), "No"));
+        Assert.Null(Current(viewer));
+      }, OpenSnapshotTests.Data("sample.dtp"), "/temporary");
+    }
+  }
+}
