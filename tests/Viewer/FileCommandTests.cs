@@ -128,5 +128,26 @@ namespace Tests.Viewer
         Assert.Null(Current(viewer));
       }, OpenSnapshotTests.Data("sample.dtp"), "/temporary");
     }
+  
+
+    [Fact]
+    public void AltF4AsksToExportAndToSaveAnUnsavedSnapshotThenClosesTheViewer()
+    {
+      var path = Path.ChangeExtension(OpenSnapshotTests.Data("sample.dtp"), ".tmp");
+      File.Copy(Path.ChangeExtension(path, ".dtp"), path);
+      var closedByTest = false;
+      var fallback = new Timer {Interval = 15000};
+      var shown = AnswerWhile(() => ViewerUnderTest.Run(viewer =>
+      {
+        ViewerUnderTest.PumpUntil(() => Current(viewer) != null);
+        viewer.LeaveOpen = true;
+        XInput.Post(viewer.MainWindow, "Alt_L", "F4");
+        fallback.Tick += (sender, e) => { fallback.Stop(); closedByTest = true; viewer.MainWindow.Close(); };
+        fallback.Start();
+      }, path, "/temporary"), "OK", "No");
+      fallback.Dispose();
+      Assert.False(closedByTest, "Alt+F4 left the viewer open");
+      Assert.Equal(new[] {"Snapshot Export On Exit", "Save current snapshot?"}, shown);
+    }
   }
 }

@@ -23,6 +23,9 @@ namespace Tests.Viewer
     public ComponentContainer Container { get; private set; }
     public MainForm MainWindow { get; private set; }
 
+    /// <summary>Set by a test that closes the main window itself, after it returns.</summary>
+    public bool LeaveOpen { get; set; }
+
     public static void Run(Action<ViewerUnderTest> test, params string[] args)
     {
       var viewer = new ViewerUnderTest();
@@ -34,7 +37,7 @@ namespace Tests.Viewer
         Application.Idle -= onIdle;
         try { test(viewer); }
         catch (Exception exception) { failure = exception; }
-        viewer.MainWindow.Close();
+        if (!viewer.LeaveOpen || failure != null) viewer.MainWindow.Close();
       };
       Application.Idle += onIdle;
       CloseMessageBoxWhile(() => ProgramHelper.RunStandaloneApplication(args, viewer));

@@ -13,6 +13,13 @@ namespace Tests.Viewer
     /// (X keysym names such as "Control_L", "o", "Escape") in order, releases them in reverse, and pumps messages a while.</summary>
     public static void Press(Control window, params string[] keys)
     {
+      Post(window, keys);
+      Pump();
+    }
+
+    /// <summary>Presses the keys and leaves them to the message loop (which a key that closes the window must end).</summary>
+    public static void Post(Control window, params string[] keys)
+    {
       Send(window, display =>
       {
         foreach (var key in keys) XTestFakeKeyEvent(display, Code(display, key), true, IntPtr.Zero);
@@ -28,6 +35,7 @@ namespace Tests.Viewer
         XTestFakeButtonEvent(display, button, true, IntPtr.Zero);
         XTestFakeButtonEvent(display, button, false, IntPtr.Zero);
       });
+      Pump();
     }
 
     private static void Send(Control window, Action<IntPtr> events)
@@ -39,6 +47,10 @@ namespace Tests.Viewer
       events(display);
       XFlush(display);
       XCloseDisplay(display);
+    }
+
+    private static void Pump()
+    {
       var end = DateTime.Now.AddMilliseconds(400);
       while (DateTime.Now < end) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
     }
