@@ -6,7 +6,7 @@ using JetBrains.Profiler.ExternalLauncher;
 using JetBrains.dotTrace.SnapshotsManagement;
 using JetBrains.Threading;
 using JetBrains.Util;
-using JetBrains.dotTrace.Impl;
+using JetBrains.dotTrace.Viewer.Impl;
 
 namespace JetBrains.dotTrace.Components
 {
@@ -27,7 +27,7 @@ namespace JetBrains.dotTrace.Components
 
         threading.Dispatcher.BeginInvoke("Snapshot opening", () =>
           ReentrancyGuard.Current.ExecuteOrQueue("OpenSnapshot",
-             () => util.Open(eargs.IndexFile, true))
+             () => util.Open(eargs.IndexFile, isTemporary: true))
         );
       }
       );

@@ -31,7 +31,7 @@ namespace JetBrains.dotTrace.Impl
     private const int cMaxConfigurations = 32;
     readonly IActionManager myActionManager;
     readonly IConfigurator myConfigurator;
-    readonly SnapshotOpener mySnapshotManager;
+    readonly Viewer.Impl.SnapshotOpener mySnapshotManager;
     readonly IThreading myThreading;
     readonly IExternalLauncher myExtLauncher;
 
@@ -40,7 +40,7 @@ namespace JetBrains.dotTrace.Impl
     ,[NotNull] IHistoryManager historyMgr
     ,[NotNull] IConfigurator configurator
     ,IUiManager.ITabManager tabManager
-    ,[NotNull] SnapshotOpener snapshotManager
+    ,[NotNull] Viewer.Impl.SnapshotOpener snapshotManager
     ,[NotNull] IActionManager actionManager
     ,[NotNull] IThreading threading
     , [NotNull] ITutorialManager tutorialManager
@@ -107,7 +107,7 @@ namespace JetBrains.dotTrace.Impl
     public void Open(FileSystemPath path)
     {
       if (path != null)
-        myThreading.ExecuteOrQueue("Open Snapshot",()=>mySnapshotManager.Open(path, false));
+        myThreading.ExecuteOrQueue("Open Snapshot",()=>mySnapshotManager.Open(path, isTemporary: false));
       else
         myThreading.ExecuteOrQueue("Open Snapshot",()=>myActionManager.ExecuteAction("OpenSnapshot"));
     }
