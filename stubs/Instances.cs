@@ -159,9 +159,6 @@ namespace JetBrains.Common.Util.Shell.ViewerHelpers
 
     public OpenSnapshotUtil(RemoteInstancesManager manager) { myManager = manager; }
 
-    /// <summary>The process started last, if any.</summary>
-    public Process LastStarted { get; private set; }
-
     public void Open(FileSystemPath indexFile)
     {
       var holder = Viewers.InstanceManager.RemoteInstancesManagerEx.HoldingInstance(myManager, indexFile);
@@ -172,9 +169,8 @@ namespace JetBrains.Common.Util.Shell.ViewerHelpers
       }
       var viewer = System.Reflection.Assembly.GetEntryAssembly().Location;
       var arguments = "\"" + indexFile.FullPath + "\"";
-      LastStarted = Type.GetType("Mono.Runtime") != null
-        ? Process.Start("mono", "\"" + viewer + "\" " + arguments)
-        : Process.Start(viewer, arguments);
+      if (Type.GetType("Mono.Runtime") != null) Process.Start("mono", "\"" + viewer + "\" " + arguments);
+      else Process.Start(viewer, arguments);
     }
   }
 }
