@@ -51,7 +51,6 @@ namespace JetBrains.Application
   {
     IList<string> NonKeyedParameters { get; }
     bool IsKeyDefined(string key, bool caseSensitive);
-    bool TryGetKeyValue(string key, out string value);
   }
 
   /// <summary>The process command line: <c>/key</c>, <c>-key</c>, <c>/key:value</c> or <c>/key=value</c>, the rest positional.</summary>
@@ -87,10 +86,6 @@ namespace JetBrains.Application
       return false;
     }
 
-    public bool TryGetKeyValue(string key, out string value)
-    {
-      return myKeys.TryGetValue(key, out value) && value != null;
-    }
   }
 }
 
@@ -131,11 +126,8 @@ namespace JetBrains.Application.Env
       Configuration = configuration;
       Container = container;
       Products = new ProductCollection(container);
-      Current = this;
-      lifetime.AddAction(() => { if (Current == this) Current = null; });
     }
 
-    public static JetEnvironment Current { get; private set; }
     public JetEnvironmentConfiguration Configuration { get; private set; }
     public ComponentContainer Container { get; private set; }
     public bool HasDefaultProduct { get; set; }

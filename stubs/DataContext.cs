@@ -41,11 +41,6 @@ namespace JetBrains.Application.DataContext
       return new Context(this, FocusedControl());
     }
 
-    public IDataContext CreateOnControl(Lifetime lifetime, Control control)
-    {
-      return new Context(this, control);
-    }
-
     public IDataContext CreateAtScreenPoint(Lifetime lifetime, System.Windows.Point point)
     {
       var form = ActiveForm();

@@ -143,11 +143,6 @@ namespace JetBrains.Util
       System.Windows.Forms.MessageBox.Show(Form.ActiveForm, text, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
     }
 
-    public static void ShowExclamation(string text, string caption)
-    {
-      System.Windows.Forms.MessageBox.Show(Form.ActiveForm, text, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-    }
-
     public static bool ShowYesNo(string text, string caption, IntPtr owner)
     {
       return System.Windows.Forms.MessageBox.Show(Owner(owner), text, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;

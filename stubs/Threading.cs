@@ -11,8 +11,6 @@ namespace JetBrains.Application
   {
     void Queue(Lifetime lifetime, string name, Action action);
     void Queue(string name, Action action);
-    void ExecuteOrQueue(string name, Action action);
-    void ExecuteOrQueue(Lifetime lifetime, string name, Action action);
     JetBrains.Threading.ReentrancyGuard ReentrancyGuard { get; }
     JetBrains.Threading.JetDispatcher Dispatcher { get; }
   }
@@ -47,17 +45,6 @@ namespace JetBrains.Application
       catch (Exception e) { Logger.LogException("Queued action " + name, e); }
     }
 
-    public void ExecuteOrQueue(string name, Action action)
-    {
-      if (myMarshaller.InvokeRequired) Queue(name, action);
-      else action();
-    }
-
-    public void ExecuteOrQueue(Lifetime lifetime, string name, Action action)
-    {
-      if (myMarshaller.InvokeRequired) Queue(lifetime, name, action);
-      else if (!lifetime.IsTerminated) action();
-    }
   }
 }
 
