@@ -22,12 +22,15 @@ namespace Tests.Viewer
     /// it), any other form by the button of the next text; the titles and messages shown, in order.</summary>
     private static List<string> AnswerWhile(Action action, params string[] answers)
     {
+      // Mono's file dialogs start in the desktop folder and refuse every name where it does not exist.
+      System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
       var shown = new List<string>();
+      var answered = new HashSet<Form>();
       var next = new Queue<string>(answers);
       var timer = new Timer {Interval = 100};
       timer.Tick += (sender, e) =>
       {
-        foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+        foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && answered.Add(f)).ToList())
         {
           var answer = next.Count > 0 ? next.Dequeue() : null;
           var buttons = form.Controls.OfType<Button>().ToList();
@@ -37,9 +40,9 @@ namespace Tests.Viewer
           if (form.GetType().Name == "DialogForm")
           {
             if (answer != null) form.Controls.OfType<ComboBox>().Where(c => c.GetType() == typeof(ComboBox)).ElementAt(1).Text = answer;
-            buttons.First(b => b.Text == (answer == null ? "Cancel" : form.Text == "Open" ? "Open" : "Save")).PerformClick();
+            Click(buttons.First(b => b.Text == (answer == null ? "Cancel" : form.Text == "Open" ? "Open" : "Save")));
           }
-          else buttons.First(b => b.Text == answer).PerformClick();
+          else Click(buttons.FirstOrDefault(b => b.Text == answer) ?? buttons.First());
         }
       };
       timer.Start();
@@ -47,6 +50,12 @@ namespace Tests.Viewer
       try { action(); }
       finally { timer.Dispose(); ViewerUnderTest.Answering = false; }
       return shown;
+    }
+
+    /// <summary>Clicks once the timer's tick is done, so that a dialog the click shows is answered too.</summary>
+    private static void Click(Button button)
+    {
+      button.BeginInvoke(new Action(button.PerformClick));
     }
 
     private static void Press(ViewerUnderTest viewer, params string[] keys)
