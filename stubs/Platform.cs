@@ -102,7 +102,7 @@ namespace JetBrains.UI.StdApplicationUI
 {
   public static class IMainWindowEx
   {
-    public static IWin32Window TryGetActiveWindow(IMainWindow mainWindow) { return (IWin32Window) Form.ActiveForm ?? mainWindow; }
+    public static IWin32Window TryGetActiveWindow(this IMainWindow mainWindow) { return (IWin32Window) Form.ActiveForm ?? mainWindow; }
   }
 
 }
@@ -153,6 +153,11 @@ namespace JetBrains.Util
     {
       var result = System.Windows.Forms.MessageBox.Show(Owner(owner), text, caption, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
       return result == DialogResult.Cancel ? (bool?) null : result == DialogResult.Yes;
+    }
+
+    public static void ShowInfo(string text, string caption = "Information")
+    {
+      System.Windows.Forms.MessageBox.Show(Form.ActiveForm, text, caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
     }
   }
 
