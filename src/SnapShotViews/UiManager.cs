@@ -2,66 +2,61 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using JetBrains.Application;
-using JetBrains.Application.DataContext;
 using JetBrains.DataFlow;
 using JetBrains.dotTrace.SnapShotApi.Performance;
 using JetBrains.dotTrace.SnapShotApi;
-using JetBrains.dotTrace.SnapShotApi.Components;
-using JetBrains.dotTrace.SnapShotViews.Model;
 using JetBrains.dotTrace.SnapShotViews.Model.IUiManager;
-using JetBrains.dotTrace.SnapShotViews.Performance;
 using JetBrains.dotTrace.UI;
+using JetBrains.UI.Icons;
+using JetBrains.UI.RichText;
 
 namespace JetBrains.dotTrace.SnapShotViews
 {
-  /// <summary>Shows the current snapshot in the main window: a tab control whose first tab is the call tree of all threads;
-  /// the active tab's view answers the data context.</summary>
+  /// <summary>The main window's tabs, in a tab control that fills the window, and its title.</summary>
   [ShellComponent]
   public class UiManager : IUIManager, ITabManager
   {
     private readonly IWinFormsMainWindow myMainWindow;
     private readonly Util.Lazy.Lazy<IApplicationDescriptor> myDescriptor;
-    private readonly IFiltersManager myFilters;
-    private PerformanceSnapshot mySnapshot;
-    private TabControl myTabControl = new TabControl();
+    private readonly TabControl myTabControl = new TabControl {Dock = DockStyle.Fill, Name = "Tabs"};
     private readonly List<ITab> myTabs = new List<ITab>();
+    private readonly Property<ITab> myActiveTab = new Property<ITab>("ActiveTab");
 
-    public UiManager(Lifetime lifetime, IWinFormsMainWindow mainWindow, DataContexts dataContexts, Util.Lazy.Lazy<IApplicationDescriptor> descriptor, IFiltersManager filters)
+    public UiManager(Lifetime lifetime, IWinFormsMainWindow mainWindow, Util.Lazy.Lazy<IApplicationDescriptor> descriptor)
     {
       myMainWindow = mainWindow;
       myDescriptor = descriptor;
-      myFilters = filters;
-      dataContexts.RegisterDataRule(lifetime, "SnapshotView", PerformanceDataConstants.SnapshotView, dc => ActiveView);
-      dataContexts.RegisterDataRule(lifetime, "RootNodeProvider", Model.DataConstants.RootNodeProvider, dc => ActiveView);
-      dataContexts.RegisterDataRule(lifetime, "FocusedNode", UIModelDataConstants.FocusedNodeProvider, dc => ActiveView == null ? null : ActiveView.FocusedNode);
-      dataContexts.RegisterDataRule(lifetime, "UnfilteredNodeWalker", Model.DataConstants.UnfilteredNodeWalker, dc => Walker(view =>
+      myTabControl.SelectedIndexChanged += (sender, e) =>
+        myActiveTab.Value = myTabs.FirstOrDefault(tab => tab.ContainerControl == myTabControl.SelectedTab);
+      myActiveTab.Change.Advise(lifetime, args =>
       {
-        var modules = mySnapshot.ComponentContainer.TryGetComponent<SystemModulesSnapshotComponent>();
-        return modules == null ? null : TreeNodeWalkers.MyCode(view, node => modules.IsMyCode(node.FunctionId));
-      }));
-      dataContexts.RegisterDataRule(lifetime, "InterestedNodeWalker", Model.DataConstants.InterestedNodeWalker, dc => Walker(TreeNodeWalkers.Important));
-      dataContexts.RegisterDataRule(lifetime, "SiblingWalker", Model.DataConstants.SiblingWalker, dc => Walker(TreeNodeWalkers.Siblings));
-      dataContexts.RegisterDataRule(lifetime, "SubtreeRootWalker", Model.DataConstants.SubtreeRootWalker, dc => Walker(TreeNodeWalkers.SubtreeRoot));
+        if (args.New != null) myTabControl.SelectedTab = (TabPage) args.New.ContainerControl;
+      });
+      mainWindow.SetContent(myTabControl);
     }
 
-    /// <summary>The walker over the active view's tree.</summary>
-    private object Walker(System.Func<ISnapshotView, TreeModelApi.ITreeNodeWalker> create)
+    public IList<ITab> Tabs { get { return myTabs.AsReadOnly(); } }
+
+    public IProperty<ITab> ActiveTab { get { return myActiveTab; } }
+
+    public ITab CreateTab()
     {
-      return ActiveView == null ? null : create(ActiveView);
+      var tab = new Tab(this);
+      myTabs.Add(tab);
+      myTabControl.TabPages.Add((TabPage) tab.ContainerControl);
+      if (myActiveTab.Value == null) myActiveTab.Value = tab;
+      return tab;
     }
 
-    public IList<ITab> Tabs { get { return myTabs; } }
-
-    public ITab ActiveTab { get { return myTabs.FirstOrDefault(tab => tab.ContainerControl == myTabControl.SelectedTab); } }
-
-    private ISnapshotView ActiveView
+    private void Remove(Tab tab)
     {
-      get { var tab = ActiveTab as ViewTab; return tab == null ? null : tab.View; }
-    }
-
-    public void ActivateTab(ITab tab)
-    {
-      myTabControl.SelectedTab = (TabPage) tab.ContainerControl;
+      var index = myTabs.IndexOf(tab);
+      if (index < 0) return;
+      myTabs.RemoveAt(index);
+      // The tab before the closed one takes its place, before its page goes (the tab control would else select a page no longer there).
+      if (myActiveTab.Value == tab) myActiveTab.Value = myTabs.Count == 0 ? null : myTabs[System.Math.Max(0, index - 1)];
+      if (myTabs.Count == 0) myTabControl.SelectedIndex = -1;
+      myTabControl.TabPages.Remove((TabPage) tab.ContainerControl);
     }
 
     public void UpdateTitle(string snapshotName)
@@ -70,49 +65,51 @@ namespace JetBrains.dotTrace.SnapShotViews
       myMainWindow.SetTitle(snapshotName == null ? product : snapshotName + " - " + product);
     }
 
-    /// <summary>Shows the snapshot while the lifetime lasts.</summary>
-    private void Show(Lifetime lifetime, PerformanceSnapshot snapshot)
-    {
-      mySnapshot = snapshot;
-      lifetime.AddAction(() =>
-      {
-        mySnapshot = null;
-        myTabs.Clear();
-        myMainWindow.SetContent(new Panel {Dock = DockStyle.Fill});
-        myTabControl.Dispose();
-        UpdateTitle(null);
-      });
-      myTabControl = new TabControl {Dock = DockStyle.Fill, Name = "Tabs"};
-      var tab = new ViewTab("All threads", new CallTreeView(lifetime, snapshot.Root, myFilters.FilterZeroPercent));
-      myTabs.Add(tab);
-      myTabControl.TabPages.Add((TabPage) tab.ContainerControl);
-      myMainWindow.SetContent(myTabControl);
-      UpdateTitle(snapshot.PresentableName);
-      tab.View.Control.Focus();
-    }
-
-    /// <summary>Shows each snapshot in the main window while it is open.</summary>
+    /// <summary>Shows each snapshot's name in the title while it is open.</summary>
     [SnapshotComponent]
-    public class SnapshotTabs
+    public class SnapshotTitle
     {
-      public SnapshotTabs(Lifetime lifetime, PerformanceSnapshot snapshot, UiManager uiManager)
+      public SnapshotTitle(Lifetime lifetime, PerformanceSnapshot snapshot, IUIManager uiManager)
       {
-        uiManager.Show(lifetime, snapshot);
+        uiManager.UpdateTitle(snapshot.PresentableName);
+        lifetime.AddAction(() => uiManager.UpdateTitle(null));
       }
     }
 
-    private sealed class ViewTab : ITab
+    /// <summary>A tab page of the tab control.</summary>
+    private sealed class Tab : ITab
     {
-      public ViewTab(string text, ISnapshotView view)
+      private readonly UiManager myOwner;
+      private readonly LifetimeDefinition myLifetime = Lifetimes.Define(EternalLifetime.Instance, "Tab");
+
+      public Tab(UiManager owner)
       {
-        View = view;
-        ContainerControl = new TabPage(text) {Controls = {view.Control}};
+        myOwner = owner;
+        var page = new TabPage();
+        ContainerControl = page;
+        Text = new Property<RichText>("Text", "");
+        Text.Change.Advise(Lifetime, args => page.Text = args.New == null ? "" : args.New.Text);
+        Icon = new Property<IconId>("Icon");
+        CanBeClosed = new Property<bool>("CanBeClosed", true);
+        ShowSourceView = new Property<bool>("ShowSourceView", true);
       }
 
-      public ISnapshotView View { get; private set; }
-      public string Text { get { return ContainerControl.Text; } }
+      public IProperty<RichText> Text { get; private set; }
+      public IProperty<IconId> Icon { get; private set; }
+      public IProperty<bool> CanBeClosed { get; private set; }
+      public IProperty<bool> ShowSourceView { get; private set; }
       public Control ContainerControl { get; private set; }
-      public bool CanBeClosed { get { return false; } }
+      public Lifetime Lifetime { get { return myLifetime.Lifetime; } }
+
+      public void Close()
+      {
+        if (Lifetime.IsTerminated) return;
+        myOwner.Remove(this);
+        myLifetime.Terminate();
+        ContainerControl.Dispose();
+      }
+
+      public void Dispose() { Close(); }
     }
   }
 }

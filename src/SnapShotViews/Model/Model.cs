@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using JetBrains.Application.DataContext;
+using JetBrains.DataFlow;
 using JetBrains.dotTrace.SnapShotApi.Nodes;
 using JetBrains.dotTrace.TreeModelApi;
+using JetBrains.UI.Icons;
+using JetBrains.UI.RichText;
 
 namespace JetBrains.dotTrace.SnapShotViews.Model
 {
@@ -47,6 +50,13 @@ namespace JetBrains.dotTrace.SnapShotViews.Model
     public static readonly DataConstant<ITreeNodeWalker> SubtreeRootWalker = new DataConstant<ITreeNodeWalker>("SubtreeRootWalker");
   }
 
+  /// <summary>The views a tab can show.</summary>
+  public enum ViewType
+  {
+    Overview,
+    CallTree
+  }
+
   public static class UIModelDataConstants
   {
     public static readonly DataConstant<AbstractTreeNode> FocusedNodeProvider = new DataConstant<AbstractTreeNode>("FocusedNodeProvider");
@@ -55,19 +65,27 @@ namespace JetBrains.dotTrace.SnapShotViews.Model
 
 namespace JetBrains.dotTrace.SnapShotViews.Model.IUiManager
 {
-  /// <summary>A tab of the main window.</summary>
-  public interface ITab
+  /// <summary>A tab of the main window: its text and icon, whether the user may close it and whether it shows the source
+  /// view; the control its content goes into. It lives from <see cref="ITabManager.CreateTab"/> until it is closed.</summary>
+  public interface ITab : IDisposable
   {
-    string Text { get; }
+    IProperty<RichText> Text { get; }
+    IProperty<IconId> Icon { get; }
+    IProperty<bool> CanBeClosed { get; }
+    IProperty<bool> ShowSourceView { get; }
     Control ContainerControl { get; }
-    bool CanBeClosed { get; }
+    /// <summary>Ends when the tab closes.</summary>
+    Lifetime Lifetime { get; }
+    void Close();
   }
 
+  /// <summary>The tabs of the main window, in their order, and the one shown.</summary>
   public interface ITabManager
   {
     IList<ITab> Tabs { get; }
-    ITab ActiveTab { get; }
-    void ActivateTab(ITab tab);
+    IProperty<ITab> ActiveTab { get; }
+    /// <summary>Adds an empty tab at the end.</summary>
+    ITab CreateTab();
   }
 
   public interface IUIManager

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using JetBrains.Application.DataContext;
 using JetBrains.DataFlow;
+using JetBrains.dotTrace.SnapShotApi;
 using JetBrains.dotTrace.SnapShotApi.Nodes;
 using JetBrains.dotTrace.SnapShotViews.Model;
 
@@ -105,6 +106,27 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance
       var total = Root.Data.TotalTime;
       var percent = total > 0 ? measure.TotalTime * 100 / total : 0;
       return string.Format(CultureInfo.InvariantCulture, "{0:0.00}% {1} - {2:0.###} ms - {3} call{4}", percent, measure.Name, measure.TotalTime, measure.Calls, measure.Calls == 1 ? "" : "s");
+    }
+  }
+}
+
+namespace JetBrains.dotTrace.SnapShotViews.Performance
+{
+  [SnapshotComponent]
+  public class CallTreeViewFactory : PerformanceTab.IViewFactory
+  {
+    private readonly SnapShotApi.IFiltersManager myFilters;
+
+    public CallTreeViewFactory(SnapShotApi.IFiltersManager filters)
+    {
+      myFilters = filters;
+    }
+
+    public ViewType Type { get { return ViewType.CallTree; } }
+
+    public ISnapshotView CreateView(Lifetime lifetime, ViewingServices.ITabRoot root)
+    {
+      return new CallTreeView(lifetime, root.RootNode, myFilters.FilterZeroPercent);
     }
   }
 }
