@@ -76,6 +76,12 @@ namespace JetBrains.Threading
       Execute(name, action);
       return true;
     }
+
+    /// <summary>Runs the action now, or once the running one is done.</summary>
+    public void ExecuteOrQueue(string name, Action action)
+    {
+      if (!TryExecute(name, action)) System.Threading.SynchronizationContext.Current.Post(state => ExecuteOrQueue(name, action), null);
+    }
   }
 
   public class JetDispatcher
@@ -85,6 +91,8 @@ namespace JetBrains.Threading
     public JetDispatcher(Control control) { myControl = control; }
 
     public static void PumpMessagesOnce() { System.Windows.Forms.Application.DoEvents(); }
+
+    public void BeginInvoke(string name, Action action) { myControl.BeginInvoke((MethodInvoker) (() => action())); }
 
     public void AssertAccess()
     {

@@ -106,33 +106,6 @@ namespace JetBrains.dotTrace.Actions
     public UngroupListActionHandler():base(view => !view.IsGrouppedByClass && !view.IsGrouppedByNamespace && !view.IsGrouppedByAssembly, view => view.Groupper.ClearGrouping()){}
   }
 
-  [ActionHandler]
-  public class ProfileCurrentConfigurationActionHandler : IActionHandler
-  {
-    public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
-    {
-      var snapshot = (PerformanceSnapshot)context.GetData(SnapShotApi.Performance.DataConstants.Snapshot);
-      var hostManager = context.GetComponent<IHostManager>();
-      ProfileConfiguration configuration = snapshot == null ? null : snapshot.Environment.GetConfiguration(hostManager);
-
-      return configuration != null && configuration.HostOptions.ReprofileDisableReason == ReprofileDisableReason.None;
-    }
-
-    public void Execute(IDataContext context, DelegateExecute nextExecute)
-    {
-      var snapshot = (PerformanceSnapshot)context.GetData(SnapShotApi.Performance.DataConstants.Snapshot);
-      var configurator = context.GetComponent<IConfigurator>();
-      var hostManager = context.GetComponent<IHostManager>();
-      var externalLauncher = context.GetComponent<IExternalLauncher>();
-      ProfileConfiguration configuration = snapshot == null ? null : snapshot.Environment.GetConfiguration(hostManager);
-
-      if (configuration != null)
-      {
-        CommonActions.EditAndLaunchProfile(configurator, externalLauncher, configuration, PerformanceNamingProvider.Instance, PerformanceBehaviorProvider.Instance);
-      }
-    }
-  }
-
   [ShellComponent]
   // ReSharper disable once UnusedMember.Global
   public class PromptWinFormHelper

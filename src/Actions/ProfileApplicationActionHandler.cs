@@ -3,6 +3,7 @@ namespace JetBrains.dotTrace.Actions {
     using JetBrains.Application;
     using JetBrains.Application.DataContext;
     using JetBrains.Profiler.Configurator;
+    using JetBrains.Profiler.ExternalLauncher;
     using JetBrains.dotTrace.LaunchingServices;
 
     [ActionHandler]
@@ -12,8 +13,8 @@ namespace JetBrains.dotTrace.Actions {
         }
 
         public void Execute(IDataContext context, DelegateExecute nextExecute) {
-            IConfigurator configurator = PlatformObsoleteStatics.Instance.GetComponent<IConfigurator>();
-            CommonActions.LaunchNewProfile(configurator, null, PerformanceNamingProvider.Instance, PerformanceBehaviorProvider.Instance);
+            IConfigurator configurator = context.GetComponent<IConfigurator>();
+            CommonActions.LaunchNewProfile(configurator, context.GetComponent<IExternalLauncher>(), null, PerformanceNamingProvider.Instance, PerformanceBehaviorProvider.Instance);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using JetBrains.Annotations;
 using JetBrains.Application;
 using JetBrains.Application.Components;
+using JetBrains.Application.UI.Components;
 using JetBrains.DataFlow;
 using JetBrains.dotTrace.LaunchingServices;
 using JetBrains.Profiler.ExternalLauncher;

@@ -19,7 +19,7 @@ namespace JetBrains.dotTrace.Components
       if (threading == null) throw new ArgumentNullException("threading");
       externalLauncher.SnapShotDone.Advise(lifetime, args =>
       {
-        var currentSnapId = shotMgr.CurrentSnapshot.Value == null ? Guid.Empty : shotMgr.CurrentSnapshot.Value.Environment.SnapShotIdentity.SequenceGuid;
+        var currentSnapId = shotMgr.CurrentSnapshot.Value == null ? Guid.Empty : shotMgr.CurrentSnapshot.Value.Environment.SnapshotIdentity.SequenceGuid;
         var eargs = args.TryGet(currentSnapId);
 
         if (eargs == null)

@@ -1,5 +1,6 @@
 using System;
 using JetBrains.DataFlow;
+using JetBrains.Profiler.Snapshot.Interface.Section.Environment;
 using JetBrains.Util;
 
 namespace JetBrains.dotTrace.SnapShotApi
@@ -13,6 +14,7 @@ namespace JetBrains.dotTrace.SnapShotApi
     bool IsNotSaved { get; }
     string PresentableName { get; }
     string PresentableShortNameWithoutDate { get; }
+    EnvironmentSection Environment { get; }
   }
 
   /// <summary>A class the snapshot's own component container builds, with the snapshot and its lifetime.</summary>

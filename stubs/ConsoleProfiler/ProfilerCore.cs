@@ -216,6 +216,7 @@ namespace JetBrains.ProfilingInstance
     private readonly LifetimeDefinition myLifetime = new LifetimeDefinition();
     private readonly ILogger myLogger = Logger.GetLogger<MeasureProfilingInstance>();
     private readonly string myTempDirectory;
+    private readonly Guid mySequenceGuid = Guid.NewGuid();
     private int mySnapshots;
 
     public MeasureProfilingInstance(ProfileConfiguration configuration, bool isAttach, IHostManager hostManager, NoHostUI ui, IThreading threading,
@@ -442,8 +443,14 @@ namespace JetBrains.ProfilingInstance
           ProfilingType = myInstance.myConfiguration.ProfilingType.ToString(),
           CollectedMilliseconds = myCollecting.ElapsedMilliseconds,
           ExitCode = exited ? myProcess.ExitCode : (int?) null,
-          Threads = myThreadTimes.Select(t => new SnapshotData.Thread(t.Key, (long) t.Value.TotalMilliseconds)).ToList()
+          Threads = myThreadTimes.Select(t => new SnapshotData.Thread(t.Key, (long) t.Value.TotalMilliseconds)).ToList(),
+          SequenceGuid = myInstance.mySequenceGuid
         };
+        if (myInstance.myConfiguration.Argument is StandaloneArgument standalone)
+        {
+          snapshot.CommandLine = CommandLineUtil.QuoteIfNeeded(standalone.Executable.FullPath) + (string.IsNullOrEmpty(standalone.Arguments) ? "" : " " + standalone.Arguments);
+          snapshot.WorkingDirectory = standalone.WorkingDirectory?.FullPath;
+        }
         try
         {
           SnapshotWriter.Write(file, snapshot);

@@ -24,6 +24,10 @@ namespace JetBrains.Profiler.Snapshot.Storage
     public string ProfilingType;
     public long CollectedMilliseconds;
     public int? ExitCode;
+    /// <summary>The run, one for all its snapshots; the command line and working directory it started, where it started one.</summary>
+    public System.Guid SequenceGuid;
+    public string CommandLine;
+    public string WorkingDirectory;
     public List<Thread> Threads = new List<Thread>();
   }
 
@@ -36,6 +40,9 @@ namespace JetBrains.Profiler.Snapshot.Storage
       text.Append("[environment]\n").Append("pid=").Append(data.ProcessId).Append('\n').Append("executable=").Append(data.Executable).Append('\n')
         .Append("ProfilingType=").Append(data.ProfilingType).Append('\n').Append("collected-ms=").Append(data.CollectedMilliseconds).Append('\n');
       if (data.ExitCode != null) text.Append("exit-code=").Append(data.ExitCode).Append('\n');
+      text.Append("SequenceGuid=").Append(data.SequenceGuid).Append('\n');
+      if (data.CommandLine != null) text.Append("CommandLine=").Append(data.CommandLine).Append('\n');
+      if (data.WorkingDirectory != null) text.Append("WorkingDirectory=").Append(data.WorkingDirectory).Append('\n');
       text.Append("[functions]\n1 ").Append(Path.GetFileName(data.Executable)).Append(" Process ").Append(data.ProcessId).Append(' ').Append(data.Executable).Append('\n');
       foreach (var thread in data.Threads)
         text.Append("[calltree Thread ").Append(thread.Id).Append("]\n1 ").Append(thread.Milliseconds).Append(" 1\n");
