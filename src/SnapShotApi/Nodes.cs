@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using JetBrains.dotTrace.SnapShotApi.Performance;
+using JetBrains.dotTrace.SnapShotApi.Signatures;
 
 namespace JetBrains.dotTrace.SnapShotApi.Nodes
 {
@@ -8,6 +9,8 @@ namespace JetBrains.dotTrace.SnapShotApi.Nodes
     T Data { get; }
     ICallTreeNode<T> Parent { get; }
     IEnumerable<ICallTreeNode<T>> Children { get; }
+    /// <summary>The function's signature; null for a thread or the all-threads root.</summary>
+    FunctionSignature Signature { get; }
   }
 
   /// <summary>What was measured for one call-tree node: the function (none for a thread or the all-threads root), its time and calls.</summary>
@@ -44,5 +47,6 @@ namespace JetBrains.dotTrace.SnapShotApi.Nodes
     public string Name { get; private set; }
     public double TotalTime { get; internal set; }
     public long Calls { get; private set; }
+    public FunctionSignature Signature { get { return FunctionId.IsSynthetic() ? null : new FunctionSignature(Name); } }
   }
 }

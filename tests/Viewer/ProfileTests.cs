@@ -75,7 +75,7 @@ namespace Tests.Viewer
     }
 
     [Fact]
-    public void ACancelledConfiguratorStartsNothingAndAHandWrittenSnapshotCannotBeProfiledAgain()
+    public void ACancelledConfiguratorStartsNothingAndAHandWrittenSnapshotCannotBeProfiledAgainNorFiltered()
     {
       string ran;
       var script = Script(out ran);
@@ -86,6 +86,8 @@ namespace Tests.Viewer
         ViewerUnderTest.PumpUntil(() => false, 3000);
         Assert.False(File.Exists(ran));
         Assert.False(manager.ExecuteAction("ProfileCurrentConfiguration"));
+        Assert.Equal("Sample.Program.Work(int)", LineLevelFilterTests.FocusWork(viewer).ToString());
+        Assert.False(manager.ExecuteAction("LineLevelProfiling"));
       }, OpenSnapshotTests.Data("sample.dtp"));
     }
   }

@@ -120,7 +120,7 @@ namespace JetBrains.dotTrace.Actions.InjectionFilters
     {
       if (CheckPreconditions(context, out var sig, out var mgr))
       {
-        mgr.AddClass(sig.ClassSignature);
+        mgr.RemoveMethod(sig);
       }
 
 

@@ -14,6 +14,10 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance
   {
     Control Control { get; }
     AbstractTreeNode FocusedNode { get; set; }
+    /// <summary>Shows the node anew.</summary>
+    void UpdateNode(AbstractTreeNode node);
+    /// <summary>Builds the tree anew.</summary>
+    void UpdateTree();
   }
 
   public static class PerformanceDataConstants
@@ -26,11 +30,13 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance
   public class CallTreeView : TreeViews.CallTreeViewBase, ISnapshotView
   {
     private readonly TreeView myTree = new TreeView {Dock = DockStyle.Fill, HideSelection = false, Name = "CallTree"};
+    private readonly IProperty<bool> myFilterZeroPercent;
     private AbstractTreeNode myRoot;
 
     public CallTreeView(Lifetime lifetime, ICallTreeNode<IMeasureNode> root, IProperty<bool> filterZeroPercent)
     {
       Root = root;
+      myFilterZeroPercent = filterZeroPercent;
       myTree.BeforeExpand += (sender, args) => Fill(args.Node);
       Show(filterZeroPercent.Value);
       filterZeroPercent.Change.Advise(lifetime, args => Show(args.New));
@@ -49,6 +55,10 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance
         item.EnsureVisible();
       }
     }
+
+    public void UpdateNode(AbstractTreeNode node) { FindItem(node).Text = Format(node.Data.Data); }
+
+    public void UpdateTree() { Show(myFilterZeroPercent.Value); }
 
     /// <summary>Builds the tree anew, the focus kept on the node it was on, or on its nearest shown caller.</summary>
     private void Show(bool filterZeroPercent)

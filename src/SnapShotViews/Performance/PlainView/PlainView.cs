@@ -6,5 +6,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.PlainView
     public abstract System.Windows.Forms.Control Control { get; }
     public abstract Model.AbstractTreeNode FocusedNode { get; set; }
     public abstract SnapShotApi.Nodes.ICallTreeNode<SnapShotApi.Nodes.IMeasureNode> Root { get; }
+    public abstract void UpdateNode(Model.AbstractTreeNode node);
+    public abstract void UpdateTree();
   }
 }
