@@ -85,7 +85,7 @@ namespace JetBrains.Profiler.Configurator
         var boxes = new TextBox[3];
         for (var i = 0; i < 3; i++)
         {
-          form.Controls.Add(new Label {Text = fields[i], Left = 10, Top = 14 + 30 * i, Width = 110});
+          form.Controls.Add(new Label {Text = i == 2 ? "Working directory" : fields[i], Left = 10, Top = 14 + 30 * i, Width = 110});
           form.Controls.Add(boxes[i] = new TextBox {Name = fields[i], Text = values[i], Left = 120, Top = 10 + 30 * i, Width = 290});
         }
         var ok = new Button {Text = "Run", DialogResult = DialogResult.OK, Left = 250, Top = 110};
