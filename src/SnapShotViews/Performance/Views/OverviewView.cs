@@ -30,6 +30,8 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Views
     public Control Control { get; private set; }
     public ICallTreeNode<IMeasureNode> Root { get; private set; }
     public AbstractTreeNode FocusedNode { get { return null; } set { } }
+    public void UpdateNode(AbstractTreeNode node) { }
+    public void UpdateTree() { }
   }
 
   [SnapshotComponent]
