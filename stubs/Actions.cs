@@ -94,6 +94,9 @@ namespace JetBrains.UI.ActionsRevised
   public class ActionAttribute : Revised.ActionAttribute
   {
     public ActionAttribute(string text) : base(text) { }
+    /// <summary>An action whose string id is given rather than taken from its class name.</summary>
+    public ActionAttribute(string id, string text) : base(text) { ExplicitId = id; }
+    public string ExplicitId { get; private set; }
   }
 
   public interface IExecutableAction : ActionManagement.IActionHandler, IAction { }
@@ -152,6 +155,10 @@ namespace JetBrains.ActionManagement
 
     public static string IdOf(Type type)
     {
+      var explicitAction = (UI.ActionsRevised.ActionAttribute) Attribute.GetCustomAttribute(type, typeof(UI.ActionsRevised.ActionAttribute));
+      if (explicitAction != null && explicitAction.ExplicitId != null) return explicitAction.ExplicitId;
+      var handler = (ActionHandlerAttribute) Attribute.GetCustomAttribute(type, typeof(ActionHandlerAttribute));
+      if (handler != null && handler.ActionIds.Length == 1) return handler.ActionIds[0];
       foreach (var ending in new[] {"ActionHandler", "Action"})
         if (type.Name.EndsWith(ending) && type.Name != ending) return type.Name.Substring(0, type.Name.Length - ending.Length);
       return type.Name;
@@ -210,6 +217,7 @@ namespace JetBrains.ActionManagement
       object[] attributes;
       try { attributes = type.GetCustomAttributes(false); }
       catch (Exception) { return; } // an attribute from an assembly that does not load here
+      if (!Application.BuildScript.Application.Zones.Zones.IsIncluded(type)) return;
       foreach (var attribute in attributes)
       {
         var action = attribute as Revised.ActionAttribute;

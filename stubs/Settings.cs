@@ -46,6 +46,7 @@ namespace JetBrains.Application.Settings.Store.Implementation
     public static string File = Path.Combine(new Env.Components.AnyProductSettingsLocation().Folder, "dotTrace", "Settings.txt");
 
     private readonly Dictionary<string, string> myValues = new Dictionary<string, string>();
+    internal IEnumerable<KeyValuePair<string, string>> Values { get { return myValues; } }
 
     public SettingsStore()
     {

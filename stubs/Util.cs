@@ -1,4 +1,4 @@
-// Stand-in for JetBrains.Util: file-system paths, empty arrays, lazy values, one-to-list maps and collection helpers.
+// Stand-in for JetBrains.Util: file-system paths, empty arrays, lazy values, one-to-list maps, pairs, collection and sort helpers.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -100,6 +100,38 @@ namespace JetBrains.Util
     {
       return items.Select(selector).Where(r => r != null);
     }
+
+    public static void ForEach<T>(IEnumerable<T> items, Action<T> action) { foreach (var item in items) action(item); }
+  }
+
+  public static class SortUtil
+  {
+    /// <summary>The items ordered so that each comes after every item the relation puts before it (a negative answer).</summary>
+    public static List<T> TopoSort<T>(IEnumerable<T> items, Func<T, T, int> relation)
+    {
+      var left = items.ToList();
+      var sorted = new List<T>();
+      while (left.Count > 0)
+      {
+        var index = left.FindIndex(item => !left.Any(other => relation(other, item) < 0));
+        if (index < 0) throw new ArgumentException("The relation has a cycle");
+        sorted.Add(left[index]);
+        left.RemoveAt(index);
+      }
+      return sorted;
+    }
+  }
+
+  public sealed class Pair<TFirst, TSecond>
+  {
+    public Pair(TFirst first, TSecond second) { First = first; Second = second; }
+    public TFirst First { get; private set; }
+    public TSecond Second { get; private set; }
+  }
+
+  public static class Pair
+  {
+    public static Pair<TFirst, TSecond> Of<TFirst, TSecond>(TFirst first, TSecond second) { return new Pair<TFirst, TSecond>(first, second); }
   }
 }
 

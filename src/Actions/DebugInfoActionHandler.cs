@@ -1,12 +1,15 @@
 using System.Collections.Generic;
 
 using JetBrains.ActionManagement;
+using JetBrains.Application.DataContext;
+using JetBrains.dotTrace.Actions;
 using JetBrains.dotTrace.SnapShotApi.Nodes;
 using JetBrains.dotTrace.SnapShotApi.Performance;
 using JetBrains.dotTrace.SnapShotViews.Model;
-using JetBrains.Profiler.Snapshot.Performance.Interface.Section.CallTree;
+using JetBrains.dotTrace.SnapShotViews.Performance.Folding;
+using JetBrains.DotTrace.DalInterface.Performance.CallTree;
 
-namespace JetBrains.dotTrace.Actions
+namespace JetBrains.dotTrace.Viewer.Actions
 {
   [ActionHandler]
   public class DebugInfoActionHandler : IActionHandler
@@ -16,16 +19,16 @@ namespace JetBrains.dotTrace.Actions
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
     {
       var node = context.GetData(UIModelDataConstants.FocusedNodeProvider);
-      return node != null && node.Data != null;
+      return node != null && node.Data != null && !(node.Data is ZeroFoldedNode);
     }
 
     public void Execute(IDataContext context, DelegateExecute nextExecute)
     {
       var node = context.GetData(UIModelDataConstants.FocusedNodeProvider);
       var callTreeNode = (ICallTreeNode<IMeasureNode>) node.Data;
-      List<ICallTreeSectionNode> storageNodes = NodeLogic.GetStorageNodes(callTreeNode);
+      List<CallTreeSectionNode> storageNodes = NodeLogic.GetStorageNodes(callTreeNode);
 
-      var propertiesForm = new DebugPropertiesForm(callTreeNode.FId(), (PerformanceSnapshot) callTreeNode.Host, storageNodes);
+      var propertiesForm = new DebugPropertiesForm(callTreeNode.FId(), context.GetData(SnapShotApi.Performance.DataConstants.Snapshot), storageNodes);
       propertiesForm.Show();
     }
 

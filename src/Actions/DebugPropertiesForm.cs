@@ -5,8 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using JetBrains.dotTrace.SnapShotApi.Nodes;
 using JetBrains.dotTrace.SnapShotApi.Performance;
-using JetBrains.dotTrace.Snapshot.Performance.Interface.Section.CallTree;
-using JetBrains.Profiler.Snapshot.Interface.Section;
+using JetBrains.DotTrace.DalInterface.Performance.CallTree;
 
 namespace JetBrains.dotTrace.Actions
 {
@@ -61,7 +60,7 @@ namespace JetBrains.dotTrace.Actions
         var tmp = 0;
         foreach (var item in topStorageNodesList)
         {
-          var totalInstancesUnderNode = _host.CalcNodesUnderTheRoot(item, item.FuId);
+          var totalInstancesUnderNode = _host.CalcNodesUnderTheRoot(item.Node, item.FuId, false);
           tmp += totalInstancesUnderNode + 1;
         }
         recursiveNodesUnderCount = tmp - allNodesList.Count;
@@ -73,9 +72,9 @@ namespace JetBrains.dotTrace.Actions
 
     private static string GetTextFromNode(CallTreeSectionNode node)
     {
-      return node.IsRecursive
+      return (node.IsRecursive
                ? "R "
-               : "  " + TuneRepresentation(node.Offset) + " ← " + TuneRepresentation(node.LeftOffset) + " (↑ " + TuneRepresentation(node.ParentOffset) + "), time: " + node.TotalTime;
+               : "  ") + TuneRepresentation(node.Offset) + " ← " + TuneRepresentation(node.LeftOffset) + " (↑ " + TuneRepresentation(node.ParentOffset) + "), time: " + node.TotalTime;
     }
 
     private static string TuneRepresentation(CallTreeSectionOffset offset)

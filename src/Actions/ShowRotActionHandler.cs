@@ -3,9 +3,11 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Text;
 
 using JetBrains.ActionManagement;
+using JetBrains.Application.DataContext;
 using JetBrains.Interop.WinApi;
 using JetBrains.Interop.WinApi.Wrappers.RunningObjectTable;
 using JetBrains.Util;
+using JetBrains.Util.Logging;
 
 namespace JetBrains.dotTrace.Actions
 {

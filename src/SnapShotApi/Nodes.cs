@@ -20,7 +20,7 @@ namespace JetBrains.dotTrace.SnapShotApi.Nodes
   }
 
   /// <summary>A node of a snapshot's call tree.</summary>
-  public class CallTreeNode : ICallTreeNode<IMeasureNode>, IMeasureNode
+  public class CallTreeNode : PerformanceTreeNodeBase, ICallTreeNode<IMeasureNode>, IMeasureNode
   {
     private readonly List<CallTreeNode> myChildren = new List<CallTreeNode>();
 

@@ -14,7 +14,7 @@ using JetBrains.Util;
 namespace JetBrains.dotTrace.SnapShotApi.Performance
 {
   /// <summary>The id of a function in the snapshot's function table; 0 for none.</summary>
-  public struct FunctionId
+  public partial struct FunctionId
   {
     public FunctionId(int value) { Value = value; }
     public int Value { get; private set; }
@@ -34,7 +34,7 @@ namespace JetBrains.dotTrace.SnapShotApi.Performance
   }
 
   /// <summary>A performance snapshot: its environment, its functions and the call tree of all its threads.</summary>
-  public class PerformanceSnapshot : ISnapshot
+  public partial class PerformanceSnapshot : ISnapshot
   {
     private readonly IList<Section> mySections;
     private readonly Dictionary<int, FunctionInfo> myFunctions;
@@ -91,10 +91,10 @@ namespace JetBrains.dotTrace.SnapShotApi.Performance
       return myFunctions.TryGetValue(id.Value, out function) ? function : null;
     }
 
-    public string GetSignature(FunctionId id)
+    public Signatures.FunctionSignature GetSignature(FunctionId id)
     {
       var function = GetFunction(id);
-      return function == null ? "Function " + id : function.Signature;
+      return new Signatures.FunctionSignature(function == null ? "Function " + id : function.Signature);
     }
 
     /// <summary>Reads a snapshot file of the current format.</summary>

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using JetBrains.Application.DataContext;
 using JetBrains.dotTrace.SnapShotApi.Nodes;
 using JetBrains.dotTrace.TreeModelApi;
+using JetBrains.UI.Controls.BaseItemControls;
 
 namespace JetBrains.dotTrace.SnapShotViews.Model
 {
@@ -50,6 +51,8 @@ namespace JetBrains.dotTrace.SnapShotViews.Model
   public static class UIModelDataConstants
   {
     public static readonly DataConstant<AbstractTreeNode> FocusedNodeProvider = new DataConstant<AbstractTreeNode>("FocusedNodeProvider");
+    public static readonly DataConstant<ITreeNodeFinder> FindBySigProvider = new DataConstant<ITreeNodeFinder>("FindBySigProvider");
+    public static readonly DataConstant<INavigatorController> NavigatorController = new DataConstant<INavigatorController>("NavigatorController");
   }
 }
 

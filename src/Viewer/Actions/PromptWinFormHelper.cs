@@ -10,6 +10,7 @@ using JetBrains.Application.Interop.NativeHook;
 using JetBrains.Application.StdApplicationUI;
 using JetBrains.Application.UI.Components;
 using JetBrains.Application.UI.Validation;
+using JetBrains.UI.Application;
 using JetBrains.UI.Controls.Dialogs;
 using JetBrains.UI.StdApplicationUI;
 

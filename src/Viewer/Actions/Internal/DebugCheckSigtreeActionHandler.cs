@@ -19,7 +19,6 @@ using JetBrains.DotTrace.DalInterface.Performance.Fuids;
 using JetBrains.dotTrace.SnapShotApi.Performance;
 using JetBrains.dotTrace.SnapShotApi.SignatureTree;
 using JetBrains.Util;
-using JetBrains.Profiler.Snapshot.Interface.Section;
 
 namespace JetBrains.dotTrace.Viewer.Actions.Internal
 {

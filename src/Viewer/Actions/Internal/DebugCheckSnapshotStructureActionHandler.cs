@@ -4,6 +4,7 @@
  * checks again before starting. EnumerateAllFunctions is passed as a method group, so it runs only
  * inside the executor's task and not directly in Execute.
  */
+using JetBrains.Application;
 using JetBrains.Application.DataContext;
 using JetBrains.Application.Progress;
 using JetBrains.Application.UI.Actions;

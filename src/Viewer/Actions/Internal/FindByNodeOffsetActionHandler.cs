@@ -69,6 +69,11 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
                 PerformanceSnapshot snapshot = context.GetData(DataConstants.Snapshot);
                 CallTreeSectionOffset tp = CallTreeSectionOffset.Construct(section, offset);
 			    CallTreeSectionNode node = snapshot.LoadFunctionNode(tp);
+			    if (node == null)
+			    {
+			        MessageBox.ShowError("No such node with the goven offset", "");
+			        return;
+			    }
 
                 // The direct cast throws InvalidCastException if the stored provider is some other
                 // type. A null provider skips navigation entirely.
