@@ -58,6 +58,7 @@ namespace JetBrains.dotTrace.SnapShotApi.Performance
         myFunctions[id] = new FunctionInfo(words[1], words[2]);
       }
       Root = new CallTreeNode(null, new FunctionId(), "All threads", 0, 0);
+      NodeLogic.RegisterRoot(Root);
       int index = 0;
       foreach (var section in sections.Where(s => s.Type == SectionType.SectionCallTree))
         new CallTreeSection(section, index++).AddTo(Root, this);

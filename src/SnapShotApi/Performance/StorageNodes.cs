@@ -104,13 +104,38 @@ namespace JetBrains.dotTrace.SnapShotApi.Nodes
     public IEnumerable<ICallTreeNode<IMeasureNode>> GetChildren() { return ((ICallTreeNode<IMeasureNode>) this).Children; }
   }
 
+  /// <summary>A node that stands for stored calls, as the root of a tab: the data and the calls of the first one's call-tree node.</summary>
+  public class SnapshotTreeNode : ICallTreeNode<IMeasureNode>
+  {
+    private SnapshotTreeNode(IList<CallTreeSectionNode> storageNodes) { StorageNodes = storageNodes; }
+
+    /// <summary>The node for the stored calls; null for none.</summary>
+    public static SnapshotTreeNode CreateNode(IList<CallTreeSectionNode> storageNodes, PerformanceSnapshot snapshot)
+    {
+      return storageNodes.Count == 0 || storageNodes.Contains(null) ? null : new SnapshotTreeNode(storageNodes);
+    }
+
+    public IList<CallTreeSectionNode> StorageNodes { get; private set; }
+    public IMeasureNode Data { get { return StorageNodes[0].Node; } }
+    public ICallTreeNode<IMeasureNode> Parent { get { return null; } }
+    public IEnumerable<ICallTreeNode<IMeasureNode>> Children { get { return StorageNodes[0].Node.Children; } }
+  }
+
   public static class NodeLogic
   {
+    private static readonly ConditionalWeakTable<CallTreeNode, object> ourRoots = new ConditionalWeakTable<CallTreeNode, object>();
+
+    /// <summary>Marks the root of a snapshot's call tree, whose threads are its call-tree sections.</summary>
+    internal static void RegisterRoot(CallTreeNode root) { ourRoots.Add(root, null); }
+
     private static readonly ConditionalWeakTable<CallTreeNode, CallTreeSectionNode> ourStorage = new ConditionalWeakTable<CallTreeNode, CallTreeSectionNode>();
 
-    /// <summary>The storage nodes a node of a tree shows: a call's line, a thread's section header; none for the root.</summary>
+    /// <summary>The storage nodes a node shows: a call's line, a thread's section header; none for the root of all threads
+    /// or a node built from other nodes (such as a merged one).</summary>
     public static List<CallTreeSectionNode> GetStorageNodes(this ICallTreeNode<IMeasureNode> node)
     {
+      var snapshotNode = node as SnapshotTreeNode;
+      if (snapshotNode != null) return snapshotNode.StorageNodes.ToList();
       var callNode = node as CallTreeNode;
       if (callNode == null || callNode.Parent == null) return new List<CallTreeSectionNode>();
       CallTreeSectionNode stored;
@@ -118,6 +143,8 @@ namespace JetBrains.dotTrace.SnapShotApi.Nodes
       {
         var thread = callNode;
         while (thread.Parent.Parent != null) thread = thread.Parent;
+        object unused;
+        if (!ourRoots.TryGetValue(thread.Parent, out unused)) return new List<CallTreeSectionNode>();
         Number(thread, thread.Parent.Children.IndexOf(thread));
         ourStorage.TryGetValue(callNode, out stored);
       }

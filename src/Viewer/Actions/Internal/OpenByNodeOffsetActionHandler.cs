@@ -1,6 +1,6 @@
 /*
  * Asks the user for a section and offset, loads the call-tree node stored there and opens it in a
- * new caller-callee tab. Execute shows a prompt whose validator rejects only empty text. It parses
+ * new call-tree tab (the program has no caller-callee view). Execute shows a prompt whose validator rejects only empty text. It parses
  * the answer into a CallTreeSectionOffset and loads the node from the snapshot. The private
  * Execute overload then wraps that node in a SnapshotTreeNode and builds a tab root attached to
  * the current view's root node. No tab opens when the builder refuses the node or the context has
@@ -18,7 +18,6 @@ using JetBrains.dotTrace.SnapShotViews.Model;
 using JetBrains.dotTrace.SnapShotViews.Performance;
 using JetBrains.dotTrace.SnapShotViews.Performance.PerformanceTab;
 using JetBrains.dotTrace.ViewingServices;
-using JetBrains.dotTrace.ViewingServices.Persistence;
 using JetBrains.DotTrace.DalInterface.Performance.CallTree;
 using JetBrains.UI.Controls.Dialogs;
 using JetBrains.Util;
@@ -87,6 +86,11 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
 			    CallTreeSectionOffset tp = CallTreeSectionOffset.Construct(section, offset);
 
                 CallTreeSectionNode node = snapshot.LoadFunctionNode(tp);
+                if (node == null)
+                {
+                    MessageBox.ShowError("No such node with the goven offset", "");
+                    return;
+                }
 
                 Execute(node, context);
 			}
@@ -115,10 +119,9 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
                 ISnapshotView view = context.GetData(PerformanceDataConstants.SnapshotView);
                 ITabRoot nodeRoot = builder.CreateCallTreeNodeTabRoot(newNode, hostNode, view, false);
 			    
-                // Only a non-null tab root becomes a tab, and it always opens in the caller-callee
-                // view.
+                // Only a non-null tab root becomes a tab, and it always opens in the call-tree view.
                 if (nodeRoot != null)
-                    tracker.CreateTab(nodeRoot, ViewType.CallerCallee, true, true);
+                    tracker.CreateTab(nodeRoot, ViewType.CallTree, true, true);
             }
 		}
     }
