@@ -1,5 +1,5 @@
 // Stand-in for JetBrains.DataFlow: lifetimes (nested scopes that run their end actions on termination),
-// signals and observable properties.
+// signals and observable properties (the GetValue extension of a property in JetBrains.Util).
 using System;
 using System.Collections.Generic;
 
@@ -150,5 +150,13 @@ namespace JetBrains.DataFlow
     {
       change.Advise(lifetime, handler);
     }
+  }
+}
+
+namespace JetBrains.Util
+{
+  public static class PropertyEx
+  {
+    public static T GetValue<T>(this DataFlow.IProperty<T> property) { return property.Value; }
   }
 }

@@ -1,7 +1,12 @@
 // Stand-in for the platform's exception reporting (JetBrains.Application.ExceptionReport, JetBrains.UI.ExceptionReport):
-// reporters attached to the log store each logged exception in a folder and hand it to a report service.
+// reporters attached to the log store each logged exception in a folder and hand it to a report service. Each
+// exception first gets the data of the report data providers, those handed in and those the component container
+// composed; it is stored unless a composed storage behaviour says not to, and the composed application trait may
+// override the report mode and strategy.
 using System;
 using System.IO;
+using System.Linq;
+using JetBrains.Application.Components;
 using JetBrains.Application.Env.Components;
 using JetBrains.DataFlow;
 using JetBrains.Application.Progress;
@@ -11,7 +16,21 @@ namespace JetBrains.Application.ExceptionReport
 {
   public interface IExceptionReportService { void Report(Exception exception); }
   public interface IExceptionReportStrategy { bool ShouldReport(Exception exception); }
-  public interface IExceptionReportDataProvider { }
+  public interface IExceptionReportDataProvider { void ProvideExceptionData(Exception exception); }
+  public interface IExceptionStorageBehavior { bool StoreExceptions { get; } }
+
+  public interface IExceptionReportingApplicationTrait
+  {
+    IExceptionReportStrategy OverrideDefaultExceptionReportStrategy { get; }
+    bool? OverrideModeReportExceptions { get; }
+  }
+
+  public static class ExceptionData
+  {
+    /// <summary>Attaches a block of text, under its heading, to the exception's report.</summary>
+    public static void AddData(this Exception exception, string heading, string text) { exception.Data[heading] = text; }
+    public static void AddData(this Exception exception, string heading, Func<string> text) { exception.AddData(heading, text()); }
+  }
   public interface IExceptionStorageLocator { string Folder { get; } }
 
   public class ReportAllExceptionReportStrategy : IExceptionReportStrategy
@@ -60,7 +79,8 @@ namespace JetBrains.Application.ExceptionReport
       try
       {
         Directory.CreateDirectory(myLocator.Folder);
-        File.WriteAllText(Path.Combine(myLocator.Folder, DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + ".txt"), exception.ToString());
+        var data = exception.Data.Keys.Cast<object>().Select(key => "\n--- " + key + "\n" + exception.Data[key]);
+        File.WriteAllText(Path.Combine(myLocator.Folder, DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + ".txt"), exception + string.Concat(data));
       }
       catch (IOException) { }
       catch (UnauthorizedAccessException) { }
@@ -73,6 +93,7 @@ namespace JetBrains.Application.ExceptionReport
     private readonly ITaskExecutor myExecutor;
     private readonly ExceptionManager myManager;
     private readonly IExceptionReportStrategy myStrategy;
+    private readonly IExceptionReportDataProvider[] myProviders;
 
     public ExceptionReporting(IExceptionReportService service, ITaskExecutor executor, IExceptionReportDataProvider[] providers,
                               ExceptionManager manager, IExceptionReportStrategy strategy)
@@ -81,6 +102,7 @@ namespace JetBrains.Application.ExceptionReport
       myExecutor = executor;
       myManager = manager;
       myStrategy = strategy;
+      myProviders = providers;
     }
 
     /// <summary>Whether exceptions are shown to the user rather than kept for submission.</summary>
@@ -94,8 +116,23 @@ namespace JetBrains.Application.ExceptionReport
 
     private void OnException(Exception exception)
     {
-      myManager.Store(exception);
-      if (myStrategy.ShouldReport(exception)) myExecutor.ExecuteTask(() => myService.Report(exception));
+      foreach (var provider in myProviders.Concat(Composed<IExceptionReportDataProvider>()))
+      {
+        try { provider.ProvideExceptionData(exception); }
+        catch (Exception e) { exception.AddData(provider.GetType().Name, "Failed: " + e.Message); }
+      }
+      if (Composed<IExceptionStorageBehavior>().All(behavior => behavior.StoreExceptions)) myManager.Store(exception);
+      var trait = Composed<IExceptionReportingApplicationTrait>().FirstOrDefault();
+      var strategy = trait == null || trait.OverrideDefaultExceptionReportStrategy == null ? myStrategy : trait.OverrideDefaultExceptionReportStrategy;
+      var reportMode = trait == null || trait.OverrideModeReportExceptions == null ? Defines.IsModeReportExceptions : trait.OverrideModeReportExceptions.Value;
+      if (reportMode && strategy.ShouldReport(exception)) myExecutor.ExecuteTask(() => myService.Report(exception));
+    }
+
+    /// <summary>The components of the kind the shell's container composed; none before it is composed.</summary>
+    private static T[] Composed<T>()
+    {
+      var container = ComponentContainer.Current;
+      return container == null || container.State != ComponentContainerState.READY ? new T[0] : container.GetComponents<T>().ToArray();
     }
 
     private sealed class Detach : IDisposable

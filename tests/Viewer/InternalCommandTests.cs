@@ -13,6 +13,7 @@ using JetBrains.dotTrace.SnapShotViews.Performance;
 using JetBrains.dotTrace.Starter.Actions;
 using JetBrains.dotTrace.Viewer.Actions.Internal;
 using JetBrains.UI.Controls.Dialogs;
+using JetBrains.Util.Logging;
 using Xunit;
 
 namespace Tests.Viewer
@@ -189,6 +190,27 @@ namespace Tests.Viewer
         if (stored == null) File.Delete(SettingsStore.File);
         else File.WriteAllText(SettingsStore.File, stored);
       }
+    }
+
+    [Fact]
+    public void AnExceptionThrownWhileASnapshotIsOpenCarriesItsPropertiesEnvironmentAndViewAndIsNotStored()
+    {
+      var file = OpenSnapshotTests.Data("internal.dtp");
+      var stored = Path.Combine(Path.GetTempPath(), "dotTrace", "Exceptions");
+      Func<int> storedCount = () => Directory.Exists(stored) ? Directory.GetFiles(stored).Length : 0;
+      Exception reported = null;
+      Action<Exception> onLogged = exception => reported = exception;
+      RunOnSnapshot(viewer =>
+      {
+        var before = storedCount();
+        Logger.ExceptionLogged += onLogged;
+        try { Run(viewer, "ThrowExceptionDotTrace"); }
+        finally { Logger.ExceptionLogged -= onLogged; }
+        Assert.Equal("Path: " + file + "\nSize: " + new FileInfo(file).Length + "\nIs sampling: no\nMeasure Unit: ms\nSections #: 4\n", reported.Data["Snapshot properties"]);
+        Assert.Equal("Command line: \nOS: \nProfiler: \n.NET runtime: \n", reported.Data["Environment"]);
+        Assert.Equal("Tab: All threads/CallTree\n", reported.Data["View properties"]);
+        Assert.Equal(before, storedCount());
+      }, file);
     }
 
     [Fact]

@@ -202,9 +202,22 @@ namespace JetBrains.dotTrace.SnapShotApi.Performance
     public override int GetHashCode() { return Value; }
   }
 
+  public sealed class RawSnapshot
+  {
+    public RawSnapshot(object[] groups) { Groups = groups; }
+    /// <summary>The file's sections.</summary>
+    public object[] Groups { get; private set; }
+  }
+
   /// <summary>The snapshot's calls as they are stored, by their section and offset.</summary>
   public partial class PerformanceSnapshot
   {
+    /// <summary>The unit of the times the file records.</summary>
+    public string TimeResolution { get { return "ms"; } }
+
+    /// <summary>The snapshot as its file holds it: its sections.</summary>
+    public RawSnapshot RawSnapshot { get { return new RawSnapshot(mySections.Cast<object>().ToArray()); } }
+
     /// <summary>The ids of the functions section's functions.</summary>
     public IEnumerable<FunctionId> Functions { get { return myFunctions.Keys.OrderBy(id => id).Select(id => new FunctionId(id)); } }
 
