@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using JetBrains.Application.Progress;
 using JetBrains.DotTrace.DalInterface.Performance.CallTree;
 using JetBrains.dotTrace.SnapShotApi.Nodes;
@@ -80,21 +79,6 @@ namespace JetBrains.DotTrace.DalInterface.Performance.Fuids
   }
 }
 
-namespace JetBrains.dotTrace.SnapShotApi.Signatures
-{
-  public class FunctionSignature
-  {
-    public enum Options { Default }
-
-    private readonly string myText;
-
-    public FunctionSignature(string text) { myText = text; }
-
-    public string ToString(Options options) { return myText; }
-    public override string ToString() { return myText; }
-  }
-}
-
 namespace JetBrains.dotTrace.SnapShotApi.Nodes
 {
   /// <summary>The base of the snapshot's call-tree nodes.</summary>
@@ -119,75 +103,7 @@ namespace JetBrains.dotTrace.SnapShotApi.Nodes
     public IMeasureNode Data { get { return StorageNodes[0].Node; } }
     public ICallTreeNode<IMeasureNode> Parent { get { return null; } }
     public IEnumerable<ICallTreeNode<IMeasureNode>> Children { get { return StorageNodes[0].Node.Children; } }
-  }
-
-  public static class NodeLogic
-  {
-    private static readonly ConditionalWeakTable<CallTreeNode, object> ourRoots = new ConditionalWeakTable<CallTreeNode, object>();
-
-    /// <summary>Marks the root of a snapshot's call tree, whose threads are its call-tree sections.</summary>
-    internal static void RegisterRoot(CallTreeNode root) { ourRoots.Add(root, null); }
-
-    private static readonly ConditionalWeakTable<CallTreeNode, CallTreeSectionNode> ourStorage = new ConditionalWeakTable<CallTreeNode, CallTreeSectionNode>();
-
-    /// <summary>The storage nodes a node shows: a call's line, a thread's section header; none for the root of all threads
-    /// or a node built from other nodes (such as a merged one).</summary>
-    public static List<CallTreeSectionNode> GetStorageNodes(this ICallTreeNode<IMeasureNode> node)
-    {
-      var snapshotNode = node as SnapshotTreeNode;
-      if (snapshotNode != null) return snapshotNode.StorageNodes.ToList();
-      var callNode = node as CallTreeNode;
-      if (callNode == null || callNode.Parent == null) return new List<CallTreeSectionNode>();
-      CallTreeSectionNode stored;
-      if (!ourStorage.TryGetValue(callNode, out stored))
-      {
-        var thread = callNode;
-        while (thread.Parent.Parent != null) thread = thread.Parent;
-        object unused;
-        if (!ourRoots.TryGetValue(thread.Parent, out unused)) return new List<CallTreeSectionNode>();
-        Number(thread, thread.Parent.Children.IndexOf(thread));
-        ourStorage.TryGetValue(callNode, out stored);
-      }
-      return new List<CallTreeSectionNode> {stored};
-    }
-
-    public static List<CallTreeSectionNode> GetStorageNodes(PerformanceTreeNodeBase node)
-    {
-      return GetStorageNodes((ICallTreeNode<IMeasureNode>) node);
-    }
-
-    /// <summary>The function of the node's storage nodes.</summary>
-    public static FunctionId FId(this ICallTreeNode<IMeasureNode> node)
-    {
-      return node.Data.FunctionId;
-    }
-
-    /// <summary>The storage nodes none of whose callers is in the list.</summary>
-    public static List<CallTreeSectionNode> FindTopNodes(this List<CallTreeSectionNode> nodes)
-    {
-      var set = new HashSet<CallTreeNode>(nodes.Select(n => n.Node));
-      return nodes.Where(n => { for (var c = n.Node.Parent; c != null; c = c.Parent) if (set.Contains(c)) return false; return true; }).ToList();
-    }
-
-    /// <summary>Numbers the lines of a thread's section in the order they are stored, the thread's header 0.</summary>
-    private static void Number(CallTreeNode thread, int section)
-    {
-      var offset = 0;
-      Action<CallTreeNode, CallTreeSectionOffset> add = null;
-      add = (node, left) =>
-      {
-        var parentOffset = node == thread ? CallTreeSectionOffset.Construct(section, 0) : ourStorage.GetValue(node.Parent, p => null).Offset;
-        var stored = new CallTreeSectionNode(node, CallTreeSectionOffset.Construct(section, offset++), left, parentOffset);
-        ourStorage.Add(node, stored);
-        var previous = stored.Offset;
-        foreach (var child in node.Children)
-        {
-          add(child, previous);
-          previous = ourStorage.GetValue(child, c => null).Offset;
-        }
-      };
-      add(thread, CallTreeSectionOffset.Construct(section, 0));
-    }
+    public FunctionSignature Signature { get { return new FunctionSignature(Data.Name); } }
   }
 }
 
