@@ -3,9 +3,11 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Text;
 
 using JetBrains.ActionManagement;
+using JetBrains.Application.DataContext;
 using JetBrains.Interop.WinApi;
 using JetBrains.Interop.WinApi.Wrappers.RunningObjectTable;
 using JetBrains.Util;
+using JetBrains.Util.Logging;
 
 namespace JetBrains.dotTrace.Actions
 {
@@ -46,7 +48,7 @@ namespace JetBrains.dotTrace.Actions
 
       Logger.LogMessage(result);
 
-      MessageBox.ShowInfo(result);
+      MessageBox.ShowInfo(result.Length == 0 ? "The running-object table holds no entries." : result);
     }
 
     #endregion

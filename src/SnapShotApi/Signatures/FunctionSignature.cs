@@ -4,6 +4,8 @@ namespace JetBrains.dotTrace.SnapShotApi.Signatures
   /// (<c>Sample.Program.Work(int)</c>); a class's signature is its full name (<c>Sample.Program</c>).</summary>
   public sealed class FunctionSignature
   {
+    public enum Options { Default }
+
     private readonly string myText;
 
     public FunctionSignature(string text) { myText = text; }
@@ -19,6 +21,7 @@ namespace JetBrains.dotTrace.SnapShotApi.Signatures
       }
     }
 
+    public string ToString(Options options) { return myText; }
     public override string ToString() { return myText; }
   }
 }

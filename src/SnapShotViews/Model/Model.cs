@@ -6,6 +6,7 @@ using JetBrains.Application.DataContext;
 using JetBrains.DataFlow;
 using JetBrains.dotTrace.SnapShotApi.Nodes;
 using JetBrains.dotTrace.TreeModelApi;
+using JetBrains.UI.Controls.BaseItemControls;
 using JetBrains.UI.Icons;
 using JetBrains.UI.RichText;
 
@@ -60,6 +61,8 @@ namespace JetBrains.dotTrace.SnapShotViews.Model
   public static class UIModelDataConstants
   {
     public static readonly DataConstant<AbstractTreeNode> FocusedNodeProvider = new DataConstant<AbstractTreeNode>("FocusedNodeProvider");
+    public static readonly DataConstant<ITreeNodeFinder> FindBySigProvider = new DataConstant<ITreeNodeFinder>("FindBySigProvider");
+    public static readonly DataConstant<INavigatorController> NavigatorController = new DataConstant<INavigatorController>("NavigatorController");
   }
 }
 
