@@ -10,6 +10,7 @@ namespace JetBrains.Application.Components
     public ComponentContainerForFactoring(IComponentContainer container) { myContainer = container; }
 
     public T GetComponent<T>() where T : class { return myContainer.GetComponent<T>(); }
+    public IComponentContainer Container { get { return myContainer; } }
   }
 }
 

@@ -163,41 +163,4 @@ namespace JetBrains.dotTrace.Actions
       return new PromptWinForm(_mainWindow, title, label, defaultValue, validator, _hookMgr, _validators, _uiApp);
     }
   }
-
-  [ActionHandler]
-  // ReSharper disable once UnusedMember.Global
-  public class QuickInfoActionHandler : IActionHandler
-  {
-    public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
-    {
-      var provider = context.GetData(UIModelDataConstants.NodePropertiesProvider);
-      AbstractTreeNode currentNode = context.GetData(UIModelDataConstants.FocusedNodeProvider);
-      return provider != null && currentNode != null && !(currentNode.Data is ZeroFoldedNode);
-    }
-
-    public void Execute(IDataContext context, DelegateExecute nextExecute)
-    {
-      INodePropertiesProvider provider = context.GetData(UIModelDataConstants.NodePropertiesProvider);
-
-      using (var form = (QuickInfoFormBase) provider.GetQuickInfoForm())
-      {
-        if (form == null)
-        {
-          return;
-        }
-
-        IMainWindow mainWindow = context.GetComponent<IMainWindow>();
-        DialogResult result = form.ShowDialog(mainWindow);
-
-        AbstractTreeNode currentNode = context.GetData(UIModelDataConstants.FocusedNodeProvider);
-        ISnapshotView view = context.GetData(PerformanceDataConstants.SnapshotView);
-
-        if (result == DialogResult.OK && form.IsContentChanged && view != null && currentNode != null)
-        {
-          var presentationManager = context.GetComponent<IPresentationManager>();
-          presentationManager.OnPresentationChanged();
-        }
-      }
-    }
-  }
 }

@@ -9,6 +9,8 @@ namespace JetBrains.dotTrace.SnapShotApi
     /// <summary>Whether the call trees hide the calls that consume 0% of the time.</summary>
     IProperty<bool> FilterZeroPercent { get; }
     IProperty<bool> ShowRelativeBacktraces { get; }
+    /// <summary>The function whose calls the call trees hide; none where its value is 0.</summary>
+    IProperty<Performance.FunctionId> FilteredFunction { get; }
   }
 
   [ShellComponent]
@@ -19,5 +21,7 @@ namespace JetBrains.dotTrace.SnapShotApi
 
     public IProperty<bool> FilterZeroPercent { get { return myFilterZeroPercent; } }
     public IProperty<bool> ShowRelativeBacktraces { get { return myShowRelativeBacktraces; } }
+    private readonly Property<Performance.FunctionId> myFilteredFunction = new Property<Performance.FunctionId>("FilteredFunction");
+    public IProperty<Performance.FunctionId> FilteredFunction { get { return myFilteredFunction; } }
   }
 }

@@ -19,5 +19,8 @@ namespace JetBrains.dotTrace.SnapShotApi
   [AttributeUsage(AttributeTargets.Class)]
   public class SnapshotComponentAttribute : Attribute
   {
+    public SnapshotComponentAttribute() { }
+    /// <summary>A component of the snapshots of the kind named (a performance snapshot).</summary>
+    public SnapshotComponentAttribute(string kind) { }
   }
 }

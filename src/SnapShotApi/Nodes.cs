@@ -8,6 +8,8 @@ namespace JetBrains.dotTrace.SnapShotApi.Nodes
     T Data { get; }
     ICallTreeNode<T> Parent { get; }
     IEnumerable<ICallTreeNode<T>> Children { get; }
+    /// <summary>The function of the node; null for a thread or the all-threads root.</summary>
+    FunctionInfo Signature { get; }
   }
 
   /// <summary>What was measured for one call-tree node: the function (none for a thread or the all-threads root), its time and calls.</summary>
@@ -44,5 +46,6 @@ namespace JetBrains.dotTrace.SnapShotApi.Nodes
     public string Name { get; private set; }
     public double TotalTime { get; internal set; }
     public long Calls { get; private set; }
+    public FunctionInfo Signature { get; internal set; }
   }
 }

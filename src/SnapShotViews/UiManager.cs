@@ -42,6 +42,17 @@ namespace JetBrains.dotTrace.SnapShotViews
       dataContexts.RegisterDataRule(lifetime, "InterestedNodeWalker", Model.DataConstants.InterestedNodeWalker, dc => Walker(TreeNodeWalkers.Important));
       dataContexts.RegisterDataRule(lifetime, "SiblingWalker", Model.DataConstants.SiblingWalker, dc => Walker(TreeNodeWalkers.Siblings));
       dataContexts.RegisterDataRule(lifetime, "SubtreeRootWalker", Model.DataConstants.SubtreeRootWalker, dc => Walker(TreeNodeWalkers.SubtreeRoot));
+      dataContexts.RegisterDataRule(lifetime, "CallStackNodeProvider", Model.DataConstants.CallStackNodeProvider, dc => ActiveView == null || ActiveView.FocusedNode == null ? null : ActiveView.FocusedNode.Data);
+      dataContexts.RegisterDataRule(lifetime, "TreeTraversalProvider", Model.DataConstants.TreeTraversalProvider, dc => FocusedNodeServices());
+      dataContexts.RegisterDataRule(lifetime, "RichTextPresenter", PerformanceDataConstants.RichTextPresenter, dc => FocusedNodeServices());
+      dataContexts.RegisterDataRule(lifetime, "NodePropertiesProvider", UIModelDataConstants.NodePropertiesProvider, dc => FocusedNodeServices());
+    }
+
+    /// <summary>The commands' services on the active call tree view's focused node.</summary>
+    private object FocusedNodeServices()
+    {
+      var view = ActiveView as CallTreeView;
+      return view == null || view.FocusedNode == null ? null : new FocusedNodeServices(view);
     }
 
     /// <summary>The walker over the active view's tree.</summary>
@@ -83,7 +94,7 @@ namespace JetBrains.dotTrace.SnapShotViews
         UpdateTitle(null);
       });
       myTabControl = new TabControl {Dock = DockStyle.Fill, Name = "Tabs"};
-      var tab = new ViewTab("All threads", new CallTreeView(lifetime, snapshot.Root, myFilters.FilterZeroPercent));
+      var tab = new ViewTab("All threads", new CallTreeView(lifetime, snapshot.Root, myFilters.FilterZeroPercent, myFilters.FilteredFunction));
       myTabs.Add(tab);
       myTabControl.TabPages.Add((TabPage) tab.ContainerControl);
       myMainWindow.SetContent(myTabControl);

@@ -19,7 +19,8 @@ namespace JetBrains.dotTrace.Actions.Internal
     {
       var snapshot = context.GetData(DataConstants.Snapshot);
       var gainManager = snapshot.ComponentContainer.TryGetComponent<GainManager>();
-      gainManager.RemoveAllGains();
+      if (gainManager != null)
+        gainManager.RemoveAllGains();
     }
   }
 }

@@ -26,6 +26,8 @@ namespace JetBrains.dotTrace.SnapShotApi.Performance
     public FunctionInfo(string module, string signature) { Module = module; Signature = signature; }
     public string Module { get; private set; }
     public string Signature { get; private set; }
+    /// <summary>The module's file: the snapshot names the module, an assembly.</summary>
+    public FileSystemPath ModulePath { get { return FileSystemPath.Parse(Module + ".dll"); } }
   }
 
   public static class DataConstants

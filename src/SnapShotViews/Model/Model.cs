@@ -10,7 +10,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Model
 {
   /// <summary>A node of a tree view: the snapshot node it shows, and its parent and children in the view (those of the
   /// snapshot node's children that the view shows).</summary>
-  public class AbstractTreeNode
+  public class AbstractTreeNode : IAbstractTreeNode
   {
     private readonly Func<ICallTreeNode<IMeasureNode>, bool> myShown;
     private List<AbstractTreeNode> myChildren;
@@ -31,6 +31,9 @@ namespace JetBrains.dotTrace.SnapShotViews.Model
     }
 
     public bool IsLeaf { get { return !Data.Children.Any(myShown); } }
+
+    /// <summary>The depth of the node in the view: 0 for the view's root.</summary>
+    public int Level { get { return Parent == null ? 0 : Parent.Level + 1; } }
   }
 
   public interface IRootNodeProvider
@@ -45,11 +48,22 @@ namespace JetBrains.dotTrace.SnapShotViews.Model
     public static readonly DataConstant<ITreeNodeWalker> InterestedNodeWalker = new DataConstant<ITreeNodeWalker>("InterestedNodeWalker");
     public static readonly DataConstant<ITreeNodeWalker> SiblingWalker = new DataConstant<ITreeNodeWalker>("SiblingWalker");
     public static readonly DataConstant<ITreeNodeWalker> SubtreeRootWalker = new DataConstant<ITreeNodeWalker>("SubtreeRootWalker");
+    public static readonly DataConstant<ITreeTraversalProvider> TreeTraversalProvider = new DataConstant<ITreeTraversalProvider>("TreeTraversalProvider");
+    /// <summary>The snapshot node of the focused node.</summary>
+    public static readonly DataConstant<ICallTreeNode<IMeasureNode>> CallStackNodeProvider = new DataConstant<ICallTreeNode<IMeasureNode>>("CallStackNodeProvider");
   }
 
   public static class UIModelDataConstants
   {
     public static readonly DataConstant<AbstractTreeNode> FocusedNodeProvider = new DataConstant<AbstractTreeNode>("FocusedNodeProvider");
+    public static readonly DataConstant<INodePropertiesProvider> NodePropertiesProvider = new DataConstant<INodePropertiesProvider>("NodePropertiesProvider");
+  }
+
+  /// <summary>Shows the facts of the focused node.</summary>
+  public interface INodePropertiesProvider
+  {
+    /// <summary>A form with the facts of the focused node; null where no node is focused.</summary>
+    System.Windows.Forms.Form GetQuickInfoForm();
   }
 }
 

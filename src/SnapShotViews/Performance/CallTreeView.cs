@@ -19,18 +19,25 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance
   public static class PerformanceDataConstants
   {
     public static readonly DataConstant<ISnapshotView> SnapshotView = new DataConstant<ISnapshotView>("SnapshotView");
+    public static readonly DataConstant<IRichTextNodePresenter<ICallTreeNode<IMeasureNode>>> RichTextPresenter = new DataConstant<IRichTextNodePresenter<ICallTreeNode<IMeasureNode>>>("RichTextPresenter");
   }
 
   /// <summary>The call tree under a root: each node shows its share of the root's time, its function, its time and its calls.
   /// While the 0% filter is on, the calls that took no time are left out.</summary>
-  public class CallTreeView : TreeViews.CallTreeViewBase, ISnapshotView
+  public class CallTreeView : TreeViews.CallTreeViewBase, ISnapshotView, SnapShotApi.Persistence.IState
   {
     private readonly TreeView myTree = new TreeView {Dock = DockStyle.Fill, HideSelection = false, Name = "CallTree"};
     private AbstractTreeNode myRoot;
+    private readonly IProperty<bool> myFilterZeroPercent;
+    private readonly IProperty<SnapShotApi.Performance.FunctionId> myFilteredFunction;
 
-    public CallTreeView(Lifetime lifetime, ICallTreeNode<IMeasureNode> root, IProperty<bool> filterZeroPercent)
+    /// <summary>While <paramref name="filteredFunction"/> names a function, its calls are left out too.</summary>
+    public CallTreeView(Lifetime lifetime, ICallTreeNode<IMeasureNode> root, IProperty<bool> filterZeroPercent, IProperty<SnapShotApi.Performance.FunctionId> filteredFunction = null)
     {
       Root = root;
+      myFilterZeroPercent = filterZeroPercent;
+      myFilteredFunction = filteredFunction;
+      if (filteredFunction != null) filteredFunction.Change.Advise(lifetime, args => Refresh());
       myTree.BeforeExpand += (sender, args) => Fill(args.Node);
       Show(filterZeroPercent.Value);
       filterZeroPercent.Change.Advise(lifetime, args => Show(args.New));
@@ -50,11 +57,19 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance
       }
     }
 
+    /// <summary>Shows the nodes anew, after what they show changed.</summary>
+    public void Refresh()
+    {
+      Show(myFilterZeroPercent.Value);
+    }
+
     /// <summary>Builds the tree anew, the focus kept on the node it was on, or on its nearest shown caller.</summary>
     private void Show(bool filterZeroPercent)
     {
       var focused = FocusedNode;
-      myRoot = new AbstractTreeNode(null, Root, filterZeroPercent ? node => node.Data.TotalTime > 0 : (System.Func<ICallTreeNode<IMeasureNode>, bool>) null);
+      var filtered = myFilteredFunction == null ? 0 : myFilteredFunction.Value.Value;
+      myRoot = new AbstractTreeNode(null, Root, filterZeroPercent || filtered != 0
+        ? node => (!filterZeroPercent || node.Data.TotalTime > 0) && (filtered == 0 || node.Data.FunctionId.Value != filtered) : (System.Func<ICallTreeNode<IMeasureNode>, bool>) null);
       myTree.Nodes.Clear();
       myTree.Nodes.Add(CreateItem(myRoot));
       myTree.Nodes[0].Expand();
@@ -100,7 +115,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance
       return item;
     }
 
-    private string Format(IMeasureNode measure)
+    internal string Format(IMeasureNode measure)
     {
       var total = Root.Data.TotalTime;
       var percent = total > 0 ? measure.TotalTime * 100 / total : 0;

@@ -55,7 +55,7 @@ namespace JetBrains.dotTrace.Snapshot.Performance.Section
       foreach (var call in myCalls)
       {
         path.RemoveRange(call.Depth + 1, path.Count - call.Depth - 1);
-        path.Add(new CallTreeNode(path[call.Depth], call.Function, snapshot.GetSignature(call.Function), call.Time, call.Calls));
+        path.Add(new CallTreeNode(path[call.Depth], call.Function, snapshot.GetSignature(call.Function), call.Time, call.Calls) {Signature = snapshot.GetFunction(call.Function)});
       }
     }
   }

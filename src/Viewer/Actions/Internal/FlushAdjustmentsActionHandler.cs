@@ -27,7 +27,8 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
         {
             PerformanceSnapshot snapshot = context.GetData(DataConstants.Snapshot);
             GainManager manager = snapshot.ComponentContainer.TryGetComponent<GainManager>();
-            manager.RemoveAllGains();
+            if (manager != null)
+                manager.RemoveAllGains();
         }
     }
 }

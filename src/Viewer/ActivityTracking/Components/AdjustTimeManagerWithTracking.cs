@@ -19,7 +19,7 @@ using JetBrains.Application.BuildScript.Application;
 using JetBrains.Application.Settings;
 using JetBrains.Application.StdApplicationUI;
 using JetBrains.UI.StdApplicationUI;
-using JetBrains.Application.UI.Help;
+using JetBrains.UI.Application;
 using JetBrains.Application.UI.Progress;
 
 namespace JetBrains.dotTrace.Viewer.ActivityTracking.Components

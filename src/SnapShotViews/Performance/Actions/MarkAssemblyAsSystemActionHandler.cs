@@ -8,20 +8,20 @@ using JetBrains.dotTrace.SnapShotViews.Performance;
 using JetBrains.dotTrace.SystemModulesOptionsManager;
 using JetBrains.Util;
 
-namespace JetBrains.dotTrace.Actions
+namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions
 {
   [ActionHandler]
   public class MarkAssemblyAsSystemActionHandler : IActionHandler
   {
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
     {
-      PerformanceSnapshot snapshot = (PerformanceSnapshot)context.GetData(DataConstants.Snapshot);
+      PerformanceSnapshot snapshot = (PerformanceSnapshot)context.GetData(SnapShotApi.Performance.DataConstants.Snapshot);
       if (snapshot == null)
       {
         return false;
       }
 
-      ICallTreeNode<IMeasureNode> callTreeNode = context.GetData(DataConstants.CallStackNodeProvider);
+      ICallTreeNode<IMeasureNode> callTreeNode = context.GetData(Model.DataConstants.CallStackNodeProvider);
       if (callTreeNode == null)
       {
         return false;
@@ -53,13 +53,13 @@ namespace JetBrains.dotTrace.Actions
 
     public void Execute(IDataContext context, DelegateExecute nextExecute)
     {
-      PerformanceSnapshot snapshot = (PerformanceSnapshot)context.GetData(DataConstants.Snapshot);
+      PerformanceSnapshot snapshot = (PerformanceSnapshot)context.GetData(SnapShotApi.Performance.DataConstants.Snapshot);
       if (snapshot == null)
       {
         return;
       }
 
-      ICallTreeNode<IMeasureNode> callTreeNode = context.GetData(DataConstants.CallStackNodeProvider);
+      ICallTreeNode<IMeasureNode> callTreeNode = context.GetData(Model.DataConstants.CallStackNodeProvider);
       if (callTreeNode == null)
       {
         return;

@@ -14,7 +14,7 @@ using JetBrains.dotTrace.SnapShotViews.Model;
 using JetBrains.dotTrace.SnapShotViews.Performance;
 using DataConstants = JetBrains.dotTrace.SnapShotViews.Model.DataConstants;
 
-namespace JetBrains.dotTrace.Actions.ClipboardActions
+namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.ClipboardActions
 {
   [ActionHandler]
   public class CopySubtreeToClipboardActionHandler : IActionHandler
@@ -45,7 +45,7 @@ namespace JetBrains.dotTrace.Actions.ClipboardActions
       }
       catch
       {
-        IMainWindow component = context.GetData<ComponentContainerForFactoring>(JetBrains.Application.DataContext.DataConstants.ComponentContainerForFactoring).Container.GetComponent<IMainWindow>();
+        IMainWindow component = context.GetData<ComponentContainerForFactoring>(JetBrains.Application.DataContext.ApplicationDataConstants.ComponentContainerForFactoring).Container.GetComponent<IMainWindow>();
         MessageBox.Show((IWin32Window) component, "Failed to copy subtree to the clipboard", "Copy Failure", MessageBoxButtons.OK);
       }
     }
@@ -78,7 +78,8 @@ namespace JetBrains.dotTrace.Actions.ClipboardActions
         this.result += richText;
       }
 
-      public RichText RichText
+      /// <summary>The text in RTF.</summary>
+      public string RichText
       {
         get
         {
@@ -107,7 +108,7 @@ namespace JetBrains.dotTrace.Actions.ClipboardActions
             }
             this.myBoxConvertor.SelectionFont = font;
           }
-          return (RichText) this.myBoxConvertor.Rtf;
+          return this.myBoxConvertor.Rtf;
         }
       }
 
