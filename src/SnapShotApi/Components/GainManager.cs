@@ -6,7 +6,7 @@ using JetBrains.dotTrace.SnapShotApi.Performance;
 namespace JetBrains.dotTrace.SnapShotApi.Components
 {
   /// <summary>The time adjustments of a snapshot: gains that scale the own time of one call, or of every call of a
-  /// function. The call tree's times are recomputed from the times measured, up to the root, after each change.</summary>
+  /// function (which replaces those of its calls). The call tree's times are recomputed from the times measured, up to the root, after each change.</summary>
   [SnapshotComponent]
   public class GainManager
   {
@@ -29,7 +29,12 @@ namespace JetBrains.dotTrace.SnapShotApi.Components
     /// <summary>Scales the own time of the call, or of every call of its function.</summary>
     public void SetGain(ICallTreeNode<IMeasureNode> node, double ratio, bool allInstances)
     {
-      if (allInstances) myFunctionGains[node.Data.FunctionId.Value] = ratio;
+      if (allInstances)
+      {
+        myFunctionGains[node.Data.FunctionId.Value] = ratio;
+        foreach (var call in myNodeGains.Keys.Where(call => call.FunctionId.Value == node.Data.FunctionId.Value).ToList())
+          myNodeGains.Remove(call);
+      }
       else myNodeGains[(CallTreeNode) node] = ratio;
       Recompute();
     }
