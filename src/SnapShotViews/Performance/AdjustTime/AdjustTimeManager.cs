@@ -99,13 +99,13 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.AdjustTime
     private double? AskRatio(ICallTreeNode<IMeasureNode> node, bool isSingleInstance)
     {
       using (var form = new Form {Text = "Adjust Time", Name = "AdjustTimeForm", FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent,
-        ClientSize = new System.Drawing.Size(380, 90), Icon = myProduct.WindowIcon.Value, ShowInTaskbar = false})
+        ClientSize = new System.Drawing.Size(460, 100), Icon = myProduct.WindowIcon.Value, ShowInTaskbar = false})
       {
         var percent = new NumericUpDown {Name = "Percent", Dock = DockStyle.Top, Minimum = 0, Maximum = 10000, DecimalPlaces = 1, Value = 100};
         var ok = new Button {Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Right};
         var cancel = new Button {Text = "Cancel", DialogResult = DialogResult.Cancel, Dock = DockStyle.Right};
         form.Controls.Add(percent);
-        form.Controls.Add(new Label {Dock = DockStyle.Top, AutoSize = true, Text = string.Format(CultureInfo.InvariantCulture,
+        form.Controls.Add(new Label {Dock = DockStyle.Top, Height = 36, Text = string.Format(CultureInfo.InvariantCulture,
           "Own time of {0} '{1}', in % of the measured time:", isSingleInstance ? "this call of" : "all calls of", node.Data.Name)});
         form.Controls.Add(new Panel {Dock = DockStyle.Bottom, Height = 28, Controls = {ok, cancel}});
         form.AcceptButton = ok;
