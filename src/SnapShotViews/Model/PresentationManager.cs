@@ -2,12 +2,13 @@ using JetBrains.Application;
 using JetBrains.Application.DataContext;
 using JetBrains.DataFlow;
 using JetBrains.dotTrace.SnapShotViews.Performance;
+using JetBrains.dotTrace.SnapShotViews.Performance.PerformanceTab;
 
 namespace JetBrains.dotTrace.SnapShotViews.Model.PresentationManager
 {
   public interface IPresentationManager
   {
-    /// <summary>Has the active view show its nodes anew, after what they show changed.</summary>
+    /// <summary>Has the views show their nodes anew, after what they show changed.</summary>
     void OnPresentationChanged();
   }
 
@@ -22,10 +23,17 @@ namespace JetBrains.dotTrace.SnapShotViews.Model.PresentationManager
       systemModules.Changed += OnPresentationChanged;
     }
 
+    /// <summary>Has the call tree views of the current snapshot's tabs show their nodes anew.</summary>
     public void OnPresentationChanged()
     {
-      var view = Lifetimes.Using(lifetime => myDataContexts.CreateOnActiveControl(lifetime).GetData(PerformanceDataConstants.SnapshotView)) as CallTreeView;
-      if (view != null) view.Refresh();
+      var snapshot = Lifetimes.Using(lifetime => myDataContexts.CreateOnActiveControl(lifetime).GetData(SnapShotApi.Performance.DataConstants.Snapshot));
+      var tabs = snapshot == null ? null : snapshot.ComponentContainer.TryGetComponent<PerformanceTabTracker>();
+      if (tabs == null) return;
+      foreach (var tab in tabs.PerformanceTabs)
+      {
+        var view = tab.ActiveTab.Value == null ? null : tab.ActiveTab.Value.View as CallTreeView;
+        if (view != null) view.Refresh();
+      }
     }
   }
 }
