@@ -14,6 +14,9 @@ namespace JetBrains.dotTrace.SnapShotApi.Nodes
     /// <summary>Whether the id names none of the snapshot's functions: a node the viewer makes, a thread or the all-threads root.</summary>
     public static bool IsSynthetic(this FunctionId id) { return id.Value == 0; }
 
+    /// <summary>Whether the id names a function, which the commands on a function work on.</summary>
+    public static bool IsProcessable(this FunctionId id) { return id.Value != 0; }
+
     private static readonly ConditionalWeakTable<CallTreeNode, object> ourRoots = new ConditionalWeakTable<CallTreeNode, object>();
 
     /// <summary>Marks the root of a snapshot's call tree, whose threads are its call-tree sections.</summary>

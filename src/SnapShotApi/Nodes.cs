@@ -47,6 +47,8 @@ namespace JetBrains.dotTrace.SnapShotApi.Nodes
     public string Name { get; private set; }
     public double TotalTime { get; internal set; }
     public long Calls { get; private set; }
-    public FunctionSignature Signature { get { return FunctionId.IsSynthetic() ? null : new FunctionSignature(Name); } }
+    /// <summary>The function of the call in the snapshot's function table; null for a thread, the all-threads root or an unknown id.</summary>
+    public FunctionInfo Function { get; internal set; }
+    public FunctionSignature Signature { get { return FunctionId.IsSynthetic() ? null : new FunctionSignature(Name, Function == null ? null : Function.ModulePath); } }
   }
 }

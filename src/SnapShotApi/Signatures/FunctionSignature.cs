@@ -1,3 +1,5 @@
+using JetBrains.Util;
+
 namespace JetBrains.dotTrace.SnapShotApi.Signatures
 {
   /// <summary>A function's signature as the snapshot names it, its class's full name then the method's name and parameters
@@ -8,7 +10,10 @@ namespace JetBrains.dotTrace.SnapShotApi.Signatures
 
     private readonly string myText;
 
-    public FunctionSignature(string text) { myText = text; }
+    public FunctionSignature(string text, FileSystemPath modulePath = null) { myText = text; ModulePath = modulePath; }
+
+    /// <summary>The file of the function's module, where the snapshot names it.</summary>
+    public FileSystemPath ModulePath { get; private set; }
 
     /// <summary>The signature of the function's class: what stands before the method's name.</summary>
     public FunctionSignature ClassSignature

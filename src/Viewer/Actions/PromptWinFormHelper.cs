@@ -13,6 +13,7 @@ using JetBrains.Application.UI.Validation;
 using JetBrains.UI.Application;
 using JetBrains.UI.Controls.Dialogs;
 using JetBrains.UI.StdApplicationUI;
+using JetBrains.UI.Application;
 
 namespace JetBrains.dotTrace.Viewer.Actions
 {

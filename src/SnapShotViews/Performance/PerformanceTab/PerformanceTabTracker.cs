@@ -109,10 +109,21 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.PerformanceTab
       dataContexts.RegisterDataRule(lifetime, "InterestedNodeWalker", Model.DataConstants.InterestedNodeWalker, dc => Walker(TreeNodeWalkers.Important));
       dataContexts.RegisterDataRule(lifetime, "SiblingWalker", Model.DataConstants.SiblingWalker, dc => Walker(TreeNodeWalkers.Siblings));
       dataContexts.RegisterDataRule(lifetime, "SubtreeRootWalker", Model.DataConstants.SubtreeRootWalker, dc => Walker(TreeNodeWalkers.SubtreeRoot));
+      dataContexts.RegisterDataRule(lifetime, "CallStackNodeProvider", Model.DataConstants.CallStackNodeProvider, dc => ActiveView == null || ActiveView.FocusedNode == null ? null : ActiveView.FocusedNode.Data);
+      dataContexts.RegisterDataRule(lifetime, "TreeTraversalProvider", Model.DataConstants.TreeTraversalProvider, dc => FocusedNodeServices());
+      dataContexts.RegisterDataRule(lifetime, "RichTextPresenter", PerformanceDataConstants.RichTextPresenter, dc => FocusedNodeServices());
+      dataContexts.RegisterDataRule(lifetime, "NodePropertiesProvider", UIModelDataConstants.NodePropertiesProvider, dc => FocusedNodeServices());
       CreateTab(new CallTreeNodeTabRoot(snapshot.Root.Name, snapshot.Root), ViewType.CallTree, true, false);
     }
 
     public IEnumerable<PerformanceTab> PerformanceTabs { get { return myTabs; } }
+
+    /// <summary>The commands' services on the active call tree view's focused node.</summary>
+    private object FocusedNodeServices()
+    {
+      var view = ActiveView as CallTreeView;
+      return view == null || view.FocusedNode == null ? null : new FocusedNodeServices(view);
+    }
 
     /// <summary>The snapshot's tab shown; null while a tab of another kind is shown.</summary>
     public IProperty<PerformanceTab> ActiveTabDataSink { get { return myActiveTabData; } }
