@@ -196,3 +196,12 @@ namespace JetBrains.Application.Components
     }
   }
 }
+
+namespace JetBrains.Application
+{
+  /// <summary>The shell, whose components are those of the container composed last.</summary>
+  public static class Shell
+  {
+    public static Components.IComponentContainer Instance { get { return Components.ComponentContainer.Current; } }
+  }
+}

@@ -1,5 +1,7 @@
 using JetBrains.ActionManagement;
 using JetBrains.Application;
+using JetBrains.Application.DataContext;
+using JetBrains.dotTrace.SnapShotViews.Model.IUiManager;
 using JetBrains.dotTrace.ViewingServices;
 
 namespace JetBrains.dotTrace.Actions

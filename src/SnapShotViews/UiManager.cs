@@ -52,6 +52,8 @@ namespace JetBrains.dotTrace.SnapShotViews
 
     public IList<ITab> Tabs { get { return myTabs; } }
 
+    public SourceView.SourceViewUI.SourceCodeView SourceCodeView { get { return null; } }
+
     public ITab ActiveTab { get { return myTabs.FirstOrDefault(tab => tab.ContainerControl == myTabControl.SelectedTab); } }
 
     private ISnapshotView ActiveView

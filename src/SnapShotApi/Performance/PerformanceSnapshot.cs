@@ -26,6 +26,26 @@ namespace JetBrains.dotTrace.SnapShotApi.Performance
     public FunctionInfo(string module, string signature) { Module = module; Signature = signature; }
     public string Module { get; private set; }
     public string Signature { get; private set; }
+
+    /// <summary>The source file the function is written in, and its line there; null and 0 where the snapshot has none.</summary>
+    public FileSystemPath SourceFile { get; private set; }
+    public int Line { get; private set; }
+
+    /// <summary>Reads a signature, optionally followed by " @ " and the source file (relative to the snapshot's folder) and ":line".</summary>
+    internal static FunctionInfo Parse(string module, string text, FileSystemPath folder)
+    {
+      var at = text.LastIndexOf(" @ ", System.StringComparison.Ordinal);
+      var function = new FunctionInfo(module, at < 0 ? text : text.Substring(0, at));
+      if (at < 0) return function;
+      var source = text.Substring(at + 3).Trim();
+      var colon = source.LastIndexOf(':');
+      int line;
+      if (colon > 0 && int.TryParse(source.Substring(colon + 1), out line)) source = source.Substring(0, colon);
+      else line = 0;
+      function.SourceFile = folder.Combine(source);
+      function.Line = line;
+      return function;
+    }
   }
 
   public static class DataConstants
@@ -55,7 +75,7 @@ namespace JetBrains.dotTrace.SnapShotApi.Performance
         var words = line.Trim().Split(new[] {' '}, 3);
         int id;
         if (words.Length < 3 || !int.TryParse(words[0], out id)) throw new System.IO.InvalidDataException("Bad function line '" + line + "'");
-        myFunctions[id] = new FunctionInfo(words[1], words[2]);
+        myFunctions[id] = FunctionInfo.Parse(words[1], words[2], indexFile.Directory);
       }
       Root = new CallTreeNode(null, new FunctionId(), "All threads", 0, 0);
       int index = 0;

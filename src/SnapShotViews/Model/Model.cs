@@ -45,6 +45,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Model
     public static readonly DataConstant<ITreeNodeWalker> InterestedNodeWalker = new DataConstant<ITreeNodeWalker>("InterestedNodeWalker");
     public static readonly DataConstant<ITreeNodeWalker> SiblingWalker = new DataConstant<ITreeNodeWalker>("SiblingWalker");
     public static readonly DataConstant<ITreeNodeWalker> SubtreeRootWalker = new DataConstant<ITreeNodeWalker>("SubtreeRootWalker");
+    public static readonly DataConstant<SnapShotApi.Providers.IFunctionFilenameProvider> FunctionFilenameProvider = new DataConstant<SnapShotApi.Providers.IFunctionFilenameProvider>("FunctionFilenameProvider");
   }
 
   public static class UIModelDataConstants
@@ -74,5 +75,8 @@ namespace JetBrains.dotTrace.SnapShotViews.Model.IUiManager
   {
     /// <summary>Shows the snapshot's name in the main window's title.</summary>
     void UpdateTitle(string snapshotName);
+
+    /// <summary>The source view of the active tab's preview; null where there is none.</summary>
+    SourceView.SourceViewUI.SourceCodeView SourceCodeView { get; }
   }
 }

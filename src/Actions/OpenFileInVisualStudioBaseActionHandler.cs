@@ -9,18 +9,16 @@ using JetBrains.dotTrace.Actions;
 using JetBrains.dotTrace.ShellBase;
 using JetBrains.dotTrace.SnapShotApi.Providers;
 using JetBrains.dotTrace.SnapShotViews.Model;
-using JetBrains.dotTrace.SummaryView;
-using JetBrains.UI.ActionManagement;
-using JetBrains.UI.Explorer.Common.DataContext;
+using JetBrains.Common.DevenvGateway.Interface;
 using JetBrains.Util;
 using JetBrains.Util.Logging;
 using JetBrains.Threading;
 using System.Linq;
 
-namespace JetBrains.dotTrace.Actions
+namespace JetBrains.SourceView.SourceViewUI.Actions
 {
   [ActionHandler]
-  public class OpenFileInVisualStudioActionHandler : IActionHandler
+  public class OpenFileInVisualStudioBaseActionHandler : IActionHandler
   {
     private FileSystemPath mySourceFile = null;
     private volatile bool myCachedIsAvailable = false;
@@ -94,8 +92,10 @@ namespace JetBrains.dotTrace.Actions
                                                                                                  IDevenvGatewayInstance devenvGateway = TryFindAliveDevenvWithFile(lifetime, vsGateway, filename);
                                                                                                  if (devenvGateway != null)
                                                                                                  {
-                                                                                                   devenvGateway.OpenInEditor(filename.FullPath, 0, 0);
+                                                                                                   devenvGateway.OpenInEditor(filename.FullPath, filenameProvider.Line, 0);
                                                                                                  }
+                                                                                                 else
+                                                                                                   MessageBox.ShowInfo("No running Visual Studio has " + filename.Name + " open.");
                                                                                                });
                                                                              });
     }
