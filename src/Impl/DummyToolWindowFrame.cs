@@ -33,6 +33,14 @@ namespace JetBrains.dotTrace.Impl
                                                    myWindow.Controls.Add(args.GetNewOrNull());
                                                });
 
+            // Closed by the user, the window hides, to show again.
+            myWindow.FormClosing += (sender, args) =>
+                                        {
+                                            if (args.CloseReason != CloseReason.UserClosing) return;
+                                            args.Cancel = true;
+                                            myWindow.Hide();
+                                        };
+
             myTitle.Change.Advise_HasNew(lifetime, (args) => myWindow.Text = args.New ?? string.Empty);
 
             EventHandler onVisibleChange = delegate

@@ -115,6 +115,10 @@ namespace Tests.Viewer
         Focus(view, 1);
         WaitFor(sample, "Main thread");
         Assert.Equal("Own time: 0 ms", sample.Lines[3]);
+        var frame = sample.FindForm();
+        frame.Close();
+        Assert.False(frame.Visible);
+        Assert.Same(sample, Show<TextBox, SampleWindowActionHandler>(viewer, "Sample", "SampleWindow"));
       });
     }
 
