@@ -1,7 +1,11 @@
 using JetBrains.ActionManagement;
+using JetBrains.Application;
+using JetBrains.Application.Components;
 using JetBrains.Application.DataContext;
+using JetBrains.DotTrace.Features.ActivityTracking;
 using JetBrains.dotTrace.ShellBase;
 using JetBrains.dotTrace.SnapShotViews.Model.IUiManager;
+using CheckedActionPresentation = JetBrains.Application.UI.Actions.CheckedActionPresentation;
 
 namespace JetBrains.dotTrace.Actions
 {
@@ -16,7 +20,7 @@ namespace JetBrains.dotTrace.Actions
       if (orientation == PanelOrientation.Hidden) ourLastOrientation = uiManager.SourcePreviewOrientation.Value;
 
       uiManager.SourcePreviewOrientation.SetValue(orientation);
-      ActivityTrackingManagerHelper.TrackRunAction("ChangeSourcePreviewOrientation", orientation.ToString());
+      ActivityTrackingManagerHelper.TrackRunAction(new ComponentContainerForFactoring(Shell.Instance), "ChangeSourcePreviewOrientation", orientation.ToString());
     }
 
     public static void RestoreLastOrientationAndTrack(this IUIManager uiManager)

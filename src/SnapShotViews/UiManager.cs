@@ -48,7 +48,12 @@ namespace JetBrains.dotTrace.SnapShotViews
       return tab;
     }
 
-    public SourceView.SourceViewUI.SourceCodeView SourceCodeView { get { return null; } }
+    private readonly SourceView.SourceViewUI.SourceCodeView mySourceCodeView = new SourceView.SourceViewUI.SourceCodeView {Name = "SourcePreview"};
+    private readonly Property<PanelOrientation> mySourcePreviewOrientation = new Property<PanelOrientation>("SourcePreviewOrientation", PanelOrientation.Bottom);
+
+    public SourceView.SourceViewUI.SourceCodeView SourceCodeView { get { return mySourceCodeView; } }
+
+    public IProperty<PanelOrientation> SourcePreviewOrientation { get { return mySourcePreviewOrientation; } }
 
     private void Remove(Tab tab)
     {

@@ -3,9 +3,11 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using JetBrains.ActionManagement;
+using JetBrains.Application.ActivityTrackingNew;
 using JetBrains.dotTrace.Actions;
 using JetBrains.dotTrace.SnapshotsManagement;
 using JetBrains.dotTrace.SnapShotViews.Model;
+using JetBrains.dotTrace.SnapShotViews.Model.IUiManager;
 using JetBrains.dotTrace.SnapShotViews.Performance;
 using JetBrains.dotTrace.SnapShotViews.Performance.Overview.RealtimeChart;
 using JetBrains.dotTrace.SubsystemsManagement.Integration.Components;
@@ -136,9 +138,53 @@ namespace Tests.Viewer
     }
 
     [Fact]
-    public void TabSizeIsNeverEnabled()
+    public void SourcePreviewOfTheActiveTabMovesRightAndBottomHidesAndComesBack()
     {
-      RunOnSnapshot((viewer, view) => Assert.False(viewer.Get<ActionManager>().ExecuteAction(ActionManager.IdOf(typeof(SetTabSize2ActionHandler)))));
+      RunOnSnapshot((viewer, view) =>
+      {
+        var manager = viewer.Get<ActionManager>();
+        var tab = viewer.Get<ITabManager>().ActiveTab.Value;
+        var preview = viewer.Get<IUIManager>().SourceCodeView;
+        Assert.Same(tab.ContainerControl, preview.Parent);
+        Assert.Equal(DockStyle.Bottom, preview.Dock);
+        Focus(view, 3);
+        WaitFor(preview, "static void Work(int n)");
+        Assert.Equal("    Sleep(n); // work", preview.SelectedText);
+        Assert.True(manager.ExecuteAction("SourceViewerMenu.Horizontal"));
+        Assert.Equal(DockStyle.Right, preview.Dock);
+        Assert.True(manager.ExecuteAction("SourceViewerMenu.Toggle"));
+        Assert.Null(preview.Parent);
+        Assert.True(manager.ExecuteAction("SourceViewerMenu.Toggle"));
+        Assert.Equal(DockStyle.Right, preview.Dock);
+        Assert.Same(tab.ContainerControl, preview.Parent);
+        Assert.True(manager.ExecuteAction("SourceViewerMenu.Vertical"));
+        Assert.Equal(DockStyle.Bottom, preview.Dock);
+        Assert.True(manager.ExecuteAction("SourceViewerMenu.Hide"));
+        Assert.Null(preview.Parent);
+        Assert.Equal(new[] {"Right", "Hidden", "Right", "Bottom", "Hidden"},
+          ((LocalActivityTracking) viewer.Get<IActivityTracking>()).Actions.Where(a => a.Key == "ChangeSourcePreviewOrientation").Select(a => a.Value));
+        Assert.True(manager.ExecuteAction("SourceViewerMenu.Vertical"));
+        tab.ShowSourceView.Value = false;
+        Assert.Null(preview.Parent);
+        Assert.False(manager.ExecuteAction("SourceViewerMenu.Toggle"));
+      });
+    }
+
+    [Fact]
+    public void TabSizeIsNeverEnabledAndRunAnywaySetsThePreviewsTabSize()
+    {
+      RunOnSnapshot((viewer, view) =>
+      {
+        var manager = viewer.Get<ActionManager>();
+        var action = manager.GetExecutableAction(ActionManager.IdOf(typeof(SetTabSize2ActionHandler)));
+        Assert.False(manager.ExecuteAction(ActionManager.IdOf(typeof(SetTabSize2ActionHandler))));
+        Focus(view, 3);
+        var preview = viewer.Get<IUIManager>().SourceCodeView;
+        WaitFor(preview, "static void Work(int n)");
+        manager.ExecuteActionUnsafe(action);
+        Assert.Equal(2, preview.TabSize);
+        Assert.Equal("  Sleep(n); // work", preview.SelectedText);
+      });
     }
   }
 }

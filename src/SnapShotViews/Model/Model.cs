@@ -94,7 +94,17 @@ namespace JetBrains.dotTrace.SnapShotViews.Model.IUiManager
     /// <summary>Shows the snapshot's name in the main window's title.</summary>
     void UpdateTitle(string snapshotName);
 
-    /// <summary>The source view of the active tab's preview; null where there is none.</summary>
+    /// <summary>The source view of the source preview, which the active tab shows where it shows the source view.</summary>
     SourceView.SourceViewUI.SourceCodeView SourceCodeView { get; }
+
+    /// <summary>Where the active tab shows the source preview: beside its content, below it, or not at all.</summary>
+    IProperty<PanelOrientation> SourcePreviewOrientation { get; }
+  }
+
+  public enum PanelOrientation
+  {
+    Hidden,
+    Right,
+    Bottom
   }
 }
