@@ -56,8 +56,7 @@ namespace Tests.Viewer
     private static T Show<T, TAction>(ViewerUnderTest viewer, string title, string name) where T : Control
     {
       Assert.True(viewer.Get<ActionManager>().ExecuteAction(ActionManager.IdOf(typeof(TAction))));
-      var frame = Application.OpenForms.Cast<Form>().Single(f => f.Text == title);
-      Assert.True(frame.Visible);
+      var frame = Application.OpenForms.Cast<Form>().Single(f => f.Text == title && f.Visible);
       return (T) frame.Controls.Find(name, true).Single();
     }
 
@@ -65,6 +64,20 @@ namespace Tests.Viewer
     {
       ViewerUnderTest.PumpUntil(() => control.Text.Contains(text), 3000);
       Assert.Contains(text, control.Text);
+    }
+
+    [Fact]
+    public void AFunctionNamesItsSourceFileRelativeToTheSnapshotOrAbsoluteWithOrWithoutALine()
+    {
+      var path = Path.Combine(Path.GetDirectoryName(OpenSnapshotTests.Data("source.dtp")), "functions.dtp");
+      File.WriteAllText(path, "DTPF 2\n[functions]\n1 App App.A(int a, int b) @ src/A.cs\n2 App App.B() @ " + Path.Combine(Path.GetDirectoryName(path), "abs", "B.cs") + ":12\n3 App App.C() @ C.cs:x\n4 App App.D()\n");
+      var snapshot = JetBrains.dotTrace.SnapShotApi.Performance.PerformanceSnapshot.Load(JetBrains.Util.FileSystemPath.Parse(path), false);
+      Func<int, string> source = id =>
+      {
+        var function = snapshot.GetFunction(new JetBrains.dotTrace.SnapShotApi.Performance.FunctionId(id));
+        return function.Signature + " " + (function.SourceFile == null ? "-" : function.SourceFile.FullPath.Replace(Path.GetDirectoryName(path), "~")) + " " + function.Line;
+      };
+      Assert.Equal(new[] {"App.A(int a, int b) ~/src/A.cs 0", "App.B() ~/abs/B.cs 12", "App.C() ~/C.cs:x 0", "App.D() - 0"}, Enumerable.Range(1, 4).Select(source));
     }
 
     [Fact]
