@@ -55,6 +55,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Model
     public static readonly DataConstant<ITreeTraversalProvider> TreeTraversalProvider = new DataConstant<ITreeTraversalProvider>("TreeTraversalProvider");
     /// <summary>The snapshot node of the focused node.</summary>
     public static readonly DataConstant<ICallTreeNode<IMeasureNode>> CallStackNodeProvider = new DataConstant<ICallTreeNode<IMeasureNode>>("CallStackNodeProvider");
+    public static readonly DataConstant<SnapShotApi.Providers.IFunctionFilenameProvider> FunctionFilenameProvider = new DataConstant<SnapShotApi.Providers.IFunctionFilenameProvider>("FunctionFilenameProvider");
   }
 
   /// <summary>The views a tab can show.</summary>
@@ -109,5 +110,18 @@ namespace JetBrains.dotTrace.SnapShotViews.Model.IUiManager
   {
     /// <summary>Shows the snapshot's name in the main window's title.</summary>
     void UpdateTitle(string snapshotName);
+
+    /// <summary>The source view of the source preview, which the active tab shows where it shows the source view.</summary>
+    SourceView.SourceViewUI.SourceCodeView SourceCodeView { get; }
+
+    /// <summary>Where the active tab shows the source preview: beside its content, below it, or not at all.</summary>
+    IProperty<PanelOrientation> SourcePreviewOrientation { get; }
+  }
+
+  public enum PanelOrientation
+  {
+    Hidden,
+    Right,
+    Bottom
   }
 }
