@@ -1,6 +1,7 @@
 // Stand-in for the Win32 interop library (JetBrains.Interop.WinApi): the window messages the program sends,
 // delivered to the Windows Forms window that owns the handle.
 using System;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace JetBrains.Interop.WinApi
@@ -20,7 +21,10 @@ namespace JetBrains.Interop.WinApi.User32Dll
   {
     public static class Helpers
     {
-      /// <summary>Queues the message to the window's control; WM_CLOSE closes a form.</summary>
+      /// <summary>Queues the message to the window's control; WM_CLOSE closes a form whatever dialog is up, as Windows closes a
+      /// window with the dialogs it owns. Mono's form ignores a close while a dialog is up, and one from inside a dialog's message
+      /// loop leaves the main loop running: so the dialogs close first, and the form once their loops have ended (a timer's tick
+      /// ends a dialog's loop, where queued calls do not).</summary>
       public static bool PostMessage(IntPtr hwnd, WindowsMessages message, IntPtr wParam, IntPtr lParam)
       {
         var control = Control.FromHandle(hwnd);
@@ -28,7 +32,16 @@ namespace JetBrains.Interop.WinApi.User32Dll
         control.BeginInvoke((MethodInvoker) (() =>
         {
           var form = control as Form;
-          if (message == WindowsMessages.WM_CLOSE && form != null) form.Close();
+          if (message != WindowsMessages.WM_CLOSE || form == null) return;
+          var dialogs = System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f != form && f.Modal).ToList();
+          dialogs.ForEach(dialog => dialog.Close());
+          if (dialogs.Count == 0)
+          {
+            form.Close();
+            return;
+          }
+          var retry = new Timer {Interval = 50, Enabled = true};
+          retry.Tick += (sender, e) => { retry.Dispose(); PostMessage(hwnd, message, wParam, lParam); };
         }));
         return true;
       }
