@@ -253,9 +253,10 @@ namespace JetBrains.ActionManagement
 
     public bool Update(IDataContext context) { return Update(context, new Application.UI.Actions.CheckedActionPresentation {Text = Text}); }
 
-    public bool Update(IDataContext context, Application.UI.Actions.CheckedActionPresentation presentation) { return Update(0, context, presentation); }
+    /// <summary>An exception from the action's Update or Execute is reported (logged, so the exception reporters get it), and the program goes on.</summary>
+    public bool Update(IDataContext context, Application.UI.Actions.CheckedActionPresentation presentation) { return Logger.Catch(() => Update(0, context, presentation)) ?? false; }
 
-    public void Execute(IDataContext context) { Execute(0, context); }
+    public void Execute(IDataContext context) { Logger.Catch(() => Execute(0, context)); }
 
     private bool Update(int index, IDataContext context, Application.UI.Actions.CheckedActionPresentation presentation)
     {

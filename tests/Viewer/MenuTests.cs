@@ -89,5 +89,18 @@ namespace Tests.Viewer
         Assert.Throws<ArgumentException>(() => manager.ExecuteAction("NoSuchAction"));
       });
     }
+
+    [Fact]
+    public void ACommandThatThrowsIsReportedAndTheViewerGoesOnWithItsSnapshot()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        ViewerUnderTest.PumpUntil(() => OpenSnapshotTests.Current(viewer) != null);
+        Assert.Equal("No such folder", ViewerUnderTest.CloseMessageBoxWhile(() => viewer.Get<ActionManager>().ExecuteAction("FailingProbe")));
+        ViewerUnderTest.PumpUntil(() => false, 500);
+        Assert.True(viewer.MainWindow.Visible);
+        Assert.NotNull(OpenSnapshotTests.Current(viewer));
+      }, OpenSnapshotTests.Data("sample.dtp"));
+    }
   }
 }

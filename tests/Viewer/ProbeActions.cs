@@ -102,6 +102,13 @@ namespace Tests.Viewer
     public void Execute(IDataContext context, DelegateExecute nextExecute) { Probe.Log.Add("bound"); }
   }
 
+  [Action("Failing probe", Id = 90008)]
+  public class FailingProbeAction : IExecutableAction
+  {
+    public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate) { return true; }
+    public void Execute(IDataContext context, DelegateExecute nextExecute) { throw new System.IO.DirectoryNotFoundException("No such folder"); }
+  }
+
   [ActionGroup(ActionGroupInsertStyles.Submenu, Text = "&Probe")]
   public class ProbeMenuGroup : IAction, IInsertLast<DotTraceMainMenuGroup>
   {
