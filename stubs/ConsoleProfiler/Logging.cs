@@ -56,7 +56,7 @@ namespace JetBrains.Util.Logging
   public sealed class FileLogEventListener : ILogEventListener
   {
     private readonly FileSystemPath myFile;
-    public FileLogEventListener(FileSystemPath file) { myFile = file; }
+    public FileLogEventListener(FileSystemPath file) { myFile = file; Directory.CreateDirectory(Path.GetDirectoryName(file.FullPath)); }
 
     public void OnLogEvent(LoggingLevel level, string source, string message)
     {

@@ -165,6 +165,20 @@ namespace Tests.ConsoleProfiler
     }
 
     [Fact]
+    public void AttachWithNoProcessListsTheRunningOnes()
+    {
+      using (var target = Process.Start("sleep", "30"))
+        try
+        {
+          var (code, output) = Run("attach");
+          Assert.True(code == ExitCode.Success, output);
+          Assert.Contains("\n" + target.Id + " sleep\n", output);
+          Assert.DoesNotContain("Profiling in progress", output);
+        }
+        finally { target.Kill(); }
+    }
+
+    [Fact]
     public void CtrlCTakesASnapshotAndStopsTheTarget()
     {
       // Under Mono, Ctrl+C reaches the program only from a terminal: run it under script's pseudo-terminal.
@@ -198,7 +212,7 @@ namespace Tests.ConsoleProfiler
     [Fact]
     public void LogFileCoreLogsAndTempDirectory()
     {
-      var log = Path.Combine(myDir, "run.log");
+      var log = Path.Combine(myDir, "new", "run.log");
       var logs = Directory.CreateDirectory(Path.Combine(myDir, "logs")).FullName;
       var temp = Directory.CreateDirectory(Path.Combine(myDir, "temp")).FullName;
       var snapshot = "--save-to=" + Path.Combine(myDir, "l.dtp");

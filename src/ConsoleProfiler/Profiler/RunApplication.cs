@@ -100,6 +100,14 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Profiler
         }
         else if (defaultMode != null)
         {
+          // Attach with no process lists the running processes instead of attaching.
+          if (defaultMode is IAttachCommand attach && attach.ProcessSpec == null)
+          {
+            foreach (var process in Process.GetProcesses())
+              try { logger.Info("{0} {1}", process.Id, process.ProcessName); } catch (InvalidOperationException) { }
+            exitCodeController.ExitCode = 0;
+            return;
+          }
           config = configurationBuilder.BuildConfigurationFromCommands(defaultMode);
           doneStrategy = new DoneStrategy(defaultMode.StoreSnapshotLocation, options.CoreLogsDir,
             DefaultExtensionWithDot, overwrite);
