@@ -142,7 +142,7 @@ namespace JetBrains.Profiler.Snapshot.Storage
           }
           else if (header != null && line.Trim().Length > 0 && !line.TrimStart().StartsWith("#"))
             lines.Add(line);
-          else if (header == null && line.Trim().Length > 0)
+          else if (header == null && line.Trim().Length > 0 && !line.TrimStart().StartsWith("#"))
             throw new UnsupportedFormatException("Data before the first section");
         }
       }
