@@ -1,7 +1,7 @@
 using System.Linq;
 using JetBrains.ActionManagement;
 using JetBrains.Application.DataContext;
-using JetBrains.dotTrace.SnapShotViews.Model;
+using IUiManager = JetBrains.dotTrace.SnapShotViews.Model.IUiManager;
 
 namespace JetBrains.dotTrace.Actions
 {

@@ -1,7 +1,6 @@
 using JetBrains.ActionManagement;
 using JetBrains.Application.DataContext;
 using JetBrains.dotTrace.SnapShotViews.Model.IUiManager;
-using JetBrains.UI.Explorer.Common.Window;
 
 namespace JetBrains.dotTrace.Actions
 {

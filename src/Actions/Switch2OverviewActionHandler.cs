@@ -2,12 +2,10 @@ using JetBrains.ActionManagement;
 using JetBrains.Annotations;
 using JetBrains.Application.Components;
 using JetBrains.Application.DataContext;
-using JetBrains.Application.Progress;
 using JetBrains.dotTrace.SnapShotApi;
+using JetBrains.dotTrace.SnapShotViews.Model;
 using JetBrains.dotTrace.SnapShotViews.Model.IUiManager;
-using JetBrains.dotTrace.SnapShotViews.Performance;
-using JetBrains.dotTrace.SnapShotViews.Performance.Views;
-using JetBrains.dotTrace.ViewingServices.MultiView;
+using JetBrains.dotTrace.SnapShotViews.Performance.PerformanceTab;
 
 namespace JetBrains.dotTrace.Actions
 {
@@ -25,9 +23,9 @@ namespace JetBrains.dotTrace.Actions
       ISnapshot snapshot = context.GetData(SnapShotApi.Performance.DataConstants.Snapshot);
       if (snapshot != null)
       {
-        PerformanceTabManager tabManager = snapshot.ComponentContainer.GetComponent<PerformanceTabManager>();
-        MultiViewTab overviewTab = tabManager.ActivateTab(0);
-        overviewTab.OpenView(ViewsFactoryBase.Overview, NullProgressIndicator.Instance, false);
+        PerformanceTabTracker tabManager = snapshot.ComponentContainer.GetComponent<PerformanceTabTracker>();
+        PerformanceTab overviewTab = System.Linq.Enumerable.First(tabManager.PerformanceTabs);
+        overviewTab.OpenView(ViewType.Overview);
       }
     }
   }

@@ -13,6 +13,8 @@ namespace JetBrains.dotTrace.SnapShotApi
     bool IsNotSaved { get; }
     string PresentableName { get; }
     string PresentableShortNameWithoutDate { get; }
+    /// <summary>The snapshot's own components (the [SnapshotComponent] classes).</summary>
+    Application.Components.IComponentContainer ComponentContainer { get; }
   }
 
   /// <summary>A class the snapshot's own component container builds, with the snapshot and its lifetime.</summary>

@@ -2,19 +2,19 @@ using JetBrains.ActionManagement;
 using JetBrains.Annotations;
 using JetBrains.Application.Components;
 using JetBrains.Application.DataContext;
-using JetBrains.dotTrace.ShellBase;
+using JetBrains.DotTrace.Features.ActivityTracking;
 using JetBrains.dotTrace.SnapShotApi;
 using JetBrains.dotTrace.SnapShotApi.Nodes;
 using JetBrains.dotTrace.SnapShotApi.Performance;
 using JetBrains.dotTrace.SnapShotViews.Model;
 using JetBrains.dotTrace.SnapShotViews.Performance;
+using JetBrains.dotTrace.SnapShotViews.Performance.PerformanceTab;
 using JetBrains.dotTrace.SnapShotViews.Performance.TabRoots;
 using JetBrains.dotTrace.TreeModelApi;
 using JetBrains.dotTrace.ViewingServices;
-using JetBrains.dotTrace.ViewingServices.MultiView;
 using JetBrains.Util;
 
-namespace JetBrains.dotTrace.Actions.OpenActions
+namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions
 {
   [ActionHandler]
   public class OpenSpecialActionHandler : OpenCalleePageActionBase
@@ -71,10 +71,9 @@ namespace JetBrains.dotTrace.Actions.OpenActions
 
       if (snapshot != null && node != null && nodeData != null)
       {
-        PerformanceTabManager performanceTabManager = snapshot.ComponentContainer.GetComponent<PerformanceTabManager>();
-        CallTreeNodeTabFactory factory = performanceTabManager.GetFactory<CallTreeNodeTabFactory>();
+        ITabRootBuilder factory = snapshot.ComponentContainer.GetComponent<ITabRootBuilder>();
         var data = node.Data as ICallTreeNode<IMeasureNode>;
-        return factory.CanCreateRoot(data, nodeData);
+        return factory.CanCreateCallTreeNodeTabRoot(data);
       }
 
       return false;
@@ -83,14 +82,14 @@ namespace JetBrains.dotTrace.Actions.OpenActions
     protected static void Execute(bool merged, [NotNull] IDataContext context)
     {
       PerformanceSnapshot snapshot = (PerformanceSnapshot)context.GetData(SnapShotApi.Performance.DataConstants.Snapshot);
-      PerformanceTabManager performanceTabManager = snapshot.ComponentContainer.GetComponent<PerformanceTabManager>();
-      CallTreeNodeTabFactory factory = performanceTabManager.GetFactory<CallTreeNodeTabFactory>();
+      PerformanceTabTracker performanceTabManager = snapshot.ComponentContainer.GetComponent<PerformanceTabTracker>();
+      ITabRootBuilder factory = snapshot.ComponentContainer.GetComponent<ITabRootBuilder>();
       AbstractTreeNode node = context.GetData(UIModelDataConstants.FocusedNodeProvider);
       IRootNodeProvider rootProvider = context.GetData(SnapShotViews.Model.DataConstants.RootNodeProvider);
       ICallTreeNode<IMeasureNode> nodeData = rootProvider == null ? null : rootProvider.Root;
       var data = (ICallTreeNode<IMeasureNode>)node?.Data;
 
-      if (data == null || nodeData == null || !factory.CanCreateRoot(data, nodeData)) return;
+      if (data == null || nodeData == null || !factory.CanCreateCallTreeNodeTabRoot(data)) return;
 
       if (nodeData is MultirootNode)
       {
@@ -98,13 +97,13 @@ namespace JetBrains.dotTrace.Actions.OpenActions
       }
 
       ISnapshotView view = context.GetData(PerformanceDataConstants.SnapshotView);
-      var tabRoot = factory.CreateRoot(data, nodeData, view, merged);
+      var tabRoot = factory.CreateCallTreeNodeTabRoot(data, nodeData, view, merged);
 
       if (tabRoot != null)
       {
-        performanceTabManager.CreateTab(tabRoot);
+        performanceTabManager.CreateTab(tabRoot, ViewType.CallTree);
 
-        ActivityTrackingManagerHelper.TrackRunAction("OpenNewTabAction", merged ? "merged" : "");
+        ActivityTrackingManagerHelper.TrackRunAction(context.GetData(ApplicationDataConstants.ComponentContainerForFactoring), "OpenNewTabAction", merged ? "merged" : "");
       }
     }
   }

@@ -6,11 +6,13 @@ using JetBrains.dotTrace.SnapShotApi.Nodes;
 using JetBrains.dotTrace.SnapShotApi.Performance;
 using JetBrains.dotTrace.SnapShotViews.Model;
 using JetBrains.dotTrace.SnapShotViews.Performance;
+using JetBrains.dotTrace.SnapShotViews.Performance.PerformanceTab;
 using JetBrains.dotTrace.SnapShotViews.Performance.TabRoots;
 using JetBrains.dotTrace.TreeModelApi;
 using JetBrains.dotTrace.ViewingServices;
+using DataConstants = JetBrains.dotTrace.SnapShotApi.Performance.DataConstants;
 
-namespace JetBrains.dotTrace.Actions.OpenActions
+namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions
 {
   [ActionHandler]
   public class OpenNewMultirootPublicFunctionsTabActionHandler : IActionHandler
@@ -19,12 +21,11 @@ namespace JetBrains.dotTrace.Actions.OpenActions
     {
       PerformanceSnapshot snapshot = (PerformanceSnapshot)context.GetData(DataConstants.Snapshot);
       AbstractTreeNode focusedNode = context.GetData(UIModelDataConstants.FocusedNodeProvider);
-      IRootNodeProvider rootNodeProvider = context.GetData(DataConstants.RootNodeProvider);
+      IRootNodeProvider rootNodeProvider = context.GetData(Model.DataConstants.RootNodeProvider);
       if (snapshot != null && focusedNode != null && rootNodeProvider != null)
       {
-        PerformanceTabManager tabManager = snapshot.ComponentContainer.GetComponent<PerformanceTabManager>();
-        MultirootTabRootFactory factory = tabManager.GetFactory<MultirootTabRootFactory>();
-        return !((object)rootNodeProvider.Root is MultirootNode) && factory.CanCreateRoot(focusedNode.Data, rootNodeProvider.Root);
+        ITabRootBuilder factory = snapshot.ComponentContainer.GetComponent<ITabRootBuilder>();
+        return !((object)rootNodeProvider.Root is MultirootNode) && factory.CanCreateMultirootTabRoot(focusedNode.Data, rootNodeProvider.Root);
       }
       return false;
     }
@@ -33,16 +34,16 @@ namespace JetBrains.dotTrace.Actions.OpenActions
     {
       PerformanceSnapshot snapshot = (PerformanceSnapshot)context.GetData(DataConstants.Snapshot);
       AbstractTreeNode focusedNode = context.GetData(UIModelDataConstants.FocusedNodeProvider);
-      PerformanceTabManager manager = snapshot.ComponentContainer.GetComponent<PerformanceTabManager>();
-      IRootNodeProvider rootNodeProvider = context.GetData(DataConstants.RootNodeProvider);
-      MultirootTabRootFactory factory = manager.GetFactory<MultirootTabRootFactory>();
+      PerformanceTabTracker manager = snapshot.ComponentContainer.GetComponent<PerformanceTabTracker>();
+      IRootNodeProvider rootNodeProvider = context.GetData(Model.DataConstants.RootNodeProvider);
+      ITabRootBuilder factory = snapshot.ComponentContainer.GetComponent<ITabRootBuilder>();
       ICallTreeNode<IMeasureNode> data = focusedNode != null ? focusedNode.Data : null;
-      if (data != null && rootNodeProvider != null && factory.CanCreateRoot(data, rootNodeProvider.Root))
+      if (data != null && rootNodeProvider != null && factory.CanCreateMultirootTabRoot(data, rootNodeProvider.Root))
       {
-        ITabRoot root = factory.CreateRoot(data, rootNodeProvider.Root);
+        ITabRoot root = factory.CreateMultirootTabRoot(data, rootNodeProvider.Root);
         if (root != null)
         {
-          manager.CreateTab(root);
+          manager.CreateTab(root, ViewType.CallTree);
         }
       }
     }

@@ -11,6 +11,7 @@ using JetBrains.Application.StdApplicationUI;
 using JetBrains.Application.UI.Components;
 using JetBrains.Application.UI.Validation;
 using JetBrains.UI.Controls.Dialogs;
+using JetBrains.UI.Application;
 using JetBrains.UI.StdApplicationUI;
 
 namespace JetBrains.dotTrace.Viewer.Actions

@@ -12,9 +12,9 @@ using JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu;
 using JetBrains.dotTrace.SnapShotApi.Performance;
 using JetBrains.dotTrace.SnapShotViews.Performance.PerformanceTab;
 using JetBrains.dotTrace.ViewingServices;
-using JetBrains.dotTrace.ViewingServices.Persistence;
 using JetBrains.dotTrace.Viewer.Actions;
 using JetBrains.UI.Controls.Dialogs;
+using JetBrains.Util;
 
 namespace JetBrains.dotTrace.Viewer.Actions.Internal
 {
@@ -46,6 +46,10 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
           PerformanceTabTracker tabTracker = snapshot.ComponentContainer.GetComponent<PerformanceTabTracker>();
           ITabRootBuilder rootBuilder = snapshot.ComponentContainer.GetComponent<ITabRootBuilder>();
           ITabRoot tabRoot = rootBuilder.BuildThreadTabRoot(uiThread);
+          if (tabRoot == null) {
+            MessageBox.ShowInfo("There is no thread " + uiThread + " in the snapshot.", "Create Thread Tab");
+            return;
+          }
           tabTracker.CreateTab(tabRoot, SnapShotViews.Model.ViewType.CallTree, true, true);
         }
       }
