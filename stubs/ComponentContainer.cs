@@ -88,7 +88,7 @@ namespace JetBrains.Application.Components
 
     public IEnumerable<T> GetComponents<T>()
     {
-      return myRegistered.OfType<T>().Concat(myComponentTypes.Where(typeof(T).IsAssignableFrom).Select(TryBuild).OfType<T>()).Distinct();
+      return myRegistered.OfType<T>().Concat(myComponentTypes.Where(t => IsAssignable(typeof(T), t)).Select(TryBuild).OfType<T>()).Distinct();
     }
 
     private static IEnumerable<Type> FindComponentTypes(Type attribute = null)
@@ -118,6 +118,13 @@ namespace JetBrains.Application.Components
         return type.GetCustomAttributes(false).Any(a => attribute == null ? a is ShellComponentAttribute || a is EnvironmentComponentAttribute : attribute.IsInstanceOfType(a));
       }
       catch (Exception) { return false; } // an attribute from an assembly that does not load here
+    }
+
+    /// <summary>Whether the component type is one of the type; a type that does not load (WPF under Mono) is none.</summary>
+    private static bool IsAssignable(Type type, Type component)
+    {
+      try { return type.IsAssignableFrom(component); }
+      catch (TypeLoadException) { return false; }
     }
 
     private object TryBuild(Type type)
@@ -180,7 +187,7 @@ namespace JetBrains.Application.Components
 
       var registered = myRegistered.LastOrDefault(type.IsInstanceOfType);
       if (registered != null) return registered;
-      foreach (var candidate in myComponentTypes.Where(type.IsAssignableFrom))
+      foreach (var candidate in myComponentTypes.Where(t => IsAssignable(type, t)))
       {
         var instance = TryBuild(candidate);
         if (instance != null) return instance;

@@ -143,6 +143,30 @@ namespace JetBrains.DataFlow
     public void Dispose() { Change = new Signal<PropertyChangedEventArgs<T>>(); }
   }
 
+  public static class PropertyEx
+  {
+    /// <summary>Sets the value while the lifetime lasts; the old value comes back when it ends.</summary>
+    public static void SetValue<T>(this IProperty<T> property, Lifetime lifetime, T value)
+    {
+      var old = property.Value;
+      lifetime.AddBracket(() => property.Value = value, () => property.Value = old);
+    }
+
+    /// <summary>Calls the handler with each value that is not null, now and on each change, for a lifetime that ends with the value.</summary>
+    public static void ForEachValue_NotNull<T>(this IProperty<T> property, Lifetime lifetime, Action<Lifetime, T> handler) where T : class
+    {
+      LifetimeDefinition current = null;
+      Action<T> take = value =>
+      {
+        if (current != null) current.Terminate();
+        current = value == null ? null : Lifetimes.Define(lifetime);
+        if (value != null) handler(current.Lifetime, value);
+      };
+      take(property.Value);
+      property.Change.Advise(lifetime, args => take(args.New));
+    }
+  }
+
   public static class SignalEx
   {
     /// <summary>Calls the handler on each change that sets a new value.</summary>

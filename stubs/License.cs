@@ -29,6 +29,15 @@ namespace JetBrains.Application.Env.Components
   }
 }
 
+namespace JetBrains.Application.Environment.Components
+{
+  /// <summary>The product's settings location, as the newer platform names it.</summary>
+  [EnvironmentComponent]
+  public class ProductSettingsLocation : Env.Components.ProductSettingsLocation
+  {
+  }
+}
+
 namespace JetBrains.Application
 {
   [ShellComponent]

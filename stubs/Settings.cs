@@ -56,6 +56,14 @@ namespace JetBrains.Application.Settings.Store.Implementation
 
     public IContextBoundSettingsStoreLive BindToContextLive(Lifetime lifetime, ContextRange range) { return this; }
 
+    public SettingsStore BindToContextTransient(ContextRange range) { return this; }
+
+    /// <summary>Sets the entry's value (the index of an indexed entry is not used here).</summary>
+    public void SetValue<TKey, TValue>(Expression<Func<TKey, TValue>> entry, TValue value, object index)
+    {
+      Lifetimes.Using(lifetime => { GetValueProperty(lifetime, entry).Value = value; });
+    }
+
     public IProperty<TValue> GetValueProperty<TKey, TValue>(Lifetime lifetime, Expression<Func<TKey, TValue>> entry)
     {
       var member = ((MemberExpression) entry.Body).Member;

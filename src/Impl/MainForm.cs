@@ -67,12 +67,12 @@ namespace JetBrains.dotTrace.Impl
 
     public IProperty<StatusBar> StatusBar
     {
-      get { return myWpf.myStatusbarProperty; }
+      get { return myWpf == null ? null : myWpf.myStatusbarProperty; }
     }
 
     public StatusBarItem StatusBarTextItem
     {
-      get {return myWpf.myStatusBarItem; }
+      get {return myWpf == null ? null : myWpf.myStatusBarItem; }
     }
 
     public void ShowAndActivate()

@@ -4,6 +4,9 @@ using System.Windows.Forms;
 using JetBrains.ActionManagement;
 using JetBrains.DataFlow;
 using JetBrains.dotTrace.Actions;
+using JetBrains.Common.UI.Shell.Standalone.TabLayout;
+using JetBrains.dotTrace.Components;
+using JetBrains.dotTrace.SnapshotsManagement;
 using JetBrains.dotTrace.SnapShotViews.Model;
 using JetBrains.dotTrace.SnapShotViews.Model.IUiManager;
 using JetBrains.dotTrace.SnapShotViews.Performance;
@@ -11,6 +14,9 @@ using JetBrains.dotTrace.SnapShotViews.Performance.Actions;
 using JetBrains.dotTrace.SnapShotViews.Performance.PerformanceTab;
 using JetBrains.dotTrace.Viewer.Actions;
 using JetBrains.dotTrace.Viewer.Actions.Internal;
+using JetBrains.dotTrace.Viewer.Components.TabLayout;
+using JetBrains.dotTrace.Viewer.Impl;
+using JetBrains.Util;
 using JetBrains.UI.ActionSystem.Actions;
 using Xunit;
 
@@ -168,6 +174,36 @@ namespace Tests.Viewer
         XInput.Press(viewer.MainWindow, "Control_L", "Shift_L", "F4");
         Assert.Equal(new[] {"All threads"}, Tabs(viewer));
         Assert.False(Run<TabCloseThisAction>(viewer));
+      });
+    }
+
+    [Fact]
+    public void WhereWpfDoesNotLoadTheWindowOpensWithItsTabsAndWithoutTheStatusBar()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        Assert.Single(viewer.MainWindow.Controls.Find("Tabs", true));
+        Assert.Null(viewer.Container.TryGetComponent<StatusBarBuilder>());
+      });
+    }
+  
+    /// <summary>The layout settings manager takes the mode's layout; its window state is WPF's, so under Mono it is not built.</summary>
+    [Fact]
+    public void TheTabLayoutModeFollowsTheSnapshotNoneOpenedOrInvalid()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        var mode = viewer.Get<TabLayoutModeSelector>().CurrentLayoutMode;
+        var modes = new System.Collections.Generic.List<LayoutMode> {mode.Value};
+        mode.Advise(EternalLifetime.Instance, value => { if (modes.Last() != value) modes.Add(value); });
+        foreach (var name in new[] {"navigate.dtp", "invalid.dtp"})
+        {
+          bool? opened = null;
+          viewer.Get<JetBrains.Application.IThreading>().Queue("Open", () => opened = viewer.Get<SnapshotOpener>().Open(FileSystemPath.Parse(OpenSnapshotTests.Data(name))));
+          ViewerUnderTest.PumpUntil(() => opened != null);
+          viewer.Get<ISnapshotManager>().Close();
+        }
+        Assert.Equal(new[] {LayoutMode.None, LayoutMode.SnapshotOpened, LayoutMode.None, LayoutMode.InvalidSnapshot, LayoutMode.None}, modes.ToArray());
       });
     }
   }
