@@ -91,7 +91,7 @@ namespace JetBrains.Application.Env.RunsProducts
 {
   public static class ProductConfigurationsEx
   {
-    /// <summary>Internal mode is off here (the switch that turns it on belongs to the internal commands).</summary>
-    public static bool IsInternalMode(this ProductConfigurations configurations) { return false; }
+    /// <summary>Internal mode: on where the environment variable VIEWER_INTERNAL_MODE is 1.</summary>
+    public static bool IsInternalMode(this ProductConfigurations configurations) { return System.Environment.GetEnvironmentVariable("VIEWER_INTERNAL_MODE") == "1"; }
   }
 }
