@@ -87,6 +87,9 @@ namespace Tests.Viewer
         XInput.Press(viewer.MainWindow, "Control_L", "Right");
         Assert.Equal("App.Worker.Parse()", ActiveView(tracker).FocusedNode.Data.Data.Name);
         Assert.Same(ActiveView(tracker).Root, ActiveView(tracker).FocusedNode.Parent.Parent.Parent.Data);
+        // In a tab of several roots, merged opens the call itself.
+        Assert.True(Run<OpenNewTabMergedActionHandler>(viewer));
+        Assert.Equal("App.Worker.Parse()", Tabs(viewer).Last());
       });
     }
 
