@@ -15,6 +15,8 @@ namespace JetBrains.dotTrace.SnapShotApi
     string PresentableName { get; }
     string PresentableShortNameWithoutDate { get; }
     EnvironmentSection Environment { get; }
+    /// <summary>The snapshot's own components (the [SnapshotComponent] classes).</summary>
+    Application.Components.IComponentContainer ComponentContainer { get; }
   }
 
   /// <summary>A class the snapshot's own component container builds, with the snapshot and its lifetime.</summary>
