@@ -32,15 +32,9 @@ namespace JetBrains.Application.Env.Components
 namespace JetBrains.Application
 {
   [ShellComponent]
-  public class HelpSystem
-  {
-    public enum HelpKind { Verbal }
-  }
-
-  [ShellComponent]
   public class OpensUri
   {
-    public void OpenUri(Uri uri) { System.Diagnostics.Process.Start(uri.ToString()); }
+    public void OpenUri(Uri uri) { UriOpener.Open(uri.AbsoluteUri); }
   }
 }
 
@@ -61,15 +55,19 @@ namespace JetBrains.UI.License.LicenseServerSupport.JBAccount
 namespace JetBrains.UI.License
 {
   /// <summary>Checks the product's licence once the application runs; without one it shuts the product down.</summary>
-  public abstract class LicenseCheckerComponent
+  public abstract class LicenseCheckerComponent : ILicenseCheckerComponent
   {
     private readonly Util.Lazy.Lazy<IMainWindow> myMainWindow;
+    private readonly IApplicationDescriptor myDescriptor;
+    private readonly JetBrainsLicenseServerAccess myLicenseServerAccess;
 
     protected LicenseCheckerComponent(Lifetime lifetime, IApplicationDescriptor descriptor, ProductSettingsLocation productSettingsLocation,
                                       LicenseSettingsLocation licenseSettingsLocation, JetBrainsLicenseServerAccess licenseServerAccess,
                                       Util.Lazy.Lazy<IMainWindow> mainWindow, OpensUri opensUri, HelpSystem help, IThreading threading)
     {
       myMainWindow = mainWindow;
+      myDescriptor = descriptor;
+      myLicenseServerAccess = licenseServerAccess;
       IsCheckAllowed = new Property<bool>("IsCheckAllowed", true);
       threading.Queue(lifetime, "License check", () =>
       {
@@ -80,6 +78,19 @@ namespace JetBrains.UI.License
     public IProperty<bool> IsCheckAllowed { get; private set; }
 
     public IMainWindow MainWindow { get { return myMainWindow.Value; } }
+
+    /// <summary>Shows the licence state: the server is asked again, and refuses.</summary>
+    public void ShowLicense(UI.Theming.ITheming theming)
+    {
+      var state = myLicenseServerAccess.TryObtainLicense(myDescriptor.ProductName) ? "licensed" : "no licence";
+      TextDialog.Show(MainWindow, "License Information", null, myDescriptor.ProductName + ": " + state, "The licence server refused: there is no licence to show.");
+    }
+
+    /// <summary>The vendor's feedback page for the product.</summary>
+    public Uri GetSubmitFeedbackUrl()
+    {
+      return new Uri("http://www.profiler-vendor.example/feedback?product=" + Uri.EscapeDataString(myDescriptor.ProductName));
+    }
 
     public virtual void ShutdownProduct()
     {

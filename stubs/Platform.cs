@@ -60,11 +60,12 @@ namespace JetBrains.Application.UI.Components
     IMainWindow MainWindow { get; }
   }
 
-  [ShellComponent]
+  /// <summary>The UI application; the component is <see cref="JetBrains.UI.Application.UIApplication"/>.</summary>
   public class UIApplication : IUIApplication
   {
     public UIApplication(IMainWindow mainWindow) { MainWindow = mainWindow; }
     public IMainWindow MainWindow { get; private set; }
+    public void OpenUri(Uri uri) { JetBrains.UI.Application.UriOpener.Open(uri.AbsoluteUri); }
   }
 }
 

@@ -15,12 +15,12 @@ namespace JetBrains.dotTrace.Actions
 
         public void Execute(IDataContext context, DelegateExecute nextExecute)
         {
-            ComponentContainerForFactoring factoring = context.GetData(DataConstants.ComponentContainerForFactoring);
+            ComponentContainerForFactoring factoring = context.GetData(ApplicationDataConstants.ComponentContainerForFactoring);
             if (factoring == null)
                 return;
 
-            ILicenseCheckerComponent lcc = ComponentContainerEx.GetComponent<ILicenseCheckerComponent>(factoring.Container);
-            UIApplication ui = ComponentContainerEx.GetComponent<UIApplication>(factoring.Container);
+            ILicenseCheckerComponent lcc = factoring.GetComponent<ILicenseCheckerComponent>();
+            UIApplication ui = factoring.GetComponent<UIApplication>();
             ui.OpenUri(lcc.GetSubmitFeedbackUrl());
         }
     }

@@ -1,7 +1,7 @@
 using System.Drawing;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using JetBrains.Application.BuildScript.Application;
+using JetBrains.Application;
 using JetBrains.Application.Environment;
 using JetBrains.dotTrace.resources;
 using JetBrains.DotTrace.DataStructures;
@@ -38,7 +38,7 @@ namespace JetBrains.dotTrace.Starter
       }
     }
 
-    public override ImageSource ProductAboutBoxImage
+    public ImageSource ProductAboutBoxImage
     {
       get
       {
@@ -47,7 +47,7 @@ namespace JetBrains.dotTrace.Starter
       }
     }
 
-    public override ImageSource ProductAboutBoxImageHighDpi
+    public ImageSource ProductAboutBoxImageHighDpi
     {
       get
       {

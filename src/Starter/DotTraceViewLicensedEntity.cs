@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using JetBrains.Application;
 using JetBrains.Application.License2;
 using JetBrains.Application.Environment;
 using JetBrains.DotTrace.DataStructures;

@@ -47,6 +47,9 @@ namespace Tests.Viewer
 
     public T Get<T>() where T : class { return Container.GetComponent<T>(); }
 
+    /// <summary>Registers a test's own components in the container before it composes.</summary>
+    public static Action<ComponentContainer> Registering;
+
     /// <summary>Runs the message loop until the condition holds.</summary>
     public static void PumpUntil(Func<bool> condition, int milliseconds = 10000)
     {
@@ -89,6 +92,7 @@ namespace Tests.Viewer
       Container.Register(mainWindow);
       Container.Register(commandLine);
       Container.Register(splashController);
+      if (Registering != null) Registering(Container);
       Container.Compose(type => type != typeof(MyLicenseCheckerComponent));
       var environment = new JetEnvironment(lifetime, JetEnvironmentConfiguration.CreateWithStandardConfigs("DotTraceApplication"), Container);
       environment.Products.Add(lifetime, descriptor);

@@ -12,7 +12,7 @@ namespace JetBrains.dotTrace.Viewer.Actions
 
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
     {
-      return true; 
+      return context.GetComponent<IApplicationHost>().HostProductInfo.ProductUrl != null;
     }
 
     public void Execute(IDataContext context, DelegateExecute nextExecute)

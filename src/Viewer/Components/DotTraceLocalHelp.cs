@@ -1,9 +1,11 @@
 using JetBrains.Annotations;
+using JetBrains.Application;
 using JetBrains.UI.Application;
 using JetBrains.Util.Lazy;
 
 namespace JetBrains.dotTrace.Viewer.Components
 {
+  [ShellComponent]
   public class DotTraceLocalHelp : IShowHelp
   {
     readonly Lazy<OfflineHelp> myOfflineHelp;

@@ -7,10 +7,12 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using JetBrains.Annotations;
 using JetBrains.DotTrace.Features.ActivityTracking;
-using JetBrains.Application.UI.Help;
+using JetBrains.Application;
+using JetBrains.UI.Application;
 
 namespace JetBrains.dotTrace.Viewer.ActivityTracking.Components
 {
+    [ShellComponent]
     public class HelpSystemWithTracking : HelpSystem
     {
         [CanBeNull]
