@@ -9,6 +9,7 @@ using JetBrains.Application.Env.Components;
 using JetBrains.DataFlow;
 using JetBrains.DotTrace.Features.ActivityTracking;
 using JetBrains.dotTrace.Components;
+using JetBrains.Profiler.HistoryUI.ViewModel;
 using JetBrains.Threading;
 using JetBrains.UI.Application;
 using JetBrains.UI.License.LicenseServerSupport.JBAccount;
@@ -134,6 +135,25 @@ namespace Tests.Viewer
         Assert.Equal("Log: " + Logger.LogFile, log[0]);
         Assert.Contains(log, line => line.EndsWith("INFO a line for the log window"));
       });
+    }
+
+    [Fact]
+    public void ATutorialRunOpensItsVideoAndIsReportedToTheTrackingManager()
+    {
+      var tracker = new RecordingTracker();
+      ViewerUnderTest.Registering = container => container.Register(tracker);
+      try
+      {
+        ViewerUnderTest.Run(viewer =>
+        {
+          var tutorials = viewer.Get<ITutorialManager>();
+          Assert.Equal(new[] {"Profiling .NET Applications with dotTrace Performance", "Working with Profiling Results in dotTrace Performance"},
+                       tutorials.Tutorials.Select(t => t.Text));
+          tutorials.RunTutorial(tutorials.Tutorials.Last());
+          Assert.Equal(new[] {"tutorial http://videos.example/videocontent/working-with-profiling-results-in-dottrace-performance"}, tracker.Reports);
+        });
+      }
+      finally { ViewerUnderTest.Registering = null; }
     }
   }
 }
