@@ -129,6 +129,7 @@ namespace JetBrains.ActionManagement
   {
     DataContexts DataContexts { get; }
     IExecutableAction GetExecutableAction(string id);
+    bool ExecuteAction(string id);
     IUpdatableAction GetUpdatableAction(string id);
     void ExecuteActionUnsafe(IExecutableAction action);
   }

@@ -12,9 +12,17 @@ namespace JetBrains.UI.Application
 
 namespace JetBrains.UI.RichText
 {
+  public sealed class TextStyle
+  {
+    public TextStyle(System.Drawing.FontStyle fontStyle) { FontStyle = fontStyle; }
+    public System.Drawing.FontStyle FontStyle { get; private set; }
+  }
+
   public class RichText
   {
     public RichText(string text) { Text = text; }
+    public RichText(string text, TextStyle style) : this(text) { Style = style; }
+    public TextStyle Style { get; private set; }
     public string Text { get; private set; }
     public static implicit operator RichText(string text) { return new RichText(text); }
     public override string ToString() { return Text; }

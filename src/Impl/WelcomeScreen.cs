@@ -67,12 +67,12 @@ namespace JetBrains.dotTrace.Impl
       myExtLauncher = launcher;
       IUiManager.ITab homeTab = tabManager.CreateTab();
       homeTab.Text.Value = new JetBrains.UI.RichText.RichText(cHomeTabName, new JetBrains.UI.RichText.TextStyle(FontStyle.Bold));
-      homeTab.Icon.Value = JetBrains.dotTrace.Resources.AuxThemedIcons.HomeHS.Id;
+      homeTab.Icon.Value = JetBrains.dotTrace.Src.Viewer.Images.AuxThemedIcons.HomeHS.Id;
       homeTab.CanBeClosed.Value = false;
       homeTab.ShowSourceView.Value = false;
       lifetime.AddDispose(homeTab);
 
-      WelcomeData welcomeData = new WelcomeData(JetBrains.dotTrace.Resources.Images.WelcomeThemedIcons.Logo.Id,
+      WelcomeData welcomeData = new WelcomeData(JetBrains.dotTrace.Src.Viewer.Images.WelcomeThemedIcons.Logo.Id,
         "Welcome to dotTrace Profiler",
         "Profile a local or remote application, analyze snapshots, find new opportunities to improve your application"
         );
@@ -80,6 +80,13 @@ namespace JetBrains.dotTrace.Impl
       var viewModel = new WelcomeScreenVM(lifetime, historyMgr, this, tutorialManager, CommonActions.DemoProfileConfiguration,
         welcomeData, cMaxConfigurations, cMaxSnapshotInHistory);
 
+      // WPF does not load under Mono: there the Home tab opens without the welcome control.
+      try { AddWelcomeControl(homeTab, viewModel); } catch (TypeLoadException) { } catch (System.IO.FileNotFoundException) { }
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static void AddWelcomeControl(IUiManager.ITab homeTab, WelcomeScreenVM viewModel)
+    {
       var welcomeControl = new WelcomeScreenControl { DataContext = viewModel };
 
       var elementHost = new ElementHost { Child = welcomeControl, Dock = DockStyle.Fill };
