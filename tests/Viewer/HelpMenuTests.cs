@@ -71,27 +71,30 @@ namespace Tests.Viewer
         new JetBrains.Util.Lazy.Lazy<IMainWindow>(() => viewer.MainWindow), viewer.Get<HelpSystem>(), viewer.Get<OpensUri>()));
     }
 
-    [Fact]
-    public void HelpOpensTheOnlineTopicOrTheOfflineHelpFileAndReportsTheTopic()
+    /// <summary>Runs the test on a viewer whose container holds a recording tracking manager.</summary>
+    private static void RunTracked(Action<ViewerUnderTest, RecordingTracker> test)
     {
       var tracker = new RecordingTracker();
       ViewerUnderTest.Registering = container => container.Register(tracker);
-      try
-      {
-        ViewerUnderTest.Run(viewer =>
-        {
-          var manager = viewer.Get<ActionManager>();
-          Assert.Equal(Product + "/webhelp/Introduction.html", LastOpened(() => manager.ExecuteAction("DotTraceHelpContents")));
-          Assert.Equal(new[] {"help Introduction"}, tracker.Reports);
-
-          var helpFile = viewer.Get<OfflineHelp>().HelpFile;
-          File.WriteAllText(helpFile, "");
-          try { Assert.Equal(helpFile, LastOpened(() => manager.ExecuteAction("DotTraceKeymap"))); }
-          finally { File.Delete(helpFile); }
-          Assert.Equal("help Reference__Keyboard_Shortcuts", tracker.Reports.Last());
-        });
-      }
+      try { ViewerUnderTest.Run(viewer => test(viewer, tracker)); }
       finally { ViewerUnderTest.Registering = null; }
+    }
+
+    [Fact]
+    public void HelpOpensTheOnlineTopicOrTheOfflineHelpFileAndReportsTheTopic()
+    {
+      RunTracked((viewer, tracker) =>
+      {
+        var manager = viewer.Get<ActionManager>();
+        Assert.Equal(Product + "/webhelp/Introduction.html", LastOpened(() => manager.ExecuteAction("DotTraceHelpContents")));
+        Assert.Equal(new[] {"help Introduction"}, tracker.Reports);
+
+        var helpFile = viewer.Get<OfflineHelp>().HelpFile;
+        File.WriteAllText(helpFile, "");
+        try { Assert.Equal(helpFile, LastOpened(() => manager.ExecuteAction("DotTraceKeymap"))); }
+        finally { File.Delete(helpFile); }
+        Assert.Equal("help Reference__Keyboard_Shortcuts", tracker.Reports.Last());
+      });
     }
 
     [Fact]
@@ -140,20 +143,14 @@ namespace Tests.Viewer
     [Fact]
     public void ATutorialRunOpensItsVideoAndIsReportedToTheTrackingManager()
     {
-      var tracker = new RecordingTracker();
-      ViewerUnderTest.Registering = container => container.Register(tracker);
-      try
+      RunTracked((viewer, tracker) =>
       {
-        ViewerUnderTest.Run(viewer =>
-        {
-          var tutorials = viewer.Get<ITutorialManager>();
-          Assert.Equal(new[] {"Profiling .NET Applications with dotTrace Performance", "Working with Profiling Results in dotTrace Performance"},
-                       tutorials.Tutorials.Select(t => t.Text));
-          tutorials.RunTutorial(tutorials.Tutorials.Last());
-          Assert.Equal(new[] {"tutorial http://videos.example/videocontent/working-with-profiling-results-in-dottrace-performance"}, tracker.Reports);
-        });
-      }
-      finally { ViewerUnderTest.Registering = null; }
+        var tutorials = viewer.Get<ITutorialManager>();
+        Assert.Equal(new[] {"Profiling .NET Applications with dotTrace Performance", "Working with Profiling Results in dotTrace Performance"},
+                     tutorials.Tutorials.Select(t => t.Text));
+        tutorials.RunTutorial(tutorials.Tutorials.Last());
+        Assert.Equal(new[] {"tutorial http://videos.example/videocontent/working-with-profiling-results-in-dottrace-performance"}, tracker.Reports);
+      });
     }
   }
 }
