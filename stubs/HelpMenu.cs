@@ -116,6 +116,7 @@ namespace JetBrains.UI.Application
       if (image != null) Controls.Add(new PictureBox {Image = image, Dock = DockStyle.Left, Width = image.Width + 16, SizeMode = PictureBoxSizeMode.CenterImage});
       Controls.Add(ok);
       AcceptButton = CancelButton = ok;
+      ActiveControl = ok;
     }
 
     public string Lines { get { return Controls.OfType<TextBox>().Single().Text; } }
