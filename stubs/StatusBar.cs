@@ -79,14 +79,6 @@ namespace JetBrains.UI.PopupWindowManager
   public class MainWindowPopupWindowContext { }
 }
 
-namespace JetBrains.UI.Theming
-{
-  public interface ITheming { }
-
-  [ShellComponent]
-  public class Theming : ITheming { }
-}
-
 namespace JetBrains.Application.Env.RunsProducts
 {
   public static class ProductConfigurationsEx

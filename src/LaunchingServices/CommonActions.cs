@@ -8,7 +8,7 @@ using JetBrains.Profiler.Host.Configuration;
 namespace JetBrains.dotTrace.LaunchingServices
 {
   /// <summary>Starts profiling runs: the configurator asks what to run, the external launcher runs it.</summary>
-  public static class CommonActions
+  public static partial class CommonActions
   {
     /// <summary>Asks for a new configuration of the group (of the application type the user selects where none is given)
     /// and profiles it; nothing runs where the user cancels.</summary>

@@ -3,9 +3,9 @@
  * constructor parameters in display order, and the action system reads those parameters to build
  * the menu, so the constructor bodies stay empty. A Separator parameter draws a divider at its
  * place. The product menu and toolbar groups are embedded at the start of the main menu and
- * toolbar, while the internal group is appended at the end. Two help actions open fixed help
- * topics, and a checkable action flips the zero-percent call filter and reports the change as a
- * usage action.
+ * toolbar, while the internal group is appended at the end. The two help actions it lists, which
+ * open fixed help topics, stand in HelpAction.cs; a checkable action flips the zero-percent call
+ * filter and reports the change as a usage action.
  */
 using JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu;
 using JetBrains.Application.UI.ActionsRevised.Menu;
@@ -135,29 +135,6 @@ namespace JetBrains.dotTrace.Viewer.Actions
         /// Same embedding for the toolbar: open, export and the zero-percent toggle come first.
         /// </summary>
         public DotTraceProductMainToolbarGroup(OpenActions.OpenSnapshotAction open, OpenActions.ExportSnapshotActionHandler save, ShowHideZeroPercentActionHandler zeroPercent)
-        {
-        }
-    }
-
-    [Application.UI.ActionsRevised.Menu.Action("Online Help", Id = 8657)]
-    public class DotTraceHelpContentsAction : HelpAction
-    {
-        const string cShortcutsAddress = "Introduction";
-
-        /// <summary>
-        /// The constant is called cShortcutsAddress here too, but it holds the Introduction topic
-        /// that HelpAction receives.
-        /// </summary>
-        public DotTraceHelpContentsAction() : base(cShortcutsAddress)
-        {}
-    }
-
-    [Application.UI.ActionsRevised.Menu.Action("Keyboard Shortcuts", Id = 7043)]
-    public class DotTraceKeymapAction : HelpAction
-    {
-        const string cShortcutsAddress = "Reference__Keyboard_Shortcuts";
-
-        public DotTraceKeymapAction() : base(cShortcutsAddress)
         {
         }
     }
