@@ -51,6 +51,8 @@ namespace JetBrains.Application
   {
     IList<string> NonKeyedParameters { get; }
     bool IsKeyDefined(string key, bool caseSensitive);
+    /// <summary>The value of a <c>/key:value</c> argument (the key in any case); null where it is not given.</summary>
+    string TryGetKeyValue(string key);
   }
 
   /// <summary>The process command line: <c>/key</c>, <c>-key</c>, <c>/key:value</c> or <c>/key=value</c>, the rest positional.</summary>
@@ -86,6 +88,13 @@ namespace JetBrains.Application
       return false;
     }
 
+    public string TryGetKeyValue(string key)
+    {
+      foreach (var pair in myKeys)
+        if (string.Equals(pair.Key, key, StringComparison.OrdinalIgnoreCase))
+          return pair.Value;
+      return null;
+    }
   }
 }
 
@@ -93,12 +102,13 @@ namespace JetBrains.Application.CommandLine
 {
   public static class CommandLineKeys
   {
-    /// <summary>The key of a <c>/key</c> or <c>-key</c> argument; null for a positional one (a rooted path stays positional).</summary>
+    /// <summary>The key of a <c>/key</c> or <c>-key</c> argument, with its value; null for a positional one (a rooted path stays positional).</summary>
     public static string TryParseKey(string arg)
     {
       if (arg.StartsWith("-")) return arg.TrimStart('-');
-      // "/key" as on Windows; on Unix a rooted path starts with '/' too, and holds another '/' or exists.
-      if (arg.StartsWith("/") && arg.IndexOf('/', 1) < 0 && !System.IO.File.Exists(arg)) return arg.Substring(1);
+      // "/key" as on Windows; on Unix a rooted path starts with '/' too, and holds another '/' before any value, or exists.
+      var separator = arg.IndexOfAny(new[] {':', '='});
+      if (arg.StartsWith("/") && arg.IndexOf('/', 1, (separator < 0 ? arg.Length : separator) - 1) < 0 && !System.IO.File.Exists(arg)) return arg.Substring(1);
       return null;
     }
   }

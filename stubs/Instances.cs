@@ -50,6 +50,9 @@ namespace JetBrains.Application
       lifetime.AddAction(() => { myProperties.Remove(property); Publish(); });
     }
 
+    /// <summary>The other running viewers (as <see cref="Instances"/>).</summary>
+    public IEnumerable<RemoteInstance> OtherInstances { get { return Instances; } }
+
     /// <summary>The other running viewers.</summary>
     public IEnumerable<RemoteInstance> Instances
     {
@@ -151,7 +154,7 @@ namespace JetBrains.Common.Util.Shell.Viewers.InstanceManager
 
 namespace JetBrains.Common.Util.Shell.ViewerHelpers
 {
-  /// <summary>Hands a snapshot on: to the viewer that holds it already, else to a new viewer process.</summary>
+  /// <summary>Hands a snapshot on: to the viewer that holds it already, else to a new viewer process (as temporary where asked).</summary>
   [ShellComponent]
   public class OpenSnapshotUtil
   {
@@ -159,7 +162,7 @@ namespace JetBrains.Common.Util.Shell.ViewerHelpers
 
     public OpenSnapshotUtil(RemoteInstancesManager manager) { myManager = manager; }
 
-    public void Open(FileSystemPath indexFile)
+    public void Open(FileSystemPath indexFile, bool isTemporary = false)
     {
       var holder = Viewers.InstanceManager.RemoteInstancesManagerEx.HoldingInstance(myManager, indexFile);
       if (holder != null)
@@ -168,7 +171,7 @@ namespace JetBrains.Common.Util.Shell.ViewerHelpers
         return;
       }
       var viewer = System.Reflection.Assembly.GetEntryAssembly().Location;
-      var arguments = "\"" + indexFile.FullPath + "\"";
+      var arguments = (isTemporary ? "/temporary " : "") + "\"" + indexFile.FullPath + "\"";
       if (Type.GetType("Mono.Runtime") != null) Process.Start("mono", "\"" + viewer + "\" " + arguments);
       else Process.Start(viewer, arguments);
     }

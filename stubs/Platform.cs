@@ -149,7 +149,7 @@ namespace JetBrains.Util
     }
 
     /// <summary>True for yes, false for no, null for cancel.</summary>
-    public static bool? ShowYesNoCancel(string text, string caption, IntPtr owner)
+    public static bool? ShowYesNoCancel(string text, string caption, IntPtr owner = default(IntPtr))
     {
       var result = System.Windows.Forms.MessageBox.Show(Owner(owner), text, caption, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
       return result == DialogResult.Cancel ? (bool?) null : result == DialogResult.Yes;

@@ -11,6 +11,8 @@ namespace JetBrains.Application
   {
     void Queue(Lifetime lifetime, string name, Action action);
     void Queue(string name, Action action);
+    /// <summary>Runs the action now, or later on the message loop while the guard is busy.</summary>
+    void ExecuteOrQueue(string name, Action action);
     JetBrains.Threading.ReentrancyGuard ReentrancyGuard { get; }
     JetBrains.Threading.JetDispatcher Dispatcher { get; }
   }
@@ -37,6 +39,11 @@ namespace JetBrains.Application
     public void Queue(string name, Action action)
     {
       myMarshaller.BeginInvoke((MethodInvoker) (() => Run(name, action)));
+    }
+
+    public void ExecuteOrQueue(string name, Action action)
+    {
+      ReentrancyGuard.ExecuteOrQueue(name, action);
     }
 
     private void Run(string name, Action action)

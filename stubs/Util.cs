@@ -58,6 +58,11 @@ namespace JetBrains.Util
     public static bool IsNullOrEmpty(this FileSystemPath path) { return path == null || path.IsEmpty; }
   }
 
+  public static class StringUtil
+  {
+    public static bool IsNullOrEmpty(this string text) { return string.IsNullOrEmpty(text); }
+  }
+
   public static class FileSystemUtil
   {
     public static FileSystemPath GetCurrentDirectory() { return FileSystemPath.Parse(Environment.CurrentDirectory); }

@@ -17,6 +17,8 @@ namespace JetBrains.dotTrace.SnapshotsManagement
   {
     IProperty<ISnapshot> CurrentSnapshot { get; }
     void Open(FileSystemPath indexFile, string presentableName = null, string reason = null, bool isTemporary = false);
+    /// <summary>Reads another snapshot beside the current one, for the lifetime (to compare with); null where it cannot be read.</summary>
+    ISnapshot OpenAside(Lifetime lifetime, FileSystemPath indexFile);
     void Close();
     /// <summary>Asks whether to save the unsaved snapshot before closing it; false when the user cancels.</summary>
     bool CanClose();
@@ -48,6 +50,7 @@ namespace JetBrains.dotTrace.SnapshotsManagement
   {
     protected readonly Property<ISnapshot> myCurrentSnapshot = new Property<ISnapshot>("CurrentSnapshot");
     private readonly IComponentContainer myContainer;
+    private readonly UITaskExecutor myExecutor;
     private LifetimeDefinition mySnapshotLifetime;
 
     protected SnapshotsManagerWithUi(IMainWindow mainWindow, UITaskExecutor executor, IComponentContainer componentContainer, IHostManager hostManager,
@@ -55,6 +58,7 @@ namespace JetBrains.dotTrace.SnapshotsManagement
     {
       MainWindow = mainWindow;
       myContainer = componentContainer;
+      myExecutor = executor;
     }
 
     protected IMainWindow MainWindow { get; private set; }
@@ -66,13 +70,28 @@ namespace JetBrains.dotTrace.SnapshotsManagement
     public void Open(FileSystemPath indexFile, string presentableName = null, string reason = null, bool isTemporary = false)
     {
       Close();
-      var snapshot = PerformanceSnapshot.Load(indexFile, isTemporary, presentableName);
+      var snapshot = PerformanceSnapshot.Load(indexFile, isTemporary, presentableName, reason);
       mySnapshotLifetime = Lifetimes.Define(EternalLifetime.Instance, "Snapshot " + indexFile.Name);
       var container = new ComponentContainer(mySnapshotLifetime.Lifetime, "Snapshot", myContainer as ComponentContainer);
       container.Register(snapshot);
       snapshot.ComponentContainer = container;
       container.ComposeComponents(typeof(SnapshotComponentAttribute));
       myCurrentSnapshot.Value = snapshot;
+    }
+
+    /// <summary>The snapshot is read whole, so nothing of it stays open for the lifetime to release.</summary>
+    public ISnapshot OpenAside(Lifetime lifetime, FileSystemPath indexFile)
+    {
+      PerformanceSnapshot snapshot = null;
+      string error = null;
+      if (!myExecutor.SingleThreaded.ExecuteTask("Loading second snapshot", Application.Progress.TaskCancelable.Yes, progress =>
+      {
+        try { snapshot = PerformanceSnapshot.Load(indexFile, false); }
+        catch (System.Exception e) { error = e.Message; }
+      }))
+        return null;
+      if (error != null) Ui.ShowError("Cannot read snapshot file", error);
+      return snapshot;
     }
 
     public void Close()

@@ -15,8 +15,7 @@ namespace JetBrains.dotTrace.Starter
                               [NotNull] IThreading threading,
                               [NotNull] ICommandLine commandLine,
                               [NotNull] IWinFormsMainWindow mainWindow,
-                              [NotNull] ISplashController splashController,
-                              [NotNull] Viewer.Impl.SnapshotOpener opener)
+                              [NotNull] ISplashController splashController)
         {
             if (lifetime == null)
                 throw new ArgumentNullException("lifetime");
@@ -28,8 +27,6 @@ namespace JetBrains.dotTrace.Starter
                 throw new ArgumentNullException("mainWindow");
             if (splashController == null)
                 throw new ArgumentNullException("splashController");
-            if (opener == null)
-                throw new ArgumentNullException("opener");
 
 
             threading.Queue(lifetime, "Run Application", () =>
@@ -37,19 +34,7 @@ namespace JetBrains.dotTrace.Starter
                                                                  splashController.Dispose();
 
                                                                  mainWindow.ShowAndActivate();
-
-                                                                 if (commandLine.NonKeyedParameters.Count > 0)
-                                                                 {
-                                                                     FileSystemPath snapshotName = FileSystemPath.
-                                                                         TryParse(commandLine.NonKeyedParameters[0]);
-                                                                     bool isTemporary =
-                                                                         commandLine.IsKeyDefined(
-                                                                             "temporary", false);
-                                                                     if (!snapshotName.IsNullOrEmpty())
-                                                                     {
-                                                                         threading.Queue("Open", () => opener.Open(snapshotName, isTemporary: isTemporary));
-                                                                     }
-                                                                 }
+                                                                 // The snapshot the command line names is opened by DotTraceCommandLineParser.
                                                              });
         }
 

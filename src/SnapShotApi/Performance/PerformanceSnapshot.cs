@@ -41,9 +41,10 @@ namespace JetBrains.dotTrace.SnapShotApi.Performance
     private readonly Dictionary<int, FunctionInfo> myFunctions;
     private readonly string myPresentableName;
 
-    private PerformanceSnapshot(FileSystemPath indexFile, bool isTemporary, string presentableName, IList<SnapshotSection> sections)
+    private PerformanceSnapshot(FileSystemPath indexFile, bool isTemporary, string presentableName, string reason, IList<SnapshotSection> sections)
     {
       IndexFile = indexFile;
+      Reason = reason;
       myPresentableName = presentableName;
       IsTemporaryStorage = IsNotSaved = isTemporary;
       LastSavedLocation = new Property<FileSystemPath>("LastSavedLocation", indexFile);
@@ -69,6 +70,8 @@ namespace JetBrains.dotTrace.SnapShotApi.Performance
     public bool IsNotSaved { get; private set; }
     public bool IsTemporaryStorage { get; private set; }
     public EnvironmentSection Environment { get; private set; }
+    /// <summary>Why the snapshot was opened (the command line's <c>/Reason:</c>).</summary>
+    public string Reason { get; private set; }
     public IComponentContainer ComponentContainer { get; internal set; }
 
     /// <summary>The root of the call tree: each child is a thread.</summary>
@@ -98,12 +101,12 @@ namespace JetBrains.dotTrace.SnapShotApi.Performance
     }
 
     /// <summary>Reads a snapshot file of the current format.</summary>
-    public static PerformanceSnapshot Load(FileSystemPath indexFile, bool isTemporary, string presentableName = null)
+    public static PerformanceSnapshot Load(FileSystemPath indexFile, bool isTemporary, string presentableName = null, string reason = null)
     {
       var sections = new List<SnapshotSection>();
       using (var storage = SnapshotUtil.Open(indexFile))
         new Reader().Read(storage, sections.Add);
-      return new PerformanceSnapshot(indexFile, isTemporary, presentableName, sections);
+      return new PerformanceSnapshot(indexFile, isTemporary, presentableName, reason, sections);
     }
 
     /// <summary>Writes the snapshot to the file, which becomes its saved location.</summary>

@@ -54,7 +54,9 @@ namespace JetBrains.dotTrace.SnapShotViews.Model
   public enum ViewType
   {
     Overview,
-    CallTree
+    CallTree,
+    /// <summary>Every call in one list, with its figures in columns (the differences of a comparison).</summary>
+    RawView
   }
 
   public static class UIModelDataConstants

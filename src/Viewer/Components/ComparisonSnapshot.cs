@@ -14,9 +14,8 @@ using JetBrains.Annotations;
 using JetBrains.Application;
 using JetBrains.Application.DataContext;
 using JetBrains.Application.Environment;
-using JetBrains.Application.Hosting;
 using JetBrains.Application.Threading;
-using JetBrains.Application.UI.Actions.ActionManager;
+using JetBrains.ActionManagement;
 using JetBrains.Application.UI.Controls;
 using JetBrains.Application.UI.Controls.JetPopupMenu;
 using JetBrains.Common.Util.Shell.Viewers.InstanceManager;
@@ -30,7 +29,6 @@ using JetBrains.dotTrace.SnapShotViews.Performance.TabRoots;
 using JetBrains.dotTrace.Src.Viewer.Images;
 using JetBrains.dotTrace.ViewingServices;
 using JetBrains.dotTrace.ViewingServices.Persistence;
-using JetBrains.dotTrace.ViewingServices.Pipeline;
 using JetBrains.dotTrace.Viewer.Actions.OpenActions;
 using JetBrains.dotTrace.Viewer.Impl;
 using JetBrains.Threading;
@@ -122,12 +120,12 @@ namespace JetBrains.dotTrace.Viewer.Components
     }
 
     /// <summary>
-    /// Multi-functional and diff roots can't be either side of a comparison, and a null root fails
-    /// too.
+    /// Multi-functional and diff roots can't be either side of a comparison, and a null root, or one
+    /// with no root node, fails too.
     /// </summary>
     private static bool IsProperViewForComparison(ITabRoot tabRoot)
     {
-      if (tabRoot == null)
+      if (tabRoot == null || tabRoot.RootNode == null)
         return false;
       return !(tabRoot is MultiFunctionalTabRoot || tabRoot is DiffTabRoot);
     }
@@ -298,6 +296,7 @@ namespace JetBrains.dotTrace.Viewer.Components
       var snapshotName = FileSystemPath.TryParse(commandLine.NonKeyedParameters[0]);
       var presentableSnapshotName = commandLine.TryGetKeyValue("SnapshotName");
       var reason = commandLine.TryGetKeyValue("Reason");
+      var isTemporary = commandLine.IsKeyDefined("temporary", false);
 
       if (!snapshotName.IsNullOrEmpty())
       {
@@ -305,7 +304,7 @@ namespace JetBrains.dotTrace.Viewer.Components
         // requested with the Template error status.
         threading.Queue("Open", () =>
         {
-          if (!opener.Open(snapshotName, presentableSnapshotName, reason))
+          if (!opener.Open(snapshotName, presentableSnapshotName, reason, isTemporary))
           {
             shutdownRequests.ShutdownRequested(ApplicationShutdownRequests.ShutdownErrorStatus.Template);
           }

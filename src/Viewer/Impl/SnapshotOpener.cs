@@ -141,7 +141,7 @@ namespace JetBrains.dotTrace.Viewer.Impl
           SnapshotMgr.Open(indexFile, presentableSnapshotName, reason, isTemporary);
           return true;
         }
-        myOpenSnapshotUtil.Open(indexFile);
+        myOpenSnapshotUtil.Open(indexFile, isTemporary);
         return false;
       }
       catch (Exception e)

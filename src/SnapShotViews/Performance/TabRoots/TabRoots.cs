@@ -12,6 +12,8 @@ namespace JetBrains.dotTrace.ViewingServices
   public interface ITabRoot
   {
     string Name { get; }
+    /// <summary>The name in a list of tabs.</summary>
+    string ShortName { get; }
     ICallTreeNode<IMeasureNode> RootNode { get; }
   }
 
@@ -26,6 +28,8 @@ namespace JetBrains.dotTrace.ViewingServices
     bool CanCreateMultirootTabRoot(ICallTreeNode<IMeasureNode> node, ICallTreeNode<IMeasureNode> hostNode);
     /// <summary>A tab whose roots are the public functions called under the node.</summary>
     ITabRoot CreateMultirootTabRoot(ICallTreeNode<IMeasureNode> node, ICallTreeNode<IMeasureNode> hostNode);
+    /// <summary>The differences of the second root's calls from the first's; null, with the error, where they cannot be compared.</summary>
+    ITabRoot BuildDiffTabRoot(ITabRoot first, ITabRoot second, out string error);
   }
 }
 
@@ -43,6 +47,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.TabRoots
     }
 
     public string Name { get; private set; }
+    public string ShortName { get { return Name; } }
     public ICallTreeNode<IMeasureNode> RootNode { get; private set; }
   }
 
@@ -97,6 +102,11 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.TabRoots
       foreach (var function in PublicFunctions(node))
         Merge(root, CallsOf(node, function).ToList());
       return new MultiFunctionalTabRoot(root.Name, root);
+    }
+
+    public ITabRoot BuildDiffTabRoot(ITabRoot first, ITabRoot second, out string error)
+    {
+      return DiffTabRoot.Create(first, second, out error);
     }
 
     /// <summary>The functions called under the node from another module (a module's public surface), in tree order.</summary>
