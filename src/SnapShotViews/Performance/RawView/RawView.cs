@@ -21,10 +21,10 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.RawView
     public RawView(DiffTabRoot root)
     {
       Root = root.RootNode;
-      myList.Columns.Add("Call", 400);
-      myList.Columns.Add(root.First.ShortName + ", ms", 150, HorizontalAlignment.Right);
-      myList.Columns.Add(root.Second.ShortName + ", ms", 150, HorizontalAlignment.Right);
-      myList.Columns.Add("Difference, ms", 120, HorizontalAlignment.Right);
+      myList.Columns.Add("Call", 280);
+      myList.Columns.Add(root.First.ShortName + ", ms", 110, HorizontalAlignment.Right);
+      myList.Columns.Add(root.Second.ShortName + ", ms", 110, HorizontalAlignment.Right);
+      myList.Columns.Add("Difference, ms", 110, HorizontalAlignment.Right);
       UpdateTree();
     }
 
