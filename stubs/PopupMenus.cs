@@ -1,6 +1,6 @@
 // Stand-in for the platform's popup menus (JetBrains.Application.UI.Controls.JetPopupMenu): a small borderless window at
-// the mouse pointer that lists the items under their caption; picking an enabled item closes it and runs the item's
-// action, Escape or another window's activation closes it.
+// the mouse pointer that lists the items under their caption; picking an enabled item (a click, or Enter on the focused
+// one) closes it and runs the item's action, Escape or another window's activation closes it.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -103,6 +103,7 @@ namespace JetBrains.Application.UI.Controls.JetPopupMenu
       KeyDown += (sender, e) =>
       {
         if (e.KeyCode == Keys.Escape) Close();
+        else if (e.KeyCode == Keys.Return) Pick();
         else if (menu.KeyboardAcceleration.Value == KeyboardAccelerationFlags.Statefull && e.KeyCode >= Keys.A && e.KeyCode <= Keys.Z) FocusNext((char) e.KeyCode);
       };
       Deactivate += (sender, e) => Close();
@@ -125,6 +126,13 @@ namespace JetBrains.Application.UI.Controls.JetPopupMenu
         item.Action();
       };
       return button;
+    }
+
+    /// <summary>Picks the item whose button has the focus.</summary>
+    private void Pick()
+    {
+      var focused = myPanel.Controls.OfType<Button>().FirstOrDefault(b => b.Focused);
+      if (focused != null) focused.PerformClick();
     }
 
     private void FocusNext(char letter)
