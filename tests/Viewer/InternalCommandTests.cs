@@ -102,11 +102,11 @@ namespace Tests.Viewer
         Focus(viewer, "Main thread", "Main()", "Walk", "Walk");
         Assert.Equal("Content: 1\nCounter: 3 in Tab and Ss", Run(viewer, "ShowNodeSsCounter")[1]);
         Run(viewer, "OpenByNodeOffset", "0/2");
-        Assert.Equal(new[] {"All threads", "App.Tree.Walk(int)"}, viewer.Get<ITabManager>().Tabs.Select(tab => tab.Text.Value.ToString()));
+        Assert.Equal(new[] {"Home", "All threads", "App.Tree.Walk(int)"}, viewer.Get<ITabManager>().Tabs.Select(tab => tab.Text.Value.ToString()));
         Assert.Equal("100.00% App.Tree.Walk(int) - 80 ms - 1 call", Tree(viewer).SelectedNode.Text);
         Assert.Equal("Content: 1\nCounter: 1 in Tab, 3 in whole Ss", Run(viewer, "ShowNodeSsCounter")[1]);
         Assert.Equal("No such node with the goven offset", Run(viewer, "OpenByNodeOffset", "1/2")[1]);
-        Assert.Equal(2, viewer.Get<ITabManager>().Tabs.Count);
+        Assert.Equal(3, viewer.Get<ITabManager>().Tabs.Count);
       });
     }
 

@@ -67,21 +67,21 @@ namespace Tests.Viewer
         Assert.False(Run<OpenNewTabActionHandler>(viewer));
         Focus(tracker, Parse);
         Assert.True(Run<OpenNewTabActionHandler>(viewer));
-        Assert.Equal(1, Active(viewer));
+        Assert.Equal(2, Active(viewer));
         Assert.Same(OpenSnapshotTests.Current(viewer).Root.Children[0].Children[0].Children[0].Children[0].Children[0], ActiveView(tracker).Root);
         Assert.Equal("100.00% App.Worker.Parse() - 50 ms - 2 calls", ((TreeView) ActiveView(tracker).Control).Nodes[0].Text);
 
-        viewer.Get<ITabManager>().ActiveTab.Value = viewer.Get<ITabManager>().Tabs[0];
+        viewer.Get<ITabManager>().ActiveTab.Value = viewer.Get<ITabManager>().Tabs[1];
         Assert.True(Run<OpenNewTabMergedActionHandler>(viewer));
         Assert.Equal("100.00% App.Worker.Parse() - 60 ms - 3 calls", ((TreeView) ActiveView(tracker).Control).Nodes[0].Text);
 
-        viewer.Get<ITabManager>().ActiveTab.Value = viewer.Get<ITabManager>().Tabs[0];
+        viewer.Get<ITabManager>().ActiveTab.Value = viewer.Get<ITabManager>().Tabs[1];
         Focus(tracker, "Main thread", "App.Program.Main()");
         Assert.True(Run<OpenNewMultirootPublicFunctionsTabActionHandler>(viewer));
         Assert.Equal(new[] {"System.Threading.Tasks.Task.Run()", "App.Worker.Parse()", "App.Worker.Save()", "System.IO.File.WriteAllText()"},
           ActiveView(tracker).Root.Children.Select(node => node.Data.Name));
         Assert.False(Run<OpenNewMultirootPublicFunctionsTabActionHandler>(viewer));
-        Assert.Equal(new[] {"All threads", "App.Worker.Parse()", "App.Worker.Parse() (merged)", "Public functions of App.Program.Main()"}, Tabs(viewer));
+        Assert.Equal(new[] {"Home", "All threads", "App.Worker.Parse()", "App.Worker.Parse() (merged)", "Public functions of App.Program.Main()"}, Tabs(viewer));
 
         // The navigation walks the tree of the tab shown.
         XInput.Press(viewer.MainWindow, "Control_L", "Right");
@@ -117,8 +117,8 @@ namespace Tests.Viewer
       RunOnSnapshot((viewer, tracker) =>
       {
         Assert.Null(CreateThreadTab(viewer, "1"));
-        Assert.Equal(new[] {"All threads", "Worker"}, Tabs(viewer));
-        Assert.Equal(1, Active(viewer));
+        Assert.Equal(new[] {"Home", "All threads", "Worker"}, Tabs(viewer));
+        Assert.Equal(2, Active(viewer));
         Assert.Equal("100.00% Worker - 10 ms - 1 call", ((TreeView) ActiveView(tracker).Control).Nodes[0].Text);
       });
     }
@@ -129,7 +129,7 @@ namespace Tests.Viewer
       RunOnSnapshot((viewer, tracker) =>
       {
         Assert.Equal("There is no thread 2 in the snapshot.", CreateThreadTab(viewer, "2"));
-        Assert.Equal(new[] {"All threads"}, Tabs(viewer));
+        Assert.Equal(new[] {"Home", "All threads"}, Tabs(viewer));
       });
     }
 
@@ -138,11 +138,11 @@ namespace Tests.Viewer
     {
       RunOnSnapshot((viewer, tracker) =>
       {
-        Assert.False(Run<Switch2OverviewActionHandler>(viewer));
         Focus(tracker, Parse);
         Assert.True(Run<OpenNewTabActionHandler>(viewer));
+        viewer.Get<ITabManager>().ActiveTab.Value = viewer.Get<ITabManager>().Tabs[0];
         Assert.True(Run<Switch2OverviewActionHandler>(viewer));
-        Assert.Equal(0, Active(viewer));
+        Assert.Equal(1, Active(viewer));
         Assert.Equal(ViewType.Overview, tracker.ActiveTabDataSink.Value.ActiveTab.Value.Type);
         Assert.Contains("  Worker - 10 ms - 9.09%", ((TextBox) ActiveView(tracker).Control).Lines);
         Assert.False(Run<ShowHideZeroPercentActionHandler>(viewer));
@@ -156,26 +156,25 @@ namespace Tests.Viewer
     {
       RunOnSnapshot((viewer, tracker) =>
       {
-        Assert.False(Run<SelectNextTabActionHandler>(viewer));
         Focus(tracker, Parse);
         Run<OpenNewTabActionHandler>(viewer);
-        viewer.Get<ITabManager>().ActiveTab.Value = viewer.Get<ITabManager>().Tabs[0];
+        viewer.Get<ITabManager>().ActiveTab.Value = viewer.Get<ITabManager>().Tabs[1];
         Run<OpenNewTabMergedActionHandler>(viewer);
-        Assert.Equal(2, Active(viewer));
-        Assert.Equal(new[] {0, 2, 1, 0}, new[] {"Right", "Left", "Left", "Left"}.Select(key =>
+        Assert.Equal(3, Active(viewer));
+        Assert.Equal(new[] {0, 3, 2, 1}, new[] {"Right", "Left", "Left", "Left"}.Select(key =>
         {
           XInput.Press(viewer.MainWindow, "Alt_L", key);
           return Active(viewer);
         }));
         XInput.Press(viewer.MainWindow, "Control_L", "F4");
-        Assert.Equal(3, Tabs(viewer).Length);
+        Assert.Equal(4, Tabs(viewer).Length);
         XInput.Press(viewer.MainWindow, "Alt_L", "Right");
         XInput.Press(viewer.MainWindow, "Control_L", "F4");
-        Assert.Equal(new[] {"All threads", "App.Worker.Parse() (merged)"}, Tabs(viewer));
-        Assert.Equal(0, Active(viewer));
+        Assert.Equal(new[] {"Home", "All threads", "App.Worker.Parse() (merged)"}, Tabs(viewer));
+        Assert.Equal(1, Active(viewer));
         XInput.Press(viewer.MainWindow, "Alt_L", "Right");
         XInput.Press(viewer.MainWindow, "Control_L", "Shift_L", "F4");
-        Assert.Equal(new[] {"All threads"}, Tabs(viewer));
+        Assert.Equal(new[] {"Home", "All threads"}, Tabs(viewer));
         Assert.False(Run<TabCloseThisAction>(viewer));
       });
     }
