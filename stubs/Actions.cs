@@ -289,7 +289,9 @@ namespace JetBrains.ActionManagement
     private object Instance(Type type)
     {
       object instance;
-      if (!myInstances.TryGetValue(type, out instance)) myInstances[type] = instance = Activator.CreateInstance(type, true);
+      // A handler whose constructor takes a string is handed the id it runs for.
+      if (!myInstances.TryGetValue(type, out instance))
+        myInstances[type] = instance = type.GetConstructor(new[] {typeof(string)}) != null ? Activator.CreateInstance(type, Id) : Activator.CreateInstance(type, true);
       return instance;
     }
 

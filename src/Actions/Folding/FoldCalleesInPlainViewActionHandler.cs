@@ -10,7 +10,7 @@ using JetBrains.dotTrace.TreeModelApi;
 
 #nullable enable
 
-namespace JetBrains.dotTrace.Actions.Folding
+namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.Folding
 {
   [ActionHandler]
   public class FoldCalleesInPlainViewActionHandler : ViewSensitiveActionBase
@@ -20,7 +20,7 @@ namespace JetBrains.dotTrace.Actions.Folding
       var node = context.GetData(UIModelDataConstants.FocusedNodeProvider);
 
       presentation.Visible =
-        (!IsCurrentViewDiffersFrom(context, typeof(PlainView)) ||
+        (!IsCurrentViewDiffersFrom(context, typeof(PlainView.PlainView)) ||
          !IsCurrentViewDiffersFrom(context, typeof(DiffPlainView))) &&
         node != null && node.Data != null;
       var grandParent = presentation.Visible && node.Parent?.Parent != null ? node.Parent.Parent : null;
@@ -32,7 +32,7 @@ namespace JetBrains.dotTrace.Actions.Folding
 
       if (presentation.Visible && isGoodLevel)
       {
-        var view = CurrentView<PlainView>(context);
+        var view = CurrentView<PlainView.PlainView>(context);
         var isCollapsed = view.IsCollapsedNode((ICallTreeNode<IMeasureNode>) node.Data);
 
         presentation.Text = isCollapsed ? "Uncollapse Callees" : "Collapse Callees";
@@ -44,7 +44,7 @@ namespace JetBrains.dotTrace.Actions.Folding
     public override void Execute(IDataContext context, DelegateExecute nextExecute)
     {
       var viewData = context.GetData(PerformanceDataConstants.SnapshotView);
-      var view = (PlainView) viewData;
+      var view = (PlainView.PlainView) viewData;
       var node = context.GetData(UIModelDataConstants.FocusedNodeProvider);
       if (node != null && view != null)
       {

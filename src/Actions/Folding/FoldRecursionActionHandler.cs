@@ -1,17 +1,16 @@
 using System.Linq;
 
 using JetBrains.ActionManagement;
+using JetBrains.Application.DataContext;
 using JetBrains.dotTrace.SnapShotApi.Nodes;
 using JetBrains.dotTrace.SnapShotViews.Model;
 using JetBrains.dotTrace.SnapShotViews.Performance;
 using JetBrains.dotTrace.SnapShotViews.Performance.Folding;
 using JetBrains.dotTrace.SnapShotViews.Performance.Views;
 using JetBrains.dotTrace.TreeModelApi.TreeControl;
-using JetBrains.UI.CommonDialogs;
-using JetBrains.UI.Components.TreeView;
 using JetBrains.Util;
 
-namespace JetBrains.dotTrace.Actions.Folding
+namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.Folding
 {
   [ActionHandler]
   public class FoldRecursionActionHandler : IActionHandler

@@ -12,7 +12,7 @@ using JetBrains.dotTrace.TreeModelApi;
 
 #nullable enable
 
-namespace JetBrains.dotTrace.Actions.Folding
+namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.Folding
 {
   [ActionHandler]
   public class FoldSelectionActionHandler : ViewSensitiveActionBase
@@ -45,7 +45,7 @@ namespace JetBrains.dotTrace.Actions.Folding
       if (node?.Data != null && container != null)
       {
         var treeNode = (ICallTreeNode<IMeasureNode>) node.Data;
-        foreach (var strategy in container.Strategies().Where(strategy => strategy.CanBeFolded(node)))
+        foreach (var strategy in container.Strategies().Where(strategy => strategy.CanBeFolded(treeNode)))
         {
           if (!strategy.CanBeUnfolded(treeNode))
           {

@@ -17,13 +17,17 @@ namespace JetBrains.dotTrace.SnapShotViews.Model
   public class AbstractTreeNode : IAbstractTreeNode
   {
     private readonly Func<ICallTreeNode<IMeasureNode>, bool> myShown;
+    private readonly Func<ICallTreeNode<IMeasureNode>, IEnumerable<ICallTreeNode<IMeasureNode>>> myChildrenOf;
     private List<AbstractTreeNode> myChildren;
 
-    public AbstractTreeNode(AbstractTreeNode parent, ICallTreeNode<IMeasureNode> data, Func<ICallTreeNode<IMeasureNode>, bool> shown = null)
+    /// <summary>The view shows under a node the nodes <paramref name="childrenOf"/> gives (by default the snapshot node's children) that <paramref name="shown"/> lets through.</summary>
+    public AbstractTreeNode(AbstractTreeNode parent, ICallTreeNode<IMeasureNode> data, Func<ICallTreeNode<IMeasureNode>, bool> shown = null,
+      Func<ICallTreeNode<IMeasureNode>, IEnumerable<ICallTreeNode<IMeasureNode>>> childrenOf = null)
     {
       Parent = parent;
       Data = data;
       myShown = shown ?? (node => true);
+      myChildrenOf = childrenOf ?? (node => node.Children);
     }
 
     public AbstractTreeNode Parent { get; private set; }
@@ -31,10 +35,10 @@ namespace JetBrains.dotTrace.SnapShotViews.Model
 
     public IList<AbstractTreeNode> Children
     {
-      get { return myChildren ?? (myChildren = Data.Children.Where(myShown).Select(child => new AbstractTreeNode(this, child, myShown)).ToList()); }
+      get { return myChildren ?? (myChildren = myChildrenOf(Data).Where(myShown).Select(child => new AbstractTreeNode(this, child, myShown, myChildrenOf)).ToList()); }
     }
 
-    public bool IsLeaf { get { return !Data.Children.Any(myShown); } }
+    public bool IsLeaf { get { return !myChildrenOf(Data).Any(myShown); } }
 
     /// <summary>The depth of the node in the view: 0 for the view's root.</summary>
     public int Level { get { return Parent == null ? 0 : Parent.Level + 1; } }
@@ -60,6 +64,8 @@ namespace JetBrains.dotTrace.SnapShotViews.Model
   /// <summary>The views a tab can show.</summary>
   public enum ViewType
   {
+    /// <summary>The functions called under the tab's root, as a list.</summary>
+    PlainList,
     Overview,
     CallTree
   }

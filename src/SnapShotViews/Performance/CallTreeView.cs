@@ -24,13 +24,16 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance
   public static class PerformanceDataConstants
   {
     public static readonly DataConstant<ISnapshotView> SnapshotView = new DataConstant<ISnapshotView>("SnapshotView");
+    public static readonly DataConstant<TreeViews.IFoldStrategyContainer> FoldStrategyContainer = new DataConstant<TreeViews.IFoldStrategyContainer>("FoldStrategyContainer");
     public static readonly DataConstant<IRichTextNodePresenter<ICallTreeNode<IMeasureNode>>> RichTextPresenter = new DataConstant<IRichTextNodePresenter<ICallTreeNode<IMeasureNode>>>("RichTextPresenter");
   }
 
   /// <summary>The call tree under a root: each node shows its share of the root's time, its function, its time and its calls.
   /// While the 0% filter is on, the calls that took no time are left out.</summary>
-  public class CallTreeView : TreeViews.CallTreeViewBase, ISnapshotView, SnapShotApi.Persistence.IState
+  public class CallTreeView : TreeViews.CallTreeViewBase, ISnapshotView, SnapShotApi.Persistence.IState, TreeViews.IFoldStrategyContainer, TreeModelApi.TreeControl.IView<ICallTreeNode<IMeasureNode>>
   {
+    private readonly TreeViews.CalleeTreeStructureProvider myStructure = new TreeViews.CalleeTreeStructureProvider();
+    private readonly TreeViews.IFoldingStrategy[] myStrategies;
     private readonly TreeView myTree = new TreeView {Dock = DockStyle.Fill, HideSelection = false, Name = "CallTree"};
     private readonly IProperty<bool> myFilterZeroPercent;
     private AbstractTreeNode myRoot;
@@ -40,6 +43,8 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance
     public CallTreeView(Lifetime lifetime, ICallTreeNode<IMeasureNode> root, IProperty<bool> filterZeroPercent, IProperty<SnapShotApi.Performance.FunctionId> filteredFunction = null)
     {
       Root = root;
+      myStrategies = new TreeViews.IFoldingStrategy[] {new Folding.SubtreeFoldingStrategy(myStructure, UpdateTree), new Folding.RecursionFoldingStrategy(myStructure, UpdateTree)};
+      Folding.FoldingRepository.Register(this, myStrategies[1]);
       myFilterZeroPercent = filterZeroPercent;
       myFilteredFunction = filteredFunction;
       if (filteredFunction != null) filteredFunction.Change.Advise(lifetime, args => UpdateTree());
@@ -50,6 +55,8 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance
 
     public ICallTreeNode<IMeasureNode> Root { get; private set; }
     public Control Control { get { return myTree; } }
+    public override TreeViews.ITreeStructureProvider TreeStructureProvider { get { return myStructure; } }
+    public IEnumerable<TreeViews.IFoldingStrategy> Strategies() { return myStrategies; }
 
     public AbstractTreeNode FocusedNode
     {
@@ -73,7 +80,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance
       var focused = FocusedNode;
       var filtered = myFilteredFunction == null ? 0 : myFilteredFunction.Value.Value;
       myRoot = new AbstractTreeNode(null, Root, filterZeroPercent || filtered != 0
-        ? node => (!filterZeroPercent || node.Data.TotalTime > 0) && (filtered == 0 || node.Data.FunctionId.Value != filtered) : (System.Func<ICallTreeNode<IMeasureNode>, bool>) null);
+        ? node => (!filterZeroPercent || node.Data.TotalTime > 0) && (filtered == 0 || node.Data.FunctionId.Value != filtered) : (System.Func<ICallTreeNode<IMeasureNode>, bool>) null, myStructure.GetChildren);
       myTree.Nodes.Clear();
       myTree.Nodes.Add(CreateItem(myRoot));
       myTree.Nodes[0].Expand();
@@ -152,7 +159,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance
 namespace JetBrains.dotTrace.SnapShotViews.Performance.TreeViews
 {
   /// <summary>A view that shows calls as a tree, which the 0% filter applies to.</summary>
-  public abstract class CallTreeViewBase
+  public abstract class CallTreeViewBase : SnapshotViewBase
   {
   }
 }

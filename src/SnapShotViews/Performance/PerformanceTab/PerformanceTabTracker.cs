@@ -99,6 +99,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.PerformanceTab
       myFactories = factories;
       tabManager.ActiveTab.Change.Advise(lifetime, args => Sync());
       dataContexts.RegisterDataRule(lifetime, "SnapshotView", PerformanceDataConstants.SnapshotView, dc => ActiveView);
+      dataContexts.RegisterDataRule(lifetime, "FoldStrategyContainer", PerformanceDataConstants.FoldStrategyContainer, dc => ActiveView as TreeViews.IFoldStrategyContainer);
       dataContexts.RegisterDataRule(lifetime, "RootNodeProvider", Model.DataConstants.RootNodeProvider, dc => ActiveView);
       dataContexts.RegisterDataRule(lifetime, "FocusedNode", UIModelDataConstants.FocusedNodeProvider, dc => ActiveView == null ? null : ActiveView.FocusedNode);
       dataContexts.RegisterDataRule(lifetime, "UnfilteredNodeWalker", Model.DataConstants.UnfilteredNodeWalker, dc => Walker(view =>
@@ -143,6 +144,12 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.PerformanceTab
       });
       myLifetime.AddAction(tab.Close);
       performanceTab.OpenView(viewType, activate);
+      // A call tree's tab shows its plain list on a page beside it.
+      if (viewType == ViewType.CallTree)
+      {
+        performanceTab.OpenView(ViewType.PlainList, false);
+        performanceTab.OpenView(viewType, activate);
+      }
       Sync();
       return tab.Lifetime;
     }

@@ -1,10 +1,11 @@
 /*
  * A console action enabled only when the current snapshot view is a SnapshotViewBase whose tree
  * structure comes from a CalleeTreeStructureProvider. When the view qualifies, Execute writes a
- * header line to the console. When the view is not a SnapshotViewBase, it shows an info box saying
+ * header line to the console, then each folded call's offset, signature and fold strategy. When the view is not a SnapshotViewBase, it shows an info box saying
  * folding is unavailable.
  */
 using System;
+using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 using JetBrains.Application.UI.Actions;
 using JetBrains.Application.UI.ActionsRevised.Menu;
@@ -37,13 +38,20 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
             SnapshotViewBase snapViewBase = view as SnapshotViewBase;
             // There are three outcomes. A view that is not a SnapshotViewBase shows the info box.
             // A base view with another provider type does nothing. A callee provider prints the
-            // header.
+            // header and the fold map.
             if (snapViewBase != null)
             {
                 CalleeTreeStructureProvider calleeProvider = snapViewBase.TreeStructureProvider as CalleeTreeStructureProvider;
                 if (calleeProvider != null)
                 {
                     Console.WriteLine("-- Dump of the fold content --");
+                    // Each folded call: where it is stored (a node built from other calls has no place) and its function.
+                    foreach (var folded in calleeProvider.myFoldContentMap.Keys)
+                    {
+                        var strategy = calleeProvider.myFoldContentMap[folded];
+                        var offsets = string.Join(",", folded.GetStorageNodes().Select(node => node.Offset.ToString()).ToArray());
+                        Console.WriteLine("{0} -> {1} ({2})", offsets.Length == 0 ? "-" : offsets, folded.Signature, strategy.Name);
+                    }
                 }
             }
             else
