@@ -9,7 +9,6 @@ using JetBrains.dotTrace.SnapShotViews.Model;
 using JetBrains.dotTrace.SnapShotViews.Performance;
 using JetBrains.dotTrace.SnapShotViews.Performance.Actions.Folding;
 using JetBrains.dotTrace.SnapShotViews.Performance.PlainView;
-using JetBrains.dotTrace.Viewer.Actions.Internal;
 using Xunit;
 using CheckedActionPresentation = JetBrains.Application.UI.Actions.CheckedActionPresentation;
 
@@ -41,7 +40,7 @@ namespace Tests.Viewer
       pages.SelectedTab = pages.TabPages.Cast<TabPage>().Single(p => p.Text == page);
     }
 
-    private static string[] Lines(ISnapshotView view, TreeNodeCollection items)
+    private static string[] Lines(TreeNodeCollection items)
     {
       return items.Cast<TreeNode>().Select(item => item.Text).ToArray();
     }
@@ -83,25 +82,25 @@ namespace Tests.Viewer
         {
           "App.Math.Fib(int) - own 55 ms - 80 ms - 3 calls", "System.Console.WriteLine(string) - own 33 ms - 33 ms - 5 calls",
           "App.Program.Main() - own 10 ms - 100 ms - 1 call", "App.Util.Log(string) - own 2 ms - 10 ms - 2 calls"
-        }, Lines(view, tree.Nodes));
+        }, Lines(tree.Nodes));
         var check = new CheckedActionPresentation();
         Assert.True(Update<UngroupListActionHandler>(viewer, check));
         Assert.True(check.Checked);
 
         Assert.True(Run<GroupListByClassActionHandler>(viewer));
-        Assert.Equal(new[] {"App.Math - own 55 ms - 55 ms - 3 calls", "System.Console - own 33 ms - 33 ms - 5 calls", "App.Program - own 10 ms - 10 ms - 1 call", "App.Util - own 2 ms - 2 ms - 2 calls"}, Lines(view, tree.Nodes));
+        Assert.Equal(new[] {"App.Math - own 55 ms - 55 ms - 3 calls", "System.Console - own 33 ms - 33 ms - 5 calls", "App.Program - own 10 ms - 10 ms - 1 call", "App.Util - own 2 ms - 2 ms - 2 calls"}, Lines(tree.Nodes));
         Assert.True(Update<GroupListByClassActionHandler>(viewer, check));
         Assert.True(check.Checked);
         Assert.True(Update<UngroupListActionHandler>(viewer, check));
         Assert.False(check.Checked);
 
         Assert.True(Run<GroupListByNamespaceActionHandler>(viewer));
-        Assert.Equal(new[] {"App - own 67 ms - 67 ms - 6 calls", "System - own 33 ms - 33 ms - 5 calls"}, Lines(view, tree.Nodes));
+        Assert.Equal(new[] {"App - own 67 ms - 67 ms - 6 calls", "System - own 33 ms - 33 ms - 5 calls"}, Lines(tree.Nodes));
         tree.Nodes[0].Expand();
-        Assert.Equal(new[] {"App.Math.Fib(int) - own 55 ms - 80 ms - 3 calls", "App.Program.Main() - own 10 ms - 100 ms - 1 call", "App.Util.Log(string) - own 2 ms - 10 ms - 2 calls"}, Lines(view, tree.Nodes[0].Nodes));
+        Assert.Equal(new[] {"App.Math.Fib(int) - own 55 ms - 80 ms - 3 calls", "App.Program.Main() - own 10 ms - 100 ms - 1 call", "App.Util.Log(string) - own 2 ms - 10 ms - 2 calls"}, Lines(tree.Nodes[0].Nodes));
 
         Assert.True(Run<GroupListByAssemblyActionHandler>(viewer));
-        Assert.Equal(new[] {"App - own 67 ms - 67 ms - 6 calls", "mscorlib - own 33 ms - 33 ms - 5 calls"}, Lines(view, tree.Nodes));
+        Assert.Equal(new[] {"App - own 67 ms - 67 ms - 6 calls", "mscorlib - own 33 ms - 33 ms - 5 calls"}, Lines(tree.Nodes));
         Assert.True(view.IsGrouppedByAssembly);
 
         Assert.True(Run<UngroupListActionHandler>(viewer));
@@ -120,7 +119,7 @@ namespace Tests.Viewer
         var tree = (TreeView) view.Control;
         tree.SelectedNode = tree.Nodes[0];
         tree.Nodes[0].Expand();
-        Assert.Equal(new[] {"App.Math.Fib(int) - 50 ms - 1 call", "App.Util.Log(string) - 10 ms - 2 calls"}, Lines(view, tree.Nodes[0].Nodes));
+        Assert.Equal(new[] {"App.Math.Fib(int) - 50 ms - 1 call", "App.Util.Log(string) - 10 ms - 2 calls"}, Lines(tree.Nodes[0].Nodes));
         // A function's callees, right under it, have no callees of their own to collapse here.
         view.FocusedNode = view.Entries[0].Children[1];
         Assert.False(Enabled(viewer, "FoldCalleesInPlainView"));
@@ -130,7 +129,7 @@ namespace Tests.Viewer
         Assert.True(Update<FoldCalleesInPlainViewActionHandler>(viewer, presentation));
         Assert.Equal("Collapse Callees", presentation.Text);
         Assert.True(Run<FoldCalleesInPlainViewActionHandler>(viewer));
-        Assert.Equal(new[] {"App.Math.Fib(int) - own 80 ms - 80 ms - 1 call", "App.Program.Main() - own 10 ms - 100 ms - 1 call", "System.Console.WriteLine(string) - own 10 ms - 10 ms - 1 call"}, Lines(view, tree.Nodes));
+        Assert.Equal(new[] {"App.Math.Fib(int) - own 80 ms - 80 ms - 1 call", "App.Program.Main() - own 10 ms - 100 ms - 1 call", "System.Console.WriteLine(string) - own 10 ms - 10 ms - 1 call"}, Lines(tree.Nodes));
         Assert.True(view.Entries[0].IsLeaf);
         Assert.Equal("App.Math.Fib(int) - own 80 ms - 80 ms - 1 call", tree.SelectedNode.Text);
         Assert.True(Update<FoldCalleesInPlainViewActionHandler>(viewer, presentation));

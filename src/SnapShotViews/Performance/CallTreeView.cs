@@ -11,7 +11,7 @@ using JetBrains.dotTrace.SnapShotViews.Model;
 namespace JetBrains.dotTrace.SnapShotViews.Performance
 {
   /// <summary>A view of a snapshot in a tab.</summary>
-  public interface ISnapshotView : IRootNodeProvider
+  public interface ISnapshotView : IRootNodeProvider, TreeModelApi.TreeControl.IView<ICallTreeNode<IMeasureNode>>
   {
     Control Control { get; }
     AbstractTreeNode FocusedNode { get; set; }
@@ -30,7 +30,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance
 
   /// <summary>The call tree under a root: each node shows its share of the root's time, its function, its time and its calls.
   /// While the 0% filter is on, the calls that took no time are left out.</summary>
-  public class CallTreeView : TreeViews.CallTreeViewBase, ISnapshotView, SnapShotApi.Persistence.IState, TreeViews.IFoldStrategyContainer, TreeModelApi.TreeControl.IView<ICallTreeNode<IMeasureNode>>
+  public class CallTreeView : TreeViews.CallTreeViewBase, ISnapshotView, SnapShotApi.Persistence.IState, TreeViews.IFoldStrategyContainer
   {
     private readonly TreeViews.CalleeTreeStructureProvider myStructure = new TreeViews.CalleeTreeStructureProvider();
     private readonly TreeViews.IFoldingStrategy[] myStrategies;

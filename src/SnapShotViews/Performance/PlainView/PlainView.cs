@@ -10,7 +10,6 @@ using JetBrains.dotTrace.SnapShotApi.Performance;
 using JetBrains.dotTrace.SnapShotApi.Signatures;
 using JetBrains.dotTrace.SnapShotViews.Model;
 using JetBrains.dotTrace.SnapShotViews.Performance.Folding;
-using JetBrains.dotTrace.TreeModelApi.TreeControl;
 using JetBrains.dotTrace.ViewingServices;
 
 namespace JetBrains.dotTrace.SnapShotViews.Performance.PlainView
@@ -19,7 +18,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.PlainView
   /// apply: each function with its own time, its time and its calls, the list by own time; under a function, its callees
   /// merged by function. The list can be grouped by class, namespace or assembly. Where a function's callees are collapsed,
   /// the calls under its calls count as its own time and are left out of the list.</summary>
-  public class PlainView : ISnapshotView, IView<ICallTreeNode<IMeasureNode>>
+  public class PlainView : ISnapshotView
   {
     private readonly TreeView myTree = new TreeView {Dock = DockStyle.Fill, HideSelection = false, Name = "PlainList"};
     private readonly HashSet<FunctionId> myCollapsed = new HashSet<FunctionId>();
