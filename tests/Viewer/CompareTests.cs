@@ -130,7 +130,7 @@ namespace Tests.Viewer
         ViewerUnderTest.PumpUntil(() => OpenSnapshotTests.Current(viewer) != null);
         var message = ViewerUnderTest.CloseMessageBoxWhile(() => Assert.True(viewer.Get<ActionManager>().ExecuteAction("CompareSnapshots")));
         Assert.Equal("This is the only open snapshot and you don't have any other tabs. Do you want to open a snapshot to compare with?", message);
-        Assert.Single(viewer.Get<ITabManager>().Tabs);
+        Assert.Equal(new[] {"Home", "All threads"}, viewer.Get<ITabManager>().Tabs.Select(tab => tab.ContainerControl.Text));
       }, OpenSnapshotTests.Data("sample.dtp"));
     }
 
