@@ -26,6 +26,7 @@ namespace JetBrains.Application.Components
     private readonly Dictionary<Type, object> myBuilt = new Dictionary<Type, object>();
     private readonly HashSet<Type> myBuilding = new HashSet<Type>();
     private readonly HashSet<Type> myFailed = new HashSet<Type>();
+    private readonly List<Type> myWaiting = new List<Type>();
     private List<Type> myComponentTypes = new List<Type>();
 
     /// <summary>A container whose parameters not served here are served by <paramref name="parent"/>.</summary>
@@ -61,9 +62,12 @@ namespace JetBrains.Application.Components
       State = ComponentContainerState.READY;
     }
 
+    /// <summary>Builds the [EnvironmentComponent] classes, and the shell components that waited for a component registered
+    /// with the product (its descriptor).</summary>
     internal void ComposeEnvironment()
     {
-      foreach (var type in myComponentTypes.Where(t => t.IsDefined(typeof(EnvironmentComponentAttribute), false)))
+      myFailed.ExceptWith(myWaiting);
+      foreach (var type in myWaiting.Concat(myComponentTypes.Where(t => t.IsDefined(typeof(EnvironmentComponentAttribute), false))).ToList())
         TryBuild(type);
     }
 
@@ -141,6 +145,7 @@ namespace JetBrains.Application.Components
       {
         myFailed.Add(type);
         var inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+        if (State == ComponentContainerState.COMPOSING && inner is MissingComponentException) { myWaiting.Add(type); return null; }
         Logger.LogMessage(LoggingLevel.ERROR, "Component " + type.FullName + " was not created: " + inner);
         return null;
       }
@@ -187,7 +192,12 @@ namespace JetBrains.Application.Components
       }
       if (myParent != null) return myParent.Resolve(type, optional);
       if (optional) return null;
-      throw new InvalidOperationException("No component of type " + type.FullName);
+      throw new MissingComponentException("No component of type " + type.FullName);
+    }
+
+    private sealed class MissingComponentException : InvalidOperationException
+    {
+      public MissingComponentException(string message) : base(message) { }
     }
 
     private Func<T> LazyFactory<T>() where T : class

@@ -101,6 +101,8 @@ namespace JetBrains.DataFlow
   {
     public PropertyChangedEventArgs(bool hasOld, T old, T @new) { HasOld = hasOld; Old = old; New = @new; }
     public bool HasOld { get; private set; }
+    /// <summary>Every change sets a new value.</summary>
+    public bool HasNew { get { return true; } }
     public T Old { get; private set; }
     public T New { get; private set; }
   }
@@ -122,6 +124,8 @@ namespace JetBrains.DataFlow
       myValue = value;
       Change = new Signal<PropertyChangedEventArgs<T>>();
     }
+
+    public Property(Lifetime lifetime, string name, T value = default(T)) : this(name, value) { }
 
     public string Name { get; private set; }
     public Signal<PropertyChangedEventArgs<T>> Change { get; private set; }
@@ -149,6 +153,43 @@ namespace JetBrains.DataFlow
     public static void Advise_HasNew<T>(this Signal<PropertyChangedEventArgs<T>> change, Lifetime lifetime, Action<PropertyChangedEventArgs<T>> handler)
     {
       change.Advise(lifetime, handler);
+    }
+
+    /// <summary>Calls the handler on each change to a value that is not null.</summary>
+    public static void Advise_NewNotNull<T>(this Signal<PropertyChangedEventArgs<T>> change, Lifetime lifetime, Action<PropertyChangedEventArgs<T>> handler) where T : class
+    {
+      change.Advise(lifetime, e => { if (e.New != null) handler(e); });
+    }
+  }
+
+  public static class PropertyEx
+  {
+    /// <summary>A flag that holds whether the property's value meets the condition, while the lifetime lasts.</summary>
+    public static IProperty<bool> MakeFlag<T>(this IProperty<T> source, Lifetime lifetime, Func<T, bool> condition, string name)
+    {
+      var flag = new Property<bool>(name, condition(source.Value));
+      source.Change.Advise(lifetime, e => flag.Value = condition(e.New));
+      return flag;
+    }
+
+    /// <summary>Sets the target to the source's value now and on each change, while the lifetime lasts.</summary>
+    public static void FlowInto<T>(this IProperty<T> source, Lifetime lifetime, IProperty<T> target)
+    {
+      target.Value = source.Value;
+      source.Change.Advise(lifetime, e => target.Value = e.New);
+    }
+
+    /// <summary>Calls the handler with the value now and with each new one, each with a lifetime that ends when the value changes.</summary>
+    public static void ForEachValue<T>(this IProperty<T> source, Lifetime lifetime, Action<Lifetime, T> handler)
+    {
+      var current = Lifetimes.Define(lifetime);
+      handler(current.Lifetime, source.Value);
+      source.Change.Advise(lifetime, e =>
+      {
+        current.Terminate();
+        current = Lifetimes.Define(lifetime);
+        handler(current.Lifetime, e.New);
+      });
     }
   }
 }

@@ -50,3 +50,16 @@ namespace JetBrains.Util.Logging
     }
   }
 }
+
+namespace JetBrains.Util
+{
+  public static class LoggerEx
+  {
+    /// <summary>Runs the action; an exception it throws is logged silently, not passed on.</summary>
+    public static void CatchSilent(this ILogger logger, Action action)
+    {
+      try { action(); }
+      catch (Exception e) { logger.LogExceptionSilently(e); }
+    }
+  }
+}

@@ -84,10 +84,14 @@ namespace JetBrains.Application.Threading
 
 namespace JetBrains.Application.Parts
 {
-  public interface IPartsCatalogueSet { }
+  /// <summary>The catalogues of parts: one for each program assembly, listing its types (stubs/Options.cs).</summary>
+  public interface IPartsCatalogueSet : System.Collections.Generic.IEnumerable<IPartsCatalogue> { }
 
   [ShellComponent]
-  public class PartsCatalogueSet : IPartsCatalogueSet { }
+  public class PartsCatalogueSet : System.Collections.Generic.List<IPartsCatalogue>, IPartsCatalogueSet
+  {
+    public PartsCatalogueSet() { AddRange(System.Linq.Enumerable.Select(System.Linq.Enumerable.GroupBy(Components.ComponentContainer.ProgramTypes(), t => t.Assembly), g => new PartsCatalogue(g))); }
+  }
 }
 
 namespace JetBrains.Profiler.Host

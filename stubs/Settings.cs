@@ -62,7 +62,7 @@ namespace JetBrains.Application.Settings.Store.Implementation
       var key = typeof(TKey).Name + "." + member.Name;
       string stored;
       var value = myValues.TryGetValue(key, out stored)
-        ? Convert.ChangeType(stored, typeof(TValue), CultureInfo.InvariantCulture)
+        ? (typeof(TValue).IsEnum ? Enum.Parse(typeof(TValue), stored) : Convert.ChangeType(stored, typeof(TValue), CultureInfo.InvariantCulture))
         : member.GetCustomAttribute<SettingsEntryAttribute>().DefaultValue;
       var property = new Property<TValue>(key, (TValue) value);
       property.Change.Advise(lifetime, e =>

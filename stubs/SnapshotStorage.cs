@@ -14,14 +14,14 @@ namespace JetBrains.Profiler.Snapshot.Interface
   public enum SectionType { SectionEnvironment, SectionFunctions, SectionCallTree }
 
   /// <summary>One section of a snapshot file: its header line <c>[name title]</c> and the lines up to the next header.</summary>
-  public class Section
+  public class SnapshotSection
   {
     private static readonly Dictionary<string, SectionType> ourNames = new Dictionary<string, SectionType>
     {
       {"environment", SectionType.SectionEnvironment}, {"functions", SectionType.SectionFunctions}, {"calltree", SectionType.SectionCallTree}
     };
 
-    public Section(SectionType type, string title, IList<string> lines)
+    public SnapshotSection(SectionType type, string title, IList<string> lines)
     {
       Type = type;
       Title = title;
@@ -37,14 +37,14 @@ namespace JetBrains.Profiler.Snapshot.Interface
       get { return "[" + ourNames.First(pair => pair.Value == Type).Key + (string.IsNullOrEmpty(Title) ? "" : " " + Title) + "]"; }
     }
 
-    internal static Section Parse(string header, IList<string> lines)
+    internal static SnapshotSection Parse(string header, IList<string> lines)
     {
       var inner = header.Substring(1, header.Length - 2).Trim();
       var space = inner.IndexOf(' ');
       var name = space < 0 ? inner : inner.Substring(0, space);
       SectionType type;
       if (!ourNames.TryGetValue(name, out type)) throw new Storage.UnsupportedFormatException("Unknown section '" + name + "'");
-      return new Section(type, space < 0 ? "" : inner.Substring(space + 1).Trim(), lines);
+      return new SnapshotSection(type, space < 0 ? "" : inner.Substring(space + 1).Trim(), lines);
     }
   }
 }
@@ -67,7 +67,7 @@ namespace JetBrains.Profiler.Snapshot.Storage
     FileSystemPath IndexFile { get; }
     uint Magic { get; }
     int Version { get; }
-    IEnumerable<Section> ReadSections();
+    IEnumerable<SnapshotSection> ReadSections();
   }
 
   public static class SnapshotUtil
@@ -83,7 +83,7 @@ namespace JetBrains.Profiler.Snapshot.Storage
     }
 
     /// <summary>Writes a snapshot file of the given version with the given sections.</summary>
-    public static void Write(FileSystemPath indexFile, IEnumerable<Section> sections, int version = CurrentVersion)
+    public static void Write(FileSystemPath indexFile, IEnumerable<SnapshotSection> sections, int version = CurrentVersion)
     {
       var text = new StringBuilder();
       text.Append("DTPF ").Append(version).Append('\n');
@@ -128,7 +128,7 @@ namespace JetBrains.Profiler.Snapshot.Storage
       public uint Magic { get; private set; }
       public int Version { get; private set; }
 
-      public IEnumerable<Section> ReadSections()
+      public IEnumerable<SnapshotSection> ReadSections()
       {
         string header = null;
         var lines = new List<string>();
@@ -136,7 +136,7 @@ namespace JetBrains.Profiler.Snapshot.Storage
         {
           if (line.StartsWith("["))
           {
-            if (header != null) yield return Section.Parse(header, lines);
+            if (header != null) yield return SnapshotSection.Parse(header, lines);
             header = line;
             lines = new List<string>();
           }
@@ -157,7 +157,7 @@ namespace JetBrains.Profiler.Snapshot.Legacy
   /// <summary>Reads a snapshot file section by section, after checking its magic number and version.</summary>
   public class SnapshotReader
   {
-    protected void ReadSnapshot(Storage.ISnapshotStorage storage, uint magic, IProgressIndicator progress, Func<Section, bool> callback)
+    protected void ReadSnapshot(Storage.ISnapshotStorage storage, uint magic, IProgressIndicator progress, Func<SnapshotSection, bool> callback)
     {
       if (storage.Magic != magic)
         throw new Storage.UnsupportedFormatException("'" + storage.IndexFile.Name + "' is not a performance snapshot file.");

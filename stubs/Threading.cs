@@ -11,6 +11,7 @@ namespace JetBrains.Application
   {
     void Queue(Lifetime lifetime, string name, Action action);
     void Queue(string name, Action action);
+    void ExecuteOrQueue(Lifetime lifetime, string name, Action action);
     JetBrains.Threading.ReentrancyGuard ReentrancyGuard { get; }
     JetBrains.Threading.JetDispatcher Dispatcher { get; }
   }
@@ -37,6 +38,12 @@ namespace JetBrains.Application
     public void Queue(string name, Action action)
     {
       myMarshaller.BeginInvoke((MethodInvoker) (() => Run(name, action)));
+    }
+
+    /// <summary>Runs the action now on the message loop's thread outside the re-entrancy guard, else queues it.</summary>
+    public void ExecuteOrQueue(Lifetime lifetime, string name, Action action)
+    {
+      if (myMarshaller.InvokeRequired || !ReentrancyGuard.TryExecute(name, action)) Queue(lifetime, name, action);
     }
 
     private void Run(string name, Action action)

@@ -15,6 +15,8 @@ namespace JetBrains.UI.RichText
   public class RichText
   {
     public RichText(string text) { Text = text; }
+    public RichText(string text, TextStyle style) : this(text) { Style = style; }
+    public TextStyle Style { get; private set; }
     public string Text { get; private set; }
     public static implicit operator RichText(string text) { return new RichText(text); }
     public override string ToString() { return Text; }

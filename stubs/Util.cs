@@ -21,6 +21,8 @@ namespace JetBrains.Util
     public FileSystemPath Directory { get { return Parse(Path.GetDirectoryName(FullPath) ?? ""); } }
     public bool ExistsFile { get { return !IsEmpty && File.Exists(FullPath); } }
     public bool ExistsDirectory { get { return !IsEmpty && System.IO.Directory.Exists(FullPath); } }
+    public FileSystemPath[] GetChildFiles(string mask) { return System.IO.Directory.GetFiles(FullPath, mask).Select(Parse).ToArray(); }
+    public long GetFileLength() { return new FileInfo(FullPath).Length; }
 
     public static FileSystemPath Parse(string path)
     {

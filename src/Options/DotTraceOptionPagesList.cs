@@ -7,6 +7,7 @@ using JetBrains.Application.Env.RunsProducts;
 using JetBrains.Application.Parts;
 using JetBrains.Extension;
 using JetBrains.Util;
+using JetBrains.Util.Logging;
 using JetBrains.UI.Options;
 using JetBrains.UI.Options.OptionPages;
 

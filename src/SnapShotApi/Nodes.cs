@@ -10,6 +10,12 @@ namespace JetBrains.dotTrace.SnapShotApi.Nodes
     IEnumerable<ICallTreeNode<T>> Children { get; }
   }
 
+  /// <summary>A node whose children are listed on demand.</summary>
+  public interface IHierarchyNode<out T>
+  {
+    IEnumerable<ICallTreeNode<T>> GetChildren();
+  }
+
   /// <summary>What was measured for one call-tree node: the function (none for a thread or the all-threads root), its time and calls.</summary>
   public interface IMeasureNode
   {
@@ -20,7 +26,7 @@ namespace JetBrains.dotTrace.SnapShotApi.Nodes
   }
 
   /// <summary>A node of a snapshot's call tree.</summary>
-  public class CallTreeNode : ICallTreeNode<IMeasureNode>, IMeasureNode
+  public class CallTreeNode : ICallTreeNode<IMeasureNode>, IMeasureNode, IHierarchyNode<IMeasureNode>
   {
     private readonly List<CallTreeNode> myChildren = new List<CallTreeNode>();
 
@@ -39,6 +45,7 @@ namespace JetBrains.dotTrace.SnapShotApi.Nodes
     ICallTreeNode<IMeasureNode> ICallTreeNode<IMeasureNode>.Parent { get { return Parent; } }
     public IList<CallTreeNode> Children { get { return myChildren; } }
     IEnumerable<ICallTreeNode<IMeasureNode>> ICallTreeNode<IMeasureNode>.Children { get { return myChildren; } }
+    public IEnumerable<ICallTreeNode<IMeasureNode>> GetChildren() { return myChildren; }
 
     public FunctionId FunctionId { get; private set; }
     public string Name { get; private set; }

@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Windows.Forms;
 using JetBrains.ActionManagement;
-using JetBrains.Application.ActivityTrackingNew;
+using JetBrains.DotTrace.Features.ActivityTracking;
 using JetBrains.DataFlow;
 using JetBrains.dotTrace.SnapshotsManagement;
 using JetBrains.dotTrace.SnapShotApi;
@@ -100,6 +100,7 @@ namespace Tests.Viewer
       RunOnSnapshot((viewer, tree) =>
       {
         var manager = viewer.Get<ActionManager>();
+        viewer.Get<IActivityTrackingManager>().TrackingState.Value = ActivityTrackingState.Allowed;
         Walk(viewer, tree, 4, "Control_L", "Right");
         Assert.Equal("App.Program.Idle()", Focused(tree));
         Assert.True(manager.ExecuteAction<ShowHideZeroPercentActionHandler>());
@@ -111,8 +112,8 @@ namespace Tests.Viewer
         Assert.True(manager.ExecuteAction<ShowHideZeroPercentActionHandler>());
         Assert.Equal("Worker", tree.SelectedNode.Parent.Text.Split(' ')[1]);
         Assert.Equal(new[] {"App.Program.Idle()"}, Walk(viewer, tree, 1, "Control_L", "Left"));
-        Assert.Equal(new[] {"FilterZeroPercent True", "FilterZeroPercent False"},
-          ((LocalActivityTracking) viewer.Get<IActivityTracking>()).Actions.Select(a => a.Key + " " + a.Value));
+        Assert.Equal(new[] {"view Action FilterZeroPercent True", "view Action FilterZeroPercent False"},
+          ActivityTrackingTests.Reports().Where(r => r.StartsWith("view Action")));
       });
     }
 

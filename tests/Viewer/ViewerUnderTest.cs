@@ -10,6 +10,7 @@ using JetBrains.dotTrace.Components;
 using JetBrains.dotTrace.Descriptors;
 using JetBrains.dotTrace.Impl;
 using JetBrains.dotTrace.Starter;
+using JetBrains.Application.Settings.Store.Implementation;
 using JetBrains.UI.Application;
 
 namespace Tests.Viewer
@@ -26,14 +27,32 @@ namespace Tests.Viewer
     /// <summary>Set by a test that closes the main window itself, after it returns.</summary>
     public bool LeaveOpen { get; set; }
 
+    /// <summary>Each run starts from a fresh settings file, in which the user has declined usage tracking (so that the
+    /// consent form does not show), and from an empty usage record.</summary>
     public static void Run(Action<ViewerUnderTest> test, params string[] args)
+    {
+      RunFirstStart(test, args, "ActivityTrackingSettings.State=Denied");
+    }
+
+    /// <summary>Starts the viewer with no settings but those given.</summary>
+    public static void RunFirstStart(Action<ViewerUnderTest> test, string[] args, params string[] settings)
+    {
+      System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(SettingsStore.File));
+      System.IO.File.WriteAllLines(SettingsStore.File, settings);
+      System.IO.File.Delete(JetBrains.Common.ActivityTracking.GoogleActivityTrackingMonitor.File);
+      RunAgain(test, args);
+    }
+
+    /// <summary>Starts the viewer again, with the settings the last run left.</summary>
+    public static void RunAgain(Action<ViewerUnderTest> test, params string[] args)
     {
       var viewer = new ViewerUnderTest();
       Exception failure = null;
       EventHandler onIdle = null;
       onIdle = (sender, e) =>
       {
-        if (viewer.MainWindow == null || !viewer.MainWindow.Visible) return;
+        // A dialog shown at the start (the tracking consent form) is answered first.
+        if (viewer.MainWindow == null || !viewer.MainWindow.Visible || Application.OpenForms.Cast<Form>().Any(f => f.Modal)) return;
         Application.Idle -= onIdle;
         try { test(viewer); }
         catch (Exception exception) { failure = exception; }

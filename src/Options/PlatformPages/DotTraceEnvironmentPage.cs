@@ -2,8 +2,6 @@ using System;
 using JetBrains.Application;
 using JetBrains.dotTrace.UI.Options;
 using JetBrains.UI.Options.OptionPages;
-using JetBrains.UI.OptionPages.Data;
-using JetBrains.UI.OptionPages.Holders;
 
 namespace JetBrains.dotTrace.Options.PlatformPages {
 

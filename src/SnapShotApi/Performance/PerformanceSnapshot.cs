@@ -7,6 +7,7 @@ using JetBrains.DataFlow;
 using JetBrains.dotTrace.Snapshot.Performance.Section;
 using JetBrains.dotTrace.SnapShotApi.Nodes;
 using JetBrains.Profiler.Snapshot.Interface;
+using JetBrains.Profiler.Snapshot.Interface.Section.Environment;
 using JetBrains.Profiler.Snapshot.Legacy;
 using JetBrains.Profiler.Snapshot.Storage;
 using JetBrains.Util;
@@ -36,19 +37,18 @@ namespace JetBrains.dotTrace.SnapShotApi.Performance
   /// <summary>A performance snapshot: its environment, its functions and the call tree of all its threads.</summary>
   public class PerformanceSnapshot : ISnapshot
   {
-    private readonly IList<Section> mySections;
+    private readonly IList<SnapshotSection> mySections;
     private readonly Dictionary<int, FunctionInfo> myFunctions;
     private readonly string myPresentableName;
 
-    private PerformanceSnapshot(FileSystemPath indexFile, bool isTemporary, string presentableName, IList<Section> sections)
+    private PerformanceSnapshot(FileSystemPath indexFile, bool isTemporary, string presentableName, IList<SnapshotSection> sections)
     {
       IndexFile = indexFile;
       myPresentableName = presentableName;
       IsTemporaryStorage = IsNotSaved = isTemporary;
       LastSavedLocation = new Property<FileSystemPath>("LastSavedLocation", indexFile);
       mySections = sections;
-      Environment = sections.Where(s => s.Type == SectionType.SectionEnvironment).SelectMany(s => s.Lines)
-        .Where(l => l.Contains('=')).ToDictionary(l => l.Substring(0, l.IndexOf('=')).Trim(), l => l.Substring(l.IndexOf('=') + 1).Trim());
+      Environment = new EnvironmentSection(sections.Where(s => s.Type == SectionType.SectionEnvironment).SelectMany(s => s.Lines));
       myFunctions = new Dictionary<int, FunctionInfo>();
       foreach (var line in sections.Where(s => s.Type == SectionType.SectionFunctions).SelectMany(s => s.Lines))
       {
@@ -68,13 +68,19 @@ namespace JetBrains.dotTrace.SnapShotApi.Performance
     public IProperty<FileSystemPath> LastSavedLocation { get; private set; }
     public bool IsNotSaved { get; private set; }
     public bool IsTemporaryStorage { get; private set; }
-    public IDictionary<string, string> Environment { get; private set; }
+    public EnvironmentSection Environment { get; private set; }
     public IComponentContainer ComponentContainer { get; internal set; }
 
     /// <summary>The root of the call tree: each child is a thread.</summary>
     public CallTreeNode Root { get; private set; }
 
     public bool IsEmpty { get { return Root.Children.Count == 0; } }
+
+    /// <summary>Why the snapshot was taken, as its environment says; the sizes of its tables; the node whose children are its threads.</summary>
+    public string Reason { get { return Environment.Reason; } }
+    public int FunctionsCount { get { return myFunctions.Count; } }
+    public int ModulesCount { get { return myFunctions.Values.Select(f => f.Module).Distinct().Count(); } }
+    public CallTreeNode RootNodeByThread { get { return Root; } }
 
     public bool IsSamplingMode
     {
@@ -100,7 +106,7 @@ namespace JetBrains.dotTrace.SnapShotApi.Performance
     /// <summary>Reads a snapshot file of the current format.</summary>
     public static PerformanceSnapshot Load(FileSystemPath indexFile, bool isTemporary, string presentableName = null)
     {
-      var sections = new List<Section>();
+      var sections = new List<SnapshotSection>();
       using (var storage = SnapshotUtil.Open(indexFile))
         new Reader().Read(storage, sections.Add);
       return new PerformanceSnapshot(indexFile, isTemporary, presentableName, sections);
@@ -116,7 +122,7 @@ namespace JetBrains.dotTrace.SnapShotApi.Performance
 
     private sealed class Reader : SnapshotReader
     {
-      public void Read(ISnapshotStorage storage, System.Action<Section> add)
+      public void Read(ISnapshotStorage storage, System.Action<SnapshotSection> add)
       {
         ReadSnapshot(storage, SnapshotUtil.Magic, NullProgressIndicator.Instance, section => { add(section); return true; });
       }

@@ -2,22 +2,21 @@
  * Builds a WPF options page with one checkbox for opting in or out of anonymous usage feedback.
  * The checkbox starts checked only when the tracking manager's state is Enabled. Clicks are only
  * remembered in a field. The choice is written to the manager's TrackingState when the page's OK
- * succeeds.
+ * succeeds. It is listed under Environment in the options dialog.
  */
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using JetBrains.Application.UI.Components;
 using JetBrains.Application.UI.Options.OptionPages;
-using JetBrains.Application.UI.UIAutomation;
-using JetBrains.Application.UI.Windows;
 using JetBrains.DataFlow;
 using JetBrains.DotTrace.Features.ActivityTracking;
-using JetBrains.UI.Resources;
+using JetBrains.dotTrace.UI.Options;
 using JetBrains.Util;
 
 namespace JetBrains.dotTrace.Viewer.ActivityTracking
 {
+  [DotTraceOptionsPage(PageId, "dotTrace Feedback", null, ParentId = "Environment")]
   internal class DotTraceFeedbackPage : AOptionsPage
   {
     private readonly IActivityTrackingManager myActivityTrackingManager;

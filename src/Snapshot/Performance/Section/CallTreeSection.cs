@@ -20,7 +20,7 @@ namespace JetBrains.dotTrace.Snapshot.Performance.Section
 
     private readonly List<Call> myCalls = new List<Call>();
 
-    public CallTreeSection(Profiler.Snapshot.Interface.Section section, int index)
+    public CallTreeSection(Profiler.Snapshot.Interface.SnapshotSection section, int index)
     {
       Index = index;
       ThreadName = string.IsNullOrEmpty(section.Title) ? "Thread " + index : section.Title;

@@ -21,13 +21,14 @@ using JetBrains.Common.Util;
 using JetBrains.DataFlow;
 using JetBrains.DotTrace.Features.ActivityTracking;
 using JetBrains.dotTrace.Viewer.ActivityTracking.UI;
-using JetBrains.Platform.Interop.WinApi;
+using JetBrains.UI.Application;
 using JetBrains.Util.Logging;
 using System.Windows.Forms;
 using JetBrains.UI.StdApplicationUI;
 
 namespace JetBrains.dotTrace.Viewer.ActivityTracking.Components
 {
+    [ShellComponent]
     public class ActivityTrackingManager : IActivityTrackingManager
     {
         /// <summary>
