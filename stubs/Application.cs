@@ -23,6 +23,19 @@ namespace JetBrains.Application
     public ProgramConfigurations Configurations { get; private set; }
   }
 
+  /// <summary>The older platform's marks of a shell component, which the container builds as a [ShellComponent] and then
+  /// starts (<see cref="IShellComponent.Init"/>).</summary>
+  [AttributeUsage(AttributeTargets.Class)]
+  public class ShellComponentInterfaceAttribute : Attribute { }
+
+  [AttributeUsage(AttributeTargets.Class)]
+  public class ShellComponentImplementationAttribute : Attribute { }
+
+  public interface IShellComponent : IDisposable
+  {
+    void Init();
+  }
+
   /// <summary>A class the component container builds in the environment.</summary>
   [AttributeUsage(AttributeTargets.Class)]
   public class EnvironmentComponentAttribute : Attribute

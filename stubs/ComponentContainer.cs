@@ -57,7 +57,7 @@ namespace JetBrains.Application.Components
       State = ComponentContainerState.COMPOSING;
       Current = this;
       myComponentTypes = FindComponentTypes().Where(t => include == null || include(t)).ToList();
-      foreach (var type in myComponentTypes.Where(t => t.IsDefined(typeof(ShellComponentAttribute), false)))
+      foreach (var type in myComponentTypes.Where(t => t.IsDefined(typeof(ShellComponentAttribute), false) || t.IsDefined(typeof(ShellComponentImplementationAttribute), false)))
         TryBuild(type);
       State = ComponentContainerState.READY;
     }
@@ -119,7 +119,7 @@ namespace JetBrains.Application.Components
     {
       try
       {
-        return type.GetCustomAttributes(false).Any(a => attribute == null ? a is ShellComponentAttribute || a is EnvironmentComponentAttribute : attribute.IsInstanceOfType(a));
+        return type.GetCustomAttributes(false).Any(a => attribute == null ? a is ShellComponentAttribute || a is ShellComponentImplementationAttribute || a is EnvironmentComponentAttribute : attribute.IsInstanceOfType(a));
       }
       catch (Exception) { return false; } // an attribute from an assembly that does not load here
     }
@@ -137,6 +137,7 @@ namespace JetBrains.Application.Components
         var arguments = constructor.GetParameters().Select(ResolveParameter).ToArray();
         instance = constructor.Invoke(arguments);
         myBuilt[type] = instance;
+        if (instance is IShellComponent) ((IShellComponent) instance).Init();
         var disposable = instance as IDisposable;
         if (disposable != null) myLifetime.AddDispose(disposable);
         return instance;
@@ -204,5 +205,14 @@ namespace JetBrains.Application.Components
     {
       return () => (T) Resolve(typeof(T), false);
     }
+  }
+}
+
+namespace JetBrains.Application
+{
+  /// <summary>The shell, whose components are those of the container composed last.</summary>
+  public static class Shell
+  {
+    public static Components.IComponentContainer Instance { get { return Components.ComponentContainer.Current; } }
   }
 }

@@ -134,6 +134,7 @@ namespace Tests.Viewer
         timer.Start();
         Assert.True(viewer.Get<JetBrains.ActionManagement.ActionManager>().ExecuteAction<JetBrains.Application.UI.Options.Actions.ShowOptionsAction>());
         Assert.Equal(new[] {"Environment(dotTrace Feedback)"}, pages);
+        Assert.Equal("DotTrace.View", viewer.Get<JetBrains.UI.Options.OptionsManager>().SelectedPageId);
       });
     }
 
