@@ -57,7 +57,7 @@ namespace JetBrains.Common.ActivityTracking
     private readonly string myProduct;
     private readonly Util.ILog myLog;
 
-    public GoogleActivityTrackingMonitor(string product, string version, string trackingCode, Util.ILog log, object proxy)
+    public GoogleActivityTrackingMonitor(string product, Version version, string trackingCode, Util.ILog log, object proxy)
     {
       myProduct = product + " " + version;
       myLog = log;

@@ -1,20 +1,14 @@
-// Stand-in for the platform's application host and window branding (JetBrains.Application,
-// JetBrains.Application.BuildScript.Application): the running product's technical name and version, taken from the
-// program's assembly, and the icon of its main window.
-using System.Drawing;
+// Stand-in for the platform's application host (JetBrains.Application): the running product's technical name and
+// version, taken from the program's assembly.
 using System.Reflection;
-using System.Runtime.InteropServices;
-using System.Windows.Forms;
-using JetBrains.DataFlow;
-using JetBrains.UI.Application;
 
 namespace JetBrains.Application
 {
   public class HostProductInfo
   {
-    public HostProductInfo(string technicalName, string version) { ProductTechnicalName = technicalName; Version = version; }
+    public HostProductInfo(string technicalName, System.Version version) { ProductTechnicalName = technicalName; Version = version; }
     public string ProductTechnicalName { get; private set; }
-    public string Version { get; private set; }
+    public System.Version Version { get; private set; }
   }
 
   public interface IApplicationHost
@@ -28,29 +22,9 @@ namespace JetBrains.Application
     public ApplicationHost()
     {
       var name = (Assembly.GetEntryAssembly() ?? typeof(ApplicationHost).Assembly).GetName();
-      HostProductInfo = new HostProductInfo(name.Name, name.Version.ToString());
+      HostProductInfo = new HostProductInfo(name.Name, name.Version);
     }
 
     public HostProductInfo HostProductInfo { get; private set; }
-  }
-}
-
-namespace JetBrains.Application.BuildScript.Application
-{
-  public interface IWindowBranding
-  {
-    IProperty<Icon> WindowIcon { get; }
-  }
-
-  [ShellComponent]
-  public class WindowBranding : IWindowBranding
-  {
-    public WindowBranding([Optional] IMainWindow mainWindow)
-    {
-      var form = mainWindow as Form;
-      WindowIcon = new Property<Icon>("WindowIcon", form == null ? null : form.Icon);
-    }
-
-    public IProperty<Icon> WindowIcon { get; private set; }
   }
 }

@@ -1,6 +1,8 @@
 // Stand-in for the UI framework's rich text blocks and the label that shows them (JetBrains.UI.RichText,
-// JetBrains.UI.Controls): a block is a list of lines, each with its font style; the label draws them one under another.
+// JetBrains.UI.Controls): a block is a list of lines; the label draws them one under another, each in the font style of
+// its first part.
 using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 using JetBrains.Application.UI.Components;
@@ -8,12 +10,6 @@ using JetBrains.UI.RichText;
 
 namespace JetBrains.UI.RichText
 {
-  public class TextStyle
-  {
-    public TextStyle(FontStyle fontStyle) { FontStyle = fontStyle; }
-    public FontStyle FontStyle { get; private set; }
-  }
-
   public class RichTextBlock
   {
     public readonly List<RichText> Lines = new List<RichText>();
@@ -34,7 +30,7 @@ namespace JetBrains.UI.Controls
       foreach (var line in block.Lines)
       {
         var label = new Label {Text = line.Text, AutoSize = true, MaximumSize = new Size(700, 0)};
-        if (line.Style != null) label.Font = new Font(label.Font, line.Style.FontStyle);
+        label.Font = new Font(label.Font, line.GetFormattedParts().First().Style.FontStyle);
         Controls.Add(label);
       }
     }

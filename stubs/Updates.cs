@@ -38,7 +38,7 @@ namespace JetBrains.UI.Updates
   [ShellComponent]
   public class UpdatesLocalInfoManager
   {
-    public string FindUpdate(ProductDetails product, string version) { return null; }
+    public string FindUpdate(ProductDetails product, System.Version version) { return null; }
   }
 
   [ShellComponent]
