@@ -26,6 +26,7 @@ namespace JetBrains.Application.Components
     private readonly Dictionary<Type, object> myBuilt = new Dictionary<Type, object>();
     private readonly HashSet<Type> myBuilding = new HashSet<Type>();
     private readonly HashSet<Type> myFailed = new HashSet<Type>();
+    private readonly List<Type> myWaiting = new List<Type>();
     private List<Type> myComponentTypes = new List<Type>();
 
     /// <summary>A container whose parameters not served here are served by <paramref name="parent"/>.</summary>
@@ -56,14 +57,17 @@ namespace JetBrains.Application.Components
       State = ComponentContainerState.COMPOSING;
       Current = this;
       myComponentTypes = FindComponentTypes().Where(t => include == null || include(t)).ToList();
-      foreach (var type in myComponentTypes.Where(t => t.IsDefined(typeof(ShellComponentAttribute), false)))
+      foreach (var type in myComponentTypes.Where(t => t.IsDefined(typeof(ShellComponentAttribute), false) || t.IsDefined(typeof(ShellComponentImplementationAttribute), false)))
         TryBuild(type);
       State = ComponentContainerState.READY;
     }
 
+    /// <summary>Builds the [EnvironmentComponent] classes, and the shell components that waited for a component registered
+    /// with the product (its descriptor).</summary>
     internal void ComposeEnvironment()
     {
-      foreach (var type in myComponentTypes.Where(t => t.IsDefined(typeof(EnvironmentComponentAttribute), false)))
+      myFailed.ExceptWith(myWaiting);
+      foreach (var type in myWaiting.Concat(myComponentTypes.Where(t => t.IsDefined(typeof(EnvironmentComponentAttribute), false))).ToList())
         TryBuild(type);
     }
 
@@ -115,7 +119,7 @@ namespace JetBrains.Application.Components
     {
       try
       {
-        return type.GetCustomAttributes(false).Any(a => attribute == null ? a is ShellComponentAttribute || a is EnvironmentComponentAttribute : attribute.IsInstanceOfType(a));
+        return type.GetCustomAttributes(false).Any(a => attribute == null ? a is ShellComponentAttribute || a is ShellComponentImplementationAttribute || a is EnvironmentComponentAttribute : attribute.IsInstanceOfType(a));
       }
       catch (Exception) { return false; } // an attribute from an assembly that does not load here
     }
@@ -140,6 +144,7 @@ namespace JetBrains.Application.Components
         var arguments = constructor.GetParameters().Select(ResolveParameter).ToArray();
         instance = constructor.Invoke(arguments);
         myBuilt[type] = instance;
+        if (instance is IShellComponent) ((IShellComponent) instance).Init();
         var disposable = instance as IDisposable;
         if (disposable != null) myLifetime.AddDispose(disposable);
         return instance;
@@ -148,6 +153,7 @@ namespace JetBrains.Application.Components
       {
         myFailed.Add(type);
         var inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+        if (State == ComponentContainerState.COMPOSING && inner is MissingComponentException) { myWaiting.Add(type); return null; }
         Logger.LogMessage(LoggingLevel.ERROR, "Component " + type.FullName + " was not created: " + inner);
         return null;
       }
@@ -194,7 +200,12 @@ namespace JetBrains.Application.Components
       }
       if (myParent != null) return myParent.Resolve(type, optional);
       if (optional) return null;
-      throw new InvalidOperationException("No component of type " + type.FullName);
+      throw new MissingComponentException("No component of type " + type.FullName);
+    }
+
+    private sealed class MissingComponentException : InvalidOperationException
+    {
+      public MissingComponentException(string message) : base(message) { }
     }
 
     private Func<T> LazyFactory<T>() where T : class

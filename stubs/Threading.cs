@@ -13,6 +13,7 @@ namespace JetBrains.Application
     void Queue(string name, Action action);
     /// <summary>Runs the action now, or queues it where another guarded action is running.</summary>
     void ExecuteOrQueue(string name, Action action);
+    void ExecuteOrQueue(Lifetime lifetime, string name, Action action);
     JetBrains.Threading.ReentrancyGuard ReentrancyGuard { get; }
     JetBrains.Threading.JetDispatcher Dispatcher { get; }
   }
@@ -44,6 +45,12 @@ namespace JetBrains.Application
     public void ExecuteOrQueue(string name, Action action)
     {
       if (!ReentrancyGuard.TryExecute(name, action)) Queue(name, action);
+    }
+
+    /// <summary>Runs the action now on the message loop's thread outside the re-entrancy guard, else queues it.</summary>
+    public void ExecuteOrQueue(Lifetime lifetime, string name, Action action)
+    {
+      if (myMarshaller.InvokeRequired || !ReentrancyGuard.TryExecute(name, action)) Queue(lifetime, name, action);
     }
 
     private void Run(string name, Action action)

@@ -1,3 +1,4 @@
+using JetBrains.DotTrace.Features.ActivityTracking;
 using System;
 using System.IO;
 using System.Linq;
@@ -156,6 +157,7 @@ namespace Tests.Viewer
       RunOnSnapshot((viewer, view) =>
       {
         var manager = viewer.Get<ActionManager>();
+        viewer.Get<IActivityTrackingManager>().TrackingState.Value = ActivityTrackingState.Allowed;
         var tab = viewer.Get<ITabManager>().ActiveTab.Value;
         var preview = viewer.Get<IUIManager>().SourceCodeView;
         Assert.Same(tab.ContainerControl, preview.Parent);
@@ -174,8 +176,8 @@ namespace Tests.Viewer
         Assert.Equal(DockStyle.Bottom, preview.Dock);
         Assert.True(manager.ExecuteAction("SourceViewerMenu.Hide"));
         Assert.Null(preview.Parent);
-        Assert.Equal(new[] {"Right", "Hidden", "Right", "Bottom", "Hidden"},
-          ((LocalActivityTracking) viewer.Get<IActivityTracking>()).Actions.Where(a => a.Key == "ChangeSourcePreviewOrientation").Select(a => a.Value));
+        Assert.Equal(new[] {"Right", "Hidden", "Right", "Bottom", "Hidden"}.Select(value => "view Action ChangeSourcePreviewOrientation " + value),
+          ActivityTrackingTests.Reports().Where(r => r.StartsWith("view Action ChangeSourcePreviewOrientation")));
         Assert.True(manager.ExecuteAction("SourceViewerMenu.Vertical"));
         tab.ShowSourceView.Value = false;
         Assert.Null(preview.Parent);

@@ -62,11 +62,12 @@ namespace JetBrains.dotTrace.SnapShotApi.Performance
     private readonly IList<SnapshotSection> mySections;
     private readonly Dictionary<int, FunctionInfo> myFunctions;
     private readonly string myPresentableName;
+    private readonly string myReason;
 
     private PerformanceSnapshot(FileSystemPath indexFile, bool isTemporary, string presentableName, string reason, IList<SnapshotSection> sections)
     {
       IndexFile = indexFile;
-      Reason = reason;
+      myReason = reason;
       myPresentableName = presentableName;
       IsTemporaryStorage = IsNotSaved = isTemporary;
       LastSavedLocation = new Property<FileSystemPath>("LastSavedLocation", indexFile);
@@ -93,14 +94,19 @@ namespace JetBrains.dotTrace.SnapShotApi.Performance
     public bool IsNotSaved { get; private set; }
     public bool IsTemporaryStorage { get; private set; }
     public EnvironmentSection Environment { get; private set; }
-    /// <summary>Why the snapshot was opened (the command line's <c>/Reason:</c>).</summary>
-    public string Reason { get; private set; }
     public IComponentContainer ComponentContainer { get; internal set; }
 
     /// <summary>The root of the call tree: each child is a thread.</summary>
     public CallTreeNode Root { get; private set; }
 
     public bool IsEmpty { get { return Root.Children.Count == 0; } }
+
+    /// <summary>Why the snapshot was taken, as its environment says; the sizes of its tables; the node whose children are its threads.</summary>
+    /// <summary>Why the snapshot was opened: the command line's <c>/Reason:</c>, else the one the file records.</summary>
+    public string Reason { get { return myReason ?? Environment.Reason; } }
+    public int FunctionsCount { get { return myFunctions.Count; } }
+    public int ModulesCount { get { return myFunctions.Values.Select(f => f.Module).Distinct().Count(); } }
+    public CallTreeNode RootNodeByThread { get { return Root; } }
 
     public bool IsSamplingMode
     {
