@@ -167,11 +167,9 @@ namespace Tests.Viewer
     [Fact]
     public void ThePlatformsInternalWindowsShowTheSettingsAndTheFocusedControlAndTheEmptyRunningObjectTable()
     {
-      var stored = File.Exists(SettingsStore.File) ? File.ReadAllText(SettingsStore.File) : null;
-      Directory.CreateDirectory(Path.GetDirectoryName(SettingsStore.File));
-      File.WriteAllText(SettingsStore.File, "InternalCommandTests.Entry=stored\n");
-      try { RunOnSnapshot(viewer =>
+      ViewerUnderTest.RunFirstStart(viewer =>
       {
+        ViewerUnderTest.PumpUntil(() => viewer.Get<ISnapshotManager>().CurrentSnapshot.Value != null);
         Run(viewer, "SettingsStoreView");
         var settings = Application.OpenForms.Cast<Form>().Single(f => f.Name == "SettingsStoreView");
         Assert.Contains(settings.Controls.Find("Settings", true).OfType<ListBox>().Single().Items.Cast<string>(), item => item == "InternalCommandTests.Entry=stored");
@@ -184,12 +182,7 @@ namespace Tests.Viewer
         Assert.StartsWith("CallTree (TreeView) < ", monitor.Controls.Find("Focused", true)[0].Text);
         monitor.Close();
         Assert.Equal("The running-object table holds no entries.", Run(viewer, "ShowRot")[1]);
-      }); }
-      finally
-      {
-        if (stored == null) File.Delete(SettingsStore.File);
-        else File.WriteAllText(SettingsStore.File, stored);
-      }
+      }, new[] {OpenSnapshotTests.Data("internal.dtp")}, "InternalCommandTests.Entry=stored", "ActivityTrackingSettings.State=Denied");
     }
 
     [Fact]
