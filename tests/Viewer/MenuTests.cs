@@ -55,9 +55,9 @@ namespace Tests.Viewer
       ViewerUnderTest.Run(viewer =>
       {
         var toolbar = viewer.MainWindow.Controls.OfType<ToolStrip>().Single(t => !(t is MenuStrip));
-        Assert.Equal(new[] {"Run &Probe", "Checked probe"}, toolbar.Items.Cast<ToolStripItem>().Take(2).Select(i => i.Text));
-        var probe = toolbar.Items[0];
-        var check = (ToolStripButton) toolbar.Items[1];
+        var probe = Item(toolbar.Items, "Run &Probe");
+        var check = (ToolStripButton) Item(toolbar.Items, "Checked probe");
+        Assert.Equal(toolbar.Items.IndexOf(probe) + 1, toolbar.Items.IndexOf(check));
         Probe.Focus(viewer, "");
         ViewerUnderTest.PumpUntil(() => !probe.Enabled, 2000);
         Assert.False(probe.Enabled);
@@ -65,6 +65,36 @@ namespace Tests.Viewer
         ViewerUnderTest.PumpUntil(() => probe.Enabled && check.Checked, 2000);
         Assert.True(probe.Enabled && check.Checked);
       });
+    }
+
+    private static string[] Texts(ToolStripItemCollection items)
+    {
+      return items.Cast<ToolStripItem>().Select(i => i is ToolStripSeparator ? "-" : i.Text).ToArray();
+    }
+
+    private static ToolStripMenuItem Open(ToolStripItemCollection items, string name)
+    {
+      var menu = (ToolStripMenuItem) Item(items, name);
+      menu.ShowDropDown();
+      return menu;
+    }
+
+    [Fact]
+    public void TheViewersOwnGroupsBuildTheMainMenuInOrderWithoutTheInternalMenu()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        var top = viewer.MainWindow.MainMenuStrip.Items;
+        var view = Open(top, "&View").DropDownItems;
+        Assert.Equal(new[] {"&File", "&Edit", "&View", "&Help", "&Probe"}, Texts(top));
+        Assert.Equal(new[] {"Open Snapshot", "Export Snapshot...", "Close Snapshot", "-", "Compare Snapshots", "-", "Exit"}, Texts(Open(top, "&File").DropDownItems));
+        Assert.Equal(new[] {"Open in new tab", "Navigate", "-", "Show &Calls Consuming 0%"}, Texts(view).Take(4));
+        Assert.Equal(new[] {"OpenNewTab", "OpenNewTabMerged", "OpenNewMultirootPublicFunctionsTab"}, Texts(Open(view, "Open in new tab").DropDownItems));
+        Assert.Equal("&Next My Code Call", Texts(Open(view, "Navigate").DropDownItems)[0]);
+        Assert.Equal(new[] {"License Information...", "Submit Feedback...", "Product Page", "&About...", "-", "Online Help", "-", "Show &Log"}, Texts(Open(top, "&Help").DropDownItems));
+        var toolbar = viewer.MainWindow.Controls.OfType<ToolStrip>().Single(t => !(t is MenuStrip));
+        Assert.Equal(new[] {"Open Snapshot", "Export Snapshot...", "Show &Calls Consuming 0%"}, Texts(toolbar.Items).Take(3));
+      }, OpenSnapshotTests.Data("sample.dtp"));
     }
 
     [Fact]
