@@ -17,6 +17,13 @@ namespace JetBrains.dotTrace.SnapShotApi.Nodes
     /// <summary>Whether the id names a function, which the commands on a function work on.</summary>
     public static bool IsProcessable(this FunctionId id) { return id.Value != 0; }
 
+    /// <summary>What tells the node's function from others in its tree: its id, or its name where the tree holds no ids (a
+    /// comparison's); null for a node of no function.</summary>
+    public static object FunctionKey(this ICallTreeNode<IMeasureNode> node)
+    {
+      return node.Signature == null ? null : node.Data.FunctionId.IsProcessable() ? (object) node.Data.FunctionId.Value : node.Data.Name;
+    }
+
     private static readonly ConditionalWeakTable<CallTreeNode, object> ourRoots = new ConditionalWeakTable<CallTreeNode, object>();
 
     /// <summary>Marks the root of a snapshot's call tree, whose threads are its call-tree sections.</summary>

@@ -9,6 +9,7 @@ using JetBrains.dotTrace.SnapshotsManagement;
 using JetBrains.dotTrace.SnapShotViews.Model;
 using JetBrains.dotTrace.SnapShotViews.Model.IUiManager;
 using JetBrains.dotTrace.SnapShotViews.Performance.PerformanceTab;
+using JetBrains.dotTrace.SnapShotViews.Performance.PlainView;
 using JetBrains.dotTrace.ViewingServices;
 using JetBrains.Util;
 using Xunit;
@@ -80,6 +81,20 @@ namespace Tests.Viewer
           new[] {"    Sample.Program.Idle()", "0", "", "0"},
           new[] {"    Sample.Program.Report()", "", "0", "0"}
         }, rows);
+        // Its Plain List page: each function's own time, time and calls, the second's less the first's, by own time.
+        var plain = (TreeView) Tabs(viewer).ActiveTabDataSink.Value.OpenView(ViewType.PlainList).View.Control;
+        Assert.Equal("Plain List", plain.Parent.Text);
+        Assert.Equal(new[]
+        {
+          "Sample.Program.Work(int) - own 20 ms - -10 ms - -2 calls", "Sample.Program.Idle() - own 0 ms - 0 ms - -1 calls",
+          "Sample.Program.Report() - own 0 ms - 0 ms - 1 call", "Sample.Program.Main() - own -20 ms - -30 ms - 0 calls",
+          "System.Threading.Thread.Sleep(int) - own -30 ms - -30 ms - -2 calls"
+        }, plain.Nodes.Cast<TreeNode>().Select(item => item.Text));
+        var view = (PlainView) Tabs(viewer).ActiveTabDataSink.Value.ActiveTab.Value.View;
+        view.FocusedNode = view.Entries[0];
+        Assert.True(viewer.Get<ActionManager>().ExecuteAction("FoldCalleesInPlainView"));
+        Assert.Equal("Sample.Program.Work(int) - own -10 ms - -10 ms - -2 calls", plain.Nodes[2].Text);
+        Assert.Equal(4, plain.Nodes.Count);
         // A diff tab is no side of a comparison.
         Assert.False(viewer.Get<ActionManager>().ExecuteAction("CompareSnapshots"));
       }, OpenSnapshotTests.Data("threads.dtp"));

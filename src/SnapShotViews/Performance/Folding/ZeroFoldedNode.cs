@@ -64,7 +64,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Folding
     public static List<ICallTreeNode<IMeasureNode>> Merge(ICallTreeNode<IMeasureNode> parent, IEnumerable<ICallTreeNode<IMeasureNode>> calls,
       Func<ICallTreeNode<IMeasureNode>, IEnumerable<ICallTreeNode<IMeasureNode>>> calleesOf)
     {
-      return calls.GroupBy(call => call.Data.FunctionId.Value)
+      return calls.GroupBy(call => call.FunctionKey())
         .Select(group => (ICallTreeNode<IMeasureNode>) new MergedNode(parent, group.ToList(), calleesOf)).ToList();
     }
   }

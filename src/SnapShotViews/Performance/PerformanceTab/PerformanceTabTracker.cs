@@ -144,8 +144,8 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.PerformanceTab
       });
       myLifetime.AddAction(tab.Close);
       performanceTab.OpenView(viewType, activate);
-      // A call tree's tab shows its plain list on a page beside it.
-      if (viewType == ViewType.CallTree)
+      // A call tree's or a comparison's tab shows its plain list on a page beside it.
+      if (viewType == ViewType.CallTree || viewType == ViewType.RawView)
       {
         performanceTab.OpenView(ViewType.PlainList, false);
         performanceTab.OpenView(viewType, activate);

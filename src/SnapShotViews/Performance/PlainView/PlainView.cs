@@ -10,6 +10,8 @@ using JetBrains.dotTrace.SnapShotApi.Performance;
 using JetBrains.dotTrace.SnapShotApi.Signatures;
 using JetBrains.dotTrace.SnapShotViews.Model;
 using JetBrains.dotTrace.SnapShotViews.Performance.Folding;
+using JetBrains.dotTrace.SnapShotViews.Performance.PlainView.DiffView;
+using JetBrains.dotTrace.SnapShotViews.Performance.TabRoots;
 using JetBrains.dotTrace.ViewingServices;
 
 namespace JetBrains.dotTrace.SnapShotViews.Performance.PlainView
@@ -21,7 +23,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.PlainView
   public class PlainView : ISnapshotView
   {
     private readonly TreeView myTree = new TreeView {Dock = DockStyle.Fill, HideSelection = false, Name = "PlainList"};
-    private readonly HashSet<FunctionId> myCollapsed = new HashSet<FunctionId>();
+    private readonly HashSet<object> myCollapsed = new HashSet<object>();
     private AbstractTreeNode myRoot;
 
     public PlainView(ICallTreeNode<IMeasureNode> root)
@@ -53,18 +55,18 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.PlainView
       }
     }
 
-    public bool IsCollapsedNode(ICallTreeNode<IMeasureNode> node) { return myCollapsed.Contains(node.Data.FunctionId); }
+    public bool IsCollapsedNode(ICallTreeNode<IMeasureNode> node) { return myCollapsed.Contains(node.FunctionKey()); }
 
     /// <summary>Collapses the callees of the node's function, wherever it is called.</summary>
     public void CollapseNodeData(ICallTreeNode<IMeasureNode> node)
     {
-      myCollapsed.Add(node.Data.FunctionId);
+      myCollapsed.Add(node.FunctionKey());
       UpdateTree();
     }
 
     public void UnCollapseNodeData(ICallTreeNode<IMeasureNode> node)
     {
-      myCollapsed.Remove(node.Data.FunctionId);
+      myCollapsed.Remove(node.FunctionKey());
       UpdateTree();
     }
 
@@ -88,8 +90,8 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.PlainView
 
     private PlainListNode BuildList()
     {
-      var functions = new Dictionary<int, FunctionEntry>();
-      Collect(Root, new HashSet<int>(), functions);
+      var functions = new Dictionary<object, FunctionEntry>();
+      Collect(Root, new HashSet<object>(), functions);
       var list = new PlainListNode(null, Root.Data.Name);
       var groups = new Dictionary<string, GroupNode>();
       foreach (var function in functions.Values.OrderByDescending(f => f.OwnTime).ThenBy(f => f.Calls[0].Data.Name))
@@ -122,12 +124,12 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.PlainView
 
     /// <summary>Adds the call and those under it to their functions' entries: a function's time is that of its outermost
     /// calls (<paramref name="callers"/> are the functions the call lies within).</summary>
-    private void Collect(ICallTreeNode<IMeasureNode> call, HashSet<int> callers, Dictionary<int, FunctionEntry> functions)
+    private void Collect(ICallTreeNode<IMeasureNode> call, HashSet<object> callers, Dictionary<object, FunctionEntry> functions)
     {
-      var id = call.Data.FunctionId.Value;
+      var id = call.FunctionKey();
       var callees = CalleesOf(call).ToList();
-      var outermost = id != 0 && callers.Add(id);
-      if (id != 0)
+      var outermost = id != null && callers.Add(id);
+      if (id != null)
       {
         FunctionEntry entry;
         if (!functions.TryGetValue(id, out entry)) functions[id] = entry = new FunctionEntry();
@@ -260,6 +262,6 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.PlainView
   {
     public ViewType Type { get { return ViewType.PlainList; } }
 
-    public ISnapshotView CreateView(Lifetime lifetime, ITabRoot root) { return new PlainView(root.RootNode); }
+    public ISnapshotView CreateView(Lifetime lifetime, ITabRoot root) { return root is DiffTabRoot ? new DiffPlainView(root.RootNode) : new PlainView(root.RootNode); }
   }
 }
