@@ -301,6 +301,15 @@ namespace JetBrains.ActionManagement
   }
 }
 
+namespace JetBrains.ActionManagement
+{
+  public static class ActionManagerEx
+  {
+    /// <summary>Runs the action of the class <typeparamref name="T"/>, as <see cref="IActionManager.ExecuteAction"/> does.</summary>
+    public static bool ExecuteAction<T>(this IActionManager manager) { return manager.ExecuteAction(ActionManager.IdOf(typeof(T))); }
+  }
+}
+
 namespace JetBrains.UI.Actions.ActionManager
 {
   using JetBrains.ActionManagement;

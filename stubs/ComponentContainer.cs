@@ -97,7 +97,7 @@ namespace JetBrains.Application.Components
 
     private static IEnumerable<Type> FindComponentTypes(Type attribute = null)
     {
-      return ProgramTypes().Where(type => !type.IsAbstract && !type.IsGenericTypeDefinition && IsComponent(type, attribute));
+      return ProgramTypes().Where(type => !type.IsAbstract && !type.IsGenericTypeDefinition && IsComponent(type, attribute) && BuildScript.Application.Zones.Zones.IsIncluded(type));
     }
 
     /// <summary>The types of the loaded assemblies that use the platform, and the platform's own.</summary>

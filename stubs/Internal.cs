@@ -40,11 +40,13 @@ namespace JetBrains.Application.BuildScript.Application.Zones
       return zone != typeof(IInternalVisibilityZone) || System.Environment.GetEnvironmentVariable(InternalModeVariable) == "1";
     }
 
-    /// <summary>Whether all the zones the class's marker names are active.</summary>
+    /// <summary>Whether all the zones the class's marker names, and those its namespace's marker requires, are active.</summary>
     public static bool IsIncluded(Type type)
     {
       var marker = (ZoneMarkerAttribute) Attribute.GetCustomAttribute(type, typeof(ZoneMarkerAttribute));
-      return marker == null || marker.Zones.All(IsActive);
+      var space = type.Assembly.GetType(type.Namespace + ".ZoneMarker");
+      var required = space == null ? Type.EmptyTypes : space.GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IRequire<>));
+      return (marker == null || marker.Zones.All(IsActive)) && required.All(i => IsActive(i.GetGenericArguments()[0]));
     }
   }
 }

@@ -35,6 +35,42 @@ namespace JetBrains.Profiler.Host.Configuration
     public string WorkingDirectory { get; set; }
     public string ProfilingType { get; set; }
     public HostOptions HostOptions { get; set; } = new HostOptions();
+    /// <summary>The newer form: the host it runs on, what it starts (the executable and working directory above) and how it measures.</summary>
+    public Windows.HostParameters.LocalHostParameters HostParameters { get; set; }
+    public Windows.Argument.StandaloneArgument Argument { set { Executable = value.FileName; WorkingDirectory = value.WorkingDirectory; } }
+    public Windows.Info.PerformanceInfo Info { get; set; }
+  }
+}
+
+namespace JetBrains.Profiler.Windows.HostParameters
+{
+  /// <summary>A run on this machine.</summary>
+  public class LocalHostParameters { }
+}
+
+namespace JetBrains.Profiler.Windows.Argument
+{
+  public class StandaloneArgument
+  {
+    public string FileName { get; set; }
+    public string WorkingDirectory { get; set; }
+  }
+}
+
+namespace JetBrains.Profiler.Windows.Info
+{
+  public enum MeasureType { Wall }
+  public enum MeterKind { Sample }
+
+  /// <summary>How a performance run measures.</summary>
+  public class PerformanceInfo
+  {
+    public MeasureType MeasureType { get; set; }
+    public MeterKind MeterKind { get; set; }
+    public bool EnableJitInlining { get; set; }
+    public bool PrecisionMode { get; set; }
+    public bool ReuseSameNameThreads { get; set; }
+    public bool StartImmediately { get; set; }
   }
 }
 

@@ -31,10 +31,11 @@ namespace JetBrains.Application.Env.Components
 
 namespace JetBrains.Application.Environment.Components
 {
-  /// <summary>The product's settings location, as the newer platform names it.</summary>
+  /// <summary>The product's settings location, as the newer platform names it, and the folder the product runs from.</summary>
   [EnvironmentComponent]
   public class ProductSettingsLocation : Env.Components.ProductSettingsLocation
   {
+    public Util.FileSystemPath InstallDir { get { return Util.FileSystemPath.Parse(Path.GetDirectoryName(typeof(ProductSettingsLocation).Assembly.Location)); } }
   }
 }
 

@@ -11,7 +11,7 @@ using JetBrains.Application.DataContext;
 using JetBrains.DataFlow;
 using JetBrains.SourceView.SourceServices.Interface;
 using JetBrains.SourceView.SourceViewUI;
-using JetBrains.UI.ToolWindowManagement;
+using JetBrains.Application.UI.ToolWindowManagement;
 using JetBrains.Util;
 
 namespace JetBrains.SourceView.SourceServices.Interface

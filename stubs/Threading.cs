@@ -5,6 +5,14 @@ using System.Windows.Forms;
 using JetBrains.DataFlow;
 using JetBrains.Util.Logging;
 
+namespace JetBrains.Application.Threading
+{
+  public static class IThreadingEx
+  {
+    public static void ExecuteOrQueue(this IThreading threading, string name, Action action) { threading.ExecuteOrQueue(name, action); }
+  }
+}
+
 namespace JetBrains.Application
 {
   public interface IThreading

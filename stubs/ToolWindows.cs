@@ -1,4 +1,4 @@
-// Stand-in for the platform's tool-window management (JetBrains.UI.ToolWindowManagement): tool-window descriptors
+// Stand-in for the platform's tool-window management (JetBrains.Application.UI.ToolWindowManagement): tool-window descriptors
 // (shell components, named by their attribute), the manager that keeps each descriptor's window and shows it in a
 // top-level frame made by the program's frame factory, the frame base, and the action that shows a descriptor's window.
 using System;
@@ -11,13 +11,23 @@ using JetBrains.Application.DataContext;
 using JetBrains.DataFlow;
 using Revised = JetBrains.Application.UI.ActionsRevised.Menu;
 
-namespace JetBrains.UI.ToolWindowManagement
+namespace JetBrains.Application.UI.ToolWindowManagement
 {
-  /// <summary>Makes a descriptor class a shell component, with the title of its window.</summary>
+  public enum ToolWindowVisibilityPersistenceScope { Global, ActiveSolutionConfiguration }
+  public enum ToolWindowType { Usual, Tool }
+  public enum ToolWindowInitialDocking { Floating, Left }
+
+  /// <summary>Makes a descriptor class a shell component, with the title of its window. The other properties describe where an
+  /// IDE docks and keeps it; here every tool window is a window of its own.</summary>
   [AttributeUsage(AttributeTargets.Class)]
   public class ToolWindowDescriptorAttribute : ShellComponentAttribute
   {
     public string Text { get; set; }
+    public string ProductNeutralId { get; set; }
+    public ToolWindowVisibilityPersistenceScope VisibilityPersistenceScope { get; set; }
+    public ToolWindowType Type { get; set; }
+    public Type Icon { get; set; }
+    public ToolWindowInitialDocking InitialDocking { get; set; }
   }
 
   /// <summary>A kind of tool window: its title and the size its frame starts with (0 for the frame's own choice).</summary>
@@ -28,6 +38,8 @@ namespace JetBrains.UI.ToolWindowManagement
       var attribute = GetType().GetCustomAttribute<ToolWindowDescriptorAttribute>();
       Text = attribute != null && attribute.Text != null ? attribute.Text : GetType().Name;
     }
+
+    protected ToolWindowDescriptor(IApplicationHost host, Application.BuildScript.Application.IWindowBranding branding) : this() { }
 
     public string Text { get; private set; }
     public int InitialWidth { get; protected set; }

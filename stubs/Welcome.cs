@@ -1,4 +1,4 @@
-// Stand-in for the profiler's welcome screen (JetBrains.Profiler.History, .HistoryUI, .HistoryUI.ViewModel: the history of
+// Stand-in for the profiler's welcome screen (JetBrains.Profiler.History, .History.Impl, .HistoryUI, .HistoryUI.ViewModel: the history of
 // snapshots and configurations, tutorials, the view model, and the WPF welcome control, compile-only: WPF does not load
 // under Mono) and the platform's themed icons (JetBrains.UI.Icons: an icon's bitmap here is a blank placeholder).
 using System.Collections.Generic;
@@ -26,6 +26,22 @@ namespace JetBrains.Profiler.History
     public HistoryManager() { Snapshots = new List<FileSystemPath>(); Configurations = new List<ProfileConfiguration>(); }
     public IList<FileSystemPath> Snapshots { get; private set; }
     public IList<ProfileConfiguration> Configurations { get; private set; }
+  }
+
+  /// <summary>The demo profile the welcome screen offers, with its title.</summary>
+  public interface IDemoConfiguration
+  {
+    ProfileConfiguration Configuration { get; }
+    string Title { get; }
+  }
+}
+
+namespace JetBrains.Profiler.History.Impl
+{
+  public class DemoConfiguration : IDemoConfiguration
+  {
+    public ProfileConfiguration Configuration { get; set; }
+    public string Title { get; set; }
   }
 }
 
@@ -57,7 +73,8 @@ namespace JetBrains.Profiler.HistoryUI.ViewModel
     void LaunchNewProfile(ProfileGroup group);
     void EditAndLaunchProfile(ProfileConfiguration configuration);
     void Profile(ProfileConfiguration configuration);
-    void Open(FileSystemPath path);
+    /// <summary>Opens the snapshot (the configuration it was taken with, where known), or asks for one where the path is null.</summary>
+    void Open(FileSystemPath path, ProfileConfiguration configuration);
   }
 
   /// <summary>The welcome screen's heading: logo, title and subtitle.</summary>

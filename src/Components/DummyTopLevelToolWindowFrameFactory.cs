@@ -2,7 +2,7 @@ using JetBrains.Application;
 using JetBrains.Application.Components;
 using JetBrains.DataFlow;
 using JetBrains.dotTrace.Impl;
-using JetBrains.UI.ToolWindowManagement;
+using JetBrains.Application.UI.ToolWindowManagement;
 
 namespace JetBrains.dotTrace.Components
 {

@@ -5,7 +5,7 @@ using JetBrains.Application;
 using JetBrains.DataFlow;
 using JetBrains.UI.Application;
 using JetBrains.UI.CrossFramework;
-using JetBrains.UI.ToolWindowManagement;
+using JetBrains.Application.UI.ToolWindowManagement;
 
 namespace JetBrains.dotTrace.Impl
 {

@@ -80,18 +80,23 @@ namespace JetBrains.dotTrace.Impl
       var viewModel = new WelcomeScreenVM(lifetime, historyMgr, this, tutorialManager, CommonActions.DemoProfileConfiguration,
         welcomeData, cMaxConfigurations, cMaxSnapshotInHistory);
 
-      // WPF does not load under Mono: there the Home tab opens without the welcome control.
-      try { AddWelcomeControl(homeTab, viewModel); } catch (TypeLoadException) { } catch (System.IO.FileNotFoundException) { }
+      AddWelcomeControl(homeTab.ContainerControl, viewModel);
+    }
+
+    /// <summary>WPF does not load under Mono: there the container (the Home tab) opens without the welcome control.</summary>
+    internal static void AddWelcomeControl(Control container, WelcomeScreenVM viewModel)
+    {
+      try { AddElementHost(container, viewModel); } catch (TypeLoadException) { } catch (System.IO.FileNotFoundException) { }
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    private static void AddWelcomeControl(IUiManager.ITab homeTab, WelcomeScreenVM viewModel)
+    private static void AddElementHost(Control container, WelcomeScreenVM viewModel)
     {
       var welcomeControl = new WelcomeScreenControl { DataContext = viewModel };
 
       var elementHost = new ElementHost { Child = welcomeControl, Dock = DockStyle.Fill };
 
-      homeTab.ContainerControl.Controls.Add(elementHost);
+      container.Controls.Add(elementHost);
     }
 
     public void LaunchNewProfile(ProfileGroup group)
@@ -111,7 +116,7 @@ namespace JetBrains.dotTrace.Impl
       CommonActions.Profile(myExtLauncher, configuration);
     }
 
-    public void Open(FileSystemPath path)
+    public void Open(FileSystemPath path, ProfileConfiguration configuration)
     {
       if (path != null)
         myThreading.ExecuteOrQueue("Open Snapshot",()=>mySnapshotManager.Open(path, isTemporary: false));

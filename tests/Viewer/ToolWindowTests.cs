@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using JetBrains.ActionManagement;
 using JetBrains.Application.ActivityTrackingNew;
+using JetBrains.Application.BuildScript.Application.Zones;
 using JetBrains.dotTrace.Actions;
 using JetBrains.dotTrace.SnapshotsManagement;
 using JetBrains.dotTrace.SnapShotViews.Model;
@@ -200,6 +201,23 @@ namespace Tests.Viewer
         Assert.Equal(2, preview.TabSize);
         Assert.Equal("  Sleep(n); // work", preview.SelectedText);
       });
+    }
+
+    [Fact]
+    public void InInternalModeViewEndsWithWelcomeScreenWhichShowsTheHomeToolWindow()
+    {
+      Environment.SetEnvironmentVariable(Zones.InternalModeVariable, "1");
+      try
+      {
+        ViewerUnderTest.Run(viewer =>
+        {
+          var view = (ToolStripMenuItem) viewer.MainWindow.MainMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "&View");
+          view.ShowDropDown();
+          Assert.Equal("Welcome screen", view.DropDownItems[view.DropDownItems.Count - 1].Text);
+          Show<Panel, JetBrains.dotTrace.Viewer.Impl.Internal.WelcomeScreenWindowActionHandler>(viewer, "Home", "WelcomeScreen");
+        });
+      }
+      finally { Environment.SetEnvironmentVariable(Zones.InternalModeVariable, null); }
     }
   }
 }

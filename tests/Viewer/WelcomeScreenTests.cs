@@ -22,7 +22,7 @@ namespace Tests.Viewer
         Assert.False(home.ShowSourceView.Value);
         Assert.Same(home, tabs.ActiveTab.Value);
 
-        viewer.Get<IWelcomeScreenActionsExecutor>().Open(FileSystemPath.Parse(path));
+        viewer.Get<IWelcomeScreenActionsExecutor>().Open(FileSystemPath.Parse(path), null);
         ViewerUnderTest.PumpUntil(() => tabs.Tabs.Count == 2);
         Assert.Equal("sample.dtp - " + viewer.BuildApplicationDescriptor().ProductName, viewer.MainWindow.Text);
         Assert.Same(home, tabs.Tabs[0]);

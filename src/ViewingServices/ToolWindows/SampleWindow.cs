@@ -5,7 +5,7 @@ using JetBrains.Application.DataContext;
 using JetBrains.Application.UI.ActionsRevised.Menu;
 using JetBrains.DataFlow;
 using JetBrains.dotTrace.SnapShotViews.Model;
-using JetBrains.UI.ToolWindowManagement;
+using JetBrains.Application.UI.ToolWindowManagement;
 
 namespace JetBrains.dotTrace.ViewingServices.ToolWindows
 {

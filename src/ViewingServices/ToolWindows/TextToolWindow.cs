@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Windows.Forms;
 using JetBrains.Application.DataContext;
 using JetBrains.DataFlow;
-using JetBrains.UI.ToolWindowManagement;
+using JetBrains.Application.UI.ToolWindowManagement;
 
 namespace JetBrains.dotTrace.ViewingServices.ToolWindows
 {

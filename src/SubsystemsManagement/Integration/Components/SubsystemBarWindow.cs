@@ -8,7 +8,7 @@ using JetBrains.dotTrace.SnapShotApi.Components;
 using JetBrains.dotTrace.SnapShotApi.Nodes;
 using JetBrains.dotTrace.SnapShotViews.Performance;
 using JetBrains.dotTrace.ViewingServices.ToolWindows;
-using JetBrains.UI.ToolWindowManagement;
+using JetBrains.Application.UI.ToolWindowManagement;
 
 namespace JetBrains.dotTrace.SubsystemsManagement.Integration.Components
 {

@@ -1,14 +1,19 @@
 /*
  * Backs the home tool window: a welcome-screen executor that sends open requests to the snapshot
  * opener or to the open-snapshot action, and a descriptor that registers a floating tool window
- * titled Home. Launch and profile requests are accepted but do nothing. A helper describes a demo
- * run of RayTraceDemo.exe from the install's Demo folder, sampled with wall time.
+ * titled Home, which shows the welcome control (where WPF loads). Launch and profile requests are
+ * accepted but do nothing. A helper describes a demo run of RayTraceDemo.exe from the install's
+ * Demo folder, sampled with wall time.
  */
+using System.Windows.Forms;
+using JetBrains.ActionManagement;
+using JetBrains.Annotations;
+using JetBrains.Application.Env.RunsProducts;
 using JetBrains.Application.Threading;
-using JetBrains.Application.UI.Actions.ActionManager;
 using JetBrains.DataFlow;
 using JetBrains.Profiler;
-using JetBrains.Profiler.Configuration;
+using JetBrains.Profiler.Configurator;
+using JetBrains.Profiler.Host.Configuration;
 using JetBrains.Profiler.History;
 using JetBrains.Profiler.History.Impl;
 using JetBrains.Profiler.HistoryUI;
@@ -24,7 +29,6 @@ using JetBrains.Application.Environment.Components;
 using JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu;
 using JetBrains.Application.UI.ActionsRevised.Menu;
 using JetBrains.Application.UI.ToolWindowManagement;
-using JetBrains.Application.UI.UIAutomation;
 using JetBrains.dotTrace.Src.Viewer.Images;
 using JetBrains.dotTrace.Viewer.Actions;
 using JetBrains.dotTrace.Viewer.Actions.OpenActions;
@@ -39,9 +43,31 @@ namespace JetBrains.dotTrace.Viewer.Impl.Internal
     private const string cTitle = "Welcome to dotTrace Profiler";
     private const string cSubTitle = "Profile a local or remote application, analyze snapshots, find new opportunities to improve your application";
     private readonly IActionManager myActionManager;
+    [CanBeNull]
+    private readonly IConfigurator myConfigurator;
     private readonly SnapshotOpener mySnapshotManager;
     private readonly IThreading myThreading;
     private readonly bool myIsInternalMode;
+
+    /// <summary>Registers the Home tool window: the welcome control on the history, the tutorials and the demo profile.</summary>
+    public WelcomeScreen(Lifetime lifetime, IHistoryManager historyManager, IConfigurator configurator, SnapshotOpener snapshotManager,
+      IActionManager actionManager, IThreading threading, ITutorialManager tutorialManager, ProductSettingsLocation settings,
+      ProductConfigurations configurations, ToolWindowManager toolWindowManager, WelcomeScreenWindowDescriptor descriptor)
+    {
+      myActionManager = actionManager;
+      myConfigurator = configurator;
+      mySnapshotManager = snapshotManager;
+      myThreading = threading;
+      myIsInternalMode = configurations.IsInternalMode();
+      var viewModel = new WelcomeScreenVM(lifetime, historyManager, this, tutorialManager, GetDemoConfig(settings).Configuration,
+        new WelcomeData(WelcomeThemedIcons.Logo.Id, cTitle, cSubTitle), cMaxConfigurations, cMaxSnapshotInHistory);
+      toolWindowManager.Register(lifetime, descriptor, windowLifetime =>
+      {
+        var content = new Panel {Dock = DockStyle.Fill, Name = "WelcomeScreen"};
+        dotTrace.Impl.WelcomeScreen.AddWelcomeControl(content, viewModel);
+        return content;
+      });
+    }
 
     public void LaunchNewProfile(ProfileGroup group)
     {
@@ -102,6 +128,20 @@ namespace JetBrains.dotTrace.Viewer.Impl.Internal
         Configuration = profileConfig,
         Title = "RayTraceDemo.exe"
       };
+    }
+
+    [CanBeNull]
+    private static ProfileConfiguration CreateNewProfile(IConfigurator configurator, [CanBeNull] ProfileGroup group, [CanBeNull] INamingProvider namingProvider, [CanBeNull] IBehaviorProvider behaviorProvider)
+    {
+      if (group == null)
+      {
+        group = configurator.SelectApplicationType("", namingProvider);
+        if (group == null)
+          return null;
+      }
+
+      var newConfiguration = configurator.NewConfiguration("", group, null, namingProvider, behaviorProvider);
+      return newConfiguration;
     }
   }
 
