@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 using JetBrains.ActionManagement;
+using JetBrains.UI.ActionsRevised;
 using JetBrains.Application.DataContext;
 using JetBrains.dotTrace.Actions;
 using JetBrains.dotTrace.SnapShotApi.Nodes;
@@ -11,7 +12,7 @@ using JetBrains.DotTrace.DalInterface.Performance.CallTree;
 
 namespace JetBrains.dotTrace.Viewer.Actions
 {
-  [ActionHandler]
+  [Action("Debug Properties")]
   public class DebugInfoActionHandler : IActionHandler
   {
     #region Implementation of IActionHandler

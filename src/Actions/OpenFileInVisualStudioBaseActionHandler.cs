@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using JetBrains.ActionManagement;
+using JetBrains.UI.ActionsRevised;
 using JetBrains.Annotations;
 using JetBrains.Application;
 using JetBrains.Application.DataContext;
@@ -17,7 +18,7 @@ using System.Linq;
 
 namespace JetBrains.SourceView.SourceViewUI.Actions
 {
-  [ActionHandler]
+  [Action("Open in Visual Studio")]
   public class OpenFileInVisualStudioBaseActionHandler : IActionHandler
   {
     private FileSystemPath mySourceFile = null;

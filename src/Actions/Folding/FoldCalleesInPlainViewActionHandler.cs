@@ -1,4 +1,5 @@
 using JetBrains.ActionManagement;
+using JetBrains.UI.ActionsRevised;
 using JetBrains.Application.DataContext;
 using JetBrains.dotTrace.Actions.OpenActions;
 using JetBrains.dotTrace.SnapShotApi.Nodes;
@@ -12,7 +13,7 @@ using JetBrains.dotTrace.TreeModelApi;
 
 namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.Folding
 {
-  [ActionHandler]
+  [Action("Collapse Callees")]
   public class FoldCalleesInPlainViewActionHandler : ViewSensitiveActionBase
   {
     public override bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)

@@ -1,5 +1,6 @@
 using System.Linq;
 using JetBrains.ActionManagement;
+using JetBrains.UI.ActionsRevised;
 using JetBrains.Application.DataContext;
 using JetBrains.dotTrace.Actions.OpenActions;
 using JetBrains.dotTrace.SnapShotApi;
@@ -14,7 +15,7 @@ using JetBrains.dotTrace.TreeModelApi;
 
 namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.Folding
 {
-  [ActionHandler]
+  [Action("Toggle Folding on a Subtree")]
   public class FoldSelectionActionHandler : ViewSensitiveActionBase
   {
     public override bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)

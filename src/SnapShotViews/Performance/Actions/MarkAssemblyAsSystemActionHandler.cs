@@ -1,4 +1,5 @@
 using JetBrains.ActionManagement;
+using JetBrains.UI.ActionsRevised;
 using JetBrains.Application.DataContext;
 using JetBrains.dotTrace.SnapShotApi;
 using JetBrains.dotTrace.SnapShotApi.Nodes;
@@ -10,7 +11,7 @@ using JetBrains.Util;
 
 namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions
 {
-  [ActionHandler]
+  [Action("Mark Assembly as System")]
   public class MarkAssemblyAsSystemActionHandler : IActionHandler
   {
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)

@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using JetBrains.ActionManagement;
+using JetBrains.UI.ActionsRevised;
 using JetBrains.Application.DataContext;
 using JetBrains.dotTrace.SnapShotViews.Model;
 using JetBrains.dotTrace.SnapShotViews.Model.PresentationManager;
@@ -9,7 +10,7 @@ using JetBrains.UI.Application;
 
 namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions
 {
-  [ActionHandler]
+  [Action("Quick Info")]
   // ReSharper disable once UnusedMember.Global
   public class QuickInfoActionHandler : IActionHandler
   {

@@ -1,11 +1,12 @@
 using System.Windows.Forms;
 using JetBrains.ActionManagement;
+using JetBrains.UI.ActionsRevised;
 using JetBrains.Application.DataContext;
 
 namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.ClipboardActions
 {
   /// <summary>Puts the focused function's signature on the clipboard as text.</summary>
-  [ActionHandler]
+  [Action("Copy Signature")]
   public class CopySignatureToClipboardActionHandler : IActionHandler
   {
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)

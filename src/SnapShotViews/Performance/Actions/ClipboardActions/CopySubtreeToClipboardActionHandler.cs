@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using JetBrains.ActionManagement;
+using JetBrains.UI.ActionsRevised;
 using JetBrains.Application.Components;
 using JetBrains.Application.DataContext;
 using JetBrains.Application.Settings;
@@ -16,7 +17,7 @@ using DataConstants = JetBrains.dotTrace.SnapShotViews.Model.DataConstants;
 
 namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.ClipboardActions
 {
-  [ActionHandler]
+  [Action("Copy Subtree")]
   public class CopySubtreeToClipboardActionHandler : IActionHandler
   {
     private const string cMessage = "Failed to copy subtree to the clipboard";

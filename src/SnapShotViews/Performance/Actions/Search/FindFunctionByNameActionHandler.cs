@@ -1,5 +1,6 @@
 using System;
 using JetBrains.ActionManagement;
+using JetBrains.UI.ActionsRevised;
 using JetBrains.Application.DataContext;
 using JetBrains.dotTrace.SnapShotViews.Model;
 using JetBrains.dotTrace.Viewer.Actions;
@@ -8,7 +9,7 @@ using JetBrains.Util;
 namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.Search
 {
   /// <summary>Asks for a name and focuses the first call, in the active view's order, of a function whose signature holds it.</summary>
-  [ActionHandler]
+  [Action("Find Function")]
   public class FindFunctionByNameActionHandler : IActionHandler
   {
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
