@@ -2,6 +2,10 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using JetBrains.ActionManagement;
+using JetBrains.Application.BuildScript.Application.Zones;
+using JetBrains.DataFlow;
+using JetBrains.dotTrace.SnapShotApi;
+using JetBrains.dotTrace.SnapShotViews.Performance;
 using Xunit;
 
 namespace Tests.Viewer
@@ -88,13 +92,56 @@ namespace Tests.Viewer
         var view = Open(top, "&View").DropDownItems;
         Assert.Equal(new[] {"&File", "&Edit", "&View", "&Help", "&Probe"}, Texts(top));
         Assert.Equal(new[] {"Open Snapshot", "Export Snapshot...", "Close Snapshot", "-", "Compare Snapshots", "-", "Exit"}, Texts(Open(top, "&File").DropDownItems));
-        Assert.Equal(new[] {"Open in new tab", "Navigate", "-", "Show &Calls Consuming 0%"}, Texts(view).Take(4));
+        Assert.Equal(new[] {"Add Filter for Node", "Adjust Time", "-", "Copy Signature", "Copy Subtree", "Bookmarks", "Find Function", "Open in Visual Studio", "-", "Mark Assembly as System"}, Texts(Open(top, "&Edit").DropDownItems));
+        Assert.Equal(new[] {"Open in new tab", "Navigate", "-", "Show &Calls Consuming 0%", "-", "Toggle Folding on a Subtree", "Collapse Callees", "Quick Info", "&Options...", "Debug Properties", "-",
+                            "Sample Window", "Snapshot Overview", "Source View", "Subsystem Bar"}, Texts(view));
         Assert.Equal(new[] {"OpenNewTab", "OpenNewTabMerged", "OpenNewMultirootPublicFunctionsTab"}, Texts(Open(view, "Open in new tab").DropDownItems));
         Assert.Equal("&Next My Code Call", Texts(Open(view, "Navigate").DropDownItems)[0]);
         Assert.Equal(new[] {"License Information...", "Submit Feedback...", "Product Page", "&About...", "-", "Online Help", "-", "Show &Log"}, Texts(Open(top, "&Help").DropDownItems));
         var toolbar = viewer.MainWindow.Controls.OfType<ToolStrip>().Single(t => !(t is MenuStrip));
         Assert.Equal(new[] {"Open Snapshot", "Export Snapshot...", "Show &Calls Consuming 0%"}, Texts(toolbar.Items).Take(3));
+        foreach (var menu in view.Cast<ToolStripItem>().Concat(top.Cast<ToolStripItem>()).OfType<ToolStripMenuItem>()) menu.HideDropDown();
       }, OpenSnapshotTests.Data("sample.dtp"));
+    }
+
+    [Fact]
+    public void AClickOnAMenuItemOrAToolbarButtonRunsItsCommandAndTheItemShowsTheTextItsUpdateSets()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        ViewerUnderTest.PumpUntil(() => OpenSnapshotTests.Current(viewer) != null);
+        var view = Lifetimes.Using(lifetime => viewer.Get<ActionManager>().DataContexts.CreateOnActiveControl(lifetime).GetData(PerformanceDataConstants.SnapshotView));
+        view.FocusedNode = view.FocusedNode.Children.First().Children.First();
+        var top = viewer.MainWindow.MainMenuStrip.Items;
+        Item(Open(top, "&Edit").DropDownItems, "Filter functions from assembly 'Sample.dll'").PerformClick();
+        Assert.Equal("Don't filter functions from assembly 'Sample.dll'", Texts(Open(top, "&Edit").DropDownItems).Last());
+
+        var toolbar = viewer.MainWindow.Controls.OfType<ToolStrip>().Single(t => !(t is MenuStrip));
+        var zero = (ToolStripButton) Item(toolbar.Items, "Show &Calls Consuming 0%");
+        ViewerUnderTest.PumpUntil(() => zero.Checked, 2000);
+        zero.PerformClick();
+        Assert.True(viewer.Get<IFiltersManager>().FilterZeroPercent.Value);
+        ViewerUnderTest.PumpUntil(() => !zero.Checked, 2000);
+        Assert.False(zero.Checked);
+      }, OpenSnapshotTests.Data("sample.dtp"));
+    }
+
+    [Fact]
+    public void InInternalModeTheInternalMenuFollowsTheViewersOwnMenusWithItsItemsInOrder()
+    {
+      Environment.SetEnvironmentVariable(Zones.InternalModeVariable, "1");
+      try
+      {
+        ViewerUnderTest.Run(viewer =>
+        {
+          var top = viewer.MainWindow.MainMenuStrip.Items;
+          Assert.Equal(new[] {"&File", "&Edit", "&View", "&Help", "Intern&al"}, Texts(top).Take(5));
+          Assert.Equal(new[] {"Find Node By Offset", "Open Node by Offset", "Dump Fold Content", "Dump Children Offsets", "Show NodeSS Counter", "Throw Exception", "Check Snapshot Structure",
+                              "Check Signature Tree", "Toggle Backtraces Mode", "Flush Adjustments", "Settings Store View", "Create Thread Tab", "Show Signature by FUID", "Focus Monitor"},
+                       Texts(Open(top, "Intern&al").DropDownItems));
+        });
+      }
+      finally { Environment.SetEnvironmentVariable(Zones.InternalModeVariable, null); }
     }
 
     [Fact]
