@@ -3,9 +3,9 @@
  * constructor parameters in display order, and the action system reads those parameters to build
  * the menu, so the constructor bodies stay empty. A Separator parameter draws a divider at its
  * place. The product menu and toolbar groups are embedded at the start of the main menu and
- * toolbar, while the internal group is appended at the end. The two help actions it lists, which
- * open fixed help topics, stand in HelpAction.cs; a checkable action flips the zero-percent call
- * filter and reports the change as a usage action.
+ * toolbar, while the internal group is appended at the end. The help actions, which open fixed
+ * help topics, stand in HelpAction.cs; the checkable zero-percent toggle it lists three times stands
+ * in ShowHideZeroPercentActionHandler.cs.
  */
 using JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu;
 using JetBrains.Application.UI.ActionsRevised.Menu;
