@@ -115,6 +115,7 @@ namespace Tests.Viewer
         var top = viewer.MainWindow.MainMenuStrip.Items;
         Item(Open(top, "&Edit").DropDownItems, "Filter functions from assembly 'Sample.dll'").PerformClick();
         Assert.Equal("Don't filter functions from assembly 'Sample.dll'", Texts(Open(top, "&Edit").DropDownItems).Last());
+        ((ToolStripMenuItem) Item(top, "&Edit")).HideDropDown();
 
         var toolbar = viewer.MainWindow.Controls.OfType<ToolStrip>().Single(t => !(t is MenuStrip));
         var zero = (ToolStripButton) Item(toolbar.Items, "Show &Calls Consuming 0%");
@@ -139,6 +140,7 @@ namespace Tests.Viewer
           Assert.Equal(new[] {"Find Node By Offset", "Open Node by Offset", "Dump Fold Content", "Dump Children Offsets", "Show NodeSS Counter", "Throw Exception", "Check Snapshot Structure",
                               "Check Signature Tree", "Toggle Backtraces Mode", "Flush Adjustments", "Settings Store View", "Create Thread Tab", "Show Signature by FUID", "Focus Monitor"},
                        Texts(Open(top, "Intern&al").DropDownItems));
+          ((ToolStripMenuItem) Item(top, "Intern&al")).HideDropDown();
         });
       }
       finally { Environment.SetEnvironmentVariable(Zones.InternalModeVariable, null); }
