@@ -61,6 +61,10 @@ namespace Tests.Viewer
       Application.Idle += onIdle;
       CloseMessageBoxWhile(() => ProgramHelper.RunStandaloneApplication(args, viewer));
       Application.Idle -= onIdle;
+      // Mono keeps the menu opened in this viewer (its handlers, the strip that takes the keys), which the next viewer of
+      // this process would call.
+      foreach (var name in new[] {"AppClicked", "AppFocusChange"}) typeof(ToolStripManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
+      typeof(Application).GetField("keyboard_capture", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
       if (failure != null) throw new AggregateException(failure);
     }
 
