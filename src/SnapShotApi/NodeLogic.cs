@@ -21,7 +21,7 @@ namespace JetBrains.dotTrace.SnapShotApi.Nodes
     /// comparison's); null for a node of no function.</summary>
     public static object FunctionKey(this ICallTreeNode<IMeasureNode> node)
     {
-      return node.Signature == null ? null : node.Data.FunctionId.IsProcessable() ? (object) node.Data.FunctionId.Value : node.Data.Name;
+      return node.Data.FunctionId.IsProcessable() ? node.Data.FunctionId.Value : node.Signature == null ? null : node.Data.Name;
     }
 
     private static readonly ConditionalWeakTable<CallTreeNode, object> ourRoots = new ConditionalWeakTable<CallTreeNode, object>();
