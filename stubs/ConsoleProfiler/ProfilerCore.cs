@@ -435,21 +435,20 @@ namespace JetBrains.ProfilingInstance
         var number = Interlocked.Increment(ref myInstance.mySnapshots);
         var directory = myInstance.myDirectories?.TempSnapshotsDirectory?.FullPath ?? myInstance.myTempDirectory;
         var file = FileSystemPath.Parse(Path.Combine(directory, "core-" + myProcess.Id + "-" + number + "-" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".dtp"));
-        var exited = myProcess.HasExited;
         var snapshot = new SnapshotData
         {
           ProcessId = myProcess.Id,
           Executable = ProfileeProcessInfo.Executable,
           ProfilingType = myInstance.myConfiguration.ProfilingType.ToString(),
           CollectedMilliseconds = myCollecting.ElapsedMilliseconds,
-          ExitCode = exited ? myProcess.ExitCode : (int?) null,
+          ExitCode = GetExitCode(TimeSpan.Zero),
           Threads = myThreadTimes.Select(t => new SnapshotData.Thread(t.Key, (long) t.Value.TotalMilliseconds)).ToList(),
           SequenceGuid = myInstance.mySequenceGuid
         };
         if (myInstance.myConfiguration.Argument is StandaloneArgument standalone)
         {
           snapshot.CommandLine = CommandLineUtil.QuoteIfNeeded(standalone.Executable.FullPath) + (string.IsNullOrEmpty(standalone.Arguments) ? "" : " " + standalone.Arguments);
-          snapshot.WorkingDirectory = standalone.WorkingDirectory?.FullPath;
+          snapshot.WorkingDirectory = standalone.WorkingDirectory == null || standalone.WorkingDirectory.IsEmpty ? Environment.CurrentDirectory : standalone.WorkingDirectory.FullPath;
         }
         try
         {

@@ -128,6 +128,7 @@ namespace Tests.ConsoleProfiler
       Assert.Contains("##dotTrace[\"snapshot-saved\"", output);
       Assert.Contains("Collected snapshot: " + snapshot, output);
       Assert.StartsWith("DTPF 2\n", File.ReadAllText(snapshot));
+      Assert.Contains("WorkingDirectory=" + Environment.CurrentDirectory + "\n", File.ReadAllText(snapshot));
 
       (code, output) = Run("start", "--framework=NetCore", "--save-to=" + snapshot, "--overwrite", Script("exit 3"));
       Assert.True(code == ExitCode.Success, output);
@@ -149,7 +150,7 @@ namespace Tests.ConsoleProfiler
     }
 
     [Fact]
-    public void AttachSnapshotsOnTimeoutAndDetaches()
+    public void AttachSnapshotsOnTimeoutAndDetachesOrWhenTheProcessEnds()
     {
       using (var target = Process.Start("sleep", "30"))
         try
@@ -162,6 +163,13 @@ namespace Tests.ConsoleProfiler
           Assert.False(target.HasExited);
         }
         finally { target.Kill(); }
+      using (var target = Process.Start("sleep", "1"))
+      {
+        var snapshot = Path.Combine(myDir, "ended.dtp");
+        var (code, output) = Run("attach", target.Id.ToString(), "--save-to=" + snapshot);
+        Assert.True(code == ExitCode.Success, output);
+        Assert.DoesNotContain("exit-code=", File.ReadAllText(snapshot));
+      }
     }
 
     [Fact]
