@@ -1,5 +1,5 @@
-// Stand-in for the application platform's core (JetBrains.Application, .Env, .Environment, .CommandLine):
-// component attributes, the application descriptor contract, the host command line and the environment.
+// Stand-in for the application platform's core (JetBrains.Application, .Env, .Environment, .CommandLine, JetBrains.ComponentModel):
+// component attributes, the application descriptor contract, the host command line, the environment and the one-time initialisation's base.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -29,7 +29,10 @@ namespace JetBrains.Application
   public class ShellComponentInterfaceAttribute : Attribute { }
 
   [AttributeUsage(AttributeTargets.Class)]
-  public class ShellComponentImplementationAttribute : Attribute { }
+  public class ShellComponentImplementationAttribute : Attribute
+  {
+    public ProgramConfigurations programConfigurations;
+  }
 
   public interface IShellComponent : IDisposable
   {
@@ -193,5 +196,15 @@ namespace JetBrains.Application.Environment
     SingleInstanceStandaloneProductBehaviorFlags SingleInstanceBehavior { get; }
     string MainMenuActionID { get; }
     string MainToolbarActionID { get; }
+  }
+}
+
+namespace JetBrains.ComponentModel
+{
+  /// <summary>The shell's one-time initialisation, which a subclass allows or not, and what a failed check does.</summary>
+  public abstract class OneTimeInitializationManager
+  {
+    protected abstract bool IsOneTimeInitAllowed { get; }
+    protected abstract void OnCheckFailed(Exception ex);
   }
 }

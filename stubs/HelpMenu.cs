@@ -90,6 +90,8 @@ namespace JetBrains.UI.Application
 
     public bool IsOfflineHelpFilePresent() { return File.Exists(HelpFile); }
 
+    public Util.FileSystemPath GetOfflineHelpFilePath() { return Util.FileSystemPath.Parse(HelpFile); }
+
     public void ShowOfflineHelp(string topic) { UriOpener.Open(HelpFile + (topic == null ? "" : "::/" + topic)); }
   }
 

@@ -49,12 +49,13 @@ namespace JetBrains.Profiler.Snapshot.Interface.Section.Environment
     public string OsName { get { return Get("OS"); } }
     public Version BuildVersion { get { Version value; return Version.TryParse(Get("CoreVersion"), out value) ? value : new Version(); } }
     public string Reason { get { return Get("Reason"); } }
+    public string CommandLine { get { return Get("CommandLine"); } }
 
     /// <summary>The configuration the run started (its CommandLine, an executable quoted where it holds spaces, then its
     /// arguments), or null where the snapshot records none.</summary>
     public ProfileConfiguration GetConfiguration(IHostManager hostManager)
     {
-      var commandLine = Get("CommandLine");
+      var commandLine = CommandLine;
       if (commandLine.Length == 0) return null;
       var end = commandLine.StartsWith("\"") ? commandLine.IndexOf('"', 1) : commandLine.IndexOf(' ');
       if (end < 0) end = commandLine.Length;

@@ -22,6 +22,7 @@ namespace JetBrains.dotTrace.SnapshotsManagement
     void Close();
     /// <summary>Asks whether to save the unsaved snapshot before closing it; false when the user cancels.</summary>
     bool CanClose();
+    void SaveSnapshot(ISnapshot snapshot);
     void SaveSnapshotAs(ISnapshot snapshot);
   }
 
@@ -107,6 +108,11 @@ namespace JetBrains.dotTrace.SnapshotsManagement
       if (snapshot == null || !snapshot.IsNotSaved) return true;
       var save = Ui.CanCloseSnapshotRequest();
       return save != null && (!save.Value || SaveSnapshotImpl(snapshot));
+    }
+
+    public void SaveSnapshot(ISnapshot snapshot)
+    {
+      SaveSnapshotImpl(snapshot);
     }
 
     public void SaveSnapshotAs(ISnapshot snapshot)

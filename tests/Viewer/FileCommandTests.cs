@@ -102,6 +102,35 @@ namespace Tests.Viewer
     }
 
     [Fact]
+    public void SaveSnapshotAsksWhereToSaveATemporarySnapshotAndTheTitleFollows()
+    {
+      var path = OpenSnapshotTests.Data("sample.dtp");
+      var saved = Path.Combine(Path.GetDirectoryName(path), "saved.dtp");
+      ViewerUnderTest.Run(viewer =>
+      {
+        ViewerUnderTest.PumpUntil(() => Current(viewer) != null);
+        var manager = viewer.Get<ActionManager>();
+        Assert.Equal(new[] {"Save snapshot"}, AnswerWhile(() => manager.ExecuteAction("SaveSnapshot"), saved));
+        Assert.True(File.Exists(saved));
+        Assert.Equal("saved.dtp - " + viewer.BuildApplicationDescriptor().ProductName, viewer.MainWindow.Text);
+        Assert.False(manager.ExecuteAction("SaveSnapshot"));
+      }, path, "/temporary");
+    }
+
+    [Fact]
+    public void SaveSnapshotCopyWritesASavedSnapshotToTheChosenFile()
+    {
+      var path = OpenSnapshotTests.Data("sample.dtp");
+      var copy = Path.Combine(Path.GetDirectoryName(path), "copy.dtp");
+      ViewerUnderTest.Run(viewer =>
+      {
+        ViewerUnderTest.PumpUntil(() => Current(viewer) != null);
+        Assert.Equal(new[] {"Save snapshot"}, AnswerWhile(() => viewer.Get<ActionManager>().ExecuteAction("SaveSnapshotCopy"), copy));
+        Assert.Equal(new[] {"Main thread", "Worker"}, PerformanceSnapshot.Load(JetBrains.Util.FileSystemPath.Parse(copy), false).Root.Children.Select(t => t.Name));
+      }, path);
+    }
+
+    [Fact]
     public void AnInvalidSnapshotCannotBeExported()
     {
       ViewerUnderTest.Run(viewer =>

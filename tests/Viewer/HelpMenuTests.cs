@@ -98,6 +98,20 @@ namespace Tests.Viewer
     }
 
     [Fact]
+    public void HelpIndexShowsTheOfflineHelpFilesIndexWithoutError()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        Exception logged = null;
+        Action<Exception> onLogged = exception => logged = exception;
+        Logger.ExceptionLogged += onLogged;
+        try { Assert.True(viewer.Get<ActionManager>().ExecuteAction("HelpIndex")); }
+        finally { Logger.ExceptionLogged -= onLogged; }
+        Assert.Null(logged);
+      });
+    }
+
+    [Fact]
     public void ProductHomepageAndProductPageOpenTheProductsAddressAndLogIt()
     {
       ViewerUnderTest.Run(viewer =>

@@ -200,7 +200,7 @@ namespace Tests.Viewer
         try { Run(viewer, "ThrowExceptionDotTrace"); }
         finally { Logger.ExceptionLogged -= onLogged; }
         Assert.Equal("Path: " + file + "\nSize: " + new FileInfo(file).Length + "\nIs sampling: no\nMeasure Unit: ms\nSections #: 4\n", reported.Data["Snapshot properties"]);
-        Assert.Equal("Command line: \nOS: \nProfiler: \n.NET runtime: \n", reported.Data["Environment"]);
+        Assert.Equal("Command line: \nOS: \nProfiler: 0.0\n.NET runtime: \n", reported.Data["Environment"]);
         Assert.Equal("Tab: All threads/CallTree\n", reported.Data["View properties"]);
         Assert.Equal(before, storedCount());
       }, file);

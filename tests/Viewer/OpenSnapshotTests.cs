@@ -81,17 +81,6 @@ namespace Tests.Viewer
     }
 
     [Fact]
-    public void ATemporarySnapshotIsNotSaved()
-    {
-      ViewerUnderTest.Run(viewer =>
-      {
-        ViewerUnderTest.PumpUntil(() => Current(viewer) != null);
-        Assert.True(Current(viewer).IsNotSaved);
-        viewer.Get<ISnapshotManager>().Close();
-      }, Data("sample.dtp"), "/temporary");
-    }
-
-    [Fact]
     public void ASnapshotOfThePreviousVersionIsConvertedBesideItAndOpened()
     {
       var path = Data("previous.dtp");

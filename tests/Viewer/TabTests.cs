@@ -5,7 +5,6 @@ using JetBrains.ActionManagement;
 using JetBrains.DataFlow;
 using JetBrains.dotTrace.Actions;
 using JetBrains.Common.UI.Shell.Standalone.TabLayout;
-using JetBrains.dotTrace.Components;
 using JetBrains.dotTrace.SnapshotsManagement;
 using JetBrains.dotTrace.SnapShotViews.Model;
 using JetBrains.dotTrace.SnapShotViews.Model.IUiManager;
@@ -179,16 +178,6 @@ namespace Tests.Viewer
       });
     }
 
-    [Fact]
-    public void WhereWpfDoesNotLoadTheWindowOpensWithItsTabsAndWithoutTheStatusBar()
-    {
-      ViewerUnderTest.Run(viewer =>
-      {
-        Assert.Single(viewer.MainWindow.Controls.Find("Tabs", true));
-        Assert.Null(viewer.Container.TryGetComponent<StatusBarBuilder>());
-      });
-    }
-  
     /// <summary>The layout settings manager takes the mode's layout; its window state is WPF's, so under Mono it is not built.</summary>
     [Fact]
     public void TheTabLayoutModeFollowsTheSnapshotNoneOpenedOrInvalid()

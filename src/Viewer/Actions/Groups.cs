@@ -3,9 +3,9 @@
  * constructor parameters in display order, and the action system reads those parameters to build
  * the menu, so the constructor bodies stay empty. A Separator parameter draws a divider at its
  * place. The product menu and toolbar groups are embedded at the start of the main menu and
- * toolbar, while the internal group is appended at the end. The help actions, which open fixed
- * help topics, stand in HelpAction.cs; the checkable zero-percent toggle it lists three times stands
- * in ShowHideZeroPercentActionHandler.cs.
+ * toolbar, while the internal group is appended at the end. Two help actions open fixed help
+ * topics, and a checkable action flips the zero-percent call filter and reports the change as a
+ * usage action.
  */
 using JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu;
 using JetBrains.Application.UI.ActionsRevised.Menu;
@@ -133,6 +133,66 @@ namespace JetBrains.dotTrace.Viewer.Actions
         /// </summary>
         public DotTraceProductMainToolbarGroup(OpenActions.OpenSnapshotAction open, OpenActions.ExportSnapshotActionHandler save, ShowHideZeroPercentActionHandler zeroPercent)
         {
+        }
+    }
+
+    [Application.UI.ActionsRevised.Menu.Action("Online Help", Id = 8657)]
+    public class DotTraceHelpContentsAction : HelpAction
+    {
+        const string cShortcutsAddress = "Introduction";
+
+        /// <summary>
+        /// The constant is called cShortcutsAddress here too, but it holds the Introduction topic
+        /// that HelpAction receives.
+        /// </summary>
+        public DotTraceHelpContentsAction() : base(cShortcutsAddress)
+        {}
+    }
+
+    [Application.UI.ActionsRevised.Menu.Action("Keyboard Shortcuts", Id = 7043)]
+    public class DotTraceKeymapAction : HelpAction
+    {
+        const string cShortcutsAddress = "Reference__Keyboard_Shortcuts";
+
+        public DotTraceKeymapAction() : base(cShortcutsAddress)
+        {
+        }
+    }
+
+    [Application.UI.ActionsRevised.Menu.Action("Show &Calls Consuming 0%", Id = 6902, Icon = typeof(DotTraceToolbarThemedIcons.ShowHideZeroPercent))]
+    public class ShowHideZeroPercentActionHandler : ICheckableAction
+    {
+        /// <summary>
+        /// Returns whether the action is enabled, which is only when the current snapshot view is a
+        /// call-tree view.
+        /// </summary>
+        public bool Update(Application.DataContext.IDataContext context, CheckedActionPresentation presentation)
+        {
+            var view = context.GetData(dotTrace.SnapShotViews.Performance.PerformanceDataConstants.SnapshotView);
+            var act = view is dotTrace.SnapShotViews.Performance.TreeViews.CallTreeViewBase;
+            IFiltersManager mgr = context.GetComponent<IFiltersManager>();
+            // Checked means zero-percent calls are shown, that is, the filter is off; outside a
+            // call tree the box always reads as checked. Example: with the filter on in a call
+            // tree, Checked is false and enabled is true; in any other view, Checked is true and
+            // enabled is false.
+            presentation.Checked = !mgr.FilterZeroPercent.Value || !act;
+            return act;
+        }
+
+        public void Execute(Application.DataContext.IDataContext context)
+        {
+            IFiltersManager mgr = context.GetComponent<IFiltersManager>();
+            // The flipped value is computed once and used for both the filter and the report, so
+            // the reported text is the filter's new state: True means zero-percent calls are now
+            // hidden.
+            bool val = !mgr.FilterZeroPercent.Value;
+            mgr.FilterZeroPercent.SetValue(val);
+
+            // Without a component container in the context, the filter still changes; only the
+            // report is skipped.
+            var ccontainer = context.GetData(Application.DataContext.ApplicationDataConstants.ComponentContainerForFactoring);
+            if(ccontainer != null)
+              ActivityTrackingManagerHelper.TrackRunAction(ccontainer, "FilterZeroPercent", val.ToString());
         }
     }
 }

@@ -12,9 +12,7 @@ using JetBrains.Application.UI.Components;
 using JetBrains.Application.UI.Validation;
 using JetBrains.UI.Application;
 using JetBrains.UI.Controls.Dialogs;
-using JetBrains.UI.Application;
 using JetBrains.UI.StdApplicationUI;
-using JetBrains.UI.Application;
 
 namespace JetBrains.dotTrace.Viewer.Actions
 {

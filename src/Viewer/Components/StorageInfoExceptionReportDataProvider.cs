@@ -7,7 +7,6 @@
  * reports that exceptions are not stored.
  */
 using System;
-using System.Collections.Generic;
 using System.Text;
 using JetBrains.Annotations;
 using JetBrains.Application;
@@ -18,6 +17,7 @@ using JetBrains.dotTrace.SnapShotApi.Performance;
 using JetBrains.dotTrace.SnapshotsManagement;
 using JetBrains.dotTrace.SnapShotViews.Performance.PerformanceTab;
 using JetBrains.Profiler.Snapshot.Interface;
+using JetBrains.Profiler.Snapshot.Interface.Section.Environment;
 using JetBrains.Profiler.Snapshot.Storage;
 using JetBrains.Util;
 
@@ -58,10 +58,10 @@ namespace JetBrains.dotTrace.Viewer.Components
 
       var environment = snapshot.Environment;
       sb.Length = 0;
-      sb.AppendFormat("Command line: {0}\n", Value(environment, "CommandLine"));
-      sb.AppendFormat("OS: {0}\n", Value(environment, "OsName"));
-      sb.AppendFormat("Profiler: {0}\n", Value(environment, "BuildVersion"));
-      sb.AppendFormat(".NET runtime: {0}\n", Value(environment, "RuntimeName"));
+      sb.AppendFormat("Command line: {0}\n", environment.CommandLine);
+      sb.AppendFormat("OS: {0}\n", environment.OsName);
+      sb.AppendFormat("Profiler: {0}\n", environment.BuildVersion);
+      sb.AppendFormat(".NET runtime: {0}\n", environment.RuntimeName);
       ex.AddData("Environment", sb.ToString());
 
       // The tab tracker is looked up in the snapshot's own container and may be absent.
@@ -78,13 +78,6 @@ namespace JetBrains.dotTrace.Viewer.Components
       // The line reads as the root name, a slash, then the active view type.
       sb.AppendFormat("Tab: {0}/{1}\n", tabData.TabRoot.Name, viewType);
       ex.AddData("View properties", sb.ToString());
-    }
-
-    /// <summary>The value of the [environment] key; empty where the snapshot records none.</summary>
-    private static string Value(IDictionary<string, string> environment, string key)
-    {
-      string value;
-      return environment.TryGetValue(key, out value) ? value : "";
     }
   }
 
