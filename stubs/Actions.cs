@@ -1,7 +1,8 @@
 // Stand-in for the platform's action system (JetBrains.ActionManagement, JetBrains.Application.UI.Actions*,
 // JetBrains.Application.UI.ActionsRevised.Menu, JetBrains.UI.ActionsRevised, JetBrains.UI.Actions.ActionManager):
 // the attributes and contracts of actions, handlers and groups, and the action manager that finds them in the
-// program's assemblies and runs an action's Update and Execute against the data context of the focused control.
+// program's assemblies (an action marked internal only in internal mode) and runs an action's Update and Execute
+// against the data context of the focused control.
 // An action's string id is its class name less an "ActionHandler" or "Action" ending ("OpenSnapshotAction" is
 // "OpenSnapshot"); a group's id is its class name.
 using System;
@@ -11,6 +12,7 @@ using System.Windows.Forms;
 using JetBrains.Application;
 using JetBrains.Application.ActivityTrackingNew;
 using JetBrains.Application.DataContext;
+using JetBrains.Application.BuildScript.Application.Zones;
 using JetBrains.Application.Env.RunsProducts;
 using JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu;
 using JetBrains.DataFlow;
@@ -43,7 +45,7 @@ namespace JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu
   /// <summary>A group's constructor parameter of this type draws a divider at its place.</summary>
   public sealed class Separator { }
 
-  /// <summary>Marks an action meant for the product's own developers.</summary>
+  /// <summary>Marks an action meant for the product's own developers: outside internal mode it is left out of the action system.</summary>
   [AttributeUsage(AttributeTargets.Class)]
   public sealed class InternalActionAttribute : Attribute { }
 }
@@ -218,7 +220,7 @@ namespace JetBrains.ActionManagement
       object[] attributes;
       try { attributes = type.GetCustomAttributes(false); }
       catch (Exception) { return; } // an attribute from an assembly that does not load here
-      if (!Application.BuildScript.Application.Zones.Zones.IsIncluded(type)) return;
+      if (!Zones.IsIncluded(type) || attributes.OfType<InternalActionAttribute>().Any() && !Zones.IsActive(typeof(IInternalVisibilityZone))) return;
       foreach (var attribute in attributes)
       {
         var action = attribute as Revised.ActionAttribute;

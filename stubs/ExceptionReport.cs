@@ -2,7 +2,7 @@
 // reporters attached to the log store each logged exception in a folder and hand it to a report service. Each
 // exception first gets the data of the report data providers, those handed in and those the component container
 // composed; it is stored unless a composed storage behaviour says not to, and the composed application trait may
-// override the report mode and strategy.
+// override the report mode and strategy. The message box report service shows the user the whole report.
 using System;
 using System.IO;
 using System.Linq;
@@ -30,6 +30,12 @@ namespace JetBrains.Application.ExceptionReport
     /// <summary>Attaches a block of text, under its heading, to the exception's report.</summary>
     public static void AddData(this Exception exception, string heading, string text) { exception.Data[heading] = text; }
     public static void AddData(this Exception exception, string heading, Func<string> text) { exception.AddData(heading, text()); }
+
+    /// <summary>The exception's report: the exception, then each block of data attached to it under its heading.</summary>
+    public static string ReportText(this Exception exception)
+    {
+      return exception + string.Concat(exception.Data.Keys.Cast<object>().Select(key => "\n--- " + key + "\n" + exception.Data[key]));
+    }
   }
   public interface IExceptionStorageLocator { string Folder { get; } }
 
@@ -79,8 +85,7 @@ namespace JetBrains.Application.ExceptionReport
       try
       {
         Directory.CreateDirectory(myLocator.Folder);
-        var data = exception.Data.Keys.Cast<object>().Select(key => "\n--- " + key + "\n" + exception.Data[key]);
-        File.WriteAllText(Path.Combine(myLocator.Folder, DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + ".txt"), exception + string.Concat(data));
+        File.WriteAllText(Path.Combine(myLocator.Folder, DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + ".txt"), exception.ReportText());
       }
       catch (IOException) { }
       catch (UnauthorizedAccessException) { }
@@ -156,11 +161,14 @@ namespace JetBrains.Application.ExceptionReport
 
 namespace JetBrains.UI.ExceptionReport
 {
-  public class MessageBoxExceptionReportService : JetBrains.Application.ExceptionReport.IExceptionReportService
+  using JetBrains.Application.ExceptionReport;
+
+  /// <summary>Shows the user the exception's report: the exception and each block of data attached to it, under its heading.</summary>
+  public class MessageBoxExceptionReportService : IExceptionReportService
   {
     public void Report(Exception exception)
     {
-      System.Windows.Forms.MessageBox.Show(exception.Message, "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+      System.Windows.Forms.MessageBox.Show(exception.ReportText(), "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
     }
   }
 }

@@ -1,9 +1,10 @@
 // Stand-in for the platform's internal mode and internal commands (JetBrains.Application.BuildScript.Application.Zones,
 // JetBrains.UI.ActionSystem.Actions.Internal) and the COM running-object table (JetBrains.Interop.WinApi): the internal
 // visibility zone is active when the environment variable VIEWER_INTERNAL_MODE is 1 (off by default), and a class
-// whose zone marker requires an inactive zone is left out of the action system; the settings store view, the focus
-// monitor and the exception thrower; a running-object table that holds no entries here; the contracts of method
-// metadata, signature trees and tree navigation that the program's own snapshot model implements.
+// whose zone marker requires an inactive zone, or an action marked internal outside internal mode, is left out of the
+// action system; the settings store view, the focus monitor and the exception thrower; a running-object table that
+// holds no entries here; the contracts of method metadata, signature trees and tree navigation that the program's own
+// snapshot model implements.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,8 +54,10 @@ namespace JetBrains.Application.BuildScript.Application.Zones
 
 namespace JetBrains.UI.ActionSystem.Actions.Internal
 {
+  using JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu;
+
   /// <summary>Throws an exception and logs it, so that it is reported as any logged exception is.</summary>
-  [ActionHandler("ThrowExceptionDotTrace")]
+  [ActionHandler("ThrowExceptionDotTrace"), InternalAction]
   public class ThrowExceptionAction : IActionHandler
   {
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate) { return true; }
@@ -68,7 +71,7 @@ namespace JetBrains.UI.ActionSystem.Actions.Internal
   }
 
   /// <summary>A window listing the stored settings, one "Class.Entry=value" a line.</summary>
-  [JetBrains.Application.UI.ActionsRevised.Menu.Action("Settings Store View")]
+  [JetBrains.Application.UI.ActionsRevised.Menu.Action("Settings Store View"), InternalAction]
   public class SettingsStoreViewAction : IActionHandler
   {
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate) { return true; }
@@ -83,7 +86,7 @@ namespace JetBrains.UI.ActionSystem.Actions.Internal
   }
 
   /// <summary>A window naming the focused control (its name and type, and those of its parents) as the focus moves.</summary>
-  [JetBrains.Application.UI.ActionsRevised.Menu.Action("Focus Monitor")]
+  [JetBrains.Application.UI.ActionsRevised.Menu.Action("Focus Monitor"), InternalAction]
   public class FocusMonitorAction : IActionHandler
   {
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate) { return true; }
@@ -132,13 +135,6 @@ namespace JetBrains.Interop.WinApi.Wrappers.RunningObjectTable
   {
     public static IList<RunningObject<T>> GetRunningObjects<T>() { return new List<RunningObject<T>>(); }
   }
-}
-
-namespace JetBrains.UI.ActionsRevised
-{
-  /// <summary>Marks an action meant for the product's own developers.</summary>
-  [AttributeUsage(AttributeTargets.Class)]
-  public sealed class InternalActionAttribute : Attribute { }
 }
 
 namespace JetBrains.Common.Util.Metadata

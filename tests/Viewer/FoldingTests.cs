@@ -144,7 +144,7 @@ namespace Tests.Viewer
     [Fact]
     public void FoldingASubtreeShowsItsCalleesAsOneNodeAndTheDumpListsIt()
     {
-      RunOnSnapshot(viewer =>
+      ViewerUnderTest.InInternalMode(() => RunOnSnapshot(viewer =>
       {
         var view = View(viewer);
         var fib = Focus(view, "Main thread", "App.Program.Main()", "App.Math.Fib");
@@ -166,7 +166,7 @@ namespace Tests.Viewer
 
         Assert.True(Run<FoldSelectionActionHandler>(viewer));
         Assert.Equal(new[] {"App.Math.Fib(int)", "App.Util.Log(string)"}, view.FocusedNode.Children.Select(c => c.Data.Data.Name));
-      });
+      }));
     }
 
     [Fact]
@@ -197,7 +197,7 @@ namespace Tests.Viewer
     [Fact]
     public void CommandsAreDisabledOutsideTheirView()
     {
-      RunOnSnapshot(viewer =>
+      ViewerUnderTest.InInternalMode(() => RunOnSnapshot(viewer =>
       {
         Focus(View(viewer), "Main thread", "App.Program.Main()", "App.Math.Fib");
         foreach (var id in new[] {"GroupListMenu", "GroupListByClass", "UngroupList", "FoldCalleesInPlainView"})
@@ -212,7 +212,7 @@ namespace Tests.Viewer
         Assert.True(Enabled(viewer, "GroupListMenu"));
         foreach (var id in new[] {"FoldSelection", "FoldRecursion", "DebugDumpFoldContent"})
           Assert.False(Enabled(viewer, id), id);
-      });
+      }));
     }
   }
 }

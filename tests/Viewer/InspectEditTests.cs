@@ -216,7 +216,7 @@ namespace Tests.Viewer
     [Fact]
     public void AdjustmentsAreRemovedUnderANodeOrAllAtOnce()
     {
-      RunOnSnapshot((viewer, tree) =>
+      ViewerUnderTest.InInternalMode(() => RunOnSnapshot((viewer, tree) =>
       {
         var snapshot = OpenSnapshotTests.Current(viewer);
         Focus(viewer, ParseInWorker);
@@ -230,7 +230,7 @@ namespace Tests.Viewer
         Assert.True(Run<FlushAdjustmentsActionHandler>(viewer));
         Assert.Equal(110, snapshot.Root.TotalTime);
         Assert.StartsWith("90.91% Main thread - 100 ms", Focused(tree));
-      });
+      }));
     }
 
     [Fact]

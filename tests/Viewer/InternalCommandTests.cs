@@ -22,13 +22,15 @@ namespace Tests.Viewer
   /// Walk 0/3 (recursive) > WriteLine 0/4; Walk 0/2 > WriteLine 0/5; Main > WriteLine 0/6; Worker (section 1) > Walk 1/1.</summary>
   public class InternalCommandTests
   {
-    private static void RunOnSnapshot(Action<ViewerUnderTest> test, string file = null)
+    private static void RunOnSnapshot(Action<ViewerUnderTest> test, string file = null, bool internalMode = true)
     {
-      ViewerUnderTest.Run(viewer =>
+      Action run = () => ViewerUnderTest.Run(viewer =>
       {
         ViewerUnderTest.PumpUntil(() => viewer.Get<ISnapshotManager>().CurrentSnapshot.Value != null);
         test(viewer);
       }, file ?? OpenSnapshotTests.Data("internal.dtp"));
+      if (internalMode) ViewerUnderTest.InInternalMode(run);
+      else run();
     }
 
     private static TreeView Tree(ViewerUnderTest viewer)
@@ -167,7 +169,7 @@ namespace Tests.Viewer
     [Fact]
     public void ThePlatformsInternalWindowsShowTheSettingsAndTheFocusedControlAndTheEmptyRunningObjectTable()
     {
-      ViewerUnderTest.RunFirstStart(viewer =>
+      ViewerUnderTest.InInternalMode(() => ViewerUnderTest.RunFirstStart(viewer =>
       {
         ViewerUnderTest.PumpUntil(() => viewer.Get<ISnapshotManager>().CurrentSnapshot.Value != null);
         Run(viewer, "SettingsStoreView");
@@ -182,11 +184,11 @@ namespace Tests.Viewer
         Assert.StartsWith("CallTree (TreeView) < ", monitor.Controls.Find("Focused", true)[0].Text);
         monitor.Close();
         Assert.Equal("The running-object table holds no entries.", Run(viewer, "ShowRot")[1]);
-      }, new[] {OpenSnapshotTests.Data("internal.dtp")}, "InternalCommandTests.Entry=stored", "ActivityTrackingSettings.State=Denied");
+      }, new[] {OpenSnapshotTests.Data("internal.dtp")}, "InternalCommandTests.Entry=stored", "ActivityTrackingSettings.State=Denied"));
     }
 
     [Fact]
-    public void AnExceptionThrownWhileASnapshotIsOpenCarriesItsPropertiesEnvironmentAndViewAndIsNotStored()
+    public void AnExceptionThrownWhileASnapshotIsOpenCarriesItsPropertiesEnvironmentAndViewIsShownWithThemAndNotStored()
     {
       var file = OpenSnapshotTests.Data("internal.dtp");
       var stored = Path.Combine(Path.GetTempPath(), "dotTrace", "Exceptions");
@@ -197,23 +199,40 @@ namespace Tests.Viewer
       {
         var before = storedCount();
         Logger.ExceptionLogged += onLogged;
-        try { Run(viewer, "ThrowExceptionDotTrace"); }
+        string shown;
+        try { shown = Run(viewer, "ThrowExceptionDotTrace")[1]; }
         finally { Logger.ExceptionLogged -= onLogged; }
         Assert.Equal("Path: " + file + "\nSize: " + new FileInfo(file).Length + "\nIs sampling: no\nMeasure Unit: ms\nSections #: 4\n", reported.Data["Snapshot properties"]);
         Assert.Equal("Command line: \nOS: \nProfiler: \n.NET runtime: \n", reported.Data["Environment"]);
         Assert.Equal("Tab: All threads/CallTree\n", reported.Data["View properties"]);
+        Assert.StartsWith("System.InvalidOperationException: Exception thrown on request (Throw Exception)\n", shown);
+        foreach (var heading in new[] {"Snapshot properties", "Environment", "View properties"})
+          Assert.Contains("\n--- " + heading + "\n" + reported.Data[heading], shown);
         Assert.Equal(before, storedCount());
       }, file);
     }
 
     [Fact]
-    public void AGroupInTheInternalZoneShowsOnlyInInternalMode()
+    public void AGroupInTheInternalZoneAndAnInternalActionsShortcutWorkOnlyInInternalMode()
     {
       Func<ViewerUnderTest, bool> shown = viewer => viewer.MainWindow.MainMenuStrip.Items.Cast<ToolStripItem>().Any(item => item.Text == "Internal probe");
-      ViewerUnderTest.Run(viewer => Assert.False(shown(viewer)));
-      Environment.SetEnvironmentVariable(Zones.InternalModeVariable, "1");
-      try { ViewerUnderTest.Run(viewer => Assert.True(shown(viewer))); }
-      finally { Environment.SetEnvironmentVariable(Zones.InternalModeVariable, null); }
+      // Ctrl+Shift+K: Show NodeSS Counter on a recursive call; the message it shows, if any.
+      Func<ViewerUnderTest, string> counter = viewer =>
+      {
+        Focus(viewer, "Main thread", "Main()", "Walk", "Walk");
+        return ViewerUnderTest.CloseMessageBoxWhile(() => XInput.Press(viewer.MainWindow, "Control_L", "Shift_L", "k"));
+      };
+      RunOnSnapshot(viewer =>
+      {
+        Assert.False(shown(viewer));
+        Assert.Null(counter(viewer));
+        Assert.Null(viewer.Get<ActionManager>().GetExecutableAction("ShowNodeSsCounter"));
+      }, internalMode: false);
+      RunOnSnapshot(viewer =>
+      {
+        Assert.True(shown(viewer));
+        Assert.Equal("Content: 1\nCounter: 3 in Tab and Ss", counter(viewer));
+      });
     }
   }
 

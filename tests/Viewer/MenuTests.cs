@@ -175,7 +175,7 @@ namespace Tests.Viewer
       ViewerUnderTest.Run(viewer =>
       {
         ViewerUnderTest.PumpUntil(() => OpenSnapshotTests.Current(viewer) != null);
-        Assert.Equal("No such folder", ViewerUnderTest.CloseMessageBoxWhile(() => viewer.Get<ActionManager>().ExecuteAction("FailingProbe")));
+        Assert.StartsWith("System.IO.DirectoryNotFoundException: No such folder\n", ViewerUnderTest.CloseMessageBoxWhile(() => viewer.Get<ActionManager>().ExecuteAction("FailingProbe")));
         ViewerUnderTest.PumpUntil(() => false, 500);
         Assert.True(viewer.MainWindow.Visible);
         Assert.NotNull(OpenSnapshotTests.Current(viewer));

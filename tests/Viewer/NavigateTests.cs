@@ -120,11 +120,11 @@ namespace Tests.Viewer
     [Fact]
     public void ToggleBacktracesModeFlipsRelativeBacktraces()
     {
-      ViewerUnderTest.Run(viewer =>
+      ViewerUnderTest.InInternalMode(() => ViewerUnderTest.Run(viewer =>
       {
         Assert.True(viewer.Get<ActionManager>().ExecuteAction<ToggleBacktracesModeActionHandler>());
         Assert.True(viewer.Get<IFiltersManager>().ShowRelativeBacktraces.Value);
-      });
+      }));
     }
   }
 }

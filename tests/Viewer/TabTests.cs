@@ -114,23 +114,23 @@ namespace Tests.Viewer
     [Fact]
     public void CreateThreadTabOpensTheCallTreeOfTheThreadOfTheId()
     {
-      RunOnSnapshot((viewer, tracker) =>
+      ViewerUnderTest.InInternalMode(() => RunOnSnapshot((viewer, tracker) =>
       {
         Assert.Null(CreateThreadTab(viewer, "1"));
         Assert.Equal(new[] {"Home", "All threads", "Worker"}, Tabs(viewer));
         Assert.Equal(2, Active(viewer));
         Assert.Equal("100.00% Worker - 10 ms - 1 call", ((TreeView) ActiveView(tracker).Control).Nodes[0].Text);
-      });
+      }));
     }
 
     [Fact]
     public void CreateThreadTabSaysThatThereIsNoThreadOfAWrongId()
     {
-      RunOnSnapshot((viewer, tracker) =>
+      ViewerUnderTest.InInternalMode(() => RunOnSnapshot((viewer, tracker) =>
       {
         Assert.Equal("There is no thread 2 in the snapshot.", CreateThreadTab(viewer, "2"));
         Assert.Equal(new[] {"Home", "All threads"}, Tabs(viewer));
-      });
+      }));
     }
 
     [Fact]

@@ -27,6 +27,14 @@ namespace Tests.Viewer
     /// <summary>Set by a test that closes the main window itself, after it returns.</summary>
     public bool LeaveOpen { get; set; }
 
+    /// <summary>Runs the action with internal mode on: only then are the internal commands in the action system.</summary>
+    public static void InInternalMode(Action action)
+    {
+      Environment.SetEnvironmentVariable(JetBrains.Application.BuildScript.Application.Zones.Zones.InternalModeVariable, "1");
+      try { action(); }
+      finally { Environment.SetEnvironmentVariable(JetBrains.Application.BuildScript.Application.Zones.Zones.InternalModeVariable, null); }
+    }
+
     /// <summary>Each run starts from a fresh settings file, in which the user has declined usage tracking (so that the
     /// consent form does not show), and from an empty usage record.</summary>
     public static void Run(Action<ViewerUnderTest> test, params string[] args)

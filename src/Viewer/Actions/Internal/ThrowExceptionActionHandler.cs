@@ -1,6 +1,7 @@
 using System;
 using JetBrains.ActionManagement;
 using JetBrains.Application.DataContext;
+using JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu;
 using JetBrains.UI.ActionsRevised;
 using JetBrains.Util;
 using JetBrains.Util.Logging;
