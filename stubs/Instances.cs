@@ -83,7 +83,11 @@ namespace JetBrains.Application
       try
       {
         Directory.CreateDirectory(Folder);
-        File.WriteAllLines(myFile, lines);
+        // Written beside and moved over, so that a reader sees the old file or the new one whole.
+        var beside = Path.ChangeExtension(myFile, ".tmp");
+        File.WriteAllLines(beside, lines);
+        if (File.Exists(myFile)) File.Replace(beside, myFile, null);
+        else File.Move(beside, myFile);
       }
       catch (IOException e) { Logger.LogMessage(LoggingLevel.WARN, "Remote properties not published: " + e.Message); }
     }

@@ -101,6 +101,27 @@ namespace Tests.Viewer
     }
 
     [Fact]
+    public void TheDiffPlainListOfTwoRootsOfDifferentNamesSetsTheFirstRootsFunctionAgainstTheSecondsCallsOfIt()
+    {
+      ViewerUnderTest.Run(viewer =>
+      {
+        ViewerUnderTest.PumpUntil(() => OpenSnapshotTests.Current(viewer) != null);
+        var work = OpenSnapshotTests.Current(viewer).Root.Children[0].Children[0].Children[0];
+        Tabs(viewer).CreateTab(OpenSnapshotTests.Current(viewer).ComponentContainer.GetComponent<ITabRootBuilder>()
+          .CreateCallTreeNodeTabRoot(work, null, null, false), ViewType.CallTree);
+        Compare(viewer, "All threads");
+
+        var plain = (TreeView) Tabs(viewer).ActiveTabDataSink.Value.OpenView(ViewType.PlainList).View.Control;
+        Assert.Equal(new[]
+        {
+          "Sample.Program.Work(int) - own 40 ms - 70 ms - 2 calls", "System.Threading.Thread.Sleep(int) - own 30 ms - 30 ms - 2 calls",
+          "Sample.Program.Main() - own 20 ms - 170 ms - 2 calls", "Sample.Program.Idle() - own 0 ms - 0 ms - 1 call",
+          "Sample.Program.Report() - own 0 ms - 0 ms - 1 call"
+        }, plain.Nodes.Cast<TreeNode>().Select(item => item.Text));
+      }, OpenSnapshotTests.Data("threads.dtp"));
+    }
+
+    [Fact]
     public void ASnapshotAnotherViewerHoldsComparesThroughTheViewsItPublishes()
     {
       var other = OpenSnapshotTests.Data("threads.dtp");
@@ -109,13 +130,15 @@ namespace Tests.Viewer
       {
         ViewerUnderTest.Run(viewer =>
         {
-          // The views this viewer publishes while it holds threads.dtp (a tab of all threads, and a diff tab) become another
-          // viewer's.
+          // The views this viewer publishes while it holds threads.dtp (a tab of all threads, a diff tab, a merged and a
+          // public-functions tab) become another viewer's.
           ViewerUnderTest.PumpUntil(() => OpenSnapshotTests.Current(viewer) != null);
           string error;
-          var diff = OpenSnapshotTests.Current(viewer).ComponentContainer.GetComponent<ITabRootBuilder>()
-            .BuildDiffTabRoot(Thread(viewer, 0), Thread(viewer, 1), out error);
-          Tabs(viewer).CreateTab(diff, ViewType.RawView);
+          var builder = OpenSnapshotTests.Current(viewer).ComponentContainer.GetComponent<ITabRootBuilder>();
+          Tabs(viewer).CreateTab(builder.BuildDiffTabRoot(Thread(viewer, 0), Thread(viewer, 1), out error), ViewType.RawView);
+          var root = OpenSnapshotTests.Current(viewer).Root;
+          Tabs(viewer).CreateTab(builder.CreateCallTreeNodeTabRoot(root.Children[0].Children[0].Children[0], root, null, true), ViewType.CallTree);
+          Tabs(viewer).CreateTab(builder.CreateMultirootTabRoot(root.Children[0].Children[0], root), ViewType.CallTree);
           var published = Path.Combine(RemoteInstancesManager.Folder, Process.GetCurrentProcess().Id + ".txt");
           ViewerUnderTest.PumpUntil(() => File.ReadAllText(published).Contains("vs"));
           File.Copy(published, Path.Combine(RemoteInstancesManager.Folder, holder.Id + ".txt"));
@@ -124,7 +147,8 @@ namespace Tests.Viewer
 
           Assert.Equal(new[]
           {
-            "Choose Tab to Compare:", "-", "Remote snapshot threads.dtp", "All threads", "Main thread vs Worker (disabled)"
+            "Choose Tab to Compare:", "-", "Remote snapshot threads.dtp", "All threads", "Main thread vs Worker (disabled)",
+            "Sample.Program.Work(int) (merged)", "Public functions of Sample.Program.Main()"
           }, Compare(viewer, "All threads"));
           Assert.Equal("All threads vs threads.dtp: All threads", viewer.Get<ITabManager>().ActiveTab.Value.Text.Value.Text);
           string[] columns;
@@ -132,6 +156,13 @@ namespace Tests.Viewer
           Assert.Equal(new[] {"All threads", "150", "170", "+20"}, rows[0]);
           Assert.Equal(new[] {"  Worker", "50", "70", "+20"}, rows.Single(row => row[0] == "  Worker"));
           Assert.Equal(new[] {"    System.Threading.Thread.Sleep(int)", "50", "", "-50"}, rows.Single(row => row[0] == "    System.Threading.Thread.Sleep(int)"));
+          // A merged and a public-functions view are built again from the call (and the node) they were made from.
+          viewer.Get<ITabManager>().ActiveTab.Value = viewer.Get<ITabManager>().Tabs[1];
+          Compare(viewer, "Sample.Program.Work(int) (merged)");
+          Assert.Equal(new[] {"All threads / Sample.Program.Work(int)", "150", "150", "0"}, Diff(viewer, out columns)[0]);
+          viewer.Get<ITabManager>().ActiveTab.Value = viewer.Get<ITabManager>().Tabs[1];
+          Compare(viewer, "Public functions of Sample.Program.Main()");
+          Assert.Equal(new[] {"  System.Threading.Thread.Sleep(int)", "", "60", "+60"}, Diff(viewer, out columns).Last());
         }, other);
       }
       finally { Stop(holder); }

@@ -123,9 +123,17 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.PlainView
     }
 
     /// <summary>Adds the call and those under it to their functions' entries: a function's time is that of its outermost
-    /// calls (<paramref name="callers"/> are the functions the call lies within).</summary>
+    /// calls (<paramref name="callers"/> are the functions the call lies within). A comparison's two roots of different
+    /// names are added each on its own, the first's less.</summary>
     private void Collect(ICallTreeNode<IMeasureNode> call, HashSet<object> callers, Dictionary<object, FunctionEntry> functions)
     {
+      var pair = call as DiffNode;
+      if (pair != null && pair.First != null && pair.Second != null && pair.First.Data.Name != pair.Second.Data.Name)
+      {
+        Collect(new DiffNode(null, pair.First, null), callers, functions);
+        Collect(new DiffNode(null, null, pair.Second), callers, functions);
+        return;
+      }
       var id = call.FunctionKey();
       var callees = CalleesOf(call).ToList();
       var outermost = id != null && callers.Add(id);

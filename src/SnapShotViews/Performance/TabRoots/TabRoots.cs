@@ -49,6 +49,11 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.TabRoots
     public string Name { get; private set; }
     public string ShortName { get { return Name; } }
     public ICallTreeNode<IMeasureNode> RootNode { get; private set; }
+
+    /// <summary>The call a merged or multi-functional root was opened on; null for a root in the call tree.</summary>
+    public ICallTreeNode<IMeasureNode> Call { get; set; }
+    /// <summary>The node under which a merged root's calls were found.</summary>
+    public ICallTreeNode<IMeasureNode> Host { get; set; }
   }
 
   /// <summary>A tab whose roots are several functions: the children of its <see cref="MultirootNode"/>.</summary>
@@ -88,7 +93,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.TabRoots
     public ITabRoot CreateCallTreeNodeTabRoot(ICallTreeNode<IMeasureNode> node, ICallTreeNode<IMeasureNode> hostNode, ISnapshotView view, bool merged)
     {
       if (!merged) return new CallTreeNodeTabRoot(node.Data.Name, node);
-      return new CallTreeNodeTabRoot(node.Data.Name + " (merged)", Merge(null, CallsOf(hostNode, node.Data.FunctionId).ToList()));
+      return new CallTreeNodeTabRoot(node.Data.Name + " (merged)", Merge(null, CallsOf(hostNode, node.Data.FunctionId).ToList())) {Call = node, Host = hostNode};
     }
 
     public bool CanCreateMultirootTabRoot(ICallTreeNode<IMeasureNode> node, ICallTreeNode<IMeasureNode> hostNode)
@@ -101,7 +106,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.TabRoots
       var root = new MultirootNode("Public functions of " + node.Data.Name, node.Data.TotalTime);
       foreach (var function in PublicFunctions(node))
         Merge(root, CallsOf(node, function).ToList());
-      return new MultiFunctionalTabRoot(root.Name, root);
+      return new MultiFunctionalTabRoot(root.Name, root) {Call = node};
     }
 
     public ITabRoot BuildDiffTabRoot(ITabRoot first, ITabRoot second, out string error)
