@@ -92,7 +92,7 @@ namespace Tests.Viewer
     }
 
     [Fact]
-    public void ASnapshotOfThePreviousVersionIsConvertedBesideItAndOpened()
+    public void ASnapshotOfThePreviousVersionIsConvertedBesideItAndOpenedAlsoAgain()
     {
       var path = Data("previous.dtp");
       ViewerUnderTest.Run(viewer =>
@@ -103,6 +103,9 @@ namespace Tests.Viewer
         Assert.True(File.Exists(converted));
         Assert.Equal(converted, Current(viewer).IndexFile.FullPath);
         Assert.Equal(2, Current(viewer).Root.Children.Count);
+        viewer.Get<ISnapshotManager>().Close();
+        Assert.Null(Open(viewer, path, out result));
+        Assert.Equal(converted, Current(viewer).IndexFile.FullPath);
       });
     }
 

@@ -65,6 +65,7 @@ namespace Tests.Viewer
       {
         Focus(tracker, "Main thread");
         Assert.False(Run<OpenNewTabActionHandler>(viewer));
+        Assert.False(Run<OpenNewMultirootPublicFunctionsTabActionHandler>(viewer));
         Focus(tracker, Parse);
         Assert.True(Run<OpenNewTabActionHandler>(viewer));
         Assert.Equal(2, Active(viewer));

@@ -122,8 +122,8 @@ namespace JetBrains.dotTrace.Viewer.Impl
                       return;
                     }
                   });
-                  indexFile = outputFile;
                 }
+                indexFile = outputFile;
               }
 
               break;

@@ -93,7 +93,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.TabRoots
 
     public bool CanCreateMultirootTabRoot(ICallTreeNode<IMeasureNode> node, ICallTreeNode<IMeasureNode> hostNode)
     {
-      return node != null && PublicFunctions(node).Any();
+      return node != null && node.Data.FunctionId.Value != 0 && PublicFunctions(node).Any();
     }
 
     public ITabRoot CreateMultirootTabRoot(ICallTreeNode<IMeasureNode> node, ICallTreeNode<IMeasureNode> hostNode)
