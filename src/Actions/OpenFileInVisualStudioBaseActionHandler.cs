@@ -93,10 +93,8 @@ namespace JetBrains.SourceView.SourceViewUI.Actions
                                                                                                  IDevenvGatewayInstance devenvGateway = TryFindAliveDevenvWithFile(lifetime, vsGateway, filename);
                                                                                                  if (devenvGateway != null)
                                                                                                  {
-                                                                                                   devenvGateway.OpenInEditor(filename.FullPath, filenameProvider.Line, 0);
+                                                                                                   devenvGateway.OpenInEditor(filename.FullPath, 0, 0);
                                                                                                  }
-                                                                                                 else
-                                                                                                   MessageBox.ShowInfo("No running Visual Studio has " + filename.Name + " open.");
                                                                                                });
                                                                              });
     }

@@ -48,7 +48,7 @@ namespace JetBrains.dotTrace.Actions
 
       Logger.LogMessage(result);
 
-      MessageBox.ShowInfo(result.Length == 0 ? "The running-object table holds no entries." : result);
+      MessageBox.ShowInfo(result);
     }
 
     #endregion

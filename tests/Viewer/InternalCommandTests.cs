@@ -181,7 +181,9 @@ namespace Tests.Viewer
         ViewerUnderTest.PumpUntil(() => monitor.Controls.Find("Focused", true)[0].Text.StartsWith("CallTree (TreeView)"), 3000);
         Assert.StartsWith("CallTree (TreeView) < ", monitor.Controls.Find("Focused", true)[0].Text);
         monitor.Close();
-        Assert.Equal("The running-object table holds no entries.", Run(viewer, "ShowRot")[1]);
+        var logged = File.ReadAllText(Logger.LogFile).Length;
+        Assert.Equal("", Run(viewer, "ShowRot")[1]);
+        Assert.Matches(@"(?m)^\d\d:\d\d:\d\d\.\d{3} INFO \r?$", File.ReadAllText(Logger.LogFile).Substring(logged));
       }, new[] {OpenSnapshotTests.Data("internal.dtp")}, "InternalCommandTests.Entry=stored", "ActivityTrackingSettings.State=Denied");
     }
 

@@ -140,15 +140,15 @@ namespace Tests.Viewer
     }
 
     [Fact]
-    public void OpenInVisualStudioFindsNoRunningVisualStudioAndSaysSo()
+    public void OpenInVisualStudioFindsNoRunningVisualStudioAndStaysDisabled()
     {
       RunOnSnapshot((viewer, view) =>
       {
         Focus(view, 3);
         var manager = viewer.Get<ActionManager>();
         Assert.False(manager.ExecuteAction(ActionManager.IdOf(typeof(OpenFileInVisualStudioBaseActionHandler))));
-        var message = ViewerUnderTest.CloseMessageBoxWhile(() => manager.ExecuteActionUnsafe(manager.GetExecutableAction(ActionManager.IdOf(typeof(OpenFileInVisualStudioBaseActionHandler)))));
-        Assert.Equal("No running Visual Studio has Program.cs open.", message);
+        ViewerUnderTest.PumpUntil(() => false, 300);
+        Assert.False(manager.ExecuteAction(ActionManager.IdOf(typeof(OpenFileInVisualStudioBaseActionHandler))));
       });
     }
 
