@@ -68,7 +68,8 @@ namespace JetBrains.Application.UI.ActionSystem.ActionBar
     {
       var item = toolbar ? (ToolStripItem) new ToolStripButton(action.Text) : new ToolStripMenuItem(action.Text);
       item.Tag = action;
-      item.Click += (sender, e) => myActionManager.ExecuteAction(action.Id);
+      // A click runs its command inside the re-entrancy guard, as a shortcut does.
+      item.Click += (sender, e) => JetBrains.Threading.ReentrancyGuard.Current.ExecuteOrQueue(action.Id, () => myActionManager.ExecuteAction(action.Id));
       var menuItem = item as ToolStripMenuItem;
       foreach (var shortcut in action.GetShortcuts(JetBrains.UI.ActionSystem.ShortcutManager.ShortcutScheme.Idea))
         if (menuItem != null && menuItem.ShortcutKeyDisplayString == null) menuItem.ShortcutKeyDisplayString = shortcut;

@@ -2,7 +2,7 @@
 // reporters attached to the log store each logged exception in a folder and hand it to a report service. Each
 // exception first gets the data of the report data providers, those handed in and those the component container
 // composed; it is stored unless a composed storage behaviour says not to, and the composed application trait may
-// override the report mode and strategy. The message box report service shows the user the whole report.
+// override the report mode and strategy. The message box report service shows the user the report without the stack trace.
 using System;
 using System.IO;
 using System.Linq;
@@ -31,10 +31,11 @@ namespace JetBrains.Application.ExceptionReport
     public static void AddData(this Exception exception, string heading, string text) { exception.Data[heading] = text; }
     public static void AddData(this Exception exception, string heading, Func<string> text) { exception.AddData(heading, text()); }
 
-    /// <summary>The exception's report: the exception, then each block of data attached to it under its heading.</summary>
-    public static string ReportText(this Exception exception)
+    /// <summary>The exception's report: the exception (with its stack trace, or only its type and message), then each
+    /// block of data attached to it under its heading.</summary>
+    public static string ReportText(this Exception exception, bool stackTrace = true)
     {
-      return exception + string.Concat(exception.Data.Keys.Cast<object>().Select(key => "\n--- " + key + "\n" + exception.Data[key]));
+      return (stackTrace ? exception.ToString() : exception.GetType().FullName + ": " + exception.Message) + string.Concat(exception.Data.Keys.Cast<object>().Select(key => "\n--- " + key + "\n" + exception.Data[key]));
     }
   }
   public interface IExceptionStorageLocator { string Folder { get; } }
@@ -163,12 +164,13 @@ namespace JetBrains.UI.ExceptionReport
 {
   using JetBrains.Application.ExceptionReport;
 
-  /// <summary>Shows the user the exception's report: the exception and each block of data attached to it, under its heading.</summary>
+  /// <summary>Shows the user the exception's type and message and each block of data attached to it, under its heading;
+  /// the stack trace stays in the stored report.</summary>
   public class MessageBoxExceptionReportService : IExceptionReportService
   {
     public void Report(Exception exception)
     {
-      System.Windows.Forms.MessageBox.Show(exception.ReportText(), "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+      System.Windows.Forms.MessageBox.Show(exception.ReportText(false), "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
     }
   }
 }

@@ -20,7 +20,7 @@ namespace Tests.Viewer
 
     /// <summary>Runs the action, answering each dialog it shows: an open or save dialog with the next path (null cancels
     /// it), any other form by the button of the next text; the titles and messages shown, in order.</summary>
-    private static List<string> AnswerWhile(Action action, params string[] answers)
+    internal static List<string> AnswerWhile(Action action, params string[] answers)
     {
       // Mono's file dialogs start in the desktop folder and refuse every name where it does not exist.
       System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));

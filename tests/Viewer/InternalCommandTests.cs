@@ -208,6 +208,7 @@ namespace Tests.Viewer
         Assert.Equal("Command line: \nOS: \nProfiler: 0.0\n.NET runtime: \n", reported.Data["Environment"]);
         Assert.Equal("Tab: All threads/CallTree\n", reported.Data["View properties"]);
         Assert.StartsWith("System.InvalidOperationException: Exception thrown on request (Throw Exception)\n", shown);
+        Assert.DoesNotContain(" at ", shown);
         foreach (var heading in new[] {"Snapshot properties", "Environment", "View properties"})
           Assert.Contains("\n--- " + heading + "\n" + reported.Data[heading], shown);
         Assert.Equal(before, storedCount());

@@ -6,6 +6,7 @@ using JetBrains.Application.BuildScript.Application.Zones;
 using JetBrains.DataFlow;
 using JetBrains.dotTrace.SnapShotApi;
 using JetBrains.dotTrace.SnapShotViews.Performance;
+using JetBrains.dotTrace.SnapshotsManagement;
 using Xunit;
 
 namespace Tests.Viewer
@@ -107,24 +108,31 @@ namespace Tests.Viewer
     [Fact]
     public void AClickOnAMenuItemOrAToolbarButtonRunsItsCommandAndTheItemShowsTheTextItsUpdateSets()
     {
+      var path = OpenSnapshotTests.Data("sample.dtp");
       ViewerUnderTest.Run(viewer =>
       {
-        ViewerUnderTest.PumpUntil(() => OpenSnapshotTests.Current(viewer) != null);
+        var top = viewer.MainWindow.MainMenuStrip.Items;
+        var toolbar = viewer.MainWindow.Controls.OfType<ToolStrip>().Single(t => !(t is MenuStrip));
+        // Open Snapshot runs inside the re-entrancy guard from a toolbar button as from a menu item.
+        FileCommandTests.AnswerWhile(() => Item(toolbar.Items, "Open Snapshot").PerformClick(), path);
+        Assert.Equal(path, OpenSnapshotTests.Current(viewer).IndexFile.FullPath);
+        viewer.Get<ISnapshotManager>().Close();
+        FileCommandTests.AnswerWhile(() => Item(Open(top, "&File").DropDownItems, "Open Snapshot").PerformClick(), path);
+        ((ToolStripMenuItem) Item(top, "&File")).HideDropDown();
+        Assert.Equal(path, OpenSnapshotTests.Current(viewer).IndexFile.FullPath);
         var view = Lifetimes.Using(lifetime => viewer.Get<ActionManager>().DataContexts.CreateOnActiveControl(lifetime).GetData(PerformanceDataConstants.SnapshotView));
         view.FocusedNode = view.FocusedNode.Children.First().Children.First();
-        var top = viewer.MainWindow.MainMenuStrip.Items;
         Item(Open(top, "&Edit").DropDownItems, "Filter functions from assembly 'Sample.dll'").PerformClick();
         Assert.Equal("Don't filter functions from assembly 'Sample.dll'", Texts(Open(top, "&Edit").DropDownItems).Last());
         ((ToolStripMenuItem) Item(top, "&Edit")).HideDropDown();
 
-        var toolbar = viewer.MainWindow.Controls.OfType<ToolStrip>().Single(t => !(t is MenuStrip));
         var zero = (ToolStripButton) Item(toolbar.Items, "Show &Calls Consuming 0%");
         ViewerUnderTest.PumpUntil(() => zero.Checked, 2000);
         zero.PerformClick();
         Assert.True(viewer.Get<IFiltersManager>().FilterZeroPercent.Value);
         ViewerUnderTest.PumpUntil(() => !zero.Checked, 2000);
         Assert.False(zero.Checked);
-      }, OpenSnapshotTests.Data("sample.dtp"));
+      });
     }
 
     [Fact]

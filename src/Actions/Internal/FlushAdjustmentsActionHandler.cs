@@ -19,8 +19,7 @@ namespace JetBrains.dotTrace.Actions.Internal
     {
       var snapshot = context.GetData(DataConstants.Snapshot);
       var gainManager = snapshot.ComponentContainer.TryGetComponent<GainManager>();
-      if (gainManager != null)
-        gainManager.RemoveAllGains();
+      gainManager.RemoveAllGains();
     }
   }
 }

@@ -1,7 +1,7 @@
 using JetBrains.ActionManagement;
 using JetBrains.Annotations;
 using JetBrains.Application.DataContext;
-using JetBrains.dotTrace.Viewer.Impl;
+using JetBrains.dotTrace.Impl;
 using JetBrains.dotTrace.SnapshotsManagement;
 using JetBrains.UI.Application;
 using JetBrains.Util;
@@ -34,7 +34,7 @@ namespace JetBrains.dotTrace.Actions.OpenActions
         FileSystemPath path = FileSystemPath.TryParse(dialog.FileName);
         if (path != null)
         {
-          opener.Open(path, isTemporary: false);
+          opener.Open(path, false);
         }
       }
     }

@@ -27,8 +27,7 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
         {
             PerformanceSnapshot snapshot = context.GetData(DataConstants.Snapshot);
             GainManager manager = snapshot.ComponentContainer.TryGetComponent<GainManager>();
-            if (manager != null)
-                manager.RemoveAllGains();
+            manager.RemoveAllGains();
         }
     }
 }
