@@ -41,11 +41,14 @@ namespace JetBrains.Application.DataContext
       return new Context(this, FocusedControl());
     }
 
+    /// <summary>A context on the innermost control of the active form at the point.</summary>
     public IDataContext CreateAtScreenPoint(Lifetime lifetime, System.Windows.Point point)
     {
-      var form = ActiveForm();
-      var control = form == null ? null : form.GetChildAtPoint(form.PointToClient(new System.Drawing.Point((int) point.X, (int) point.Y)));
-      return new Context(this, control ?? form);
+      var screenPoint = new System.Drawing.Point((int) point.X, (int) point.Y);
+      Control control = ActiveForm();
+      for (var child = control; child != null; child = child.GetChildAtPoint(child.PointToClient(screenPoint)))
+        control = child;
+      return new Context(this, control);
     }
 
     /// <summary>Without a window manager (under Xvfb) no form is reported active: the form holding the focus stands for it.</summary>

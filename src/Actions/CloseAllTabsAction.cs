@@ -13,14 +13,16 @@ namespace JetBrains.dotTrace.Actions
       ActionPresentation presentation,
       DelegateUpdate nextUpdate)
     {
-      return context.GetComponent<IUiManager.ITabManager>().Tabs.Any(tab => tab.CanBeClosed.Value);
+      IUiManager.ITabManager tabManager = context.GetComponent<IUiManager.ITabManager>();
+      return tabManager.Tabs.Any(tab => tab != tabManager.ActiveTab.Value && tab.CanBeClosed.Value);
     }
 
     public void Execute(IDataContext context, DelegateExecute nextExecute)
     {
       IUiManager.ITabManager tabManager = context.GetComponent<IUiManager.ITabManager>();
-      while (tabManager.Tabs.Any(tab => tab.CanBeClosed.Value))
-        tabManager.Tabs.First(tab => tab.CanBeClosed.Value).Close();
+      IUiManager.ITab thisTab = tabManager.ActiveTab.Value;
+      while (tabManager.Tabs.Any(tab => tab != thisTab && tab.CanBeClosed.Value))
+        tabManager.Tabs.First(tab => tab != thisTab && tab.CanBeClosed.Value).Close();
     }
   }
 }

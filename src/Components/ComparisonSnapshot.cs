@@ -125,7 +125,7 @@ namespace JetBrains.dotTrace.Components
           });
           if (remoteView.IsDiffView)
           {
-            item.Style = MenuItemStyle.NORMAL;
+            item.Style = MenuItemStyle.DISABLED;
             item.Tooltip = "This view does not support compare operation";
           }
           items.Add(item);
@@ -155,7 +155,10 @@ namespace JetBrains.dotTrace.Components
       if (!succeeded)
         return;
       if (error != null)
+      {
         MessageBox.ShowError(error);
+        return;
+      }
 
       ITabRoot tabRoot = remoteView.CreateRoot(snapshot);
       if (tabRoot == null)

@@ -138,6 +138,9 @@ namespace JetBrains.dotTrace.Components
             myState = State.IME;
             break;
           }
+          // A key that is not the composition key ends the input method's composition.
+          if (myState == State.IME)
+            myState = State.ReadingFirstShortcut;
 
           Keys keys = GetKeys(m.WParam, m.LParam);
           KeyboardShortcut shortcut = new KeyboardShortcut(keys, myModifiers);
@@ -240,20 +243,20 @@ namespace JetBrains.dotTrace.Components
           break;
 
         case WindowsMessages.WM_LBUTTONDOWN:
-          ProcessMouseClick(MouseButtons.Left, m.LParam, ref capture, ref flushMessages);
+          ProcessMouseClick(MouseButtons.Left, m.HWnd, m.LParam, ref capture, ref flushMessages);
           break;
 
         case WindowsMessages.WM_RBUTTONDOWN:
-          ProcessMouseClick(MouseButtons.Right, m.LParam, ref capture, ref flushMessages);
+          ProcessMouseClick(MouseButtons.Right, m.HWnd, m.LParam, ref capture, ref flushMessages);
           break;
 
         case WindowsMessages.WM_MBUTTONDOWN:
-          ProcessMouseClick(MouseButtons.Middle, m.LParam, ref capture, ref flushMessages);
+          ProcessMouseClick(MouseButtons.Middle, m.HWnd, m.LParam, ref capture, ref flushMessages);
           break;
 
         case WindowsMessages.WM_XBUTTONDOWN:
           MouseButtons xButton = (m.WParam.ToInt32() & 0x20) != 0 ? MouseButtons.XButton1 : MouseButtons.XButton2;
-          ProcessMouseClick(xButton, m.LParam, ref capture, ref flushMessages);
+          ProcessMouseClick(xButton, m.HWnd, m.LParam, ref capture, ref flushMessages);
           break;
       }
 
@@ -267,17 +270,19 @@ namespace JetBrains.dotTrace.Components
       return !capture;
     }
 
-    private void ProcessMouseClick(MouseButtons button, IntPtr lParam, ref bool bDispatchFurther, ref bool bFlushMessages)
+    private void ProcessMouseClick(MouseButtons button, IntPtr hWnd, IntPtr lParam, ref bool bDispatchFurther, ref bool bFlushMessages)
     {
-      // Read mouse coordinates stored in LPARAM
+      // Read mouse coordinates stored in LPARAM: relative to the client area of the window clicked, taken to the screen
       uint l = unchecked ((uint)(int)lParam);
       int x = (int)(l & 0xffff);
       int y = (int)((l >> 16) & 0xffff);
+      Control window = Control.FromChildHandle(hWnd);
+      System.Drawing.Point point = window != null ? window.PointToScreen(new System.Drawing.Point(x, y)) : new System.Drawing.Point(x, y);
       StandaloneSchemeEntry entry = CurrentEnry;
       IExecutableAction action = null;
       Lifetimes.Using(lifetime =>
                       {
-                        IDataContext dataContext = ActionManager.DataContexts.CreateAtScreenPoint(lifetime, new System.Windows.Point(x, y));
+                        IDataContext dataContext = ActionManager.DataContexts.CreateAtScreenPoint(lifetime, new System.Windows.Point(point.X, point.Y));
                         IList<MouseClickShortcut> shortcuts = entry.GetMouseShortcutsByKeyboardModifiers(myModifiers);
                         action = null;
                         foreach (MouseClickShortcut shortcut in shortcuts)

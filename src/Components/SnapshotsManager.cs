@@ -85,7 +85,7 @@ namespace JetBrains.dotTrace.Components
       }
       if (propertyName == "SnapshotFullPath")
       {
-        return snapshot == null ? null : snapshot.LastSavedLocation.Value.FullPath;
+        return snapshot == null ? null : snapshot.LastSavedLocation.Value?.FullPath;
       }
       if (propertyName == "SnapshotType")
       {

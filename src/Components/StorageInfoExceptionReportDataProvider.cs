@@ -41,7 +41,7 @@ namespace JetBrains.dotTrace.Components
     {
       StringBuilder data = new StringBuilder();
 
-      PerformanceSnapshot ps = (PerformanceSnapshot) mySnapshotManager.CurrentSnapshot.Value;
+      PerformanceSnapshot ps = mySnapshotManager.CurrentSnapshot.Value as PerformanceSnapshot;
       if (ps != null)
       {
         FileSystemPath indexFile = ps.IndexFile;

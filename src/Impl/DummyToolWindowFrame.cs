@@ -21,6 +21,7 @@ namespace JetBrains.dotTrace.Impl
                                Width = toolWindowDescriptor.InitialWidth > 0 ? toolWindowDescriptor.InitialWidth : 500,
                                Height = toolWindowDescriptor.InitialHeight > 0 ? toolWindowDescriptor.InitialHeight : 400
                            };
+            lifetime.AddAction(myWindow.Dispose);
 
             myCurrentControl.Change.Advise(lifetime,
                                            (args) =>
@@ -30,6 +31,7 @@ namespace JetBrains.dotTrace.Impl
                                                        myWindow.Controls.Clear();
                                                        return;
                                                    }
+                                                   myWindow.Controls.Clear();
                                                    myWindow.Controls.Add(args.GetNewOrNull());
                                                });
 

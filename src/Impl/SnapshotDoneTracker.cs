@@ -1,5 +1,7 @@
 using JetBrains.Application;
 using JetBrains.ComponentModel;
+using JetBrains.dotTrace.LaunchingServices;
+using JetBrains.dotTrace.SnapshotsManagement;
 using JetBrains.Profiler.ExternalLauncher;
 using JetBrains.DataFlow;
 using JetBrains.Threading;
@@ -21,7 +23,8 @@ namespace JetBrains.dotTrace.Impl
       myDisposables.Add(Shell.Instance.GetComponent<IExternalLauncher>().SnapShotDone.Advise(obj =>
         Shell.Instance.PrimaryDispatcher.BeginInvoke("Snapshot opening", delegate
             {
-                ReentrancyGuard.Current.ExecuteOrQueue("OpenSnapshot", () => SnapShotUtil.Open(obj.IndexFile, true));
+                ReentrancyGuard.Current.ExecuteOrQueue("OpenSnapshot", () => SnapShotUtil.Open(Shell.Instance.GetComponent<ISnapshotManager>(), Shell.Instance.GetComponent<IThreading>(),
+                  Shell.Instance.GetComponent<StrategyConstants>(), obj.IndexFile, true));
             })));
     }
   }

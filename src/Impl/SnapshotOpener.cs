@@ -98,11 +98,14 @@ namespace JetBrains.dotTrace.Impl
                                 convertor.Load(indexFile, outputFile, progress);
                             } catch (Exception e)
                             {
+                                System.IO.File.Delete(outputFile.FullPath);
                                 MessageBox.ShowError("Failed to perform convertor for snapshot data from the previous version of Profiler: "+e.Message, string.Empty);
                             }
                         });
-                        indexFile = outputFile;
+                        if (outputFile.Exists == FileSystemPath.Existence.Missing)
+                            return;
                     }
+                    indexFile = outputFile;
                 }
                 else if (probeResult == ProbingSnapshotReader.ProbeResult.CancelReading)
                 {
@@ -125,7 +128,7 @@ namespace JetBrains.dotTrace.Impl
                 }
                 args.Append('"').Append(indexFile).Append('"');
 
-                Process.Start(Consts.ViewerPath.FileAccessPath, args.ToString());
+                Process.Start(Consts.ViewerPath, args.ToString());
             }
         }
 

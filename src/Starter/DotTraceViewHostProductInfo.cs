@@ -42,8 +42,13 @@ namespace JetBrains.dotTrace.Starter
     {
       get
       {
-        return Imaging.CreateBitmapSourceFromHBitmap(DotTraceClipart.ProductAboutBox.GetHbitmap(), System.IntPtr.Zero,
-          Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+        var hBitmap = DotTraceClipart.ProductAboutBox.GetHbitmap();
+        try
+        {
+          return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, System.IntPtr.Zero,
+            Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+        }
+        finally { DeleteObject(hBitmap); }
       }
     }
 
@@ -51,9 +56,18 @@ namespace JetBrains.dotTrace.Starter
     {
       get
       {
-        return Imaging.CreateBitmapSourceFromHBitmap(DotTraceClipart.ProductAboutBoxHighDpi.GetHbitmap(), System.IntPtr.Zero,
-          Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+        var hBitmap = DotTraceClipart.ProductAboutBoxHighDpi.GetHbitmap();
+        try
+        {
+          return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, System.IntPtr.Zero,
+            Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+        }
+        finally { DeleteObject(hBitmap); }
       }
     }
+
+    /// <summary>Releases the bitmap handle that GetHbitmap made, once the image source holds its own copy.</summary>
+    [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+    private static extern bool DeleteObject(System.IntPtr hObject);
   }
 }

@@ -105,6 +105,8 @@ namespace Tests.Viewer
       File.WriteAllText(text, "not a snapshot");
       var broken = Path.Combine(Path.GetDirectoryName(text), "broken.dtp");
       File.WriteAllText(broken, "DTPF 2\n[calltree Main]\n1 x 1\n");
+      var damaged = Path.Combine(Path.GetDirectoryName(text), "damaged.dtp");
+      File.WriteAllText(damaged, "DTPF 1\n[bogus]\n");
       ViewerUnderTest.Run(viewer =>
       {
         bool result;
@@ -112,6 +114,9 @@ namespace Tests.Viewer
         Assert.True(result);
         Assert.StartsWith("Cannot read snapshot file\nBad call-tree line", Open(viewer, broken, out result));
         Assert.StartsWith("Cannot read snapshot file\n", Open(viewer, text + ".missing", out result));
+        // A file of the previous version that fails to convert opens nothing and leaves no converted copy.
+        Assert.Equal("Failed to perform convertor for snapshot data from the previous version of Profiler: Unknown section 'bogus'", Open(viewer, damaged, out result));
+        Assert.False(File.Exists(Path.ChangeExtension(damaged, "Converted.dtp")));
         Assert.Null(Current(viewer));
       });
     }

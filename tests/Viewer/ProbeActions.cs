@@ -57,10 +57,11 @@ namespace Tests.Viewer
     public void Execute(IDataContext context, JetBrains.ActionManagement.DelegateExecute nextExecute) { Probe.Log.Add("handled"); nextExecute(); }
   }
 
+  /// <summary>Enabled on a text box with text at the point clicked.</summary>
   [Action("Click probe", Id = 90003, IdeaShortcuts = new[] {"MiddleClick"})]
   public class ClickProbeAction : IExecutableAction
   {
-    public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate) { return true; }
+    public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate) { return !string.IsNullOrEmpty(Probe.Of(context)); }
     public void Execute(IDataContext context, DelegateExecute nextExecute) { Probe.Log.Add("click"); }
   }
 

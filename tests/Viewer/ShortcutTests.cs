@@ -77,6 +77,13 @@ namespace Tests.Viewer
         Assert.Empty(Probe.Log);
         Assert.Contains(Keys.Escape, keys);
 
+        // A key after an input method's composition key (229) is read as a shortcut again.
+        var box = Probe.Focus(viewer, "escape");
+        var composition = Message.Create(box.Handle, 0x100, (System.IntPtr) 229, System.IntPtr.Zero);
+        viewer.Get<JetBrains.dotTrace.Components.DotTraceShortcutsHandler>().PreFilterMessage(ref composition);
+        XInput.Press(viewer.MainWindow, "Escape");
+        Assert.Equal(new[] {"escape"}, Probe.Log);
+
         // The viewer's Escape command runs what the Escape key is bound to.
         Probe.Focus(viewer, "bound");
         var menu = (ToolStripMenuItem) viewer.MainWindow.MainMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "&Probe");
@@ -90,7 +97,9 @@ namespace Tests.Viewer
     {
       ViewerUnderTest.Run(viewer =>
       {
-        Probe.Focus(viewer, "tree");
+        Probe.Focus(viewer, "tree").Multiline = true;
+        // Away from the screen's origin, so that the click's point in the control clicked is not its point on the screen.
+        viewer.MainWindow.Bounds = new System.Drawing.Rectangle(500, 400, 400, 300);
         XInput.Click(viewer.MainWindow, 1);
         Assert.Empty(Probe.Log);
         XInput.Click(viewer.MainWindow, 2);

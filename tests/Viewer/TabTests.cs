@@ -172,8 +172,12 @@ namespace Tests.Viewer
         XInput.Press(viewer.MainWindow, "Control_L", "F4");
         Assert.Equal(new[] {"Home", "All threads", "App.Worker.Parse() (merged)"}, Tabs(viewer));
         Assert.Equal(1, Active(viewer));
-        XInput.Press(viewer.MainWindow, "Alt_L", "Right");
+        Run<OpenNewTabActionHandler>(viewer);
+        viewer.Get<ITabManager>().ActiveTab.Value = viewer.Get<ITabManager>().Tabs[2];
         XInput.Press(viewer.MainWindow, "Control_L", "Shift_L", "F4");
+        Assert.Equal(new[] {"Home", "All threads", "App.Worker.Parse() (merged)"}, Tabs(viewer));
+        Assert.False(Run<TabCloseAllButThisAction>(viewer));
+        XInput.Press(viewer.MainWindow, "Control_L", "F4");
         Assert.Equal(new[] {"Home", "All threads"}, Tabs(viewer));
         Assert.False(Run<TabCloseThisAction>(viewer));
       });

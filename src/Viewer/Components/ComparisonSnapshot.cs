@@ -222,6 +222,7 @@ namespace JetBrains.dotTrace.Viewer.Components
       var anotherRoot = remoteView.CreateRoot(remoteSnapshot);
       if (anotherRoot == null)
       {
+        remoteViewLifetime.Terminate();
         ShowDiffFailedError("Can not recreate a remote view. Possibly you have specified the diff result tab");
         return;
       }
@@ -230,6 +231,7 @@ namespace JetBrains.dotTrace.Viewer.Components
       var diffRoot = myTabRootBuilder.BuildDiffTabRoot(activeRoot, anotherRoot, out error);
       if (diffRoot == null)
       {
+        remoteViewLifetime.Terminate();
         ShowDiffFailedError(error);
         return;
       }

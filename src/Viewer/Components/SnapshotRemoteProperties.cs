@@ -37,7 +37,7 @@ namespace JetBrains.dotTrace.Viewer.Components
       remotePropertyRegistrator.Register(lifetime, "Snapshot",
         () => shot.PresentableName);
       remotePropertyRegistrator.Register(lifetime, "SnapshotFullPath",
-        () => shot.LastSavedLocation.Value.FullPath);
+        () => shot.LastSavedLocation.Value?.FullPath);
       remotePropertyRegistrator.Register(lifetime, "SnapshotType",
         () => shot.IsSamplingMode ? SamplingMode : TracingMode);
     }

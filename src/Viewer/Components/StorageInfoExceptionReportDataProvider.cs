@@ -2,9 +2,9 @@
  * Adds details about the current snapshot to exception reports: a branch entry, then the snapshot
  * properties, the recorded environment, and the active tab with its view type. Each section is
  * written into one reused builder that is cleared first and then attached under its own heading.
- * The sections stop at the first missing piece: with no current snapshot only the branch entry is
- * added, and with no tab tracker or no active tab the view section is left out. A second component
- * reports that exceptions are not stored.
+ * The sections stop at the first missing piece: with no current performance snapshot only the
+ * branch entry is added, and with no tab tracker or no active tab the view section is left out. A
+ * second component reports that exceptions are not stored.
  */
 using System;
 using System.Text;
@@ -41,7 +41,7 @@ namespace JetBrains.dotTrace.Viewer.Components
       ex.AddData("Branch",
         () => "");
 
-      var snapshot = (PerformanceSnapshot) mySnapshotManager.CurrentSnapshot.Value;
+      var snapshot = mySnapshotManager.CurrentSnapshot.Value as PerformanceSnapshot;
       if (snapshot == null)
         return;
 

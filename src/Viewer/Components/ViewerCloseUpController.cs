@@ -44,11 +44,13 @@ namespace JetBrains.dotTrace.Viewer.Components
       {
         if (IsTempStorageFile(value) && myAskMoreSetting.Value)
         {
-          var confirmationForm = new ExportOnExitConfirmationForm();
-          var dlgRes = confirmationForm.ShowDialog(_mainWnd);
-          if (dlgRes == DialogResult.Yes)
-            _mgr.SaveSnapshotAs(value);
-          myAskMoreSetting.Value = !confirmationForm.IsDontShowAgainChecked;
+          using (var confirmationForm = new ExportOnExitConfirmationForm())
+          {
+            var dlgRes = confirmationForm.ShowDialog(_mainWnd);
+            if (dlgRes == DialogResult.Yes)
+              _mgr.SaveSnapshotAs(value);
+            myAskMoreSetting.Value = !confirmationForm.IsDontShowAgainChecked;
+          }
         }
       }
       return true;

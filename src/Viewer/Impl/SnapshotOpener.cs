@@ -115,13 +115,16 @@ namespace JetBrains.dotTrace.Viewer.Impl
                     }
                     catch (Exception conversionException)
                     {
-                      // A conversion error is shown from inside the task and only ends the task
-                      // body.
+                      // A conversion error is shown from inside the task and leaves no partial
+                      // copy behind, so that the open below stops.
+                      System.IO.File.Delete(outputFile.FullPath);
                       mySnapshotMgrUi.ShowError("Failed to perform convertor for snapshot data from the previous version of Profiler: " +
                                                 conversionException.Message);
                       return;
                     }
                   });
+                  if (outputFile.Exists == FileSystemPath.Existence.Missing)
+                    return true;
                 }
                 indexFile = outputFile;
               }

@@ -109,7 +109,11 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.ClipboardActions
             }
             this.myBoxConvertor.SelectionFont = font;
           }
-          return this.myBoxConvertor.Rtf;
+          string rtf = this.myBoxConvertor.Rtf;
+          this.myBoxConvertor.Dispose();
+          foreach (Font usedFont in dictionary.Values)
+            usedFont.Dispose();
+          return rtf;
         }
       }
 
