@@ -76,7 +76,7 @@ namespace JetBrains.Application.ExceptionReport
   {
     private readonly IExceptionStorageLocator myLocator;
 
-    public ExceptionManager(Lifetime lifetime, IExceptionStorageLocator locator, IApplicationDescriptor descriptor, object a, object b, object c)
+    public ExceptionManager(Lifetime lifetime, IExceptionStorageLocator locator, IApplicationDescriptor descriptor, object unused1, object unused2, object unused3)
     {
       myLocator = locator;
     }

@@ -45,8 +45,8 @@ namespace JetBrains.Application.BuildScript.Application.Zones
     public static bool IsIncluded(Type type)
     {
       var marker = (ZoneMarkerAttribute) Attribute.GetCustomAttribute(type, typeof(ZoneMarkerAttribute));
-      var space = type.Assembly.GetType(type.Namespace + ".ZoneMarker");
-      var required = space == null ? Type.EmptyTypes : space.GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IRequire<>));
+      var namespaceMarker = type.Assembly.GetType(type.Namespace + ".ZoneMarker");
+      var required = namespaceMarker == null ? Type.EmptyTypes : namespaceMarker.GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IRequire<>));
       return (marker == null || marker.Zones.All(IsActive)) && required.All(i => IsActive(i.GetGenericArguments()[0]));
     }
   }
