@@ -140,7 +140,7 @@ namespace JetBrains.Util
   {
     private static IWin32Window Owner(IntPtr handle)
     {
-      return (IWin32Window) Control.FromHandle(handle) ?? Form.ActiveForm;
+      return Control.FromHandle(handle) ?? Form.ActiveForm;
     }
 
     public static void ShowError(string text, string caption = "Error")

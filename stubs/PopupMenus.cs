@@ -71,8 +71,7 @@ namespace JetBrains.Application.UI.Controls.JetPopupMenu
     /// <summary>Shows the menu at the mouse pointer, over the active window.</summary>
     public void Show(JetPopupMenu menu)
     {
-      var owner = Form.ActiveForm;
-      new MenuForm(menu).Show(owner);
+      new MenuForm(menu).Show(Form.ActiveForm);
     }
   }
 
