@@ -118,8 +118,8 @@ namespace JetBrains.Profiler.Configurator
       {
         var fields = new[] {"Executable", "Arguments", "WorkingDirectory"};
         var values = new[] {template?.Executable, template?.Arguments, template?.WorkingDirectory};
-        var boxes = new TextBox[3];
-        for (var i = 0; i < 3; i++)
+        var boxes = new TextBox[fields.Length];
+        for (var i = 0; i < fields.Length; i++)
         {
           form.Controls.Add(new Label {Text = i == 2 ? "Working directory" : fields[i], Left = 10, Top = 14 + 30 * i, Width = 110});
           form.Controls.Add(boxes[i] = new TextBox {Name = fields[i], Text = values[i], Left = 120, Top = 10 + 30 * i, Width = 290});

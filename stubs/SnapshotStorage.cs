@@ -115,7 +115,7 @@ namespace JetBrains.Profiler.Snapshot.Storage
         IndexFile = indexFile;
         myStream = stream;
         var header = new byte[4];
-        Magic = stream.Read(header, 0, 4) == 4 ? BitConverter.ToUInt32(header, 0) : 0;
+        Magic = stream.Read(header, 0, header.Length) == header.Length ? BitConverter.ToUInt32(header, 0) : 0;
         stream.Position = 0;
         using (var reader = new StreamReader(stream, Encoding.UTF8, false, 4096, true))
           myLines = reader.ReadToEnd().Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
