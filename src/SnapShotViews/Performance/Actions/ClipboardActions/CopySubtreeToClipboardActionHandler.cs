@@ -32,22 +32,21 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.ClipboardActions
 
     public void Execute(IDataContext context, DelegateExecute nextExecute)
     {
-      ITreeTraversalProvider data = context.GetData<ITreeTraversalProvider>(DataConstants.TreeTraversalProvider);
-      IRichTextNodePresenter<ICallTreeNode<IMeasureNode>> data1 = context.GetData<IRichTextNodePresenter<ICallTreeNode<IMeasureNode>>>(PerformanceDataConstants.RichTextPresenter);
-      CopySubtreeToClipboardActionHandler.RichTextPresenterActivator richTextPresenterActivator = new CopySubtreeToClipboardActionHandler.RichTextPresenterActivator(data1, data);
+      ITreeTraversalProvider traverser = context.GetData<ITreeTraversalProvider>(DataConstants.TreeTraversalProvider);
+      IRichTextNodePresenter<ICallTreeNode<IMeasureNode>> presenter = context.GetData<IRichTextNodePresenter<ICallTreeNode<IMeasureNode>>>(PerformanceDataConstants.RichTextPresenter);
+      CopySubtreeToClipboardActionHandler.RichTextPresenterActivator richTextPresenterActivator = new CopySubtreeToClipboardActionHandler.RichTextPresenterActivator(presenter, traverser);
       try
       {
-        data.TraverseTree(new AbstractTreeNodeAction(richTextPresenterActivator.ConstructRichTextLine));
-        DataObject data2 = new DataObject();
-        string str = richTextPresenterActivator.Text.Replace("\n", "\r\n");
-        data2.SetData(DataFormats.Text, str);
-        data2.SetData(DataFormats.Rtf, richTextPresenterActivator.RichText);
-        Clipboard.SetDataObject(data2);
+        traverser.TraverseTree(new AbstractTreeNodeAction(richTextPresenterActivator.ConstructRichTextLine));
+        DataObject dataObject = new DataObject();
+        dataObject.SetData(DataFormats.Text, richTextPresenterActivator.Text.Replace("\n", "\r\n"));
+        dataObject.SetData(DataFormats.Rtf, richTextPresenterActivator.RichText);
+        Clipboard.SetDataObject(dataObject);
       }
       catch
       {
-        IMainWindow component = context.GetData<ComponentContainerForFactoring>(JetBrains.Application.DataContext.ApplicationDataConstants.ComponentContainerForFactoring).Container.GetComponent<IMainWindow>();
-        MessageBox.Show((IWin32Window) component, "Failed to copy subtree to the clipboard", "Copy Failure", MessageBoxButtons.OK);
+        IMainWindow mainWindow = context.GetData<ComponentContainerForFactoring>(JetBrains.Application.DataContext.ApplicationDataConstants.ComponentContainerForFactoring).Container.GetComponent<IMainWindow>();
+        MessageBox.Show(mainWindow, cMessage, "Copy Failure", MessageBoxButtons.OK);
       }
     }
 
@@ -58,13 +57,13 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.ClipboardActions
       private RichText result;
       private RichTextBox myBoxConvertor;
       private readonly AbstractTreeNode myTreeRoot;
-      private readonly IRichTextNodePresenter<ICallTreeNode<IMeasureNode>> p;
+      private readonly IRichTextNodePresenter<ICallTreeNode<IMeasureNode>> myPresenter;
 
       public RichTextPresenterActivator(
         IRichTextNodePresenter<ICallTreeNode<IMeasureNode>> presenter,
         ITreeTraversalProvider traverser)
       {
-        this.p = presenter;
+        this.myPresenter = presenter;
         this.myTreeRoot = (AbstractTreeNode) traverser.Root;
       }
 
@@ -73,10 +72,9 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.ClipboardActions
         AbstractTreeNode abstractTreeNode = (AbstractTreeNode) treeNode;
         if (abstractTreeNode == null)
           return;
-        RichText rt = this.p.RepresentNode(treeNode);
-        RichText right = new RichText(new string(' ', (abstractTreeNode.Level - this.myTreeRoot.Level) * 2));
-        RichText richText = right + rt;
-        this.result += richText;
+        RichText line = this.myPresenter.RepresentNode(treeNode);
+        RichText indent = new RichText(new string(' ', (abstractTreeNode.Level - this.myTreeRoot.Level) * 2));
+        this.result += indent + line;
       }
 
       /// <summary>The text in RTF.</summary>
@@ -86,7 +84,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.ClipboardActions
         {
           this.myBoxConvertor = new RichTextBox()
           {
-            Font = new Font("Courier New", 10f)
+            Font = new Font(cPresentationFontFamily, cPresentationFontSize)
           };
           Dictionary<FontStyle, Font> dictionary = new Dictionary<FontStyle, Font>()
           {
