@@ -16,7 +16,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions
   {
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
     {
-      PerformanceSnapshot snapshot = (PerformanceSnapshot)context.GetData(SnapShotApi.Performance.DataConstants.Snapshot);
+      PerformanceSnapshot snapshot = context.GetData(SnapShotApi.Performance.DataConstants.Snapshot);
       if (snapshot == null)
       {
         return false;
@@ -54,7 +54,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions
 
     public void Execute(IDataContext context, DelegateExecute nextExecute)
     {
-      PerformanceSnapshot snapshot = (PerformanceSnapshot)context.GetData(SnapShotApi.Performance.DataConstants.Snapshot);
+      PerformanceSnapshot snapshot = context.GetData(SnapShotApi.Performance.DataConstants.Snapshot);
       if (snapshot == null)
       {
         return;
