@@ -101,7 +101,6 @@ namespace JetBrains.dotTrace.SnapShotApi.Performance
 
     public bool IsEmpty { get { return Root.Children.Count == 0; } }
 
-    /// <summary>Why the snapshot was taken, as its environment says; the sizes of its tables; the node whose children are its threads.</summary>
     /// <summary>Why the snapshot was opened: the command line's <c>/Reason:</c>, else the one the file records.</summary>
     public string Reason { get { return myReason ?? Environment.Reason; } }
     public int FunctionsCount { get { return myFunctions.Count; } }
