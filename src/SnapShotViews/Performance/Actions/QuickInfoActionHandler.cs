@@ -32,16 +32,14 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions
           return;
         }
 
-        IMainWindow mainWindow = context.GetComponent<IMainWindow>();
-        DialogResult result = form.ShowDialog(mainWindow);
+        DialogResult result = form.ShowDialog(context.GetComponent<IMainWindow>());
 
         AbstractTreeNode currentNode = context.GetData(UIModelDataConstants.FocusedNodeProvider);
         ISnapshotView view = context.GetData(PerformanceDataConstants.SnapshotView);
 
         if (result == DialogResult.OK && form.IsContentChanged && view != null && currentNode != null)
         {
-          var presentationManager = context.GetComponent<IPresentationManager>();
-          presentationManager.OnPresentationChanged();
+          context.GetComponent<IPresentationManager>().OnPresentationChanged();
         }
       }
     }
