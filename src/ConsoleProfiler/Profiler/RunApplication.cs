@@ -42,12 +42,12 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Profiler
       // or throws.
       using (var lifetimeDefinition = new TransientLifetime())
       {
-        MessageBoxHandlers.AddHandler((Lifetime) lifetimeDefinition,
-          (ptr, s, arg3, arg4) =>
+        MessageBoxHandlers.AddHandler(lifetimeDefinition,
+          (owner, text, caption, flags) =>
           {
             // Dialogs shown during a console run are answered without user input: OK-style boxes
             // get IDOK, and boxes whose answer would be a real choice get null.
-            switch ((arg4 & MessageBoxFlags.MB_TypeMask))
+            switch (flags & MessageBoxFlags.MB_TypeMask)
             {
               case MessageBoxFlags.MB_OKCANCEL:
                 return DialogBoxCommandId.IDOK;
