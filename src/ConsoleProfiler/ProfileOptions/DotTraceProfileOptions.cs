@@ -22,11 +22,11 @@ namespace JetBrains.dotTrace.ConsoleProfiler.ProfileOptions
         /// The internal options may be null, and then the LogFile, CoreLogsDir, TempDirectory and
         /// DebugLogging getters throw; the usage examples pass null because they only render help.
         /// </summary>
-        public DotTraceProfileOptions(Interafaces.IBaseMode command, InternalOptions debugLogging = null)
+        public DotTraceProfileOptions(Interafaces.IBaseMode command, InternalOptions internalOptions = null)
         {
             myCommand = command;
 
-            myInternalOptions = debugLogging;
+            myInternalOptions = internalOptions;
         }
 
         public Interafaces.IBaseMode Command => myCommand;
@@ -75,7 +75,7 @@ namespace JetBrains.dotTrace.ConsoleProfiler.ProfileOptions
             // Codes are right-aligned to width 6, so 0 prints as "     0". The listed failure
             // value comes from ExitCode.Failure, so the help stays correct if that constant
             // changes.
-            help.LocalizedText("A performance snapshot is taken either by timeout (set in config) or after the profiled application finishes working.").Break().NewLine().LocalizedText("Exit codes: ").NewLine().Text("{0,6:D}".FormatEx(0)).LocalizedText(" = Success").NewLine().Text("{0,6:D}".FormatEx(ExitCode.Failure)).LocalizedText(" = Failure");
+            help.LocalizedText("A performance snapshot is taken either by timeout (set in config) or after the profiled application finishes working.").Break().NewLine().LocalizedText("Exit codes: ").NewLine().Text("{0,6:D}".FormatEx(ExitCode.Success)).LocalizedText(" = Success").NewLine().Text("{0,6:D}".FormatEx(ExitCode.Failure)).LocalizedText(" = Failure");
         }
 
         #endregion
