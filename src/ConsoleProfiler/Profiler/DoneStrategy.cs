@@ -140,9 +140,8 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Profiler
       if (snapshotsTaken == 1)
         return fullTargetPath;
 
-      var newFilePath = fullTargetPath.Directory.Combine(string.Format("{0}-{1}.{2}", fullTargetPath.NameWithoutExtension,
+      return fullTargetPath.Directory.Combine(string.Format("{0}-{1}.{2}", fullTargetPath.NameWithoutExtension,
         snapshotsTaken, fullTargetPath.ExtensionNoDot));
-      return newFilePath;
     }
 
     public void OnLogDone(LogDoneEventArgs args)
@@ -169,9 +168,9 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Profiler
     }
 
     private void ExtractFileName([CanBeNull] string sourcePath, [CanBeNull] out FileSystemPath directoryPath,
-      [CanBeNull] out string fileNamePath)
+      [CanBeNull] out string fileName)
     {
-      fileNamePath = string.Empty;
+      fileName = string.Empty;
       directoryPath = null;
 
       if (!string.IsNullOrEmpty(sourcePath))
@@ -186,7 +185,7 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Profiler
         if (!FileSystemPathEx.IsNullOrEmpty(directoryPath) && !TestLastNameInPath(sourcePath, DirectoryChar, "")
             && !TestLastNameInPath(sourcePath, DirectoryChar, ".") && !TestLastNameInPath(sourcePath, DirectoryChar, ".."))
         {
-          fileNamePath = directoryPath.Name;
+          fileName = directoryPath.Name;
           directoryPath = directoryPath.Directory;
         }
       }
