@@ -8,7 +8,6 @@ using JetBrains.Common.Util.Shell.ConsoleHelpers;
 using JetBrains.DataFlow;
 using JetBrains.dotTrace.ConsoleProfiler.ProfileOptions.Interafaces;
 using JetBrains.Interop.WinApi;
-using JetBrains.Lifetimes;
 using JetBrains.Profiler.Configuration;
 using JetBrains.Profiler.Windows.Options;
 using JetBrains.Util;
