@@ -57,7 +57,7 @@ namespace JetBrains.dotTrace.Viewer.Actions
         /// main toolbar; all three read and flip one filter value, so their check marks always
         /// agree.
         /// </summary>
-        public NavigateActionGroup(NavigateNextUnfilteredNodeAction nextUnfiltered, NavigatePrevUnfilteredNodeAction prevUnfiltered, Separator s1, NavigateNextInterestingNodeAction nextInteresting, NavigatePrevImportantNodeAction prevIntersting, ShowHideZeroPercentActionHandler zeroer, Separator s2, Navigate2NextSiblingActionHandler nextSibling, Navigate2PrevSiblingActionHandler prevSibling, Navigate2SubtreeRootActionHandler nextSubtreeRoot)
+        public NavigateActionGroup(NavigateNextUnfilteredNodeAction nextUnfiltered, NavigatePrevUnfilteredNodeAction prevUnfiltered, Separator s1, NavigateNextInterestingNodeAction nextInteresting, NavigatePrevImportantNodeAction prevImportant, ShowHideZeroPercentActionHandler zeroer, Separator s2, Navigate2NextSiblingActionHandler nextSibling, Navigate2PrevSiblingActionHandler prevSibling, Navigate2SubtreeRootActionHandler nextSubtreeRoot)
         {
         }
     }
@@ -139,13 +139,9 @@ namespace JetBrains.dotTrace.Viewer.Actions
     [Application.UI.ActionsRevised.Menu.Action("Online Help", Id = 8657)]
     public class DotTraceHelpContentsAction : HelpAction
     {
-        const string cShortcutsAddress = "Introduction";
+        const string cIntroductionAddress = "Introduction";
 
-        /// <summary>
-        /// The constant is called cShortcutsAddress here too, but it holds the Introduction topic
-        /// that HelpAction receives.
-        /// </summary>
-        public DotTraceHelpContentsAction() : base(cShortcutsAddress)
+        public DotTraceHelpContentsAction() : base(cIntroductionAddress)
         {}
     }
 
@@ -169,14 +165,14 @@ namespace JetBrains.dotTrace.Viewer.Actions
         public bool Update(Application.DataContext.IDataContext context, CheckedActionPresentation presentation)
         {
             var view = context.GetData(dotTrace.SnapShotViews.Performance.PerformanceDataConstants.SnapshotView);
-            var act = view is dotTrace.SnapShotViews.Performance.TreeViews.CallTreeViewBase;
+            var isCallTree = view is dotTrace.SnapShotViews.Performance.TreeViews.CallTreeViewBase;
             IFiltersManager mgr = context.GetComponent<IFiltersManager>();
             // Checked means zero-percent calls are shown, that is, the filter is off; outside a
             // call tree the box always reads as checked. Example: with the filter on in a call
             // tree, Checked is false and enabled is true; in any other view, Checked is true and
             // enabled is false.
-            presentation.Checked = !mgr.FilterZeroPercent.Value || !act;
-            return act;
+            presentation.Checked = !mgr.FilterZeroPercent.Value || !isCallTree;
+            return isCallTree;
         }
 
         public void Execute(Application.DataContext.IDataContext context)
@@ -185,14 +181,14 @@ namespace JetBrains.dotTrace.Viewer.Actions
             // The flipped value is computed once and used for both the filter and the report, so
             // the reported text is the filter's new state: True means zero-percent calls are now
             // hidden.
-            bool val = !mgr.FilterZeroPercent.Value;
-            mgr.FilterZeroPercent.SetValue(val);
+            bool filterZeroPercent = !mgr.FilterZeroPercent.Value;
+            mgr.FilterZeroPercent.SetValue(filterZeroPercent);
 
             // Without a component container in the context, the filter still changes; only the
             // report is skipped.
-            var ccontainer = context.GetData(Application.DataContext.ApplicationDataConstants.ComponentContainerForFactoring);
-            if(ccontainer != null)
-              ActivityTrackingManagerHelper.TrackRunAction(ccontainer, "FilterZeroPercent", val.ToString());
+            var componentContainer = context.GetData(Application.DataContext.ApplicationDataConstants.ComponentContainerForFactoring);
+            if(componentContainer != null)
+              ActivityTrackingManagerHelper.TrackRunAction(componentContainer, "FilterZeroPercent", filterZeroPercent.ToString());
         }
     }
 }

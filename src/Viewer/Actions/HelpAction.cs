@@ -16,7 +16,7 @@ namespace JetBrains.dotTrace.Viewer.Actions
       myKey=key;
     }
 
-    public bool Update(IDataContext c, ActionPresentation p, DelegateUpdate n)
+    public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
     {
       return true;
     }
