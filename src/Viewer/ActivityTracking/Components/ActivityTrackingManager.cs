@@ -48,22 +48,22 @@ namespace JetBrains.dotTrace.Viewer.ActivityTracking.Components
 
         public ActivityTrackingManager(
             [NotNull] Lifetime lifetime, [NotNull] ISettingsStore settingsStore, [NotNull] UserActivityMonitor activityMonitor,
-            [NotNull] IThreading threading, [NotNull] IApplicationHost productName, [NotNull] IWindowBranding windowBranding,
+            [NotNull] IThreading threading, [NotNull] IApplicationHost applicationHost, [NotNull] IWindowBranding windowBranding,
             [NotNull] IUIApplication uiApp, [Optional] IMainWindow mainWindow)
         {
             if (lifetime == null) throw new ArgumentNullException(nameof(lifetime));
             if (settingsStore == null) throw new ArgumentNullException(nameof(settingsStore));
             if (activityMonitor == null) throw new ArgumentNullException(nameof(activityMonitor));
             if (threading == null) throw new ArgumentNullException(nameof(threading));
-            if (productName == null) throw new ArgumentNullException(nameof(productName));
+            if (applicationHost == null) throw new ArgumentNullException(nameof(applicationHost));
             myLifetime = lifetime;
             myThreading = threading;
             myWindowBranding = windowBranding;
             myUiApp = uiApp;
             myMainWindow = mainWindow;
             myActivityTrackingMonitor = new GoogleActivityTrackingMonitor(
-                productName.HostProductInfo.ProductTechnicalName,
-                productName.HostProductInfo.Version, TrackingCode, PlatformLog.Instance,
+                applicationHost.HostProductInfo.ProductTechnicalName,
+                applicationHost.HostProductInfo.Version, TrackingCode, PlatformLog.Instance,
                 null);
 
             IContextBoundSettingsStoreLive store = settingsStore.BindToContextLive(lifetime, ContextRange.ApplicationWide);

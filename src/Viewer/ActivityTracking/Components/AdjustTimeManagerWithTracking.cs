@@ -35,24 +35,24 @@ namespace JetBrains.dotTrace.Viewer.ActivityTracking.Components
         private readonly IActivityTrackingManager myTrackingManager;
 
         public AdjustTimeManagerWithTracking([NotNull] GainManager gainManager, [NotNull] UITaskExecutor uiTaskExecutor,
-            [NotNull] IMainWindow mainWindow, HelpSystem help, [CanBeNull, Optional] IActivityTrackingManager trackingManager, [NotNull] IWindowBranding product)
-            : base(gainManager, uiTaskExecutor, mainWindow, help, product)
+            [NotNull] IMainWindow mainWindow, HelpSystem help, [CanBeNull, Optional] IActivityTrackingManager trackingManager, [NotNull] IWindowBranding windowBranding)
+            : base(gainManager, uiTaskExecutor, mainWindow, help, windowBranding)
         {
             // help is not checked here and goes to the base constructor as given.
             if (gainManager == null) throw new ArgumentNullException(nameof(gainManager));
             if (uiTaskExecutor == null) throw new ArgumentNullException(nameof(uiTaskExecutor));
             if (mainWindow == null) throw new ArgumentNullException(nameof(mainWindow));
-            if (product == null) throw new ArgumentNullException(nameof(product));
+            if (windowBranding == null) throw new ArgumentNullException(nameof(windowBranding));
             myTrackingManager = trackingManager;
         }
 
         /// <summary>
         /// Every caller passes null, so the description sent with AdjustTime is always null.
         /// </summary>
-        private void TrackAdjust(string decription = null)
+        private void TrackAdjust(string description = null)
         {
             if (myTrackingManager != null)
-                myTrackingManager.RunAction("AdjustTime", decription);
+                myTrackingManager.RunAction("AdjustTime", description);
         }
 
         public override void AdjustTimeOneInstance(ICallTreeNode<IMeasureNode> node, IState state)
