@@ -34,20 +34,19 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
       // in the parse below.
       PromptWinForm form = helper.GetForm("Enter thread", "Enter thread Id:", "-1", null);
       if (form.ShowDialog()) {
-        string stThread = form.Value;
-        uint uiThread;
+        uint threadId;
         // TryParse rejects the default "-1", negative or non-numeric text, and values above
         // 4294967295; in those cases nothing is created. Example: "1234" gives
         // BuildThreadTabRoot(1234).
-        if (uint.TryParse(stThread, out uiThread)) {
+        if (uint.TryParse(form.Value, out threadId)) {
           // The snapshot is read again after the dialog closes, and Update has already required it
           // to be non-null.
           PerformanceSnapshot snapshot = context.GetData(DataConstants.Snapshot);
           PerformanceTabTracker tabTracker = snapshot.ComponentContainer.GetComponent<PerformanceTabTracker>();
           ITabRootBuilder rootBuilder = snapshot.ComponentContainer.GetComponent<ITabRootBuilder>();
-          ITabRoot tabRoot = rootBuilder.BuildThreadTabRoot(uiThread);
+          ITabRoot tabRoot = rootBuilder.BuildThreadTabRoot(threadId);
           if (tabRoot == null) {
-            MessageBox.ShowInfo("There is no thread " + uiThread + " in the snapshot.", "Create Thread Tab");
+            MessageBox.ShowInfo("There is no thread " + threadId + " in the snapshot.", "Create Thread Tab");
             return;
           }
           tabTracker.CreateTab(tabRoot, SnapShotViews.Model.ViewType.CallTree, true, true);

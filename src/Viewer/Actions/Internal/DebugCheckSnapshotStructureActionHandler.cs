@@ -21,8 +21,7 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
 	{
         public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
 		{
-		    PerformanceSnapshot snapshot = context.GetData(DataConstants.Snapshot);
-            return snapshot != null;
+		    return context.GetData(DataConstants.Snapshot) != null;
         }
 		
         public void Execute(JetBrains.Application.DataContext.IDataContext context, DelegateExecute nextExecute)

@@ -28,8 +28,7 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
 	{
         public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
 		{
-		    PerformanceSnapshot snapshot = context.GetData(DataConstants.Snapshot);
-		    return snapshot != null;
+		    return context.GetData(DataConstants.Snapshot) != null;
 		}
 		
         public void Execute(IDataContext context, DelegateExecute nextExecute)
@@ -57,18 +56,18 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
 			    long section;
 			    int offset;
 			    // "1F/40" gives section 31, read as hexadecimal, and offset 40, read as decimal.
-			    bool success1 = long.TryParse(split[0], NumberStyles.HexNumber, null, out section);
-			    bool success2 = int.TryParse(split[1], out offset);
+			    bool sectionParsed = long.TryParse(split[0], NumberStyles.HexNumber, null, out section);
+			    bool offsetParsed = int.TryParse(split[1], out offset);
 
-			    if (!success1 || !success2)
+			    if (!sectionParsed || !offsetParsed)
 			    {
 			        MessageBox.ShowError("Parameters are not parseable", "");
 			        return;
 			    }
 
                 PerformanceSnapshot snapshot = context.GetData(DataConstants.Snapshot);
-                CallTreeSectionOffset tp = CallTreeSectionOffset.Construct(section, offset);
-			    CallTreeSectionNode node = snapshot.LoadFunctionNode(tp);
+                CallTreeSectionOffset nodeOffset = CallTreeSectionOffset.Construct(section, offset);
+			    CallTreeSectionNode node = snapshot.LoadFunctionNode(nodeOffset);
 			    if (node == null)
 			    {
 			        MessageBox.ShowError("No such node with the goven offset", "");

@@ -19,8 +19,7 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
 	{
         public bool Update(JetBrains.Application.DataContext.IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
 		{
-		    PerformanceSnapshot snapshot = context.GetData(DataConstants.Snapshot);
-		    return snapshot != null;
+		    return context.GetData(DataConstants.Snapshot) != null;
 		}
 		
         public void Execute(JetBrains.Application.DataContext.IDataContext context, DelegateExecute nextExecute)

@@ -31,8 +31,7 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
 	{
         public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
 		{
-		    PerformanceSnapshot snapshot = context.GetData(DataConstants.Snapshot);
-		    return snapshot != null;
+		    return context.GetData(DataConstants.Snapshot) != null;
 		}
 		
         public void Execute(IDataContext context, DelegateExecute nextExecute)
@@ -68,10 +67,10 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
 			    // The section is parsed as hexadecimal and the offset as decimal, so "1F/40" gives
 			    // section 31 and offset 40. HexNumber accepts no 0x prefix, and a value out of
 			    // range for long or int fails the parse.
-			    bool success1 = long.TryParse(split[0], NumberStyles.HexNumber, null, out section);
-			    bool success2 = int.TryParse(split[1], out offset);
+			    bool sectionParsed = long.TryParse(split[0], NumberStyles.HexNumber, null, out section);
+			    bool offsetParsed = int.TryParse(split[1], out offset);
 
-                if (!success1 || !success2)
+                if (!sectionParsed || !offsetParsed)
                 {
                     MessageBox.ShowError("Parameters are not parseable", "");
                     return;
@@ -83,9 +82,9 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
                 if (snapshot == null)
                     return;
 
-			    CallTreeSectionOffset tp = CallTreeSectionOffset.Construct(section, offset);
+			    CallTreeSectionOffset nodeOffset = CallTreeSectionOffset.Construct(section, offset);
 
-                CallTreeSectionNode node = snapshot.LoadFunctionNode(tp);
+                CallTreeSectionNode node = snapshot.LoadFunctionNode(nodeOffset);
                 if (node == null)
                 {
                     MessageBox.ShowError("No such node with the goven offset", "");

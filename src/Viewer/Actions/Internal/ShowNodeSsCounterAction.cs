@@ -26,9 +26,9 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
   {
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
     {
-      AbstractTreeNode data = context.GetData(UIModelDataConstants.FocusedNodeProvider);
+      AbstractTreeNode node = context.GetData(UIModelDataConstants.FocusedNodeProvider);
       // Execute depends on this check: it dereferences node.Data without testing it again.
-      return data != null && data.Data != null && !(data.Data is ZeroFoldedNode);
+      return node != null && node.Data != null && !(node.Data is ZeroFoldedNode);
     }
 
     public void Execute(IDataContext context, DelegateExecute nextExecute)
@@ -39,15 +39,15 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
       IRootNodeProvider rootNodeProvider = context.GetData(SnapShotViews.Model.DataConstants.RootNodeProvider);
       // Without a root provider, root is null and is passed on as is to CalcNodesUnderTheRoot.
       ICallTreeNode<IMeasureNode> root = rootNodeProvider == null ? null : rootNodeProvider.Root;
-      int nIdTabRange = snapshot.CalcNodesUnderTheRoot(root, NodeLogic.FId(focusedNode), false);
-      int rangeInFile = snapshot.CountNodesUnderAllRoots(NodeLogic.FId(focusedNode));
+      int countInTab = snapshot.CalcNodesUnderTheRoot(root, NodeLogic.FId(focusedNode), false);
+      int countInSnapshot = snapshot.CountNodesUnderAllRoots(NodeLogic.FId(focusedNode));
       // The storage node count becomes the Content figure in the message.
       List<CallTreeSectionNode> storageNodes = NodeLogic.GetStorageNodes(focusedNode);
-      string stNodes = "Content: " + storageNodes.Count + "\nCounter: " + nIdTabRange + " in Tab";
+      string message = "Content: " + storageNodes.Count + "\nCounter: " + countInTab + " in Tab";
       // Example: 2 storage nodes, 5 in the tab and 9 overall give "Content: 2\nCounter: 5 in Tab,
       // 9 in whole Ss". If both counts are 5, the message ends "5 in Tab and Ss".
-      if (rangeInFile != nIdTabRange) stNodes += ", " + rangeInFile + " in whole Ss"; else stNodes += " and Ss";
-      MessageBox.ShowInfo(stNodes, "");
+      if (countInSnapshot != countInTab) message += ", " + countInSnapshot + " in whole Ss"; else message += " and Ss";
+      MessageBox.ShowInfo(message, "");
     }
   }
 }
