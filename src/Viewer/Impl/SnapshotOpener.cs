@@ -38,7 +38,7 @@ namespace JetBrains.dotTrace.Viewer.Impl
     /// <summary>
     /// Knows which snapshots other running viewer instances hold; checked before loading locally.
     /// </summary>
-    [NotNull] private readonly RemoteInstancesManager ResourcesMgr;
+    [NotNull] private readonly RemoteInstancesManager myRemoteInstancesManager;
     [NotNull] private readonly OpenSnapshotUtil myOpenSnapshotUtil;
     [NotNull] private readonly ILogger myLogger;
 
@@ -51,7 +51,7 @@ namespace JetBrains.dotTrace.Viewer.Impl
     public SnapshotOpener([NotNull] IThreading threading, [NotNull] ISnapshotManager snapshotMgr,
       [NotNull] ISnapshotManagerUi snapshotMgrUi, [NotNull] IWindowsHookManager hookMgr,
       [NotNull] IUIApplication uiApp, [NotNull] WorkerThreadShop threadShop,
-      [NotNull] RemoteInstancesManager resourcesMgr, [NotNull] OpenSnapshotUtil openSnapshotUtil,
+      [NotNull] RemoteInstancesManager remoteInstancesManager, [NotNull] OpenSnapshotUtil openSnapshotUtil,
       [NotNull] ILogger logger)
     {
       Threading = threading;
@@ -60,7 +60,7 @@ namespace JetBrains.dotTrace.Viewer.Impl
       HookMgr = hookMgr;
       myUiApp = uiApp;
       ThreadShop = threadShop;
-      ResourcesMgr = resourcesMgr;
+      myRemoteInstancesManager = remoteInstancesManager;
       myOpenSnapshotUtil = openSnapshotUtil;
       myLogger = logger;
     }
@@ -85,7 +85,7 @@ namespace JetBrains.dotTrace.Viewer.Impl
 
         // Loads locally only when no other instance has this file and this instance has no
         // snapshot yet; otherwise the file goes to OpenSnapshotUtil below.
-        if (!RemoteInstancesManagerEx.SnapshotAlreadyOpened(ResourcesMgr, indexFile) && SnapshotMgr.CurrentSnapshot.Value == null)
+        if (!RemoteInstancesManagerEx.SnapshotAlreadyOpened(myRemoteInstancesManager, indexFile) && SnapshotMgr.CurrentSnapshot.Value == null)
         {
           var srcReader = new ProbingSnapshotReader();
           // Reads the whole file once through the probing reader to classify it; Continue falls

@@ -45,18 +45,18 @@ namespace JetBrains.dotTrace.Viewer.Impl.Internal
     private readonly IActionManager myActionManager;
     [CanBeNull]
     private readonly IConfigurator myConfigurator;
-    private readonly SnapshotOpener mySnapshotManager;
+    private readonly SnapshotOpener mySnapshotOpener;
     private readonly IThreading myThreading;
     private readonly bool myIsInternalMode;
 
     /// <summary>Registers the Home tool window: the welcome control on the history, the tutorials and the demo profile.</summary>
-    public WelcomeScreen(Lifetime lifetime, IHistoryManager historyManager, IConfigurator configurator, SnapshotOpener snapshotManager,
+    public WelcomeScreen(Lifetime lifetime, IHistoryManager historyManager, IConfigurator configurator, SnapshotOpener snapshotOpener,
       IActionManager actionManager, IThreading threading, ITutorialManager tutorialManager, ProductSettingsLocation settings,
       ProductConfigurations configurations, ToolWindowManager toolWindowManager, WelcomeScreenWindowDescriptor descriptor)
     {
       myActionManager = actionManager;
       myConfigurator = configurator;
-      mySnapshotManager = snapshotManager;
+      mySnapshotOpener = snapshotOpener;
       myThreading = threading;
       myIsInternalMode = configurations.IsInternalMode();
       var viewModel = new WelcomeScreenVM(lifetime, historyManager, this, tutorialManager, GetDemoConfig(settings).Configuration,
@@ -90,7 +90,7 @@ namespace JetBrains.dotTrace.Viewer.Impl.Internal
     public void Open(FileSystemPath path, ProfileConfiguration configuration)
     {
       if (path != null)
-        IThreadingEx.ExecuteOrQueue(myThreading, "Open Snapshot", () => mySnapshotManager.Open(path));
+        IThreadingEx.ExecuteOrQueue(myThreading, "Open Snapshot", () => mySnapshotOpener.Open(path));
       else
         IThreadingEx.ExecuteOrQueue(myThreading, "Open Snapshot", () => ActionManagerEx.ExecuteAction<OpenSnapshotAction>(myActionManager));
     }
@@ -102,15 +102,15 @@ namespace JetBrains.dotTrace.Viewer.Impl.Internal
     private static IDemoConfiguration GetDemoConfig(ProductSettingsLocation settings)
     {
       var installDir = settings.InstallDir;
-      var rayTraceDemo = installDir.Combine("Demo");
+      var demoDir = installDir.Combine("Demo");
 
       var profileConfig = new ProfileConfiguration
       {
         HostParameters = new LocalHostParameters(),
         Argument = new StandaloneArgument
         {
-          FileName = rayTraceDemo.Combine("RayTraceDemo.exe").FullPath,
-          WorkingDirectory = rayTraceDemo.FullPath
+          FileName = demoDir.Combine("RayTraceDemo.exe").FullPath,
+          WorkingDirectory = demoDir.FullPath
         },
         Info = new PerformanceInfo
         {
@@ -140,8 +140,7 @@ namespace JetBrains.dotTrace.Viewer.Impl.Internal
           return null;
       }
 
-      var newConfiguration = configurator.NewConfiguration("", group, null, namingProvider, behaviorProvider);
-      return newConfiguration;
+      return configurator.NewConfiguration("", group, null, namingProvider, behaviorProvider);
     }
   }
 
