@@ -111,12 +111,12 @@ namespace JetBrains.dotTrace.Viewer.Components
       // The active root is captured here and excluded by reference, so a view is never offered
       // against itself, and each item's closure keeps this root rather than whatever tab is active
       // at click time.
-      var tabRoots = myTabTracker.PerformanceTabs.Select(w => w.TabRoot).Where(currentTabRoot => currentTabRoot != activeTabRoot);
+      var tabRoots = myTabTracker.PerformanceTabs.Select(tab => tab.TabRoot).Where(currentTabRoot => currentTabRoot != activeTabRoot);
       var properViews = tabRoots.Where(IsProperViewForComparison);
       // The click handler hands the comparison to myThreading.ExecuteOrQueue instead of calling it
       // directly.
-      items.AddRange(properViews.Select(r => new SimpleMenuItem(r.ShortName, null, () =>
-        myThreading.ExecuteOrQueue("SelectedDiffView", () => CompareWithLocalView(activeTabRoot, r)))));
+      items.AddRange(properViews.Select(root => new SimpleMenuItem(root.ShortName, null, () =>
+        myThreading.ExecuteOrQueue("SelectedDiffView", () => CompareWithLocalView(activeTabRoot, root)))));
     }
 
     /// <summary>

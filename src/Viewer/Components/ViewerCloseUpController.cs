@@ -39,16 +39,16 @@ namespace JetBrains.dotTrace.Viewer.Components
 
     public override bool CanClose()
     {
-      var value = _mgr.CurrentSnapshot.Value;
-      if (value != null)
+      var snapshot = _mgr.CurrentSnapshot.Value;
+      if (snapshot != null)
       {
-        if (IsTempStorageFile(value) && myAskMoreSetting.Value)
+        if (IsTempStorageFile(snapshot) && myAskMoreSetting.Value)
         {
           using (var confirmationForm = new ExportOnExitConfirmationForm())
           {
             var dlgRes = confirmationForm.ShowDialog(_mainWnd);
             if (dlgRes == DialogResult.Yes)
-              _mgr.SaveSnapshotAs(value);
+              _mgr.SaveSnapshotAs(snapshot);
             myAskMoreSetting.Value = !confirmationForm.IsDontShowAgainChecked;
           }
         }
@@ -56,9 +56,9 @@ namespace JetBrains.dotTrace.Viewer.Components
       return true;
     }
 
-    static bool IsTempStorageFile(JetBrains.dotTrace.SnapShotApi.ISnapshot value)
+    static bool IsTempStorageFile(JetBrains.dotTrace.SnapShotApi.ISnapshot snapshot)
     {
-      return !value.IndexFile.ExtensionNoDot.Contains("dtp");
+      return !snapshot.IndexFile.ExtensionNoDot.Contains("dtp");
     }
   }
 }

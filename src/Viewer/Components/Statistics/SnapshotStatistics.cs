@@ -12,7 +12,6 @@ using JetBrains.DataFlow;
 using JetBrains.DotTrace.DataStructures.ActivityTracking;
 using JetBrains.dotTrace.SnapshotsManagement;
 using JetBrains.dotTrace.SnapShotApi;
-using JetBrains.dotTrace.SnapShotApi.Nodes;
 using JetBrains.dotTrace.SnapShotApi.Performance;
 using JetBrains.Util;
 using JetBrains.Util.Interop;
@@ -60,7 +59,7 @@ namespace JetBrains.dotTrace.Viewer.Components.Statistics
         // taken as the thread count.
         if (nodeByThread != null)
         {
-          var threadCount = ((IHierarchyNode<IMeasureNode>)nodeByThread).GetChildren().Count();
+          var threadCount = nodeByThread.GetChildren().Count();
           root.Add("thrds", threadCount);
         }
 
