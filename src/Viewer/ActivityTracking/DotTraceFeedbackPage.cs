@@ -86,11 +86,10 @@ namespace JetBrains.dotTrace.Viewer.ActivityTracking
       // null until the user clicks.
       checkBox.Click += CheckBoxOnClick;
 
-      var panel = new StackPanel
+      return new StackPanel
       {
         Children = {explanation, checkBox}
       };
-      return panel;
     }
 
     private void CheckBoxOnClick(object sender, RoutedEventArgs routedEventArgs)
