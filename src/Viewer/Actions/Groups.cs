@@ -41,7 +41,7 @@ namespace JetBrains.dotTrace.Viewer.Actions
     [ActionGroup(ActionGroupInsertStyles.Submenu, Text = "Intern&al", Id = 7013), ZoneMarker(typeof (IInternalVisibilityZone))]
     public class InternalGroup : IAction, IInsertLast<DotTraceMainMenuGroup>
     {
-        public InternalGroup(dotTrace.Viewer.Actions.Internal.FindByNodeOffsetActionHandler findByNodeOffset, dotTrace.Viewer.Actions.Internal.OpenByNodeOffsetActionHandler openByNodeOffset, dotTrace.Viewer.Actions.Internal.DebugDumpFoldContentActionHandler debugDumpFoldContent, dotTrace.Viewer.Actions.Internal.DumpChildrenOffsetsActionHandler dumpChildrenOffsets, dotTrace.Viewer.Actions.Internal.ShowNodeSsCounterAction showNodeSsCounter, ThrowExceptionAction throwManyExceptions, dotTrace.Viewer.Actions.Internal.DebugCheckSnapshotStructureActionHandler debugCheckSnapshotStructure, dotTrace.Viewer.Actions.Internal.DebugCheckSigtreeActionHandler debugCheckSigtree, dotTrace.Viewer.Actions.Internal.ToggleBacktracesModeActionHandler toggleBacktracesMode, dotTrace.Viewer.Actions.Internal.FlushAdjustmentsActionHandler flushAdjustments, SettingsStoreViewAction settingsStoreView, dotTrace.Viewer.Actions.Internal.CreateThreadTabActionHandler createThreadTab, dotTrace.Viewer.Actions.Internal.ShowSignatureByFuidActionHandler showSignatureByFuid, FocusMonitorAction focusMonitor)
+        public InternalGroup(dotTrace.Viewer.Actions.Internal.FindByNodeOffsetActionHandler findByNodeOffset, dotTrace.Viewer.Actions.Internal.OpenByNodeOffsetActionHandler openByNodeOffset, dotTrace.Viewer.Actions.Internal.DebugDumpFoldContentActionHandler debugDumpFoldContent, dotTrace.Viewer.Actions.Internal.DumpChildrenOffsetsActionHandler dumpChildrenOffsets, dotTrace.Viewer.Actions.Internal.ShowNodeSsCounterAction showNodeSsCounter, ThrowExceptionAction throwException, dotTrace.Viewer.Actions.Internal.DebugCheckSnapshotStructureActionHandler debugCheckSnapshotStructure, dotTrace.Viewer.Actions.Internal.DebugCheckSigtreeActionHandler debugCheckSigtree, dotTrace.Viewer.Actions.Internal.ToggleBacktracesModeActionHandler toggleBacktracesMode, dotTrace.Viewer.Actions.Internal.FlushAdjustmentsActionHandler flushAdjustments, SettingsStoreViewAction settingsStoreView, dotTrace.Viewer.Actions.Internal.CreateThreadTabActionHandler createThreadTab, dotTrace.Viewer.Actions.Internal.ShowSignatureByFuidActionHandler showSignatureByFuid, FocusMonitorAction focusMonitor)
         {
         }
     }
@@ -57,7 +57,7 @@ namespace JetBrains.dotTrace.Viewer.Actions
         /// main toolbar; all three read and flip one filter value, so their check marks always
         /// agree.
         /// </summary>
-        public NavigateActionGroup(NavigateNextUnfilteredNodeAction nextUnfiltered, NavigatePrevUnfilteredNodeAction prevUnfiltered, Separator s1, NavigateNextInterestingNodeAction nextInteresting, NavigatePrevImportantNodeAction prevImportant, ShowHideZeroPercentActionHandler zeroer, Separator s2, Navigate2NextSiblingActionHandler nextSibling, Navigate2PrevSiblingActionHandler prevSibling, Navigate2SubtreeRootActionHandler nextSubtreeRoot)
+        public NavigateActionGroup(NavigateNextUnfilteredNodeAction nextUnfiltered, NavigatePrevUnfilteredNodeAction prevUnfiltered, Separator s1, NavigateNextInterestingNodeAction nextInteresting, NavigatePrevImportantNodeAction prevImportant, ShowHideZeroPercentActionHandler zeroPercent, Separator s2, Navigate2NextSiblingActionHandler nextSibling, Navigate2PrevSiblingActionHandler prevSibling, Navigate2SubtreeRootActionHandler subtreeRoot)
         {
         }
     }
@@ -69,7 +69,7 @@ namespace JetBrains.dotTrace.Viewer.Actions
         /// OpenSpecialGroup and NavigateActionGroup are submenus themselves, so they appear as
         /// nested entries at the top of View.
         /// </summary>
-        public ViewActionGroup(OpenSpecialGroup opener, NavigateActionGroup navigation, Separator s1, Viewer.Actions.ShowHideZeroPercentActionHandler zeroer, Separator s2, FoldSelectionActionHandler folder, FoldCalleesInPlainViewActionHandler folderPlain, QuickInfoActionHandler properties, ShowOptionsAction options, DebugInfoActionHandler debugProps, Separator s3, SampleWindowActionHandler sampleWindow, SnapShotViews.Performance.Overview.RealtimeChart.SnapshotOverviewActionHandler overview, SourceViewWindowActionHandler sourceView, SubsystemBarWindowActionHandler subs)
+        public ViewActionGroup(OpenSpecialGroup opener, NavigateActionGroup navigation, Separator s1, Viewer.Actions.ShowHideZeroPercentActionHandler zeroPercent, Separator s2, FoldSelectionActionHandler foldSelection, FoldCalleesInPlainViewActionHandler foldCalleesInPlainView, QuickInfoActionHandler quickInfo, ShowOptionsAction options, DebugInfoActionHandler debugProps, Separator s3, SampleWindowActionHandler sampleWindow, SnapShotViews.Performance.Overview.RealtimeChart.SnapshotOverviewActionHandler overview, SourceViewWindowActionHandler sourceView, SubsystemBarWindowActionHandler subsystemBar)
         {
         }
     }
@@ -108,7 +108,7 @@ namespace JetBrains.dotTrace.Viewer.Actions
     [ActionGroup(ActionGroupInsertStyles.Submenu, Id = 5683, Text = "&Help")]
     public class DotTraceHelpActionGroup : IAction
     {
-        public DotTraceHelpActionGroup(ShowEnterLicenseAction license, SubmitFeedbackAction submitter, ProductPageAction productPage, AboutBoxAction about, Separator s1, DotTraceHelpContentsAction contents, Separator s2, ShowLogAction logger)
+        public DotTraceHelpActionGroup(ShowEnterLicenseAction license, SubmitFeedbackAction submitFeedback, ProductPageAction productPage, AboutBoxAction about, Separator s1, DotTraceHelpContentsAction contents, Separator s2, ShowLogAction showLog)
         {
         }
     }

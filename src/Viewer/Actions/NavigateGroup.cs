@@ -20,16 +20,16 @@ namespace JetBrains.dotTrace.Viewer.Actions
     /// Key under which the data context exposes this action's walker; it is set once by the
     /// subclass constructor.
     /// </summary>
-    protected readonly DataConstant<ITreeNodeWalker> myWalker;
+    protected readonly DataConstant<ITreeNodeWalker> myWalkerKey;
 
-    protected NavigateGroup(DataConstant<ITreeNodeWalker> walker)
+    protected NavigateGroup(DataConstant<ITreeNodeWalker> walkerKey)
     {
-      myWalker = walker;
+      myWalkerKey = walkerKey;
     }
 
     protected ITreeNodeWalker GetWalker(IDataContext context)
     {
-      return context.GetData(myWalker);
+      return context.GetData(myWalkerKey);
     }
 
     protected bool CheckCondition(IDataContext context)
