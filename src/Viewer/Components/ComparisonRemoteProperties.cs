@@ -31,10 +31,10 @@ namespace JetBrains.dotTrace.ViewingServices.Persistence
 
     private static string Publish(PerformanceSnapshot snapshot, ITabRoot root)
     {
-      var made = root as CallTreeNodeTabRoot;
-      var call = made?.Call;
+      var callTreeNodeRoot = root as CallTreeNodeTabRoot;
+      var call = callTreeNodeRoot?.Call;
       var kind = root is DiffTabRoot ? "diff" : call == null ? "" : root is MultiFunctionalTabRoot ? "public" : "merged";
-      return string.Join(",", Uri.EscapeDataString(root.ShortName), kind, PathOf(snapshot, call ?? root.RootNode), PathOf(snapshot, made?.Host));
+      return string.Join(",", Uri.EscapeDataString(root.ShortName), kind, PathOf(snapshot, call ?? root.RootNode), PathOf(snapshot, callTreeNodeRoot?.Host));
     }
 
     /// <summary>The views the viewer publishes.</summary>
