@@ -50,18 +50,18 @@ namespace JetBrains.dotTrace.Viewer.Actions
         //переход к предыдущему узлу. Нужно найти первого родителя такого, что его id узла равен нашему.
         if (focusedNode.HasParents)
         {
-          IEnumerable<ICallTreeNode<IMeasureNode>> parN = focusedNode.GetParents();
+          IEnumerable<ICallTreeNode<IMeasureNode>> parents = focusedNode.GetParents();
           // Seeding the queue with the direct parents makes the search breadth-first, so nearer
           // ancestors are tested before farther ones. Example: focused FId 7, parent A with FId 3,
           // grandparent B with FId 7: A fails and enqueues B, then B matches and the loop ends.
-          Queue<ICallTreeNode<IMeasureNode>> queue = new Queue<ICallTreeNode<IMeasureNode>>(parN);
+          Queue<ICallTreeNode<IMeasureNode>> queue = new Queue<ICallTreeNode<IMeasureNode>>(parents);
           while (queue.Count > 0) {
-            ICallTreeNode<IMeasureNode> par = queue.Dequeue();
-            if (NodeLogic.FId(par) == NodeLogic.FId(focusedNode)) break;
-            if (par.HasParents) {
-              IEnumerable<ICallTreeNode<IMeasureNode>> pars = par.GetParents();
-              foreach (ICallTreeNode<IMeasureNode> t in pars) {
-                queue.Enqueue(t);
+            ICallTreeNode<IMeasureNode> ancestor = queue.Dequeue();
+            if (NodeLogic.FId(ancestor) == NodeLogic.FId(focusedNode)) break;
+            if (ancestor.HasParents) {
+              IEnumerable<ICallTreeNode<IMeasureNode>> ancestorParents = ancestor.GetParents();
+              foreach (ICallTreeNode<IMeasureNode> ancestorParent in ancestorParents) {
+                queue.Enqueue(ancestorParent);
               }
             }
           }

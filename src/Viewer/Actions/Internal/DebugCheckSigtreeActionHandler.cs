@@ -40,7 +40,7 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
             ExploreNode(tree.Root, snapshot);
         }
 
-        private static void ExploreNode(INamespaceTreeNode node, PerformanceSnapshot host)
+        private static void ExploreNode(INamespaceTreeNode node, PerformanceSnapshot snapshot)
         {
             // Inner nodes are visited depth-first. Only those flagged IsClass print their full
             // name, so namespace levels pass silently.
@@ -50,7 +50,7 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
                     Console.WriteLine(node.FullName);
 
                 foreach (INamespaceTreeNode child in node.Children)
-                    ExploreNode(child, host);
+                    ExploreNode(child, snapshot);
             }
             else
             {
@@ -59,15 +59,15 @@ namespace JetBrains.dotTrace.Viewer.Actions.Internal
                 FunctionId fuid = FuidConverter.ToDotTraceFid(node.MethodViewData.Id);
 
                 if (fuid != KnownFunctionId.RootId && fuid != KnownFunctionId.Invalid)
-                    IsAchievable(fuid, host);
+                    IsAchievable(fuid, snapshot);
             }
         }
 
-        private static void IsAchievable(FunctionId id, PerformanceSnapshot host)
+        private static void IsAchievable(FunctionId id, PerformanceSnapshot snapshot)
         {
             // Loads every node for the function with both extra arguments null and prints only the
             // count. A function with no nodes prints "Loaded 0 nodes".
-            List<CallTreeSectionNode> list = host.LoadAllNodes(id, null, null);
+            List<CallTreeSectionNode> list = snapshot.LoadAllNodes(id, null, null);
             Console.WriteLine("Loaded {0} nodes", list.Count);
         }
     }
