@@ -41,7 +41,7 @@ namespace JetBrains.dotTrace.Viewer.Actions
     [ActionGroup(ActionGroupInsertStyles.Submenu, Text = "Intern&al", Id = 7013), ZoneMarker(typeof (IInternalVisibilityZone))]
     public class InternalGroup : IAction, IInsertLast<DotTraceMainMenuGroup>
     {
-        public InternalGroup(dotTrace.Viewer.Actions.Internal.FindByNodeOffsetActionHandler findByNodeOffset, dotTrace.Viewer.Actions.Internal.OpenByNodeOffsetActionHandler openByNodeOffset, dotTrace.Viewer.Actions.Internal.DebugDumpFoldContentActionHandler debugDumpFoldContent, dotTrace.Viewer.Actions.Internal.DumpChildrenOffsetsActionHandler dumpChildrenOffsets, dotTrace.Viewer.Actions.Internal.ShowNodeSsCounterAction showNodeSsCounter, ThrowExceptionAction throwManyExceptions, dotTrace.Viewer.Actions.Internal.DebugCheckSnapshotStructureActionHandler debugCheckSnapshotStructure, dotTrace.Viewer.Actions.Internal.DebugCheckSigtreeActionHandler debugCheckSigtree, dotTrace.Viewer.Actions.Internal.ToggleBacktracesModeActionHandler toggleBacktracesMode, dotTrace.Viewer.Actions.Internal.FlushAdjustmentsActionHandler flushAdjustments, SettingsStoreViewAction settingsStoreView, dotTrace.Viewer.Actions.Internal.CreateThreadTabActionHandler createThreadTab, dotTrace.Viewer.Actions.Internal.ShowSignatureByFuidActionHandler showSignatureByFuid, FocusMonitorAction focusMonitor)
+        public InternalGroup(dotTrace.Viewer.Actions.Internal.FindByNodeOffsetActionHandler findByNodeOffset, dotTrace.Viewer.Actions.Internal.OpenByNodeOffsetActionHandler openByNodeOffset, dotTrace.Viewer.Actions.Internal.DebugDumpFoldContentActionHandler debugDumpFoldContent, dotTrace.Viewer.Actions.Internal.DumpChildrenOffsetsActionHandler dumpChildrenOffsets, dotTrace.Viewer.Actions.Internal.ShowNodeSsCounterAction showNodeSsCounter, ThrowExceptionAction throwException, dotTrace.Viewer.Actions.Internal.DebugCheckSnapshotStructureActionHandler debugCheckSnapshotStructure, dotTrace.Viewer.Actions.Internal.DebugCheckSigtreeActionHandler debugCheckSigtree, dotTrace.Viewer.Actions.Internal.ToggleBacktracesModeActionHandler toggleBacktracesMode, dotTrace.Viewer.Actions.Internal.FlushAdjustmentsActionHandler flushAdjustments, SettingsStoreViewAction settingsStoreView, dotTrace.Viewer.Actions.Internal.CreateThreadTabActionHandler createThreadTab, dotTrace.Viewer.Actions.Internal.ShowSignatureByFuidActionHandler showSignatureByFuid, FocusMonitorAction focusMonitor)
         {
         }
     }
@@ -57,7 +57,7 @@ namespace JetBrains.dotTrace.Viewer.Actions
         /// main toolbar; all three read and flip one filter value, so their check marks always
         /// agree.
         /// </summary>
-        public NavigateActionGroup(NavigateNextUnfilteredNodeAction nextUnfiltered, NavigatePrevUnfilteredNodeAction prevUnfiltered, Separator s1, NavigateNextInterestingNodeAction nextInteresting, NavigatePrevImportantNodeAction prevIntersting, ShowHideZeroPercentActionHandler zeroer, Separator s2, Navigate2NextSiblingActionHandler nextSibling, Navigate2PrevSiblingActionHandler prevSibling, Navigate2SubtreeRootActionHandler nextSubtreeRoot)
+        public NavigateActionGroup(NavigateNextUnfilteredNodeAction nextUnfiltered, NavigatePrevUnfilteredNodeAction prevUnfiltered, Separator s1, NavigateNextInterestingNodeAction nextInteresting, NavigatePrevImportantNodeAction prevImportant, ShowHideZeroPercentActionHandler zeroPercent, Separator s2, Navigate2NextSiblingActionHandler nextSibling, Navigate2PrevSiblingActionHandler prevSibling, Navigate2SubtreeRootActionHandler subtreeRoot)
         {
         }
     }
@@ -69,7 +69,7 @@ namespace JetBrains.dotTrace.Viewer.Actions
         /// OpenSpecialGroup and NavigateActionGroup are submenus themselves, so they appear as
         /// nested entries at the top of View.
         /// </summary>
-        public ViewActionGroup(OpenSpecialGroup opener, NavigateActionGroup navigation, Separator s1, Viewer.Actions.ShowHideZeroPercentActionHandler zeroer, Separator s2, FoldSelectionActionHandler folder, FoldCalleesInPlainViewActionHandler folderPlain, QuickInfoActionHandler properties, ShowOptionsAction options, DebugInfoActionHandler debugProps, Separator s3, SampleWindowActionHandler sampleWindow, SnapShotViews.Performance.Overview.RealtimeChart.SnapshotOverviewActionHandler overview, SourceViewWindowActionHandler sourceView, SubsystemBarWindowActionHandler subs)
+        public ViewActionGroup(OpenSpecialGroup opener, NavigateActionGroup navigation, Separator s1, Viewer.Actions.ShowHideZeroPercentActionHandler zeroPercent, Separator s2, FoldSelectionActionHandler foldSelection, FoldCalleesInPlainViewActionHandler foldCalleesInPlainView, QuickInfoActionHandler quickInfo, ShowOptionsAction options, DebugInfoActionHandler debugProps, Separator s3, SampleWindowActionHandler sampleWindow, SnapShotViews.Performance.Overview.RealtimeChart.SnapshotOverviewActionHandler overview, SourceViewWindowActionHandler sourceView, SubsystemBarWindowActionHandler subsystemBar)
         {
         }
     }
@@ -108,7 +108,7 @@ namespace JetBrains.dotTrace.Viewer.Actions
     [ActionGroup(ActionGroupInsertStyles.Submenu, Id = 5683, Text = "&Help")]
     public class DotTraceHelpActionGroup : IAction
     {
-        public DotTraceHelpActionGroup(ShowEnterLicenseAction license, SubmitFeedbackAction submitter, ProductPageAction productPage, AboutBoxAction about, Separator s1, DotTraceHelpContentsAction contents, Separator s2, ShowLogAction logger)
+        public DotTraceHelpActionGroup(ShowEnterLicenseAction license, SubmitFeedbackAction submitFeedback, ProductPageAction productPage, AboutBoxAction about, Separator s1, DotTraceHelpContentsAction contents, Separator s2, ShowLogAction showLog)
         {
         }
     }
@@ -139,13 +139,9 @@ namespace JetBrains.dotTrace.Viewer.Actions
     [Application.UI.ActionsRevised.Menu.Action("Online Help", Id = 8657)]
     public class DotTraceHelpContentsAction : HelpAction
     {
-        const string cShortcutsAddress = "Introduction";
+        const string cIntroductionAddress = "Introduction";
 
-        /// <summary>
-        /// The constant is called cShortcutsAddress here too, but it holds the Introduction topic
-        /// that HelpAction receives.
-        /// </summary>
-        public DotTraceHelpContentsAction() : base(cShortcutsAddress)
+        public DotTraceHelpContentsAction() : base(cIntroductionAddress)
         {}
     }
 
@@ -169,14 +165,14 @@ namespace JetBrains.dotTrace.Viewer.Actions
         public bool Update(Application.DataContext.IDataContext context, CheckedActionPresentation presentation)
         {
             var view = context.GetData(dotTrace.SnapShotViews.Performance.PerformanceDataConstants.SnapshotView);
-            var act = view is dotTrace.SnapShotViews.Performance.TreeViews.CallTreeViewBase;
+            var isCallTree = view is dotTrace.SnapShotViews.Performance.TreeViews.CallTreeViewBase;
             IFiltersManager mgr = context.GetComponent<IFiltersManager>();
             // Checked means zero-percent calls are shown, that is, the filter is off; outside a
             // call tree the box always reads as checked. Example: with the filter on in a call
             // tree, Checked is false and enabled is true; in any other view, Checked is true and
             // enabled is false.
-            presentation.Checked = !mgr.FilterZeroPercent.Value || !act;
-            return act;
+            presentation.Checked = !mgr.FilterZeroPercent.Value || !isCallTree;
+            return isCallTree;
         }
 
         public void Execute(Application.DataContext.IDataContext context)
@@ -185,14 +181,14 @@ namespace JetBrains.dotTrace.Viewer.Actions
             // The flipped value is computed once and used for both the filter and the report, so
             // the reported text is the filter's new state: True means zero-percent calls are now
             // hidden.
-            bool val = !mgr.FilterZeroPercent.Value;
-            mgr.FilterZeroPercent.SetValue(val);
+            bool filterZeroPercent = !mgr.FilterZeroPercent.Value;
+            mgr.FilterZeroPercent.SetValue(filterZeroPercent);
 
             // Without a component container in the context, the filter still changes; only the
             // report is skipped.
-            var ccontainer = context.GetData(Application.DataContext.ApplicationDataConstants.ComponentContainerForFactoring);
-            if(ccontainer != null)
-              ActivityTrackingManagerHelper.TrackRunAction(ccontainer, "FilterZeroPercent", val.ToString());
+            var componentContainer = context.GetData(Application.DataContext.ApplicationDataConstants.ComponentContainerForFactoring);
+            if(componentContainer != null)
+              ActivityTrackingManagerHelper.TrackRunAction(componentContainer, "FilterZeroPercent", filterZeroPercent.ToString());
         }
     }
 }
