@@ -26,13 +26,13 @@ namespace JetBrains.dotTrace.Actions
   // don't make them internal even if they are just handlers
   public abstract class GroupListByPredicate : IActionHandler
   {
-    private readonly Predicate<PlainView> pp;
-    private readonly System.Action<PlainView> aa;
+    private readonly Predicate<PlainView> isChecked;
+    private readonly System.Action<PlainView> applyGrouping;
 
-    protected GroupListByPredicate(Predicate<PlainView> p, System.Action<PlainView> a)
+    protected GroupListByPredicate(Predicate<PlainView> isChecked, System.Action<PlainView> applyGrouping)
     {
-      pp = p;
-      aa = a;
+      this.isChecked = isChecked;
+      this.applyGrouping = applyGrouping;
     }
 
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
@@ -41,7 +41,7 @@ namespace JetBrains.dotTrace.Actions
       bool result = lastView != null;
       if (result)
       {
-        ((CheckedActionPresentation)presentation).Checked = pp(lastView);
+        ((CheckedActionPresentation)presentation).Checked = isChecked(lastView);
       }
       return result;
     }
@@ -51,7 +51,7 @@ namespace JetBrains.dotTrace.Actions
       var lastView = context.GetData(PerformanceDataConstants.SnapshotView) as PlainView;
       if (lastView != null)
       {
-        aa(lastView);
+        applyGrouping(lastView);
       }
     }
   }

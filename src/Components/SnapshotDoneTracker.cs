@@ -13,7 +13,7 @@ namespace JetBrains.dotTrace.Components
   [ShellComponent]
   public sealed class SnapshotDoneTracker
   {
-    public SnapshotDoneTracker([NotNull] Lifetime lifetime, [NotNull] IExternalLauncher externalLauncher, [NotNull] ISnapshotManager shotMgr, [NotNull]IThreading threading, SnapshotOpener util)
+    public SnapshotDoneTracker([NotNull] Lifetime lifetime, [NotNull] IExternalLauncher externalLauncher, [NotNull] ISnapshotManager shotMgr, [NotNull]IThreading threading, SnapshotOpener opener)
     {
       if (externalLauncher == null) throw new ArgumentNullException("externalLauncher");
       if (threading == null) throw new ArgumentNullException("threading");
@@ -27,7 +27,7 @@ namespace JetBrains.dotTrace.Components
 
         threading.Dispatcher.BeginInvoke("Snapshot opening", () =>
           ReentrancyGuard.Current.ExecuteOrQueue("OpenSnapshot",
-             () => util.Open(eargs.IndexFile, isTemporary: true))
+             () => opener.Open(eargs.IndexFile, isTemporary: true))
         );
       }
       );

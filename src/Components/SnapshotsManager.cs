@@ -69,9 +69,9 @@ namespace JetBrains.dotTrace.Components
 
     protected override bool SaveSnapshotImpl(ISnapshot snapshot)
     {
-      bool wasSaved = snapshot.IsNotSaved;
+      bool wasNotSaved = snapshot.IsNotSaved;
       bool result = base.SaveSnapshotImpl(snapshot);
-      if (wasSaved && null != myCurrentSnapshot.Value)
+      if (wasNotSaved && null != myCurrentSnapshot.Value)
         myUiMgr.UpdateTitle(snapshot.PresentableName);
       return result;
     }

@@ -30,15 +30,15 @@ namespace JetBrains.dotTrace.Components
       settings.SetValue((MemoryUsageIndicatorSettings s) => s.IsVisible, productConfigurations.IsInternalMode(), null);
 
       var statusText = new TextBlock();
-      var wpfWindow = (Impl.MainForm) mainWindow;
+      var mainForm = (Impl.MainForm) mainWindow;
 
-      wpfWindow.StatusBar.ForEachValue_NotNull(lifetime, (lt, sb) =>
+      mainForm.StatusBar.ForEachValue_NotNull(lifetime, (lt, sb) =>
         {
           AvalonStatusBarShim.SubclassAvalonStatusBar(lt, sb, statusBar.Indicators, mainWindowPopupWindowContext, jetPopupMenus, windowsHookManager, thememan);
           statusBar.IsVisible.SetValue(lt, true);
           statusBar.Text.Change.Advise_HasNew(lt, args => statusText.Text = args.New);
           statusBar.IsEmphasized.Change.Advise_HasNew(lt, args => statusText.FontWeight = args.New ? FontWeights.Bold : FontWeights.Normal);
-          lt.AddBracket(() => wpfWindow.StatusBarTextItem.Content = statusText, () => wpfWindow.StatusBarTextItem.Content = String.Empty);
+          lt.AddBracket(() => mainForm.StatusBarTextItem.Content = statusText, () => mainForm.StatusBarTextItem.Content = String.Empty);
         }); 
     }
   }

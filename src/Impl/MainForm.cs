@@ -11,7 +11,7 @@ namespace JetBrains.dotTrace.Impl
   internal sealed class MainForm : Form, IWinFormsMainWindow
   {
     private readonly Panel myMainPanelArea;
-    private readonly WpfStatusBar myWpf; // null where WPF does not load (under Mono): the form opens without its status bar
+    private readonly WpfStatusBar myWpfStatusBar; // null where WPF does not load (under Mono): the form opens without its status bar
 
     public MainForm()
     {
@@ -23,14 +23,14 @@ namespace JetBrains.dotTrace.Impl
       this.SuspendLayout();
 
       Controls.Add(myMainPanelArea);
-      try { myWpf = CreateStatusBar(); } catch (System.TypeLoadException) { }
+      try { myWpfStatusBar = CreateStatusBar(); } catch (System.TypeLoadException) { }
 
       ResumeLayout(true);
     }
 
     private void PublishStatusBar()
     {
-      myWpf.myStatusbarProperty.SetValue(myWpf.myStatusbar);
+      myWpfStatusBar.myStatusbarProperty.SetValue(myWpfStatusBar.myStatusbar);
     }
 
     private WpfStatusBar CreateStatusBar()
@@ -67,12 +67,12 @@ namespace JetBrains.dotTrace.Impl
 
     public IProperty<StatusBar> StatusBar
     {
-      get { return myWpf == null ? null : myWpf.myStatusbarProperty; }
+      get { return myWpfStatusBar == null ? null : myWpfStatusBar.myStatusbarProperty; }
     }
 
     public StatusBarItem StatusBarTextItem
     {
-      get {return myWpf == null ? null : myWpf.myStatusBarItem; }
+      get {return myWpfStatusBar == null ? null : myWpfStatusBar.myStatusBarItem; }
     }
 
     public void ShowAndActivate()
@@ -80,7 +80,7 @@ namespace JetBrains.dotTrace.Impl
       Show();
       Activate();
 
-      if (myWpf != null) PublishStatusBar();
+      if (myWpfStatusBar != null) PublishStatusBar();
     }
 
     void IWinFormsMainWindow.SuspendLayout()

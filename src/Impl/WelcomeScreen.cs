@@ -31,7 +31,7 @@ namespace JetBrains.dotTrace.Impl
     private const int cMaxConfigurations = 32;
     readonly IActionManager myActionManager;
     readonly IConfigurator myConfigurator;
-    readonly Viewer.Impl.SnapshotOpener mySnapshotManager;
+    readonly Viewer.Impl.SnapshotOpener mySnapshotOpener;
     readonly IThreading myThreading;
     readonly IExternalLauncher myExtLauncher;
 
@@ -40,7 +40,7 @@ namespace JetBrains.dotTrace.Impl
     ,[NotNull] IHistoryManager historyMgr
     ,[NotNull] IConfigurator configurator
     ,IUiManager.ITabManager tabManager
-    ,[NotNull] Viewer.Impl.SnapshotOpener snapshotManager
+    ,[NotNull] Viewer.Impl.SnapshotOpener snapshotOpener
     ,[NotNull] IActionManager actionManager
     ,[NotNull] IThreading threading
     , [NotNull] ITutorialManager tutorialManager
@@ -52,8 +52,8 @@ namespace JetBrains.dotTrace.Impl
       if (tabManager == null)
         throw new ArgumentNullException("tabManager");
       if (historyMgr == null) throw new ArgumentNullException("historyMgr");
-      if (snapshotManager == null)
-        throw new ArgumentNullException("snapshotManager");
+      if (snapshotOpener == null)
+        throw new ArgumentNullException("snapshotOpener");
       if (actionManager == null)
         throw new ArgumentNullException("actionManager");
       if (threading == null)
@@ -61,7 +61,7 @@ namespace JetBrains.dotTrace.Impl
       if (tutorialManager == null)
         throw new ArgumentNullException("tutorialManager");
       myConfigurator = configurator;
-      mySnapshotManager = snapshotManager;
+      mySnapshotOpener = snapshotOpener;
       myActionManager = actionManager;
       myThreading = threading;
       myExtLauncher = launcher;
@@ -119,7 +119,7 @@ namespace JetBrains.dotTrace.Impl
     public void Open(FileSystemPath path, ProfileConfiguration configuration)
     {
       if (path != null)
-        myThreading.ExecuteOrQueue("Open Snapshot",()=>mySnapshotManager.Open(path, isTemporary: false));
+        myThreading.ExecuteOrQueue("Open Snapshot",()=>mySnapshotOpener.Open(path, isTemporary: false));
       else
         myThreading.ExecuteOrQueue("Open Snapshot",()=>myActionManager.ExecuteAction("OpenSnapshot"));
     }
