@@ -26,7 +26,7 @@ namespace JetBrains.dotTrace.Viewer.Actions
     public void Execute(IDataContext context, DelegateExecute nextExecute)
     {
       var node = context.GetData(UIModelDataConstants.FocusedNodeProvider);
-      var callTreeNode = (ICallTreeNode<IMeasureNode>) node.Data;
+      var callTreeNode = node.Data;
       List<CallTreeSectionNode> storageNodes = NodeLogic.GetStorageNodes(callTreeNode);
 
       var propertiesForm = new DebugPropertiesForm(callTreeNode.FId(), context.GetData(SnapShotApi.Performance.DataConstants.Snapshot), storageNodes);

@@ -133,7 +133,7 @@ namespace JetBrains.dotTrace.Components
         case WindowsMessages.WM_KEYDOWN:
         case WindowsMessages.WM_SYSKEYDOWN:
         {
-          if (m.WParam == (IntPtr)229)
+          if (m.WParam == (IntPtr)(int)Keys.ProcessKey)
           {
             myState = State.IME;
             break;

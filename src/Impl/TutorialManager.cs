@@ -38,7 +38,7 @@ namespace JetBrains.dotTrace.Impl
       {
         Uri uri = new Uri(info.Url);
         myTutorialsUri.Add(info.Text, uri);
-        myTutorials.Add(new Tutorial(info.Text, (Image)iconManager.Icons[info.ImageId].CurrentGdipBitmap96));
+        myTutorials.Add(new Tutorial(info.Text, iconManager.Icons[info.ImageId].CurrentGdipBitmap96));
       }
     }
 

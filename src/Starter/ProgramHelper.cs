@@ -92,8 +92,7 @@ namespace JetBrains.dotTrace.Starter
 
                         IApplicationDescriptor appDescriptor = builder.BuildApplicationDescriptor();
 
-                        System.Drawing.Bitmap splash = resources.images.Images.splash;
-                        SplashController splashController = new SplashController(appDescriptor.ProductIcon, splash);
+                        SplashController splashController = new SplashController(appDescriptor.ProductIcon, resources.images.Images.splash);
 
                         JetDispatcher.PumpMessagesOnce();
 

@@ -37,7 +37,7 @@ namespace JetBrains.dotTrace.Actions.Folding
         if (canFold)
         {
           var actor = CurrentView<PlainView>(context);
-          bool collapsed = !actor.IsCollapsedNode((ICallTreeNode<IMeasureNode>) node.Data);
+          bool collapsed = !actor.IsCollapsedNode(node.Data);
           presentation.Text = collapsed ? "Collapse Callees" : "Uncollapse Callees";
         }
       }
@@ -51,13 +51,13 @@ namespace JetBrains.dotTrace.Actions.Folding
       AbstractTreeNode treeNode = context.GetData(UIModelDataConstants.FocusedNodeProvider);
       if (treeNode != null && actor != null)
       {
-        if (!actor.IsCollapsedNode((ICallTreeNode<IMeasureNode>) treeNode.Data))
+        if (!actor.IsCollapsedNode(treeNode.Data))
         {
-          actor.CollapseNodeData((ICallTreeNode<IMeasureNode>) treeNode.Data);
+          actor.CollapseNodeData(treeNode.Data);
           return;
         }
 
-        actor.UnCollapseNodeData((ICallTreeNode<IMeasureNode>) treeNode.Data);
+        actor.UnCollapseNodeData(treeNode.Data);
       }
     }
 

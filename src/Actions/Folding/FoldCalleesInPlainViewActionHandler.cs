@@ -34,7 +34,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.Folding
       if (presentation.Visible && isGoodLevel)
       {
         var view = CurrentView<PlainView.PlainView>(context);
-        var isCollapsed = view.IsCollapsedNode((ICallTreeNode<IMeasureNode>) node.Data);
+        var isCollapsed = view.IsCollapsedNode(node.Data);
 
         presentation.Text = isCollapsed ? "Uncollapse Callees" : "Collapse Callees";
       }
@@ -44,15 +44,14 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.Folding
 
     public override void Execute(IDataContext context, DelegateExecute nextExecute)
     {
-      var viewData = context.GetData(PerformanceDataConstants.SnapshotView);
-      var view = (PlainView.PlainView) viewData;
+      var view = (PlainView.PlainView) context.GetData(PerformanceDataConstants.SnapshotView);
       var node = context.GetData(UIModelDataConstants.FocusedNodeProvider);
       if (node != null && view != null)
       {
-        if (!view.IsCollapsedNode((ICallTreeNode<IMeasureNode>) node.Data))
-          view.CollapseNodeData((ICallTreeNode<IMeasureNode>) node.Data);
+        if (!view.IsCollapsedNode(node.Data))
+          view.CollapseNodeData(node.Data);
         else
-          view.UnCollapseNodeData((ICallTreeNode<IMeasureNode>) node.Data);
+          view.UnCollapseNodeData(node.Data);
       }
     }
   }

@@ -24,7 +24,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.Folding
 
       if (node != null && node.Data != null && actor != null)
       {
-        var treeNode = (ICallTreeNode<IMeasureNode>) node.Data;
+        var treeNode = node.Data;
 
         var strategies = FoldingRepository.Strategies((IView<ICallTreeNode<IMeasureNode>>) actor);
         foreach (var strategy in strategies)
@@ -44,7 +44,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.Folding
 
       if (node != null && node.Data != null && actor != null)
       {
-        var treeNode = (ICallTreeNode<IMeasureNode>) node.Data;
+        var treeNode = node.Data;
 
         var strategies = FoldingRepository.Strategies((IView<ICallTreeNode<IMeasureNode>>) actor);
         foreach (var strategy in strategies.Where(strategy => strategy.CanBeFolded(treeNode)))

@@ -28,7 +28,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.Folding
         return false;
       var strategyContainer = context.GetData(PerformanceDataConstants.FoldStrategyContainer);
 
-      var strategy = StrategyExists((ICallTreeNode<IMeasureNode>) node.Data, strategyContainer);
+      var strategy = StrategyExists(node.Data, strategyContainer);
 
       if (strategy != null)
       {
@@ -45,7 +45,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions.Folding
       var container = context.GetData(PerformanceDataConstants.FoldStrategyContainer);
       if (node?.Data != null && container != null)
       {
-        var treeNode = (ICallTreeNode<IMeasureNode>) node.Data;
+        var treeNode = node.Data;
         foreach (var strategy in container.Strategies().Where(strategy => strategy.CanBeFolded(treeNode)))
         {
           if (!strategy.CanBeUnfolded(treeNode))

@@ -35,7 +35,7 @@ namespace JetBrains.dotTrace.Actions.Internal
     {
       var node = context.GetData<AbstractTreeNode>(UIModelDataConstants.FocusedNodeProvider);
 
-      var logicalNode = (ICallTreeNode<IMeasureNode>) node.Data;
+      var logicalNode = node.Data;
 
       var storageNodes = logicalNode.GetStorageNodes();
       var debugData = new DebugPropertiesForm(logicalNode.FId(), (PerformanceSnapshot) logicalNode.Host, storageNodes);

@@ -72,7 +72,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions
       if (snapshot != null && node != null && nodeData != null)
       {
         ITabRootBuilder factory = snapshot.ComponentContainer.GetComponent<ITabRootBuilder>();
-        var data = node.Data as ICallTreeNode<IMeasureNode>;
+        var data = node.Data;
         return factory.CanCreateCallTreeNodeTabRoot(data);
       }
 
@@ -87,7 +87,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions
       AbstractTreeNode node = context.GetData(UIModelDataConstants.FocusedNodeProvider);
       IRootNodeProvider rootProvider = context.GetData(SnapShotViews.Model.DataConstants.RootNodeProvider);
       ICallTreeNode<IMeasureNode> nodeData = rootProvider == null ? null : rootProvider.Root;
-      var data = (ICallTreeNode<IMeasureNode>)node?.Data;
+      var data = node?.Data;
 
       if (data == null || nodeData == null || !factory.CanCreateCallTreeNodeTabRoot(data)) return;
 

@@ -25,7 +25,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions
       if (snapshot != null && focusedNode != null && rootNodeProvider != null)
       {
         ITabRootBuilder factory = snapshot.ComponentContainer.GetComponent<ITabRootBuilder>();
-        return !((object)rootNodeProvider.Root is MultirootNode) && factory.CanCreateMultirootTabRoot(focusedNode.Data, rootNodeProvider.Root);
+        return !(rootNodeProvider.Root is MultirootNode) && factory.CanCreateMultirootTabRoot(focusedNode.Data, rootNodeProvider.Root);
       }
       return false;
     }
