@@ -21,7 +21,7 @@ namespace JetBrains.dotTrace.Actions
 
     private void InitializeContent(FunctionId fMetadataId, IEnumerable<CallTreeSectionNode> storageNodes)
     {
-      var recoursiveNodeFound = false;
+      var recursiveNodeFound = false;
 
       var allNodesList = new List<CallTreeSectionNode>(storageNodes);
 
@@ -34,7 +34,7 @@ namespace JetBrains.dotTrace.Actions
         foreach (var item in topStorageNodesList)
         {
           _listOffsets.Items.Add(GetTextFromNode(item));
-          recoursiveNodeFound = recoursiveNodeFound || item.IsRecursive;
+          recursiveNodeFound = recursiveNodeFound || item.IsRecursive;
         }
 
         _listOffsets.Items.Add("------------");
@@ -46,7 +46,7 @@ namespace JetBrains.dotTrace.Actions
         if (!containsTopNodes || !topStorageNodesSet.Contains(item))
         {
           _listOffsets.Items.Add(GetTextFromNode(item));
-          recoursiveNodeFound = recoursiveNodeFound || item.IsRecursive;
+          recursiveNodeFound = recursiveNodeFound || item.IsRecursive;
         }
       }
 
@@ -55,15 +55,15 @@ namespace JetBrains.dotTrace.Actions
       _lblOffsets.Text = "Offsets (" + allNodesList.Count + "):";
 
       var recursiveNodesUnderCount = 0;
-      if (recoursiveNodeFound)
+      if (recursiveNodeFound)
       {
-        var tmp = 0;
+        var instancesFromTopNodes = 0;
         foreach (var item in topStorageNodesList)
         {
           var totalInstancesUnderNode = _host.CalcNodesUnderTheRoot(item.Node, item.FuId, false);
-          tmp += totalInstancesUnderNode + 1;
+          instancesFromTopNodes += totalInstancesUnderNode + 1;
         }
-        recursiveNodesUnderCount = tmp - allNodesList.Count;
+        recursiveNodesUnderCount = instancesFromTopNodes - allNodesList.Count;
       }
 
       _lblRecursiveInstancesUnder.Text = recursiveNodesUnderCount.ToString();

@@ -27,9 +27,9 @@ namespace JetBrains.dotTrace.Actions
     public void Execute(IDataContext context, DelegateExecute nextExecute)
     {
       var manager = context.GetComponent<IFiltersManager>();
-      var flag = !manager.FilterZeroPercent.Value;
-      manager.FilterZeroPercent.SetValue(flag);
-      ActivityTrackingManagerHelper.TrackRunAction("FilterZeroPercent", flag.ToString());
+      var filterZeroPercent = !manager.FilterZeroPercent.Value;
+      manager.FilterZeroPercent.SetValue(filterZeroPercent);
+      ActivityTrackingManagerHelper.TrackRunAction("FilterZeroPercent", filterZeroPercent.ToString());
     }
   }
 }

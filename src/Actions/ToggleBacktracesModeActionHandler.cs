@@ -171,12 +171,12 @@ namespace JetBrains.dotTrace.Actions {
     public void Execute(IDataContext context, DelegateExecute nextExecute) {
       // CheckFileExists makes the dialog refuse a name that does not exist, and the filter comes
       // from the snapshot manager.
-      using (var of = new System.Windows.Forms.OpenFileDialog {Filter = Shell.Instance.GetComponent<ISnapshotManager>().OpenFilter, CheckFileExists = true}) {
+      using (var dialog = new System.Windows.Forms.OpenFileDialog {Filter = Shell.Instance.GetComponent<ISnapshotManager>().OpenFilter, CheckFileExists = true}) {
         // The main window owns the dialog, so it is modal over the viewer. Cancelling returns
         // without opening anything.
-        if (of.ShowDialog(JetBrains.UI.Application.UIApplicationShell.Instance.MainWindow) == System.Windows.Forms.DialogResult.OK) {
+        if (dialog.ShowDialog(JetBrains.UI.Application.UIApplicationShell.Instance.MainWindow) == System.Windows.Forms.DialogResult.OK) {
           JetBrains.dotTrace.Impl.SnapShotUtil.Open(Shell.Instance.GetComponent<ISnapshotManager>(), Shell.Instance.GetComponent<IThreading>(),
-            Shell.Instance.GetComponent<LaunchingServices.StrategyConstants>(), FileSystemPath.Parse(of.FileName), false);
+            Shell.Instance.GetComponent<LaunchingServices.StrategyConstants>(), FileSystemPath.Parse(dialog.FileName), false);
         }
       }
     }

@@ -20,13 +20,13 @@ namespace JetBrains.dotTrace.BuildScript
   public static class DotTraceViewHostInstaller
   {
     [BuildStep]
-    public static IEnumerable<StandaloneLauncherHostInPackageArtifact> DotTraceShellLauncher(AllAssembliesOnSources allassSrc)
+    public static IEnumerable<StandaloneLauncherHostInPackageArtifact> DotTraceShellLauncher(AllAssembliesOnSources allAssembliesOnSources)
     {
-      var subplatform = allassSrc.Subplatforms.Where(s => s.Name == DotTraceViewSubplatform.Name).SingleOrDefault();
+      var subplatform = allAssembliesOnSources.Subplatforms.Where(s => s.Name == DotTraceViewSubplatform.Name).SingleOrDefault();
       if (subplatform == null)
         yield break;
 
-      var clipartPath = allassSrc.ProductHomeDir / subplatform.Name.RelativePath / ".." / "Clipart";
+      var clipartPath = allAssembliesOnSources.ProductHomeDir / subplatform.Name.RelativePath / ".." / "Clipart";
       if (!clipartPath.ExistsDirectory)
         throw new InvalidOperationException($"The clipart directory does not exist at the expected path {clipartPath}. This subplatform isn't capable of building without presence of some more source code around it.");
       var icon = new ByteArrayIcon(FileSystemPathOpenEx.ReadAllBytes(clipartPath / "DotTraceView.ico"));

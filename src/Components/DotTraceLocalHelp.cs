@@ -27,7 +27,7 @@ namespace JetBrains.dotTrace.Components
     HelpSystem.HelpKind[] IShowHelp.SupportedKinds {
       get
       {
-        return new[] {default(HelpSystem.HelpKind)};
+        return new[] {HelpSystem.HelpKind.Verbal};
       }
     }
 

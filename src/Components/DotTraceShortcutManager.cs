@@ -58,7 +58,7 @@ namespace JetBrains.dotTrace.Components
 
       if (allShortcuts.Count > 0)
       {
-        List<DoubleShortcut> doubleShortcuts1 = doubleShortcuts;
+        List<DoubleShortcut> foundDoubleShortcuts = doubleShortcuts;
         return Lifetimes.Using(lifetime =>
                                {
                                  IDataContext dataContext = ActionManager.DataContexts.CreateOnActiveControl(lifetime);
@@ -72,7 +72,7 @@ namespace JetBrains.dotTrace.Components
                                        return action;
                                    }
                                    else
-                                     doubleShortcuts1.Add((DoubleShortcut) shortcut);
+                                     foundDoubleShortcuts.Add((DoubleShortcut) shortcut);
                                  }
                                  return GetSpecialAction(dataContext, keys);
                                });

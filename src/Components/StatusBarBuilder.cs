@@ -24,7 +24,7 @@ namespace JetBrains.dotTrace.Components
   [ShellComponent(ProgramConfigurations.STANDALONE)]
   public class StatusBarBuilder
   {
-    public StatusBarBuilder(Lifetime lifetime, ProductConfigurations productConfigurations, IWinFormsMainWindow mainWindow, IStatusBar statusBar, MainWindowPopupWindowContext mainWindowPopupWindowContext, JetPopupMenus jetPopupMenus, IWindowsHookManager windowsHookManager, SettingsStore settingsStore, ITheming thememan)
+    public StatusBarBuilder(Lifetime lifetime, ProductConfigurations productConfigurations, IWinFormsMainWindow mainWindow, IStatusBar statusBar, MainWindowPopupWindowContext mainWindowPopupWindowContext, JetPopupMenus jetPopupMenus, IWindowsHookManager windowsHookManager, SettingsStore settingsStore, ITheming theming)
     {
       var settings = settingsStore.BindToContextTransient(ContextRange.ApplicationWide);
       settings.SetValue((MemoryUsageIndicatorSettings s) => s.IsVisible, productConfigurations.IsInternalMode(), null);
@@ -34,7 +34,7 @@ namespace JetBrains.dotTrace.Components
 
       mainForm.StatusBar.ForEachValue_NotNull(lifetime, (lt, sb) =>
         {
-          AvalonStatusBarShim.SubclassAvalonStatusBar(lt, sb, statusBar.Indicators, mainWindowPopupWindowContext, jetPopupMenus, windowsHookManager, thememan);
+          AvalonStatusBarShim.SubclassAvalonStatusBar(lt, sb, statusBar.Indicators, mainWindowPopupWindowContext, jetPopupMenus, windowsHookManager, theming);
           statusBar.IsVisible.SetValue(lt, true);
           statusBar.Text.Change.Advise_HasNew(lt, args => statusText.Text = args.New);
           statusBar.IsEmphasized.Change.Advise_HasNew(lt, args => statusText.FontWeight = args.New ? FontWeights.Bold : FontWeights.Normal);

@@ -17,15 +17,15 @@ namespace JetBrains.dotTrace.Starter
 {
     public static class ProgramHelper
     {
-        private static TRetVal MainUsing<TRetVal>([InstantHandle, NotNull] Func<Lifetime, TRetVal> F)
+        private static TRetVal MainUsing<TRetVal>([InstantHandle, NotNull] Func<Lifetime, TRetVal> main)
         {
-            if (F == null)
-                throw new ArgumentNullException("F");
+            if (main == null)
+                throw new ArgumentNullException("main");
 
             var def = Lifetimes.Define(EternalLifetime.Instance, "MainUsing");
             try
             {
-                return F(def.Lifetime);
+                return main(def.Lifetime);
             }
             finally
             {

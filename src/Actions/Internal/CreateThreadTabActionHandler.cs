@@ -27,13 +27,12 @@ namespace JetBrains.dotTrace.Actions.Internal
       PromptWinForm form = component.GetForm("Enter thread", "Enter thread Id:", "-1", null);
       if (!form.ShowDialog())
         return;
-      string s = form.Value;
-      uint result;
-      if (!uint.TryParse(s, out result))
+      uint threadId;
+      if (!uint.TryParse(form.Value, out threadId))
         return;
       ISnapshot data = context.GetData<ISnapshot>(DataConstants.Snapshot);
       PerformanceTabManager tabManager = data.ComponentContainer.GetComponent<PerformanceTabManager>();
-      tabManager.CreateThreadTab(result);
+      tabManager.CreateThreadTab(threadId);
     }
   }
 }

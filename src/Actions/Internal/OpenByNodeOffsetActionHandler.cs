@@ -49,17 +49,17 @@ namespace JetBrains.dotTrace.Actions.Internal
     static void Execute(CallTreeSectionNode node, IDataContext context)
     {
       var snapshot = (PerformanceSnapshot) context.GetData(DataConstants.Snapshot);
-      var component = snapshot.ComponentContainer.GetComponent<PerformanceTabManager>();
-      var factory = component.GetFactory<CallTreeNodeTabFactory>();
+      var tabManager = snapshot.ComponentContainer.GetComponent<PerformanceTabManager>();
+      var factory = tabManager.GetFactory<CallTreeNodeTabFactory>();
 
-      var dse = SnapshotTreeNode.CreateNode(new[] { node }, snapshot);
+      var treeNode = SnapshotTreeNode.CreateNode(new[] { node }, snapshot);
       var rootNodeProvider = context.GetData(ModelDataConstants.RootNodeProvider);
       var root = rootNodeProvider?.Root;
 
-      if (dse == null || root == null || !factory.CanCreateRoot(dse, root)) return;
+      if (treeNode == null || root == null || !factory.CanCreateRoot(treeNode, root)) return;
       var view = context.GetData(PerformanceDataConstants.SnapshotView);
-      var createRoot = factory.CreateRoot(dse, root, view, false);
-      if (createRoot != null) component.CreateTab(createRoot);
+      var createRoot = factory.CreateRoot(treeNode, root, view, false);
+      if (createRoot != null) tabManager.CreateTab(createRoot);
     }
   }
 }

@@ -67,9 +67,9 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions
       PerformanceSnapshot snapshot = (PerformanceSnapshot) context.GetData(SnapShotApi.Performance.DataConstants.Snapshot);
       IRootNodeProvider rootProvider = context.GetData(SnapShotViews.Model.DataConstants.RootNodeProvider);
       AbstractTreeNode node = context.GetData(UIModelDataConstants.FocusedNodeProvider);
-      ICallTreeNode<IMeasureNode> nodeData = rootProvider == null ? null : rootProvider.Root;
+      ICallTreeNode<IMeasureNode> rootNode = rootProvider == null ? null : rootProvider.Root;
 
-      if (snapshot != null && node != null && nodeData != null)
+      if (snapshot != null && node != null && rootNode != null)
       {
         ITabRootBuilder factory = snapshot.ComponentContainer.GetComponent<ITabRootBuilder>();
         var data = node.Data;
@@ -86,18 +86,18 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions
       ITabRootBuilder factory = snapshot.ComponentContainer.GetComponent<ITabRootBuilder>();
       AbstractTreeNode node = context.GetData(UIModelDataConstants.FocusedNodeProvider);
       IRootNodeProvider rootProvider = context.GetData(SnapShotViews.Model.DataConstants.RootNodeProvider);
-      ICallTreeNode<IMeasureNode> nodeData = rootProvider == null ? null : rootProvider.Root;
+      ICallTreeNode<IMeasureNode> rootNode = rootProvider == null ? null : rootProvider.Root;
       var data = node?.Data;
 
-      if (data == null || nodeData == null || !factory.CanCreateCallTreeNodeTabRoot(data)) return;
+      if (data == null || rootNode == null || !factory.CanCreateCallTreeNodeTabRoot(data)) return;
 
-      if (nodeData is MultirootNode)
+      if (rootNode is MultirootNode)
       {
         merged = false;
       }
 
       ISnapshotView view = context.GetData(PerformanceDataConstants.SnapshotView);
-      var tabRoot = factory.CreateCallTreeNodeTabRoot(data, nodeData, view, merged);
+      var tabRoot = factory.CreateCallTreeNodeTabRoot(data, rootNode, view, merged);
 
       if (tabRoot != null)
       {

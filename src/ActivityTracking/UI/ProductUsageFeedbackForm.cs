@@ -42,8 +42,8 @@ namespace JetBrains.dotTrace.ActivityTracking.UI
       InitializeComponent();
       Icon = descriptor.ProductIcon;
       var explanationText = GetExplanationText();
-      var m_TextControl = new RichTextLabel(explanationText, uiApplication) { Margin = new Padding(5, 5, 5, 5) };
-      myPanel.Controls.Add(m_TextControl);
+      var textControl = new RichTextLabel(explanationText, uiApplication) { Margin = new Padding(5, 5, 5, 5) };
+      myPanel.Controls.Add(textControl);
     }
 
     private static RichTextBlock GetExplanationText()
