@@ -7,7 +7,7 @@ using JetBrains.Util;
 namespace JetBrains.dotTrace.Actions
 {
   [ActionHandler("HelpContents")]
-  public class HelpContentsAcion : IActionHandler
+  public class HelpContentsAction : IActionHandler
   {
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
     {
