@@ -15,16 +15,16 @@ namespace JetBrains.dotTrace.Actions
 
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
     {
-      var performancePlainView = context.GetData(PerformanceDataConstants.SnapshotView) as SnapshotTreeViewBase;
-      return performancePlainView != null && performancePlainView.TreeStructureProvider is CallTreeStructureProvider;
+      var treeView = context.GetData(PerformanceDataConstants.SnapshotView) as SnapshotTreeViewBase;
+      return treeView != null && treeView.TreeStructureProvider is CallTreeStructureProvider;
     }
 
     public void Execute(IDataContext context, DelegateExecute nextExecute)
     {
-      var performancePlainView = context.GetData(PerformanceDataConstants.SnapshotView) as SnapshotTreeViewBase;
-      if (performancePlainView != null)
+      var treeView = context.GetData(PerformanceDataConstants.SnapshotView) as SnapshotTreeViewBase;
+      if (treeView != null)
       {
-        var foldedProvider = performancePlainView.TreeStructureProvider as CallTreeStructureProvider;
+        var foldedProvider = treeView.TreeStructureProvider as CallTreeStructureProvider;
         if (foldedProvider != null)
         {
           Console.WriteLine("-- Dump of the fold content --");

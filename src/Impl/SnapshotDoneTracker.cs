@@ -20,11 +20,11 @@ namespace JetBrains.dotTrace.Impl
 
     public void Init()
     {
-      myDisposables.Add(Shell.Instance.GetComponent<IExternalLauncher>().SnapShotDone.Advise(obj =>
+      myDisposables.Add(Shell.Instance.GetComponent<IExternalLauncher>().SnapShotDone.Advise(args =>
         Shell.Instance.PrimaryDispatcher.BeginInvoke("Snapshot opening", delegate
             {
                 ReentrancyGuard.Current.ExecuteOrQueue("OpenSnapshot", () => SnapShotUtil.Open(Shell.Instance.GetComponent<ISnapshotManager>(), Shell.Instance.GetComponent<IThreading>(),
-                  Shell.Instance.GetComponent<StrategyConstants>(), obj.IndexFile, true));
+                  Shell.Instance.GetComponent<StrategyConstants>(), args.IndexFile, true));
             })));
     }
   }

@@ -23,15 +23,15 @@ namespace JetBrains.dotTrace.Actions.Internal
 
     public void Execute(IDataContext context, DelegateExecute nextExecute)
     {
-      PromptWinFormHelper component = context.GetComponent<PromptWinFormHelper>();
-      PromptWinForm form = component.GetForm("Enter thread", "Enter thread Id:", "-1", null);
+      PromptWinFormHelper promptHelper = context.GetComponent<PromptWinFormHelper>();
+      PromptWinForm form = promptHelper.GetForm("Enter thread", "Enter thread Id:", "-1", null);
       if (!form.ShowDialog())
         return;
       uint threadId;
       if (!uint.TryParse(form.Value, out threadId))
         return;
-      ISnapshot data = context.GetData<ISnapshot>(DataConstants.Snapshot);
-      PerformanceTabManager tabManager = data.ComponentContainer.GetComponent<PerformanceTabManager>();
+      ISnapshot snapshot = context.GetData<ISnapshot>(DataConstants.Snapshot);
+      PerformanceTabManager tabManager = snapshot.ComponentContainer.GetComponent<PerformanceTabManager>();
       tabManager.CreateThreadTab(threadId);
     }
   }

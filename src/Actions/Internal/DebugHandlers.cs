@@ -109,8 +109,8 @@ namespace JetBrains.dotTrace.Actions.Internal
       var snapshot = context.GetData(DataConstants.Snapshot) as PerformanceSnapshot;
       if (snapshot != null)
       {
-        var component = context.GetComponent<UITaskExecutor>();
-        component.SingleThreaded.ExecuteTask("Total check", TaskCancelable.Yes, snapshot.EnumerateAllFunctions);
+        var taskExecutor = context.GetComponent<UITaskExecutor>();
+        taskExecutor.SingleThreaded.ExecuteTask("Total check", TaskCancelable.Yes, snapshot.EnumerateAllFunctions);
       }
     }
   }
@@ -154,9 +154,9 @@ namespace JetBrains.dotTrace.Actions.Internal
 
     public void Execute(IDataContext context, DelegateExecute nextExecute)
     {
-      var component = context.GetComponent<PromptWinFormHelper>();
+      var promptHelper = context.GetComponent<PromptWinFormHelper>();
 
-      var form = component.GetForm("Find Function by Section Offset", "Offset/Section", string.Empty,
+      var form = promptHelper.GetForm("Find Function by Section Offset", "Offset/Section", string.Empty,
                                    str => str.Length <= 0 ? "The string must not be empty." : null);
       if (!form.ShowDialog())
       {

@@ -10,15 +10,15 @@ namespace JetBrains.dotTrace.Actions.Internal
   {
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
     {
-      IFiltersManager component = context.GetComponent<IFiltersManager>();
-      ((CheckedActionPresentation) presentation).Checked = component.ShowRelativeBacktraces.Value;
+      IFiltersManager filtersManager = context.GetComponent<IFiltersManager>();
+      ((CheckedActionPresentation) presentation).Checked = filtersManager.ShowRelativeBacktraces.Value;
       return true;
     }
 
     public void Execute(IDataContext context, DelegateExecute nextExecute)
     {
-      IFiltersManager component = context.GetComponent<IFiltersManager>();
-      component.ShowRelativeBacktraces.SetValue(!component.ShowRelativeBacktraces.Value);
+      IFiltersManager filtersManager = context.GetComponent<IFiltersManager>();
+      filtersManager.ShowRelativeBacktraces.SetValue(!filtersManager.ShowRelativeBacktraces.Value);
     }
   }
 }

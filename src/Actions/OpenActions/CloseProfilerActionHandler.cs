@@ -16,10 +16,10 @@ namespace JetBrains.dotTrace.Actions.OpenActions
 
     public void Execute(IDataContext context, DelegateExecute nextExecute)
     {
-      ComponentContainerForFactoring component = context.GetData<ComponentContainerForFactoring>(DataConstants.ComponentContainerForFactoring);
-      if (component == null)
+      ComponentContainerForFactoring containerForFactoring = context.GetData<ComponentContainerForFactoring>(DataConstants.ComponentContainerForFactoring);
+      if (containerForFactoring == null)
         return;
-      ((Form) component.Container.GetComponent<IMainWindow>()).Close();
+      ((Form) containerForFactoring.Container.GetComponent<IMainWindow>()).Close();
     }
   }
 }
