@@ -19,7 +19,7 @@ namespace JetBrains.dotTrace.Actions
       InitializeContent(fid, storageNodes);
     }
 
-    private void InitializeContent(FunctionId fMetadataId, IEnumerable<CallTreeSectionNode> storageNodes)
+    private void InitializeContent(FunctionId fid, IEnumerable<CallTreeSectionNode> storageNodes)
     {
       var recursiveNodeFound = false;
 
@@ -50,7 +50,7 @@ namespace JetBrains.dotTrace.Actions
         }
       }
 
-      _lblFIdValue.Text = fMetadataId.ToString();
+      _lblFIdValue.Text = fid.ToString();
       _lblOffsetsNumberValue.Text = allNodesList.Count.ToString();
       _lblOffsets.Text = "Offsets (" + allNodesList.Count + "):";
 

@@ -90,10 +90,10 @@ namespace JetBrains.SourceView.SourceViewUI.Actions
                                                                              {
                                                                                Lifetimes.Using(lifetime =>
                                                                                                {
-                                                                                                 IDevenvGatewayInstance devenvGateway = TryFindAliveDevenvWithFile(lifetime, vsGateway, filename);
-                                                                                                 if (devenvGateway != null)
+                                                                                                 IDevenvGatewayInstance devenv = TryFindAliveDevenvWithFile(lifetime, vsGateway, filename);
+                                                                                                 if (devenv != null)
                                                                                                  {
-                                                                                                   devenvGateway.OpenInEditor(filename.FullPath, 0, 0);
+                                                                                                   devenv.OpenInEditor(filename.FullPath, 0, 0);
                                                                                                  }
                                                                                                });
                                                                              });

@@ -23,8 +23,8 @@ namespace JetBrains.dotTrace.Actions
       ISnapshot snapshot = context.GetData(SnapShotApi.Performance.DataConstants.Snapshot);
       if (snapshot != null)
       {
-        PerformanceTabTracker tabManager = snapshot.ComponentContainer.GetComponent<PerformanceTabTracker>();
-        PerformanceTab overviewTab = System.Linq.Enumerable.First(tabManager.PerformanceTabs);
+        PerformanceTabTracker tabTracker = snapshot.ComponentContainer.GetComponent<PerformanceTabTracker>();
+        PerformanceTab overviewTab = System.Linq.Enumerable.First(tabTracker.PerformanceTabs);
         overviewTab.OpenView(ViewType.Overview);
       }
     }

@@ -174,8 +174,8 @@ namespace JetBrains.dotTrace.Components
         ShowDiffFailedError(errorMessage);
         return;
       }
-      MultiViewTab mView = myTabMgr.CreateSourcelessTab(diffTabRoot);
-      mView.Tab.Opened.Change.Advise(EternalLifetime.Instance, args =>
+      MultiViewTab diffTab = myTabMgr.CreateSourcelessTab(diffTabRoot);
+      diffTab.Tab.Opened.Change.Advise(EternalLifetime.Instance, args =>
         {
           if (args.HasNew && !args.New)
             mySnapshotManager.CloseAside(snapshot);

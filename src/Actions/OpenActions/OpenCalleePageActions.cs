@@ -82,7 +82,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions
     protected static void Execute(bool merged, [NotNull] IDataContext context)
     {
       PerformanceSnapshot snapshot = (PerformanceSnapshot)context.GetData(SnapShotApi.Performance.DataConstants.Snapshot);
-      PerformanceTabTracker performanceTabManager = snapshot.ComponentContainer.GetComponent<PerformanceTabTracker>();
+      PerformanceTabTracker tabTracker = snapshot.ComponentContainer.GetComponent<PerformanceTabTracker>();
       ITabRootBuilder factory = snapshot.ComponentContainer.GetComponent<ITabRootBuilder>();
       AbstractTreeNode node = context.GetData(UIModelDataConstants.FocusedNodeProvider);
       IRootNodeProvider rootProvider = context.GetData(SnapShotViews.Model.DataConstants.RootNodeProvider);
@@ -101,7 +101,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.Actions
 
       if (tabRoot != null)
       {
-        performanceTabManager.CreateTab(tabRoot, ViewType.CallTree);
+        tabTracker.CreateTab(tabRoot, ViewType.CallTree);
 
         ActivityTrackingManagerHelper.TrackRunAction(context.GetData(ApplicationDataConstants.ComponentContainerForFactoring), "OpenNewTabAction", merged ? "merged" : "");
       }
