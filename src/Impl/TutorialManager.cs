@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Drawing;
 using JetBrains.Annotations;
 using JetBrains.Application;
 using JetBrains.DataFlow;

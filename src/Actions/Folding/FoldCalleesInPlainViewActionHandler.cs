@@ -2,7 +2,6 @@ using JetBrains.ActionManagement;
 using JetBrains.UI.ActionsRevised;
 using JetBrains.Application.DataContext;
 using JetBrains.dotTrace.Actions.OpenActions;
-using JetBrains.dotTrace.SnapShotApi.Nodes;
 using JetBrains.dotTrace.SnapShotViews.Model;
 using JetBrains.dotTrace.SnapShotViews.Performance;
 using JetBrains.dotTrace.SnapShotViews.Performance.PlainView;
