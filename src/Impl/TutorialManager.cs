@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Drawing;
 using JetBrains.Annotations;
 using JetBrains.Application;
 using JetBrains.DataFlow;
@@ -38,7 +37,7 @@ namespace JetBrains.dotTrace.Impl
       {
         Uri uri = new Uri(info.Url);
         myTutorialsUri.Add(info.Text, uri);
-        myTutorials.Add(new Tutorial(info.Text, (Image)iconManager.Icons[info.ImageId].CurrentGdipBitmap96));
+        myTutorials.Add(new Tutorial(info.Text, iconManager.Icons[info.ImageId].CurrentGdipBitmap96));
       }
     }
 
