@@ -41,7 +41,7 @@ namespace JetBrains.dotTrace.Impl
         private readonly IUIApplication myUiApp;
         private readonly WorkerThreadShop ThreadShop;
         private readonly IWin32Window Parent;
-        private readonly RemoteInstancesManager ResourcesMgr;
+        private readonly RemoteInstancesManager myRemoteInstancesManager;
 
         public SnapshotOpener(
             [NotNull] IThreading threading,
@@ -51,7 +51,7 @@ namespace JetBrains.dotTrace.Impl
             [NotNull] IUIApplication uiApp,
             [NotNull] WorkerThreadShop threadShop,
             [NotNull] IWin32Window parent,
-            [NotNull] RemoteInstancesManager resourcesMgr)
+            [NotNull] RemoteInstancesManager remoteInstancesManager)
         {
             Threading = threading;
             SnapshotMgr = snapshotMgr;
@@ -60,7 +60,7 @@ namespace JetBrains.dotTrace.Impl
             myUiApp = uiApp;
             ThreadShop = threadShop;
             Parent = parent;
-            ResourcesMgr = resourcesMgr;
+            myRemoteInstancesManager = remoteInstancesManager;
         }
 
         public void Open([NotNull] FileSystemPath indexFile, bool isTemporary)
@@ -158,7 +158,7 @@ namespace JetBrains.dotTrace.Impl
 
             string pathToCheck = indexFile.ToAbsolutePath(FileSystemUtil.GetCurrentDirectory()).FullPath;
 
-            foreach (RemoteInstancesManager.RemoteInstance instance in ResourcesMgr.Instances)
+            foreach (RemoteInstancesManager.RemoteInstance instance in myRemoteInstancesManager.Instances)
             {
                 try
                 {

@@ -46,10 +46,10 @@ namespace JetBrains.dotTrace.ActivityTracking.Components
       myTrackingManager = trackingManager;
     }
 
-    private void TrackAdjust(string decription = null)
+    private void TrackAdjust(string description = null)
     {
       if (myTrackingManager != null)
-        myTrackingManager.RunAction("AdjustTime", decription);
+        myTrackingManager.RunAction("AdjustTime", description);
     }
 
     public override void AdjustTimeOneInstance(ICallTreeNode<IMeasureNode> node, IState state)

@@ -19,15 +19,15 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.AdjustTime
     private readonly UITaskExecutor myExecutor;
     private readonly IMainWindow myMainWindow;
     private readonly HelpSystem myHelp;
-    private readonly IWindowBranding myProduct;
+    private readonly IWindowBranding myWindowBranding;
 
-    public AdjustTimeManager(GainManager gainManager, UITaskExecutor uiTaskExecutor, IMainWindow mainWindow, HelpSystem help, IWindowBranding product)
+    public AdjustTimeManager(GainManager gainManager, UITaskExecutor uiTaskExecutor, IMainWindow mainWindow, HelpSystem help, IWindowBranding windowBranding)
     {
       myGainManager = gainManager;
       myExecutor = uiTaskExecutor;
       myMainWindow = mainWindow;
       myHelp = help;
-      myProduct = product;
+      myWindowBranding = windowBranding;
     }
 
     public GainManager GainManager { get { return myGainManager; } }
@@ -99,7 +99,7 @@ namespace JetBrains.dotTrace.SnapShotViews.Performance.AdjustTime
     private double? AskRatio(ICallTreeNode<IMeasureNode> node, bool isSingleInstance)
     {
       using (var form = new Form {Text = "Adjust Time", Name = "AdjustTimeForm", FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent,
-        ClientSize = new System.Drawing.Size(460, 100), Icon = myProduct.WindowIcon.Value, ShowInTaskbar = false})
+        ClientSize = new System.Drawing.Size(460, 100), Icon = myWindowBranding.WindowIcon.Value, ShowInTaskbar = false})
       {
         var percent = new NumericUpDown {Name = "Percent", Dock = DockStyle.Top, Minimum = 0, Maximum = 10000, DecimalPlaces = 1, Value = 100};
         var ok = new Button {Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Right};
