@@ -124,7 +124,7 @@ namespace JetBrains.dotTrace.Components
 
       myModifiers = myModifiers & KeyboardModifiersUtils.FetchModifiersMask(Control.ModifierKeys);
 
-      bool capture = true,
+      bool dispatchFurther = true,
            flushMessages = false,
            messageProcessed = false;
 
@@ -165,7 +165,7 @@ namespace JetBrains.dotTrace.Components
                 myMessages.Clear();
                 ActionManager.ExecuteActionUnsafe(action);
                 myInputHandle = IntPtr.Zero;
-                capture = false;
+                dispatchFurther = false;
                 messageProcessed = true;
               }
               else if (doubleShortcuts.Count > 0)
@@ -173,7 +173,7 @@ namespace JetBrains.dotTrace.Components
                 myInputHandle = m.HWnd;
                 myDoubleShortcuts = doubleShortcuts;
                 myState = State.ReadingSecondShortcut;
-                capture = false;
+                dispatchFurther = false;
               }
               else if (shortcut.Key != 0)
               {
@@ -196,7 +196,7 @@ namespace JetBrains.dotTrace.Components
                 myState = State.ReadingFirstShortcut;
                 myDoubleShortcuts = null;
                 myMessages.Clear();
-                capture = false;
+                dispatchFurther = false;
                 messageProcessed = true;
                 myInputHandle = IntPtr.Zero;
               }
@@ -230,7 +230,7 @@ namespace JetBrains.dotTrace.Components
           {
             if (myState == State.ReadingFirstShortcut && myModifiers == KeyboardModifiers.None)
               flushMessages = true;
-            capture = false;
+            dispatchFurther = false;
           }
           break;
         }
@@ -239,35 +239,35 @@ namespace JetBrains.dotTrace.Components
         case WindowsMessages.WM_SYSCHAR:
         case WindowsMessages.WM_SYSDEADCHAR:
           if (myState == State.ReadingSecondShortcut)
-            capture = false;
+            dispatchFurther = false;
           break;
 
         case WindowsMessages.WM_LBUTTONDOWN:
-          ProcessMouseClick(MouseButtons.Left, m.HWnd, m.LParam, ref capture, ref flushMessages);
+          ProcessMouseClick(MouseButtons.Left, m.HWnd, m.LParam, ref dispatchFurther, ref flushMessages);
           break;
 
         case WindowsMessages.WM_RBUTTONDOWN:
-          ProcessMouseClick(MouseButtons.Right, m.HWnd, m.LParam, ref capture, ref flushMessages);
+          ProcessMouseClick(MouseButtons.Right, m.HWnd, m.LParam, ref dispatchFurther, ref flushMessages);
           break;
 
         case WindowsMessages.WM_MBUTTONDOWN:
-          ProcessMouseClick(MouseButtons.Middle, m.HWnd, m.LParam, ref capture, ref flushMessages);
+          ProcessMouseClick(MouseButtons.Middle, m.HWnd, m.LParam, ref dispatchFurther, ref flushMessages);
           break;
 
         case WindowsMessages.WM_XBUTTONDOWN:
           MouseButtons xButton = (m.WParam.ToInt32() & 0x20) != 0 ? MouseButtons.XButton1 : MouseButtons.XButton2;
-          ProcessMouseClick(xButton, m.HWnd, m.LParam, ref capture, ref flushMessages);
+          ProcessMouseClick(xButton, m.HWnd, m.LParam, ref dispatchFurther, ref flushMessages);
           break;
       }
 
       // Accumulate the keystrokes that we will "replay" to the target control if the state told us to.
-      if ((!capture) && (!messageProcessed))
+      if ((!dispatchFurther) && (!messageProcessed))
         myMessages.Add(m);
       // Special case -> the target control should receive one keystroke
       if (flushMessages)
         FlushMessages();
 
-      return !capture;
+      return !dispatchFurther;
     }
 
     private void ProcessMouseClick(MouseButtons button, IntPtr hWnd, IntPtr lParam, ref bool bDispatchFurther, ref bool bFlushMessages)
