@@ -56,7 +56,7 @@ namespace JetBrains.dotTrace.ConsoleProfiler.ProfileOptions
       myProcessSpec = new PidProcessSpec(pid);
     }
 
-    public override JetBrains.dotTrace.ConsoleProfiler.ProfileOptions.Interafaces.IProfileTypeOptions ProfileTypeOption
+    public override IProfileTypeOptions ProfileTypeOption
     {
       get { return myProfileType; }
     }

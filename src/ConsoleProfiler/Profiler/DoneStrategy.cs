@@ -22,7 +22,7 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Profiler
     [CanBeNull] private readonly FileSystemPath myCoreLogsDir;
     private readonly bool myOverwrite;
     private readonly ILogger myLogger;
-    private const string DirectoryChar = "\\/:";
+    private const string DirectoryDelimiters = "\\/:";
 
     int mySnapshotsTaken;
     readonly FileSystemPath mySaveSnapshotDirPath;
@@ -182,8 +182,8 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Profiler
         directoryPath = FileSystemPathHelper.BuildAbsolutePath(sourcePath);
         // Paths ending in a separator, ".", or ".." name a directory, so they keep the whole path
         // as the directory and an empty file name.
-        if (!FileSystemPathEx.IsNullOrEmpty(directoryPath) && !TestLastNameInPath(sourcePath, DirectoryChar, "")
-            && !TestLastNameInPath(sourcePath, DirectoryChar, ".") && !TestLastNameInPath(sourcePath, DirectoryChar, ".."))
+        if (!FileSystemPathEx.IsNullOrEmpty(directoryPath) && !TestLastNameInPath(sourcePath, DirectoryDelimiters, "")
+            && !TestLastNameInPath(sourcePath, DirectoryDelimiters, ".") && !TestLastNameInPath(sourcePath, DirectoryDelimiters, ".."))
         {
           fileName = directoryPath.Name;
           directoryPath = directoryPath.Directory;

@@ -24,7 +24,7 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Profiler
   {
     private const string DefaultExtensionWithDot = ".dtp";
 
-    public unsafe RunApplication
+    public RunApplication
       ([NotNull] ILogger logger,
        [NotNull] ConfigurationBuilder configurationBuilder,
        [NotNull] ConsoleProfilerRunner runner,
